@@ -1,0 +1,11 @@
+namespace Platform
+{
+	public static class PowerManager
+	{
+		public static bool isLowPowerMode()
+		{
+			// Always reports normal power mode.
+			return false;
+		}
+	}
+}

@@ -1,0 +1,10 @@
+using settings;
+
+using UnityEngine;
+
+namespace units
+{
+    public class EnemyExtractModule : ExtractModule
+    {
+    }
+}
