@@ -1,5 +1,3 @@
-using Engine.Util;
-using game;
 
 public class AwayPadComponent : HomePadComponent
 {

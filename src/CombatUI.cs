@@ -1,21 +1,12 @@
 using combat;
 using utils;
-using bc;
 using settings;
-using Engine.Util;
 using System.Collections.Generic;
 using System;
 using UnityEngine;
 using world;
 using Engine;
-using tactical.missions;
-using Engine.Assets;
-using bc.hologram;
-using xml;
-using Matrix;
 using net;
-using gameswf;
-using ui.battlecard;
 using tactical;
 using UI;
 

@@ -1,20 +1,15 @@
-using client.input;
 using combat;
 using units;
 using utils;
-using xml;
 
 using Engine.audio;
 
 using Engine.ObjectManager;
-using Engine.Statemachine;
-using Engine.Util;
+using Engine;
 
 using fx;
-using game;
 using settings;
 
-using units.pathfinding;
 using world;
 
 using UnityEngine;

@@ -1,5 +1,4 @@
 using System;
-using mcore.data;
 
 public class Levelstate
 {

@@ -1,3 +1,4 @@
+using LitJson;
 /// <summary>
 /// Non-generic forms work on object values; the generic ones are for typed custom converters.
 /// </summary>

@@ -1,5 +1,4 @@
 using UnityEngine;
-using system.serialization;
 
 /// <summary>
 /// Records name, layer, tag, static flag, mesh, material and bounds scale of an object and rebuilds

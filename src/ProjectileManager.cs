@@ -1,10 +1,8 @@
-using engine.content.json;
 using UnityDebug = UnityEngine.Debug;
 using System.Collections.Generic;
 using combat;
 using UnityEngine;
 using utils;
-using util;
 
 /// <summary>
 /// Projectile manager.

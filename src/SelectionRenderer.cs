@@ -5,7 +5,6 @@ using units;
 using units.states;
 using world;
 using utils;
-using configuration;
 
 /// <summary>
 /// Highlights this object's renderers with selection shaders, or shows a ghost copy of the

@@ -7,7 +7,6 @@ using world;
 using utils;
 using Engine;
 using UnityEngine;
-using net.remoting;
 
 namespace Platform
 {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using net.rpc.flare;
 using MiniJSON;
 using rpc;
 using System.Collections;

@@ -1,8 +1,6 @@
 using Engine;
-using spotlight;
 using Engine.audio;
 using daltezo.chat;
-using gameplay;
 using UI;
 using rpc;
 using BrivoRix.Unity3d;
@@ -11,10 +9,8 @@ using UnityEngine.SocialPlatforms;
 using System.Collections.Generic;
 using net;
 using settings;
-using platform;
 using global;
 using utils;
-using gameplay.tutorial;
 using world;
 
 

@@ -3,9 +3,6 @@ using combat;
 using utils;
 using net;
 using Platform;
-using data;
-using SimpleJSON;
-using Common.Log;
 
 namespace rpc
 {

@@ -1,4 +1,3 @@
-using cn.sharesdk.unity3d;
 using utils;
 using net;
 

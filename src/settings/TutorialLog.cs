@@ -4,7 +4,6 @@ using world;
 using world.ui.mechbay;
 using UI;
 using UnityEngine;
-using com.melrarel.game;
 using utils;
 using net;
 

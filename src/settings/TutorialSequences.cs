@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using com.melrarel.game;
 using tutorial;
 using utils;
 using world;

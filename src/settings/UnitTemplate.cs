@@ -1,5 +1,4 @@
 using utils;
-using user;
 
 namespace settings
 {

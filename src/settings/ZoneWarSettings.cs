@@ -1,13 +1,9 @@
-using com.melrarel.game;
 using utils;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using user;
 using world;
 using rendering;
-using Mechs;
-using server;
 
 namespace settings
 {

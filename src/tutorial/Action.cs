@@ -11,7 +11,6 @@ using world.ui.mechbay;
 using world.ui.store;
 using net;
 using combat;
-using com.melrarel.game;
 using Platform;
 using metaMap;
 

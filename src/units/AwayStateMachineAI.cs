@@ -1,6 +1,4 @@
-using Engine.Util;
-using Engine.Statemachine;
-using game;
+using Engine;
 
 using UnityEngine;
 

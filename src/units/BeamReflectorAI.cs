@@ -5,7 +5,7 @@ using settings;
 using utils;
 
 using Engine.ObjectManager;
-using Engine.Statemachine;
+using Engine;
 using units.states;
 using world;
 

@@ -3,9 +3,7 @@ using System.Globalization;
 using combat;
 using settings;
 using utils;
-using xml;
 
-using game;
 
 using units.pets;
 using units.pets.states;

@@ -1,6 +1,5 @@
 using System;
 using System.Security.Cryptography;
-using matrix;
 using settings;
 using UI;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using matrix.http.gzip;
 using MiniJSON;
 using net;
 using UnityEngine;

@@ -1,15 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Engine.Utility;
 using Platform;
 using UI;
-using Error = Game.Error;
 using world;
-using Logger = Engine.Utility.Logger;
-using Tutorial;
-using UI.SollenexHelpers;
-using Sollenex.Extensions;
-using Engine.Logic;
 
 /// <summary>
 /// Methods for tracking various game stats around the server.

@@ -45,11 +45,11 @@ public static class StringCache
 		}
 		catch(IOException ex){
 			Platform.DiskSpaceManager.CleanCache(ex);
-			Engine.Utility.Logger.Exception(ex);
+			Logger.Exception(ex);
 		}
 		catch (Exception e)
 		{
-			Engine.Utility.Logger.Exception(e);
+			Logger.Exception(e);
 		}
 	}
 
@@ -87,7 +87,7 @@ public static class StringCache
 		}
 		catch (Exception e)
 		{
-			Engine.Utility.Logger.Exception(e);
+			Logger.Exception(e);
 		}
 
 		return output;
@@ -102,7 +102,7 @@ public static class StringCache
 		}
 		catch(Exception e)
 		{
-			Engine.Utility.Logger.Exception(e);
+			Logger.Exception(e);
 		}
 
 		return output;
@@ -120,7 +120,7 @@ public static class StringCache
 		}
 		catch(Exception e)
 		{
-			Engine.Utility.Logger.Exception(e);
+			Logger.Exception(e);
 		}
 	}
 	public static void CleanCache()
@@ -133,7 +133,7 @@ public static class StringCache
 				try {
 					File.Delete(file);
 				} catch (Exception e) {
-					Engine.Utility.Logger.Exception(e);
+					Logger.Exception(e);
 				}
 			}
 		}

@@ -56,7 +56,7 @@ namespace utils
 
 		private static void onDownloadFailure(string message, Dictionary<string, string> headers)
 		{
-			Engine.Utility.Logger.Crash("[SystemAnnounceManager] failed to load " + m_url + " error=" + message);
+			Logger.Crash("[SystemAnnounceManager] failed to load " + m_url + " error=" + message);
 
 			if (OnSystemAnnounceFailure != null)
 				OnSystemAnnounceFailure();
@@ -73,7 +73,7 @@ namespace utils
 
 			if (m_data == null)
 			{
-				Engine.Utility.Logger.Crash("[SystemAnnounceManager] was not successfully parsed");
+				Logger.Crash("[SystemAnnounceManager] was not successfully parsed");
 				onDownloadFailure(null, null);
 				return;
 			}

@@ -1,11 +1,8 @@
 using UnityEngine;
 using System.Collections.Generic;
 using net;
-using Engine.Utility;
 using world;
 using MiniJSON;
-using Game.Session;
-using Game;
 
 namespace utils{
 	public class TextRegexManager : MonoBehaviour {

@@ -1,12 +1,8 @@
 using System;
 using combat;
 using System.Security.Cryptography;
-using Game;
 using MiniJSON;
-using Server;
-using Fibers;
 using world;
-using Localization;
 
 namespace utils
 {

@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using settings;
-using notifications;
 namespace world
 {
     public class InboxSerializer

@@ -1,8 +1,6 @@
 using System.Xml.Serialization;
 using ICSharpCode.SharpZipLib.Zip;
-using LZMA;
 using UnityEngine;
-using Matrix;
 using world.ui;
 
 namespace world

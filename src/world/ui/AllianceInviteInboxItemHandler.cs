@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using net;
 using Mime;
 using settings;
-using app;
-using Engine.Json;
 using utils;
 using world;
 using world.alliance;

@@ -6,7 +6,6 @@ using System.Globalization;
 using Engine;
 using utils;
 using settings;
-using Engine.Sound;
 
 using UI;
 

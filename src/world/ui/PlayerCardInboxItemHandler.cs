@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Engine;
 using utils;
 using settings;
-using Engine.Sound;
 
 using UI;
 

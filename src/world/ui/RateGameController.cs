@@ -4,7 +4,6 @@
   using utils;
   using Engine;
   using UI;
-  using config;
 
   namespace world.ui
   {

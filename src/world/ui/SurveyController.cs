@@ -4,7 +4,6 @@ using UnityEngine;
 using utils;
 using Engine;
 using UI;
-using config;
 
 namespace world.ui
 {

@@ -1,0 +1,59 @@
+// Stand-in for Unity's Android bridge: no Java VM here, so every call answers a plain default.
+using System;
+
+namespace UnityEngine
+{
+    public delegate void AndroidJavaRunnable();
+
+#pragma warning disable CS8981 // Unity's own lower-case name
+    public struct jvalue
+    {
+        public IntPtr l;
+    }
+
+    public class AndroidJavaObject : IDisposable
+    {
+        protected IntPtr m_jobject;
+        protected IntPtr m_jclass;
+        readonly string m_className;
+
+        public AndroidJavaObject(string className, params object[] args) { m_className = className; }
+
+        internal AndroidJavaObject(IntPtr jobject) { m_jobject = jobject; }
+
+        // A Java object handed back is a blank stand-in, so chained calls on it answer defaults too.
+        internal static T Answer<T>()
+        {
+            return typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject(IntPtr.Zero) : default(T);
+        }
+
+        public void Call(string methodName, params object[] args) { }
+        public T Call<T>(string methodName, params object[] args) { return Answer<T>(); }
+        public void CallStatic(string methodName, params object[] args) { }
+        public T CallStatic<T>(string methodName, params object[] args) { return Answer<T>(); }
+        public T GetStatic<T>(string fieldName) { return Answer<T>(); }
+
+        public void Dispose() { m_jobject = IntPtr.Zero; }
+
+        public override string ToString() { return m_className ?? "java.lang.Object"; }
+    }
+
+    public class AndroidJavaClass : AndroidJavaObject
+    {
+        public AndroidJavaClass(string className) : base(className) { }
+    }
+
+    public static class AndroidJNI
+    {
+        public static IntPtr CallObjectMethod(IntPtr obj, IntPtr methodID, jvalue[] args) { return IntPtr.Zero; }
+        public static IntPtr[] FromObjectArray(IntPtr array) { return new IntPtr[0]; }
+        public static void DeleteLocalRef(IntPtr obj) { }
+    }
+
+    public static class AndroidJNIHelper
+    {
+        public static IntPtr GetMethodID<ReturnType>(IntPtr jclass, string methodName, object[] args, bool isStatic) { return IntPtr.Zero; }
+        public static jvalue[] CreateJNIArgArray(object[] args) { return new jvalue[args == null ? 0 : args.Length]; }
+        public static void DeleteJNIArgArray(object[] args, jvalue[] jniArgs) { }
+    }
+}
