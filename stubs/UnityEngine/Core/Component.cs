@@ -77,7 +77,10 @@ namespace UnityEngine
         public Coroutine StartCoroutine(string methodName, object value = null)
         {
             object r = EngineLoop.Invoke(this, methodName, value);
-            return r is IEnumerator e ? StartCoroutine(e) : null;
+            if (!(r is IEnumerator e)) return null;
+            Coroutine c = StartCoroutine(e);
+            c.MethodName = methodName;
+            return c;
         }
 
         public void StopCoroutine(Coroutine routine) { EngineLoop.StopCoroutines(this, c => c == routine); }

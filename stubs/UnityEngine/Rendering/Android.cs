@@ -21,14 +21,21 @@ namespace UnityEngine
 
         internal AndroidJavaObject(IntPtr jobject) { m_jobject = jobject; }
 
-        // A Java object handed back is a blank stand-in, so chained calls on it answer defaults too.
-        internal static T Answer<T>()
+        // What the installed package reports of itself, as the activity answers it.
+        static readonly System.Collections.Generic.Dictionary<string, object> s_package = new System.Collections.Generic.Dictionary<string, object>
         {
+            { "getAppVersionName", "1.0.0" }, { "getAppVersionCode", 1 },
+        };
+
+        // A Java object handed back is a blank stand-in, so chained calls on it answer defaults too.
+        internal static T Answer<T>(string name = null)
+        {
+            if (name != null && s_package.TryGetValue(name, out object v) && v is T t) return t;
             return typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject(IntPtr.Zero) : default(T);
         }
 
         public void Call(string methodName, params object[] args) { }
-        public T Call<T>(string methodName, params object[] args) { return Answer<T>(); }
+        public T Call<T>(string methodName, params object[] args) { return Answer<T>(methodName); }
         public void CallStatic(string methodName, params object[] args) { }
         public T CallStatic<T>(string methodName, params object[] args) { return Answer<T>(); }
         public T GetStatic<T>(string fieldName) { return Answer<T>(); }

@@ -1,0 +1,142 @@
+// The host example: it plays Unity's part and no more. It builds a scene by name with the root
+// behaviour the game's code expects there, runs frames, and reads typed commands from standard input.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using UnityEngine;
+
+public static class Program
+{
+    // The scenes: the root behaviours that the game's code expects in each, by type name.
+    static readonly Dictionary<string, string[]> Scenes = new Dictionary<string, string[]>
+    {
+        { "Loading", new[] { "LoadingInstance", "loading.IntroController" } },
+        { "TitleScene", new[] { "TitleInstance", "UI.SplashScreenController" } },
+        { "LoadScene", new[] { "LoadSceneInstance" } },
+        { "WorldScene", new[] { "WorldInstance" } },
+        { "CombatScene", new[] { "CombatInstance" } },
+        { "MetaScene2", new[] { "metaMap.MetaMapInstance" } },
+        { "Fatal", new[] { "fatal.FatalInstance" } },
+    };
+
+    // Objects that the game creates itself, not scene content: GameObject.Find must not make them up.
+    static readonly string[] CreatedByTheGame =
+    {
+        "SDKu3dCallbackObj", "GmBridgeCallbackObj", "MemoryManager", "ProcessManager", "FullScreenFade", "NotificationsManager",
+    };
+
+    static readonly Assembly Game = typeof(global::Global).Assembly;
+
+    public static void BuildScene(string name)
+    {
+        GameObject root = new GameObject(name);
+        if (!Scenes.TryGetValue(name, out string[] behaviours))
+        {
+            Debug.LogWarning("[host] no scene named " + name);
+            return;
+        }
+        foreach (string typeName in behaviours)
+        {
+            Type type = Game.GetType(typeName);
+            if (type == null) { Debug.LogWarning("[host] " + typeName + " is not in the build"); continue; }
+            Component c = root.AddComponent(type);
+            if (typeName == "loading.IntroController") AddIntros(c);
+        }
+    }
+
+    // The loading scene's IntroController plays a LogoController, a SWIntro and a LanralioIntro.
+    static void AddIntros(Component controller)
+    {
+        var intros = (System.Collections.IList)controller.GetType().GetField("Intros").GetValue(controller);
+        foreach (string typeName in new[] { "loading.LogoController", "loading.SWIntro", "loading.LanralioIntro" })
+        {
+            Type type = Game.GetType(typeName);
+            if (type == null) { Debug.LogWarning("[host] " + typeName + " is not in the build"); continue; }
+            GameObject go = new GameObject(type.Name);
+            go.transform.parent = controller.transform;
+            intros.Add(go.AddComponent(type));
+        }
+    }
+
+    static GameObject FindObject(string name)
+    {
+        return UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).FirstOrDefault(g => g.name == name);
+    }
+
+    static void Show()
+    {
+        Console.WriteLine("--- screen: " + Application.loadedLevelName);
+        foreach (UILabel label in UnityEngine.Object.FindObjectsOfType<UILabel>())
+            if (!string.IsNullOrEmpty(label.text)) Console.WriteLine("  [" + label.name + "] " + label.text);
+        foreach (UIButton button in UnityEngine.Object.FindObjectsOfType<UIButton>())
+            Console.WriteLine("  (button) " + button.name);
+        Console.WriteLine("---");
+    }
+
+    // Runs one command; false ends the host.
+    static bool Run(string line)
+    {
+        string[] words = line.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length == 0) return true;
+        switch (words[0])
+        {
+            case "tap":
+                GameObject target = words.Length > 1 ? FindObject(line.Trim().Substring(4)) : null;
+                if (target == null) Console.WriteLine("[host] nothing named that on the screen");
+                else UICamera.Tap(target);
+                return true;
+            case "type":
+                GameObject field = words.Length > 2 ? FindObject(words[1]) : null;
+                UIInput input = field?.GetComponent<UIInput>();
+                if (input == null) Console.WriteLine("[host] no input field named that");
+                else { input.value = words[2]; input.Submit(); }
+                return true;
+            case "escape": Input.PressKey(KeyCode.Escape); return true;
+            case "wait": Wait(words.Length > 1 && float.TryParse(words[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float s) ? s : 1f); return true;
+            case "show": Show(); return true;
+            case "quit": return false;
+            default: Console.WriteLine("[host] commands: tap NAME, type NAME TEXT, escape, wait SECONDS, show, quit"); return true;
+        }
+    }
+
+    const float FRAME = 1f / 30f;
+
+    static void Wait(float seconds)
+    {
+        for (float t = 0; t < seconds; t += FRAME) Frame();
+    }
+
+    static void Frame()
+    {
+        EngineLoop.Frame(FRAME);
+        Thread.Sleep((int)(FRAME * 1000));
+    }
+
+    public static void Main()
+    {
+        foreach (string name in CreatedByTheGame) EngineLoop.NotInScenes.Add(name);
+        EngineLoop.SceneBuilder = BuildScene;
+        Application.LoadLevel("Loading");
+
+        BlockingCollection<string> commands = new BlockingCollection<string>();
+        new Thread(() =>
+        {
+            string line;
+            while ((line = Console.ReadLine()) != null) commands.Add(line);
+            commands.CompleteAdding();
+        }) { IsBackground = true }.Start();
+
+        while (!Application.quitRequested)
+        {
+            if (commands.TryTake(out string command))
+            {
+                if (!Run(command)) break;
+            }
+            else if (commands.IsCompleted) break;
+            else Frame();
+        }
+    }
+}
