@@ -25,7 +25,7 @@ public static class Program
     // Objects that the game creates itself, not scene content: GameObject.Find must not make them up.
     static readonly string[] CreatedByTheGame =
     {
-        "SDKu3dCallbackObj", "GmBridgeCallbackObj", "MemoryManager", "ProcessManager", "FullScreenFade", "NotificationsManager",
+        "SDKu3dCallbackObj", "GMBridgeCallbackObj", "MemoryManager", "ProcessManager", "FullScreenFade", "NotificationsManager",
     };
 
     static readonly Assembly Game = typeof(global::Global).Assembly;

@@ -65,7 +65,7 @@ public class InitTemplates : BatchJob
             
             MeritTemplate.Init(config);
             
-            ProjectileTemplate.Init(config);
+            settings.ProjectileTemplate.Init(config);
             
             Tutorial.Init(config);
             

@@ -8,6 +8,7 @@ using UI;
 using combat;
 using rpc;
 using world;
+using Player = world.Player;
 using settings;
 
 namespace Platform

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Text;
 using MiniJSON;
 using net;
-using rpc;
 using world;
 using utils;
 using Engine;
@@ -115,14 +114,14 @@ namespace Platform
     /// </summary>
     /// <param name="name">event name, just a string</param>
     /// <param name="payload">event payload, key value pairs of anything you want</param>
-    public static void track_event(string name, Dictionary<string, object> payload = null, bool sendToMixpanel = true)
+    public static void track_event(string name, Dictionary<string, object> payload = null, bool sendImmediately = true)
     {
       instance.track(ACTION_EVENT, new Dictionary<string, object>()
         {
           { "eventName", name }
         },
         payload,
-        sendToMixpanel
+        sendImmediately
       );
     }
 

@@ -293,7 +293,7 @@ namespace Platform
       
       foreach (Promotion promo in list)
       {
-        if (promo.actionType != Promotion.EActionType.OpenBundle) continue; // other promos don't promote items
+        if (promo.actionType != Promotion.EPromoActionType.InGameItem) continue; // other promos don't promote items
         
         string bundleId = promo.getCustomParam("bundleid");
         if ( bundleId == null ) continue;
@@ -328,7 +328,7 @@ namespace Platform
       
       foreach ( Promotion promo in list )
       {
-        if( promo.actionType != Promotion.EActionType.OpenBundle ) continue; // other promos don't promote items
+        if( promo.actionType != Promotion.EPromoActionType.InGameItem ) continue; // other promos don't promote items
         string bundleId = promo.getCustomParam( "bundleid" );
         if( bundleId == null ) continue;
 

@@ -6,6 +6,7 @@ using System;
 using UnityEngine;
 using world;
 using net;
+using TimeUtils = utils.TimeUtils;
 namespace Platform{
 	public static class PurchaseManager
 	{

@@ -10,7 +10,6 @@ using UnityEngine;
 using utils;
 using world;
 using world.ui;
-using world.ui.mechbay;
 
 namespace UI
 {

@@ -5,7 +5,6 @@ using UI;
 using rpc;
 using BrivoRix.Unity3d;
 using UnityEngine;
-using UnityEngine.SocialPlatforms;
 using System.Collections.Generic;
 using net;
 using settings;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Platform;
 using world;
-using world.ui.mechbay;
 using UI;
 using UnityEngine;
 using utils;

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using utils;
 using world;
-using world.maintenance;
-using world.ui.research;
 
 namespace settings
 {

@@ -81,7 +81,7 @@ namespace GameServer
                 ["gm/grant_resources"] = c => Grant(Json.Array(c.Args["resources"]), 0, 0),
                 ["gm/grant_xp"] = c => Grant(null, (int)Json.Long(c.Args["points"]), 0),
                 ["gm/grant_powercells"] = c => Grant(null, 0, (int)Json.Long(c.Args["powercells"])),
-                ["player/set_transactions"] = c => { Blob("player")["transactions"] = c.Args.DeepClone(); return true; },
+                ["player/set_transactions"] = c => { Blob("player")["transactions"] = c.Args["transactions"]?.DeepClone(); return true; },
             };
         }
 

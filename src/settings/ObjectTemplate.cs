@@ -1,0 +1,135 @@
+using System.Collections.Generic;
+
+namespace settings
+{
+	// Buildings and other placed objects from config["objects"], keyed by id: prefab, state
+	// machines, weapon, costs and, for shop items, the product.
+	public class ObjectTemplate : SettingsReader
+	{
+		public class CreationTemplate
+		{
+			public float Percent;
+			public string Template;
+		}
+
+		public static Dictionary<string, ObjectTemplate> Templates = new Dictionary<string, ObjectTemplate>();
+
+		public string Id;
+		public string Name;
+		public string Template;
+		public string DeathFX;
+		public string DeathSFX;
+		public string HomeStateMachine;
+		public string AwayStateMachine;
+		public int XP;
+		public int RequiredCommandRank;
+		public int RequiredCommandShipLevel;
+		public int PathType;
+		public bool NeedsLOS;
+		public bool DevOnly;
+		public float Size;
+		public float DisplayScale;
+		public float HealthBarOffset;
+		public float RepairAmount;
+		public float[] CollectionMultiplier;
+		public List<CreationTemplate> CreateOnDeath;
+		public combat.WeaponTemplate Weapon;
+		public string ProductId;
+		public string ProductType;
+		public string InitName;
+		public int Price;
+		public int[] Amounts;
+
+		private float[] m_resourcesPerHour;
+		private string m_displayTemplate;
+		private bool m_displayPristine;
+
+		public static void Init(Dictionary<string, object> config)
+		{
+			Dictionary<string, object> section = getSection(config, "objects");
+			Templates = new Dictionary<string, ObjectTemplate>(section.Count);
+			foreach (KeyValuePair<string, object> entry in section)
+			{
+				Dictionary<string, object> data = (Dictionary<string, object>)entry.Value;
+				ObjectTemplate t = new ObjectTemplate();
+				t.Id = entry.Key;
+				t.Name = getPossibleString(data, "Name");
+				t.Template = getPossibleString(data, "Template");
+				t.DeathFX = getPossibleString(data, "DeathFX");
+				t.DeathSFX = getPossibleString(data, "DeathSFX");
+				t.HomeStateMachine = getPossibleString(data, "HomeStateMachine");
+				t.AwayStateMachine = getPossibleString(data, "AwayStateMachine");
+				t.XP = getPossibleInt(data, "XP");
+				t.RequiredCommandRank = getPossibleInt(data, "RequiredCommandRank");
+				t.RequiredCommandShipLevel = getPossibleInt(data, "RequiredCommandShipLevel");
+				t.PathType = getPossibleInt(data, "PathType");
+				t.NeedsLOS = getPossibleBool(data, "NeedsLOS");
+				t.DevOnly = getPossibleBool(data, "DevOnly");
+				t.Size = getPossibleFloat(data, "Size");
+				t.DisplayScale = data.ContainsKey("DisplayScale") ? getPossibleFloat(data, "DisplayScale") : 1f;
+				t.HealthBarOffset = getPossibleFloat(data, "HealthBarOffset");
+				t.RepairAmount = getPossibleFloat(data, "RepairAmount");
+				t.CollectionMultiplier = getPossibleFloatArray(data, "CollectionMultiplier");
+				t.Weapon = combat.WeaponTemplate.get(getPossibleString(data, "Weapon"));
+				t.ProductId = getPossibleString(data, "ProductId");
+				t.ProductType = getPossibleString(data, "ProductType");
+				t.InitName = getPossibleString(data, "InitName");
+				t.Price = getPossibleInt(data, "Price");
+				t.Amounts = data.ContainsKey("Amounts") ? getPossibleResources(data, "Amounts") : null;
+				t.m_resourcesPerHour = getPossibleFloatArray(data, "ResourcesPerHour");
+				t.m_displayTemplate = getPossibleString(data, "DisplayTemplate");
+				t.m_displayPristine = getPossibleBool(data, "DisplayPristine");
+				List<object> drops = data.ContainsKey("CreateOnDeath") ? data["CreateOnDeath"] as List<object> : null;
+				if (drops != null)
+				{
+					t.CreateOnDeath = new List<CreationTemplate>(drops.Count);
+					foreach (object o in drops)
+					{
+						CreationTemplate c = new CreationTemplate();
+						c.Percent = getPossibleFloat((Dictionary<string, object>)o, "Percent");
+						c.Template = getPossibleString((Dictionary<string, object>)o, "Template");
+						t.CreateOnDeath.Add(c);
+					}
+				}
+				Templates[entry.Key] = t;
+			}
+		}
+
+		public static ObjectTemplate getTemplate(string id)
+		{
+			ObjectTemplate t;
+			return id != null && Templates.TryGetValue(id, out t) ? t : null;
+		}
+
+		// The prefab to show for a template in menus (DisplayTemplate, else Template), with its
+		// display name and whether it is shown in its pristine (unbuilt) look; null if none.
+		public static string getTemplateDisplayName(ObjectTemplate template, ref string name, ref bool setPristine)
+		{
+			name = template.Name;
+			setPristine = template.m_displayPristine;
+			return template.m_displayTemplate ?? template.Template;
+		}
+
+		// Applies the promotion overrides (PromoSettings) for shop items: product id and price.
+		public static void promoOnReady()
+		{
+			if (PromoSettings.Templates == null) return;
+			foreach (KeyValuePair<string, ObjectTemplate> entry in Templates)
+			{
+				PromoSettings promo;
+				if (PromoSettings.Templates.TryGetValue(entry.Key, out promo))
+				{
+					if (promo.ProductId != null) entry.Value.ProductId = promo.ProductId;
+					if (promo.Price > 0) entry.Value.Price = promo.Price;
+				}
+			}
+		}
+
+		// Production per hour of resource type (0 plasma, 1 credit, 2 influence); 0 if none.
+		public float resourcesPerHour(int resourceType)
+		{
+			if (m_resourcesPerHour == null || resourceType < 0 || resourceType >= m_resourcesPerHour.Length) return 0f;
+			return m_resourcesPerHour[resourceType];
+		}
+	}
+}
