@@ -86,7 +86,7 @@ public class BuildGrid : MonoBehaviour
     public static void SetPosition(Vector3 pos)
     {
 		#if DEBUG && !DEVELOPMENT_BUILD && !UNITY_EDITOR
-		Logger.Trace("SetPosition on BuildGrid triggered.");
+		Logger.Log("SetPosition on BuildGrid triggered.");
 		#endif
         HIDE_GRID = false;
         if (pos != INVALID)

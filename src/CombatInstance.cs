@@ -255,7 +255,7 @@ public class CombatInstance : MonoBehaviour
         //get started
         setPhase(new Init());
 
-        FullScreenFade.FadeIn(0.4f);
+        FullScreenFade.FadeIn(0.4f, true);
         
         if (CombatDispatcher.instance.OnCombatLoadComplete != null)
         {

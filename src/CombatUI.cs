@@ -7,7 +7,6 @@ using UnityEngine;
 using world;
 using Engine;
 using net;
-using tactical;
 using UI;
 
 /// <summary>

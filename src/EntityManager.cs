@@ -4,7 +4,6 @@ using utils;
 
 using Engine.audio;
 
-using Engine.ObjectManager;
 using Engine;
 
 using fx;

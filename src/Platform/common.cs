@@ -36,6 +36,7 @@ namespace Platform
 		_360_assistant,
 		letv_sdk,
 		gionee,
-		coolpad_sdk
+		coolpad_sdk,
+		jalnonia
 	}
 }

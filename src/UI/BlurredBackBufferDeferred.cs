@@ -40,7 +40,7 @@ namespace UI {
     private TweenAlpha m_tween;
     private EventDelegate m_tweenDelegate;
 
-    public static GameObject Create(GameObject objToHide) {
+    public static GameObject Create(GameObject objToHide = null) {
       return BlurredBackBufferDeferred.Create(objToHide, 0.25f, 0.5f, new Color(0.66f,0.66f,0.66f), 30);
     }
 

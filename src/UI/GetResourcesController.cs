@@ -116,7 +116,7 @@ namespace UI
                         if (amount < m_lowest.x)
                         {
                             m_lowest.x = amount;
-                            m_lowest.y = PurchaseManager.getPrice(template.Value.ProductId);
+                            m_lowest.y = (float)PurchaseManager.getPrice(template.Value.ProductId);
                         }
                         items.Add(template.Value);
                     }

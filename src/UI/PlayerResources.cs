@@ -62,7 +62,7 @@ namespace UI
             m_resourceLabels[(int)EResources.Credits] = credits.gameObject.GetComponent<UILabel>();
             m_resourceUI[(int)EResources.Credits] = m_resourceLabels[(int)EResources.Credits].transform;
             m_resourceLabels[(int)EResources.Influence] = merits.gameObject.GetComponent<UILabel>();
-            m_resourceUI[(int)EResources.Influence] = m_resourceLabels[(int)EResources.Credits].transform;
+            m_resourceUI[(int)EResources.Influence] = m_resourceLabels[(int)EResources.Influence].transform;
             m_sliders = new UISlider[3];
             // Slot 0 is the XP bar, and resource sliders follow at resource + 1, matching the
             // offset in SetResourceSlider.

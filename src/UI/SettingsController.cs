@@ -11,6 +11,7 @@ using settings;
 using global;
 using utils;
 using world;
+using Player = world.Player;
 
 
 namespace UI {

@@ -6,7 +6,7 @@ using UnityEngine;
 using world;
 using world.ui.bubble;
 using world.tutorial;
-using combat.tutorial;
+using tutorial;
 using iTween = iTween_3_2_0_NoValidate.iTween;
 
 namespace combat {

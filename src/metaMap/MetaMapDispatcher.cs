@@ -8,6 +8,24 @@ namespace metaMap
         public static MetaMapDispatcher Instance = null;
         public delegate void OnEvent();
         public OnEvent OnSelectedEnded;
+        // The meta camera turned or zoomed.
+        public OnEvent OnPan;
+        public OnEvent OnZoom;
+        // The view crossed a detail threshold: world <-> zones <-> one sector.
+        public OnEvent OnWorldToZone;
+        public OnEvent OnZoneToWorld;
+        public OnEvent OnZoneToSector;
+        public OnEvent OnSectorToZone;
+        // A popup of options opens over the selected sector.
+        public OnEvent OnSectorOptions;
         public MetaMapDispatcher() { }
+
+        public static void sectorOptions()
+        {
+            if (Instance != null && Instance.OnSectorOptions != null)
+            {
+                Instance.OnSectorOptions();
+            }
+        }
     }
 }

@@ -50,6 +50,26 @@ namespace settings
 			return Reward * (1f + m_levelBonus * (level < 1 ? 0 : level - 1));
 		}
 
+		// A won battle earns every attack merit once, at the defender's command rank as level:
+		// merit gets each reward under the merit's Locale; returns their sum. A loss earns none.
+		public static float awardAttackMerit(world.Player attacker, int defenderCommandRank, bool win, Dictionary<string, float> merit)
+		{
+			float total = 0f;
+			if (!win || merit == null) return total;
+			foreach (MeritTemplate t in s_templates.Values)
+			{
+				if (DefenseTemplates.Contains(t)) continue;
+				float reward = t.calcReward(defenderCommandRank);
+				if (reward <= 0f) continue;
+				string key = t.Locale ?? t.Id.ToString();
+				float current;
+				merit.TryGetValue(key, out current);
+				merit[key] = current + reward;
+				total += reward;
+			}
+			return total;
+		}
+
 		// A battle starts: counted once until combatComplete.
 		public static void InitForCombat()
 		{

@@ -24,6 +24,7 @@ namespace settings
 		private static Dictionary<int, Sector> s_sectors = new Dictionary<int, Sector>();
 		private static Dictionary<int, Challenge> s_challenges = new Dictionary<int, Challenge>();
 		private static List<int[]> s_attackCosts = new List<int[]>();
+		private static List<string> s_wonIntros = new List<string>();
 
 		public static void Init(Dictionary<string, object> config)
 		{
@@ -84,6 +85,32 @@ namespace settings
 		{
 			Challenge c = activeChallenge(sectorId);
 			return c != null && !string.IsNullOrEmpty(c.Mech);
+		}
+
+		// A sector won in battle: a won rig challenge sector queues its intro sequence (the
+		// challenge's IntroTutorialSequences entry of the sector's index), shown back at the base.
+		public static void win(int sectorId, int targetUserId, world.Player attacker)
+		{
+			Challenge c = activeChallenge(sectorId);
+			if (c == null || c.IntroTutorialSequences == null)
+			{
+				return;
+			}
+			int index = (sectorId & 0xFFFF) - 1;
+			if (index >= 0 && index < c.IntroTutorialSequences.Length && !string.IsNullOrEmpty(c.IntroTutorialSequences[index]) &&
+				!s_wonIntros.Contains(c.IntroTutorialSequences[index]))
+			{
+				s_wonIntros.Add(c.IntroTutorialSequences[index]);
+			}
+		}
+
+		// The first intro sequence queued by a challenge win, null if none; taken unless peek.
+		public static string wonChallengeIntro(bool peek)
+		{
+			if (s_wonIntros.Count == 0) return null;
+			string sequence = s_wonIntros[0];
+			if (!peek) s_wonIntros.RemoveAt(0);
+			return sequence;
 		}
 
 		// Position is [x, y]: padded to three values for the reader.

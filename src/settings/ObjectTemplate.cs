@@ -51,47 +51,59 @@ namespace settings
 			foreach (KeyValuePair<string, object> entry in section)
 			{
 				Dictionary<string, object> data = (Dictionary<string, object>)entry.Value;
-				ObjectTemplate t = new ObjectTemplate();
-				t.Id = entry.Key;
-				t.Name = getPossibleString(data, "Name");
-				t.Template = getPossibleString(data, "Template");
-				t.DeathFX = getPossibleString(data, "DeathFX");
-				t.DeathSFX = getPossibleString(data, "DeathSFX");
-				t.HomeStateMachine = getPossibleString(data, "HomeStateMachine");
-				t.AwayStateMachine = getPossibleString(data, "AwayStateMachine");
-				t.XP = getPossibleInt(data, "XP");
-				t.RequiredCommandRank = getPossibleInt(data, "RequiredCommandRank");
-				t.RequiredCommandShipLevel = getPossibleInt(data, "RequiredCommandShipLevel");
-				t.PathType = getPossibleInt(data, "PathType");
-				t.NeedsLOS = getPossibleBool(data, "NeedsLOS");
-				t.DevOnly = getPossibleBool(data, "DevOnly");
-				t.Size = getPossibleFloat(data, "Size");
-				t.DisplayScale = data.ContainsKey("DisplayScale") ? getPossibleFloat(data, "DisplayScale") : 1f;
-				t.HealthBarOffset = getPossibleFloat(data, "HealthBarOffset");
-				t.RepairAmount = getPossibleFloat(data, "RepairAmount");
-				t.CollectionMultiplier = getPossibleFloatArray(data, "CollectionMultiplier");
-				t.Weapon = combat.WeaponTemplate.get(getPossibleString(data, "Weapon"));
-				t.ProductId = getPossibleString(data, "ProductId");
-				t.ProductType = getPossibleString(data, "ProductType");
-				t.InitName = getPossibleString(data, "InitName");
-				t.Price = getPossibleInt(data, "Price");
-				t.Amounts = data.ContainsKey("Amounts") ? getPossibleResources(data, "Amounts") : null;
-				t.m_resourcesPerHour = getPossibleFloatArray(data, "ResourcesPerHour");
-				t.m_displayTemplate = getPossibleString(data, "DisplayTemplate");
-				t.m_displayPristine = getPossibleBool(data, "DisplayPristine");
-				List<object> drops = data.ContainsKey("CreateOnDeath") ? data["CreateOnDeath"] as List<object> : null;
-				if (drops != null)
+				string cls = getPossibleString(data, "Class");
+				System.Type type = cls == null ? typeof(ObjectTemplate) : System.Type.GetType("settings." + cls);
+				if (type == null || !typeof(ObjectTemplate).IsAssignableFrom(type))
 				{
-					t.CreateOnDeath = new List<CreationTemplate>(drops.Count);
-					foreach (object o in drops)
-					{
-						CreationTemplate c = new CreationTemplate();
-						c.Percent = getPossibleFloat((Dictionary<string, object>)o, "Percent");
-						c.Template = getPossibleString((Dictionary<string, object>)o, "Template");
-						t.CreateOnDeath.Add(c);
-					}
+					throw new System.ArgumentException("unknown object class " + cls + " for " + entry.Key);
 				}
+				ObjectTemplate t = (ObjectTemplate)System.Activator.CreateInstance(type);
+				t.Id = entry.Key;
+				t.init(data);
 				Templates[entry.Key] = t;
+			}
+		}
+
+		// Reads the entry; a subclass ("Class") reads its own fields after these.
+		protected virtual void init(Dictionary<string, object> data)
+		{
+			Name = getPossibleString(data, "Name");
+			Template = getPossibleString(data, "Template");
+			DeathFX = getPossibleString(data, "DeathFX");
+			DeathSFX = getPossibleString(data, "DeathSFX");
+			HomeStateMachine = getPossibleString(data, "HomeStateMachine");
+			AwayStateMachine = getPossibleString(data, "AwayStateMachine");
+			XP = getPossibleInt(data, "XP");
+			RequiredCommandRank = getPossibleInt(data, "RequiredCommandRank");
+			RequiredCommandShipLevel = getPossibleInt(data, "RequiredCommandShipLevel");
+			PathType = getPossibleInt(data, "PathType");
+			NeedsLOS = getPossibleBool(data, "NeedsLOS");
+			DevOnly = getPossibleBool(data, "DevOnly");
+			Size = getPossibleFloat(data, "Size");
+			DisplayScale = data.ContainsKey("DisplayScale") ? getPossibleFloat(data, "DisplayScale") : 1f;
+			HealthBarOffset = getPossibleFloat(data, "HealthBarOffset");
+			RepairAmount = getPossibleFloat(data, "RepairAmount");
+			CollectionMultiplier = getPossibleFloatArray(data, "CollectionMultiplier");
+			Weapon = combat.WeaponTemplate.get(getPossibleString(data, "Weapon"));
+			ProductId = getPossibleString(data, "ProductId");
+			ProductType = getPossibleString(data, "ProductType");
+			InitName = getPossibleString(data, "InitName");
+			Price = getPossibleInt(data, "Price");
+			Amounts = data.ContainsKey("Amounts") ? getPossibleResources(data, "Amounts") : null;
+			m_resourcesPerHour = getPossibleFloatArray(data, "ResourcesPerHour");
+			m_displayTemplate = getPossibleString(data, "DisplayTemplate");
+			m_displayPristine = getPossibleBool(data, "DisplayPristine");
+			List<object> drops = data.ContainsKey("CreateOnDeath") ? data["CreateOnDeath"] as List<object> : null;
+			if (drops != null)
+			{
+				CreateOnDeath = new List<CreationTemplate>(drops.Count);
+				foreach (object o in drops)
+				{
+					CreationTemplate c = new CreationTemplate();
+					c.Percent = getPossibleFloat((Dictionary<string, object>)o, "Percent");
+					c.Template = getPossibleString((Dictionary<string, object>)o, "Template");
+					CreateOnDeath.Add(c);
+				}
 			}
 		}
 

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using tutorial;
 using utils;
 using world;
-using world.ui.research;
-using world.weaponry;
-using world.ui.mechbay;
 using Platform;
 
 namespace settings

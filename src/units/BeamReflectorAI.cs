@@ -4,7 +4,6 @@ using combat;
 using settings;
 using utils;
 
-using Engine.ObjectManager;
 using Engine;
 using units.states;
 using world;
@@ -104,7 +103,7 @@ namespace units
             }
         }
 
-        protected override void addStates(StateMachine stateMachine)
+        protected override void addStates(Statemachine stateMachine)
         {
             // Alternates between finding a target and signalling; both outcomes of attackTarget
             // return to findTarget.

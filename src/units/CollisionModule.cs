@@ -1,6 +1,6 @@
 using combat;
 using utils;
-using Engine.ObjectManager;
+using Engine;
 
 using UnityEngine;
 

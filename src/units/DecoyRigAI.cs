@@ -93,7 +93,7 @@ public class DecoyRigAI : UnitAI {
 	protected override void updatePosition(float time) {
 		base.updatePosition(time);
 		gameObject.SendMessage(BodyModule.DAMAGE,
-		                       new BodyModule.DamageInfo(m_damagePerSecond * time));
+		                       new BodyModule.DamageInfo(m_damagePerSecond * time, 0, 0.0f));
 	}
 
 	public override settings.UnitTemplate Template {

@@ -4,7 +4,6 @@ using settings;
 using UI;
 using UnityEngine;
 using utils;
-using rpc;
 using world;
 
 namespace units

@@ -5,8 +5,6 @@ using settings;
 using utils;
 
 
-using units.pets;
-using units.pets.states;
 
 using world;
 
@@ -30,7 +28,7 @@ namespace units
         {
             base.Start();
             m_ownerId = gameObject.GetInstanceID();
-            m_mechId = Engine.ObjectManager.ObjectManager.instance.getMechGameId(m_ownerId);
+            m_mechId = Engine.ObjectManager.instance.getMechGameId(m_ownerId);
             m_nextDamage = -1f;
                 
             CombatDispatcher.instance.OnCanCollectRepair += onCanCollectRepair;

@@ -12,6 +12,15 @@ namespace units
 		public string Id;
 		public float AOERadius;
 		public int LUTIndex;
+		public float Damage;
+		public int NumLasers;
+		public float LaserSpeed;
+		public float Timeout;
+		public string Bone;
+		public bool BlockedByWalls;
+
+		// Damage against particular object templates ("TargetDamage", keyed by template id).
+		private Dictionary<string, float> m_targetDamage = new Dictionary<string, float>();
 
 		private static Dictionary<string, SpecialAbilityTemplate> s_templates = new Dictionary<string, SpecialAbilityTemplate>();
 
@@ -45,6 +54,29 @@ namespace units
 		{
 			AOERadius = getPossibleFloat(specialAbility, "AOERadius");
 			LUTIndex = getPossibleInt(specialAbility, "LUTIndex");
+			Damage = getPossibleFloat(specialAbility, "Damage");
+			NumLasers = getPossibleInt(specialAbility, "NumLasers");
+			LaserSpeed = getPossibleFloat(specialAbility, "LaserSpeed");
+			Timeout = getPossibleFloat(specialAbility, "Timeout");
+			Bone = getPossibleString(specialAbility, "Bone");
+			BlockedByWalls = getPossibleBool(specialAbility, "BlockedByWalls");
+			m_targetDamage = new Dictionary<string, float>();
+			Dictionary<string, object> targets = getDict(specialAbility, "TargetDamage");
+			if (targets != null)
+			{
+				foreach (KeyValuePair<string, object> target in targets)
+				{
+					m_targetDamage[target.Key] = toFloat(target.Value);
+				}
+			}
+		}
+
+		// The damage of the ability against a target of the given object template; Damage when the
+		// template has no damage of its own or no template is given.
+		public float getDamage(string id = null)
+		{
+			float damage;
+			return id != null && m_targetDamage.TryGetValue(id, out damage) ? damage : Damage;
 		}
 	}
 }

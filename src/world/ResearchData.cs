@@ -190,9 +190,9 @@ namespace world
             {
                 Player player = Player.getPlayer(UserSerialization.ELocation.Home);
                 // Power upgrades are paid up front; the timer starts only after spend succeeds.
-                if (player.canBuy(template, true) == Player.EBuyStatus.eOk)
+                if (player.canBuy(template, true) == Player.EBuyStatus.Success)
                 {
-                    if (player.spend(template.Cost(), Player.EUpdateResourcesContext.PowerUpgrade, template.Id) == Player.ESpendStatus.eOk)
+                    if (player.spend(template.Cost(), Player.EUpdateResourcesContext.PowerUpgrade, template.Id) == Player.EBuyStatus.Success)
                     {
                         long now = utils.TimeUtils.getServerTime();
                         m_data[template.Id] = now;

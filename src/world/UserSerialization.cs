@@ -61,6 +61,32 @@ namespace world
             return getBlob(location, KEY_META);
         }
 
+        // Writes the home player's state back into the home user record, so a player read again
+        // from the record (after clearPlayer) is the one the client holds now.
+        public static void savePlayerForCache()
+        {
+            Dictionary<string, object> data;
+            if (Player.loaded(ELocation.Home) && s_blobs.TryGetValue(ELocation.Home, out data))
+            {
+                data[KEY_PLAYER] = Player.getPlayer(ELocation.Home).save();
+            }
+        }
+
+        // Leaving the base or closing a screen: the cache takes the player, and the inbox record
+        // changed on the client is sent to the server (the rest goes with each action).
+        public static void save()
+        {
+            savePlayerForCache();
+            if (Player.loaded(ELocation.Home))
+            {
+                Player player = Player.getPlayer(ELocation.Home);
+                if (player.Transactions.dirty())
+                {
+                    rpc.Player.set_transactions(player.Transactions.save());
+                }
+            }
+        }
+
         private static object getBlob(ELocation location, string key)
         {
             Dictionary<string, object> data;

@@ -80,6 +80,16 @@ namespace Engine.audio
             source.Play();
         }
 
+        // Stops the effect playing on the source of caller id, if any.
+        public void stop(int id)
+        {
+            AudioSource source;
+            if (m_sources.TryGetValue(id, out source))
+            {
+                source.Stop();
+            }
+        }
+
         public void playMusic(string name)
         {
             SoundTemplate template = find(name);

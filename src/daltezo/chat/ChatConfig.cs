@@ -14,5 +14,7 @@ namespace daltezo.chat
 		public string XmppBoshUri;
 		public string XmppHostname;
 		public int XmppPort = 5222;
+		// The player's alliance: its room is joined beside the global one.
+		public string AllianceId;
 	}
 }

@@ -7,8 +7,14 @@ namespace world.alliance
   public class Alliance
   {
     public delegate void OnResult(AllianceResult result);
+    public delegate void OnChanged();
 
     public static Alliance PlayerAlliance = null;
+    // Raised when the player's alliance has been read, joined or left.
+    public static OnChanged onAllianceChanged;
+
+    // The rights of each rank; the alliance read reply's "rights" replaces them.
+    private static AllianceRankRightsMapping s_rights = defaultRights();
 
     private AllianceInfo m_info;
     private MemberDirectory m_members;
@@ -63,6 +69,158 @@ namespace world.alliance
           cb(new AllianceResult(code));
         }
       };
+    }
+
+    // Reads the player's alliance ({"info", "members", "rights"}) into PlayerAlliance, which stays
+    // null when the player is in none; onAllianceChanged tells the listeners.
+    public static void readPlayerAlliance(OnResult cb)
+    {
+      world.Player player = world.Player.getPlayer(world.UserSerialization.ELocation.Home);
+      string allianceId = player != null ? player.Alliance : null;
+      if (string.IsNullOrEmpty(allianceId))
+      {
+        setPlayerAlliance(null);
+        if (cb != null) cb(new AllianceResult());
+        return;
+      }
+      Dictionary<string, object> args = new Dictionary<string, object>();
+      args.Add("aid", allianceId);
+      net.ResponsePromise promise = net.CYTATEC.instance.call("alliance", "read", args);
+      promise.onSuccess = delegate(object data)
+      {
+        Dictionary<string, object> reply = data as Dictionary<string, object>;
+        if (reply == null || !reply.ContainsKey("info"))
+        {
+          if (cb != null) cb(new AllianceResult(ERROR_FAILURE));
+          return;
+        }
+        object members;
+        reply.TryGetValue("members", out members);
+        if (reply.ContainsKey("rights") && reply["rights"] is Dictionary<string, object>)
+        {
+          s_rights = AllianceRankRightsMapping.load(reply["rights"]);
+        }
+        Alliance alliance = new Alliance(AllianceInfo.load(reply["info"]), MemberDirectory.load(members));
+        setPlayerAlliance(alliance);
+        if (cb != null)
+        {
+          AllianceResult result = new AllianceResult();
+          result.Alliance = alliance;
+          result.Members = alliance.Members;
+          cb(result);
+        }
+      };
+      promise.onFailure = delegate(int code)
+      {
+        if (cb != null) cb(new AllianceResult(code));
+      };
+    }
+
+    private static void setPlayerAlliance(Alliance alliance)
+    {
+      PlayerAlliance = alliance;
+      if (onAllianceChanged != null)
+      {
+        onAllianceChanged();
+      }
+    }
+
+    public bool memberHasRight(int userId, string right)
+    {
+      MemberEntry member;
+      HashSet<string> rights;
+      return m_members.TryGetValue(userId, out member) && s_rights.TryGetValue(member.Rank, out rights) && rights.Contains(right);
+    }
+
+    // A null argument leaves that field as it is; on success the alliance is read again.
+    public void modify(string name, string tag, string description, InvitationalLevel invitationalLevel, string insignia, string region, int ratingRequirement, OnResult cb)
+    {
+      Dictionary<string, object> args = new Dictionary<string, object>();
+      args.Add("aid", m_info.Id);
+      if (name != null) args.Add("name", name);
+      if (tag != null) args.Add("tag", tag);
+      args.Add("description", description);
+      args.Add("invitational_level", invitationalLevel.ToString());
+      if (insignia != null) args.Add("insignia", insignia);
+      if (region != null) args.Add("locale", region);
+      args.Add("ratingrequirement", ratingRequirement);
+      call("modify", args, cb, true);
+    }
+
+    public void acceptApplication(int userId, OnResult cb)
+    {
+      answerApplication("accept_application", userId, cb);
+    }
+
+    public void declineApplication(int userId, OnResult cb)
+    {
+      answerApplication("decline_application", userId, cb);
+    }
+
+    private void answerApplication(string action, int userId, OnResult cb)
+    {
+      Dictionary<string, object> args = new Dictionary<string, object>();
+      args.Add("aid", m_info.Id);
+      args.Add("uid", userId);
+      call(action, args, cb, action == "accept_application");
+    }
+
+    // A reply of false fails; reread: the player's alliance is read again after a success.
+    private static void call(string action, Dictionary<string, object> args, OnResult cb, bool reread)
+    {
+      net.ResponsePromise promise = net.CYTATEC.instance.call("alliance", action, args);
+      promise.onSuccess = delegate(object data)
+      {
+        bool failed = data is bool && !(bool)data;
+        if (!failed && reread)
+        {
+          readPlayerAlliance(null);
+        }
+        if (cb != null)
+        {
+          cb(failed ? new AllianceResult(ERROR_FAILURE) : new AllianceResult());
+        }
+      };
+      promise.onFailure = delegate(int code)
+      {
+        if (cb != null)
+        {
+          cb(new AllianceResult(code));
+        }
+      };
+    }
+
+    // An alliance message without text of its own (a kick) gets the text of its kind; null leaves
+    // the message to the inbox's own reading.
+    public static string getMessageBody(Dictionary<string, object> data, string sender)
+    {
+      if (data == null || data.ContainsKey("message"))
+      {
+        return null;
+      }
+      Dictionary<string, string> subs = new Dictionary<string, string>();
+      subs["name"] = sender ?? string.Empty;
+      subs["alliance"] = data.ContainsKey("alliancename") && data["alliancename"] != null ? data["alliancename"].ToString() : string.Empty;
+      return Localizer.lookup("notices", "alliance_kicked", subs);
+    }
+
+    public static string getMessageHeader(Dictionary<string, object> data)
+    {
+      if (data == null || data.ContainsKey("message") || data.ContainsKey("header"))
+      {
+        return null;
+      }
+      return Localizer.lookup("notices", "alliance_kickedHeader");
+    }
+
+    private static AllianceRankRightsMapping defaultRights()
+    {
+      AllianceRankRightsMapping rights = new AllianceRankRightsMapping();
+      rights[AllianceRank.none] = new HashSet<string>();
+      rights[AllianceRank.member] = new HashSet<string> { AllianceRight.RIGHT_INVITE };
+      rights[AllianceRank.moderator] = new HashSet<string> { AllianceRight.RIGHT_INVITE, AllianceRight.RIGHT_ACCEPT, AllianceRight.RIGHT_KICK };
+      rights[AllianceRank.leader] = new HashSet<string> { AllianceRight.RIGHT_INVITE, AllianceRight.RIGHT_ACCEPT, AllianceRight.RIGHT_KICK, AllianceRight.RIGHT_PROMOTE, AllianceRight.RIGHT_MODIFY };
+      return rights;
     }
 
     public const int ERROR_FAILURE = 200;

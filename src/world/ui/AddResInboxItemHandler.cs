@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using net;
-using Mime;
 using settings;
 using utils;
 using world;
@@ -379,7 +378,7 @@ namespace world.ui
 		
 		protected void deleteMessage ()
 		{
-			Player player = Player.getPlayer (Mime.UserSerialization.ELocation.Home);
+			Player player = Player.getPlayer (UserSerialization.ELocation.Home);
 			player.Transactions.delete (TransactionId);
 			m_socialNotifs.remove (new List<int>{TransactionId});
 			rpc.Transaction.destroy (TransactionId);

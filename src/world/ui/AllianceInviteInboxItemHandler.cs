@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using net;
-using Mime;
 using settings;
 using utils;
 using world;

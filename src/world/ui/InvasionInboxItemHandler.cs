@@ -309,8 +309,8 @@ namespace world.ui
 			Player player = Player.getPlayer(UserSerialization.ELocation.Home);
 			int[] cost = MetaMap.getAttackCost(player.CommandRank);
 
-			Player.EBuyResult result = player.spend(cost, Player.EUpdateResourcesContext.Attack, null);
-			if (result == Player.EBuyResult.OK)
+			Player.EBuyStatus result = player.spend(cost, Player.EUpdateResourcesContext.Attack, null);
+			if (result == Player.EBuyStatus.Success)
 			{
 				rpc.Player.buy_attack(player.CommandRank, false, player.resources());
 
@@ -318,7 +318,7 @@ namespace world.ui
 				//Start Combat
 				CombatInstance.AttackInvasion(targetId, m_transactionId);
 			}
-			else if (result == Player.EBuyResult.NoCash)
+			else if (result == Player.EBuyStatus.NoCash)
 			{
 				// After buying the missing resources, the whole permission check runs again
 				// through onRevenge.

@@ -8,6 +8,7 @@ using rpc;
 using units;
 using Engine;
 using UI;
+using Tutorial = settings.Tutorial;
 
 namespace world.ui {
 	public class LevelChooseController : MonoBehaviour {

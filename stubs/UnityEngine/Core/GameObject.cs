@@ -68,6 +68,7 @@ namespace UnityEngine
         public Light light { get { return GetComponent<Light>(); } }
         public Animation animation { get { return GetComponent<Animation>(); } }
         public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
+        public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 
@@ -79,6 +80,12 @@ namespace UnityEngine
             m_components.Add(c);
             if (c is MonoBehaviour mb) EngineLoop.Added(mb);
             return c;
+        }
+
+        public Component AddComponent(string className)
+        {
+            Type type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(className) ?? a.GetType("UnityEngine." + className)).FirstOrDefault(t => t != null);
+            return type == null ? null : AddComponent(type);
         }
 
         public Component GetComponent(Type type) { return m_components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.m_destroyed); }

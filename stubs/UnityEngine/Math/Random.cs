@@ -3,7 +3,15 @@ namespace UnityEngine
 {
     public static class Random
     {
-        private static readonly System.Random s_rng = new System.Random();
+        private static System.Random s_rng = new System.Random();
+        private static int s_seed = System.Environment.TickCount;
+
+        // Setting the seed restarts the sequence, so the same seed gives the same numbers.
+        public static int seed
+        {
+            get { return s_seed; }
+            set { s_seed = value; s_rng = new System.Random(value); }
+        }
 
         // Float range: both ends included (t is drawn from 0..1 inclusive).
         public static float Range(float min, float max)

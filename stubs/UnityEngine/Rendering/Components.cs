@@ -229,4 +229,7 @@ namespace UnityEngine
         public void Stop() { isPlaying = false; }
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
     }
+
+    // A camera's lens-flare layer: nothing is drawn.
+    public class FlareLayer : Behaviour { }
 }

@@ -54,3 +54,12 @@ namespace UnityEngine
         public static RaycastHit[] SphereCastAll(Ray ray, float radius, float distance, int layerMask) { return new RaycastHit[0]; }
     }
 }
+
+namespace UnityEngine
+{
+    // No physics engine: a rigid body only holds its velocity.
+    public class Rigidbody : Component
+    {
+        public Vector3 velocity { get; set; }
+    }
+}

@@ -1,0 +1,26 @@
+using UnityEngine;
+
+/// <summary>
+/// Turret helpers: the bone that turns with the gun.
+/// </summary>
+public class TurretAI
+{
+	private static readonly string[] TURRET_BONES = { "Turret", "UpperBody", "Body" };
+
+	// The first child whose name holds a turret bone name (tried in that order), or null.
+	public static Transform getTurretBone(GameObject obj)
+	{
+		Transform[] children = obj.GetComponentsInChildren<Transform>(true);
+		foreach (string name in TURRET_BONES)
+		{
+			foreach (Transform child in children)
+			{
+				if (child != obj.transform && child.name.Contains(name))
+				{
+					return child;
+				}
+			}
+		}
+		return null;
+	}
+}

@@ -1,0 +1,100 @@
+using System.Collections.Generic;
+using UnityEngine;
+using settings;
+using utils;
+using world;
+
+namespace combat
+{
+	/// <summary>
+	/// The support powers of the combat HUD: a button per power the player has ready. A tap uses
+	/// the power (UIDispatcher.OnPowerStarted with its index); the button counts down the power's
+	/// active time, then OnPowerComplete. In replays the buttons only show.
+	/// </summary>
+	public class SupportPowersUI
+	{
+		private class Power
+		{
+			public PowerTemplate Template;
+			public GameObject Button;
+			public float Remaining = -1f;
+		}
+
+		private List<Power> m_powers = new List<Power>();
+
+		public SupportPowersUI(GameObject root, bool interactable)
+		{
+			Transform grid = UnityUtils.getTransform(root, "Grid");
+			GameObject template = UnityUtils.getTransform(grid.gameObject, "Power").gameObject;
+			template.SetActive(false);
+			List<PowerTemplate> ready = Player.getPlayer(UserSerialization.ELocation.Home).PowersData.getReadyTemplates(interactable);
+			for (int i = 0; i < ready.Count; ++i)
+			{
+				Power power = new Power();
+				power.Template = ready[i];
+				power.Button = UnityUtils.copy(template);
+				power.Button.SetActive(true);
+				NGUIUtils.getWidget<UISprite>(power.Button, "Icon").spriteName = ready[i].Icon;
+				NGUIUtils.setLabel(power.Button, "Label", Localizer.lookup(ready[i].Name));
+				NGUIUtils.setEnabled(power.Button, "Label Timer", false);
+				if (interactable)
+				{
+					int index = i;
+					NGUIUtils.setClick(power.Button, () => use(index), true);
+				}
+				m_powers.Add(power);
+			}
+		}
+
+		public void update(float time)
+		{
+			for (int i = 0; i < m_powers.Count; ++i)
+			{
+				Power power = m_powers[i];
+				if (power.Remaining < 0f)
+				{
+					continue;
+				}
+				power.Remaining -= time;
+				if (power.Remaining <= 0f)
+				{
+					power.Remaining = -1f;
+					power.Button.SetActive(false);
+					if (UI.UIDispatcher.Instance.OnPowerComplete != null)
+					{
+						UI.UIDispatcher.Instance.OnPowerComplete(i);
+					}
+				}
+				else
+				{
+					NGUIUtils.setLabel(power.Button, "Label Timer", TimeUtils.asString(power.Remaining));
+				}
+			}
+		}
+
+		public void dispose()
+		{
+			m_powers.Clear();
+		}
+
+		private void use(int index)
+		{
+			Power power = m_powers[index];
+			if (power.Remaining >= 0f || !power.Button.activeSelf)
+			{
+				return;
+			}
+			power.Remaining = power.Template.ActiveTime;
+			UIButton button = power.Button.GetComponent<UIButton>();
+			if (button != null)
+			{
+				button.isEnabled = false;
+			}
+			NGUIUtils.setEnabled(power.Button, "Label Timer", true);
+			if (UI.UIDispatcher.Instance.OnPowerStarted != null)
+			{
+				UI.UIDispatcher.Instance.OnPowerStarted(index);
+			}
+		}
+	}
+}

@@ -1,0 +1,60 @@
+using System.Collections.Generic;
+using Engine;
+using UnityEngine;
+
+namespace combat.phase
+{
+	// The battle itself: starts it on the first frame, then runs the battle steps until no enemy
+	// object that keeps the base from falling is left.
+	public class Init : Phase
+	{
+		private bool m_started = false;
+		private bool m_defended = false;
+
+		public override void init()
+		{
+			CombatState.PhaseState = CombatState.EPhaseState.Frozen;
+		}
+
+		public override void update(float time, CombatInstance combat)
+		{
+			if (!m_started)
+			{
+				m_started = true;
+				CombatState.PhaseState = CombatState.EPhaseState.Active;
+				CombatDispatcher dispatcher = CombatDispatcher.instance;
+				if (dispatcher.OnStart != null) dispatcher.OnStart();
+				if (dispatcher.OnCombatStart != null) dispatcher.OnCombatStart();
+			}
+
+			combat.updateBattle(time);
+
+			bool defended = defenseLeft();
+			if (defended)
+			{
+				m_defended = true;
+			}
+			else if (m_defended && CombatState.Mode != CombatState.EMode.Replay)
+			{
+				if (CombatDispatcher.instance.OnDefensesDestroyed != null)
+				{
+					CombatDispatcher.instance.OnDefensesDestroyed();
+				}
+				combat.battleComplete(true);
+			}
+		}
+
+		private static bool defenseLeft()
+		{
+			foreach (GameObject obj in ObjectManager.instance.CopyEnemyUnits())
+			{
+				ObjectManager.Entry entry = ObjectManager.instance.getEntry(obj.GetInstanceID());
+				if (entry != null && entry.unitAi != null && entry.unitAi.preventsDefeat())
+				{
+					return true;
+				}
+			}
+			return false;
+		}
+	}
+}

@@ -1,0 +1,28 @@
+using UnityEngine;
+
+namespace world
+{
+    // The base at rest: the first press on the ground starts a gesture (a tap or a pan) in
+    // GroundStart, which hands back a new Idle when it ends.
+    public class Idle : Engine.Layer
+    {
+        public override void init()
+        {
+            base.init();
+            WorldInput.instance.OnStart += onWorldInputStart;
+        }
+
+        public override void deinit()
+        {
+            WorldInput.instance.OnStart -= onWorldInputStart;
+            WorldDispatcher.idleEnded();
+            base.deinit();
+        }
+
+        private void onWorldInputStart(Vector3 pos)
+        {
+            Engine.LayerManager.Current.removeLayer(this);
+            Engine.LayerManager.Current.addLayer(new GroundStart(pos));
+        }
+    }
+}

@@ -1,0 +1,91 @@
+using System.Collections.Generic;
+using UnityEngine;
+using settings;
+
+namespace world
+{
+    // Builds the objects of a world blob ({"map_index", "structures": [{"id", "template", "level",
+    // "x", "y", "rotation"}], "walls": [{"x", "y", "template", "destroyed"}]}) in the scene: each
+    // structure from its template's prefab at its cell, facing its rotation, with the state machine
+    // of the location (home or away), held in the WorldGrid. A world loaded with active false (a
+    // replay) gets its state machines switched off: the recorded events move it instead.
+    public class WorldSerializer
+    {
+        public const string KEY_STRUCTURES = "structures";
+        public const string KEY_WALLS = "walls";
+        public const string KEY_TEMPLATE = "template";
+
+        public static void load(object worldBlob, UserSerialization.ELocation location, bool active)
+        {
+            Dictionary<string, object> blob = worldBlob as Dictionary<string, object>;
+            if (blob == null) return;
+
+            if (blob.ContainsKey(KEY_STRUCTURES))
+            {
+                foreach (object entry in (List<object>)blob[KEY_STRUCTURES])
+                {
+                    createStructure((Dictionary<string, object>)entry, location, active);
+                }
+            }
+            if (blob.ContainsKey(KEY_WALLS))
+            {
+                foreach (object entry in (List<object>)blob[KEY_WALLS])
+                {
+                    createWall((Dictionary<string, object>)entry, location);
+                }
+            }
+        }
+
+        private static void createStructure(Dictionary<string, object> data, UserSerialization.ELocation location, bool active)
+        {
+            ObjectTemplate template;
+            if (!ObjectTemplate.Templates.TryGetValue((string)data[KEY_TEMPLATE], out template))
+            {
+                Logger.Crash("unknown structure template " + data[KEY_TEMPLATE]);
+                return;
+            }
+            int x = getInt(data, "x");
+            int z = getInt(data, "y");
+            GameObject obj = instantiate(template, x, z, getInt(data, "rotation"));
+
+            MonoBehaviour ai;
+            if (location == UserSerialization.ELocation.Home) ai = obj.AddComponent<HomeStateMachineAI>();
+            else ai = obj.AddComponent<units.AwayStateMachineAI>();
+            ai.enabled = active;
+            units.CommandShipModule.addShipToObject(obj, template);
+            obj.SendMessage("SetTemplateName", template.Id, SendMessageOptions.DontRequireReceiver);
+
+            WorldGrid.instance.Register(obj.GetInstanceID(), x, z, Mathf.Max(1, Mathf.RoundToInt(template.Size)), template.PathType);
+            if (units.UnitFactory.OnObjectCreated != null) units.UnitFactory.OnObjectCreated(obj);
+        }
+
+        // Away walls can be broken in battle: they carry the wall module that keeps WallManager and
+        // the grid up to date.
+        private static void createWall(Dictionary<string, object> data, UserSerialization.ELocation location)
+        {
+            ObjectTemplate template;
+            if (!ObjectTemplate.Templates.TryGetValue((string)data[KEY_TEMPLATE], out template)) return;
+            int x = getInt(data, "x");
+            int z = getInt(data, "y");
+            GameObject obj = instantiate(template, x, z, 0);
+            if (location != UserSerialization.ELocation.Home) obj.AddComponent<EnemyWallModule>();
+            WorldGrid.instance.Register(obj.GetInstanceID(), x, z, 1, template.PathType);
+        }
+
+        private static GameObject instantiate(ObjectTemplate template, int x, int z, int rotation)
+        {
+            GameObject prefab = template.Template == null ? null : utils.TemplateCache.getTemplate(template.Template);
+            GameObject obj = prefab != null ? (GameObject)Object.Instantiate(prefab) : new GameObject();
+            obj.name = template.Id;
+            obj.transform.position = new Vector3(x, 0f, z);
+            obj.transform.rotation = Quaternion.Euler(0f, rotation, 0f);
+            obj.transform.localScale = Vector3.one * template.DisplayScale;
+            return obj;
+        }
+
+        private static int getInt(Dictionary<string, object> data, string key)
+        {
+            return data.ContainsKey(key) ? System.Convert.ToInt32(data[key]) : 0;
+        }
+    }
+}
