@@ -30,14 +30,18 @@ public static class Program
 
     static readonly Assembly Game = typeof(global::Global).Assembly;
 
+    // Builds the scene as Unity loads one: its objects first, inactive, then the references that
+    // the scene file would set (blank placeholders: scenes and art are not written), then Awake.
     public static void BuildScene(string name)
     {
-        GameObject root = new GameObject(name);
         if (!Scenes.TryGetValue(name, out string[] behaviours))
         {
             Debug.LogWarning("[host] no scene named " + name);
             return;
         }
+        GameObject root = new GameObject(name);
+        root.SetActive(false);
+        EngineLoop.SceneContent(root);
         foreach (string typeName in behaviours)
         {
             Type type = Game.GetType(typeName);
@@ -45,6 +49,25 @@ public static class Program
             Component c = root.AddComponent(type);
             if (typeName == "loading.IntroController") AddIntros(c);
         }
+        foreach (MonoBehaviour behaviour in root.GetComponentsInChildren<MonoBehaviour>(true)) SetReferences(behaviour);
+        root.SetActive(true);
+    }
+
+    // The scene's references of a behaviour that are unset: a blank child for an object or a
+    // component, a blank asset for the rest.
+    static void SetReferences(MonoBehaviour behaviour)
+    {
+        for (Type t = behaviour.GetType(); t != null && t.Assembly == Game; t = t.BaseType)
+            foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                if (!typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType) || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null)) continue;
+                if (f.GetValue(behaviour) as UnityEngine.Object != null) continue;
+                Transform child = behaviour.transform.Find(f.Name);
+                object value = f.FieldType == typeof(GameObject) ? child.gameObject
+                    : typeof(Component).IsAssignableFrom(f.FieldType) ? child.GetComponent(f.FieldType)
+                    : Resources.Load(f.Name, f.FieldType);
+                f.SetValue(behaviour, value);
+            }
     }
 
     // The loading scene's IntroController plays a LogoController, a SWIntro and a LanralioIntro.
@@ -71,8 +94,13 @@ public static class Program
         Console.WriteLine("--- screen: " + Application.loadedLevelName);
         foreach (UILabel label in UnityEngine.Object.FindObjectsOfType<UILabel>())
             if (!string.IsNullOrEmpty(label.text)) Console.WriteLine("  [" + label.name + "] " + label.text);
+        foreach (UIProgressBar bar in UnityEngine.Object.FindObjectsOfType<UIProgressBar>())
+            Console.WriteLine("  [" + bar.name + "] " + Mathf.RoundToInt(bar.value * 100) + "%");
         foreach (UIButton button in UnityEngine.Object.FindObjectsOfType<UIButton>())
             Console.WriteLine("  (button) " + button.name);
+        foreach (MonoBehaviour b in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>())
+            if (b.GetType().Assembly == Game && b.GetType().Namespace != null && b.transform.parent != null && b.transform.parent.parent == null && b.isActiveAndEnabled)
+                Console.WriteLine("  (playing) " + b.GetType().Name);
         Console.WriteLine("---");
     }
 

@@ -27,6 +27,10 @@ namespace UnityEngine
         // Builds the named scene: set by whoever plays Unity's part (the host, a test).
         public static Action<string> SceneBuilder;
 
+        // Marks an object that the host builds as a scene's content: the children the code asks
+        // for under it are blank placeholders, as the scene's own would be.
+        public static void SceneContent(GameObject go) { go.m_sceneContent = true; }
+
         // Names of objects the game creates itself: GameObject.Find gives no placeholder for them.
         public static readonly HashSet<string> NotInScenes = new HashSet<string>();
 

@@ -12,6 +12,10 @@ namespace UnityEngine
         internal bool m_activeSelf = true;
         internal bool m_keepOnLoad;
         internal bool m_isAsset;
+        // A blank object stands for scene or prefab content that is not written: asked for a
+        // component it lacks, it gets one, and children made under it are blank too.
+        internal bool m_blank;
+        internal bool m_sceneContent;
         readonly Transform m_transform;
 
         public GameObject() : this("New Game Object") { }
@@ -88,7 +92,13 @@ namespace UnityEngine
             return type == null ? null : AddComponent(type);
         }
 
-        public Component GetComponent(Type type) { return m_components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.m_destroyed); }
+        public Component GetComponent(Type type)
+        {
+            Component found = m_components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.m_destroyed);
+            if (found == null && m_blank && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type != typeof(Transform))
+                found = AddComponent(type);
+            return found;
+        }
         public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
 
         public Component GetComponent(string type)
@@ -156,7 +166,7 @@ namespace UnityEngine
             GameObject found = FindInScene(name);
             if (found != null || EngineLoop.NotInScenes.Contains(name)) return found;
             string leaf = name.Substring(name.LastIndexOf('/') + 1);
-            return new GameObject(leaf);
+            return new GameObject(leaf) { m_blank = true };
         }
 
         internal static GameObject FindInScene(string name)
@@ -203,6 +213,7 @@ namespace UnityEngine
             copy.layer = original.layer;
             copy.tag = original.tag;
             copy.m_activeSelf = original.m_activeSelf;
+            copy.m_blank = original.m_blank;
             Transform src = original.transform, dst = copy.transform;
             map[src] = dst;
             dst.localPosition = src.localPosition;

@@ -129,7 +129,7 @@ namespace UnityEngine
         // A blank asset of the type asked for: a GameObject outside the scene (a prefab) for GameObject or Object.
         internal static Object Placeholder(Type type, string name)
         {
-            if (type == typeof(Object) || type == typeof(GameObject)) return new GameObject(name, true);
+            if (type == typeof(Object) || type == typeof(GameObject)) return new GameObject(name, true) { m_blank = true };
             Object o = (Object)Activator.CreateInstance(type, true);
             o.name = name;
             return o;

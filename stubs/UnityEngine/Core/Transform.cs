@@ -25,6 +25,7 @@ namespace UnityEngine
             m_parent?.m_children.Remove(this);
             m_parent = p;
             p?.m_children.Add(this);
+            if (p != null && (p.gameObject.m_blank || p.gameObject.m_sceneContent) && gameObject.m_components.Count == 1) gameObject.m_blank = true;
             if (worldPositionStays) { position = pos; rotation = rot; }
             bool now = gameObject.activeInHierarchy;
             if (was != now) EngineLoop.ActivationChanged(gameObject, now);
@@ -47,6 +48,11 @@ namespace UnityEngine
             {
                 Transform next = null;
                 foreach (Transform c in t.m_children) if (c.name == part) { next = c; break; }
+                if (next == null && (t.gameObject.m_blank || t.gameObject.m_sceneContent))
+                {
+                    next = new GameObject(part).transform;
+                    next.SetParent(t, false);
+                }
                 if (next == null) return null;
                 t = next;
             }
