@@ -31,6 +31,12 @@ namespace UI {
             if (show && s_instance == null) {
                 GameObject gameObject = NGUIUtils.Create(PREFAB, 1);
                 s_instance = gameObject.AddComponent<LoadUIController>();
+                // The SDK's login is prompted as soon as the screen shows, as it is again after a
+                // logout (SdkU3dManager.LogoutCallback); the start button shows once it is approved.
+                if (!SdkU3dManager.IsLogin) {
+                    ShowLoading(true);
+                    SdkU3dManager.Login();
+                }
             }
             else if (!show && s_instance != null) {
                 Destroy(s_instance.gameObject);

@@ -93,6 +93,7 @@ namespace utils
 
             m_done = true;
             m_watch.Stop();
+            UnityEngine.Debug.Log("[Batch " + m_name + "] all " + m_jobs.Count + " jobs complete (" + m_watch.ElapsedMilliseconds + " ms)");
             if (onComplete != null)
             {
                 onComplete(m_watch.ElapsedMilliseconds);

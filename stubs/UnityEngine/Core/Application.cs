@@ -64,12 +64,21 @@ namespace UnityEngine
 
         public static void RegisterLogCallback(LogCallback handler) { if (handler != null) s_logCallbacks.Add(handler); }
 
+        [ThreadStatic] static bool s_inCallback;
+
+        // As in Unity, a log written by a log callback does not call the callbacks again.
         internal static void Log(string condition, string stackTrace, LogType type)
         {
-            foreach (LogCallback cb in s_logCallbacks.ToArray())
+            if (s_inCallback) return;
+            s_inCallback = true;
+            try
             {
-                try { cb(condition, stackTrace, type); } catch (Exception) { }
+                foreach (LogCallback cb in s_logCallbacks.ToArray())
+                {
+                    try { cb(condition, stackTrace, type); } catch (Exception) { }
+                }
             }
+            finally { s_inCallback = false; }
         }
     }
 
