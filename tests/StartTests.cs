@@ -1,0 +1,177 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Threading;
+using Xunit;
+
+// The game as the host runs it (host/, Unity's part): a child process fed typed commands, whose
+// printed log and screens the tests read.
+public sealed class HostRun : IDisposable
+{
+    readonly Process m_process;
+    readonly StringBuilder m_output = new StringBuilder();
+
+    public HostRun(string server)
+    {
+        string dll = Path.Combine(GameServer.Root, "host", "bin", "Debug", "net10.0", "Host.dll");
+        ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + dll + "\"") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
+        start.Environment["STANDIN_SERVER"] = server;
+        start.Environment["STANDIN_HOME"] = Path.Combine(Path.GetTempPath(), "standin-host-" + Guid.NewGuid().ToString("N"));
+        m_process = Process.Start(start);
+        m_process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (m_output) m_output.AppendLine(e.Data); };
+        m_process.BeginOutputReadLine();
+    }
+
+    public string Output { get { lock (m_output) return m_output.ToString(); } }
+
+    public void Send(params string[] commands)
+    {
+        foreach (string c in commands) m_process.StandardInput.WriteLine(c);
+        m_process.StandardInput.Flush();
+    }
+
+    // Waits (real time) until the log holds the text, after the given position.
+    public int WaitFor(string text, int after = 0, int seconds = 60)
+    {
+        for (int i = 0; i < seconds * 10; i++)
+        {
+            int at = Output.IndexOf(text, after, StringComparison.Ordinal);
+            if (at >= 0) return at;
+            Thread.Sleep(100);
+        }
+        throw new TimeoutException("no \"" + text + "\" in:\n" + Output);
+    }
+
+    public void Dispose()
+    {
+        try { Send("quit"); m_process.WaitForExit(10000); } catch (Exception) { }
+        if (!m_process.HasExited) m_process.Kill();
+        m_process.Dispose();
+    }
+}
+
+// One start of the game against the server stand-in, from the loading scene through the login
+// to the world; then the server forgets the session.
+public sealed class StartRun
+{
+    public string Log;
+    public string Seen;
+    public int Tapped;
+
+    static StartRun s_run;
+
+    public static StartRun Get(GameServer server)
+    {
+        if (s_run != null) return s_run;
+        StartRun run = new StartRun();
+        using (HostRun host = new HostRun(server.Url))
+        {
+            for (int i = 0; i < 40 && !host.Output.Contains("(button) Button Start"); i++)
+            {
+                host.Send("wait 0.5", "show");
+                Thread.Sleep(700);
+            }
+            run.Tapped = host.Output.Length;
+            host.Send("tap Button Start", "wait 3");
+            host.WaitFor("[engine] scene WorldScene", run.Tapped);
+            run.Seen = server.Get("/standin/seen");
+            int world = host.Output.Length;
+            using (HttpClient http = new HttpClient()) http.PostAsync(server.Url + "/standin/reset", null).Wait();
+            host.Send("wait 30");
+            host.WaitFor("[engine] scene Loading", world, 90);
+            run.Log = host.Output;
+        }
+        return s_run = run;
+    }
+}
+
+[Collection("server")]
+public class StartTests
+{
+    readonly StartRun m_run;
+
+    public StartTests(GameServer server) { m_run = StartRun.Get(server); }
+
+    int At(string text) { int i = m_run.Log.IndexOf(text, StringComparison.Ordinal); Assert.True(i >= 0, "no \"" + text + "\""); return i; }
+
+    [Fact]
+    public void TheIntrosPlayThenTheTitleSceneShowsTheStartButton()
+    {
+        Assert.True(At("(playing) LogoController") < At("[engine] scene TitleScene"));
+        Assert.True(At("[engine] scene TitleScene") < At("(button) Button Start"));
+    }
+
+    [Fact]
+    public void EveryJobCompletesAfterTheJobsItDependsOn()
+    {
+        var jobs = typeof(global::Global).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(utils.BatchJob)) && t.Name.StartsWith("Init"));
+        foreach (Type job in jobs)
+        {
+            utils.BatchJob instance = (utils.BatchJob)Activator.CreateInstance(job, job.GetConstructors()[0].GetParameters().Select(p => p.DefaultValue).ToArray());
+            int done = At("[Batch init] " + job.Name + " complete");
+            foreach (Type dependency in instance.dependencies)
+                Assert.True(At("[Batch init] " + dependency.Name + " complete") < done, job.Name + " before " + dependency.Name);
+        }
+        Assert.True(At("[Batch init] InitUser complete") < At("[Batch init] all 22 jobs complete"));
+    }
+
+    [Fact]
+    public void TheBatchWaitsAtTheLoginUntilTheStartButton()
+    {
+        Assert.True(At("[Batch init] InitWaitForTitleScreen complete") < m_run.Tapped);
+        Assert.True(At("[Batch init] InitChannel complete") >= m_run.Tapped);
+        Assert.Contains("OnLoginDone myAccount uid = standin-user", m_run.Log);
+    }
+
+    [Fact]
+    public void TheSessionOpensAndThePlayerLoadsFromTheServer()
+    {
+        Assert.True(At("[Batch init] InitChannel complete") < At("[Batch init] InitCYTATEC complete"));
+        Assert.Contains("setUserInfo USERINFO_GRADE=5", m_run.Log);
+        Assert.True(At("[Batch init] InitShop complete") > 0 && At("[Batch init] InitInbox complete") > 0);
+    }
+
+    [Fact]
+    public void AfterTheBatchTheLoadScreenTakesThePlayerToTheWorld()
+    {
+        int all = At("[Batch init] all 22 jobs complete");
+        Assert.True(all < At("[engine] scene LoadScene") && At("[engine] scene LoadScene") < At("[engine] scene WorldScene"));
+    }
+
+    [Fact]
+    public void AnalyticsReachTheServer()
+    {
+        Assert.Contains("\"kind\":\"event/1/mlog\"", m_run.Seen);
+        Assert.Contains("USER_ATTR", m_run.Seen);
+    }
+
+    [Fact]
+    public void ASessionTheServerDoesNotKnowRestartsTheClient()
+    {
+        int world = At("[engine] scene WorldScene");
+        Assert.True(m_run.Log.IndexOf("[engine] scene Loading", world, StringComparison.Ordinal) > world);
+    }
+}
+
+[Collection("server")]
+public class FatalTests
+{
+    [Fact]
+    public void WithoutTheServerTheFatalScreenShowsAndRetryStartsOver()
+    {
+        using (HostRun host = new HostRun("http://127.0.0.1:9"))
+        {
+            host.Send("wait 1");
+            host.WaitFor("[engine] scene Fatal");
+            host.Send("show");
+            host.WaitFor("[Label Header] No Connection");
+            int shown = host.Output.Length;
+            host.Send("tap Button Action", "wait 1");
+            host.WaitFor("[engine] scene Loading", shown);
+        }
+    }
+}
