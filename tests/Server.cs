@@ -12,6 +12,10 @@ public sealed class GameServer : IDisposable
 {
     public readonly string Url;
     readonly Process m_process;
+    readonly System.Text.StringBuilder m_log = new System.Text.StringBuilder();
+
+    // What the server printed: one line for each call it answered.
+    public string Log { get { lock (m_log) return m_log.ToString(); } }
 
     public static string Root
     {
@@ -34,7 +38,7 @@ public sealed class GameServer : IDisposable
         ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + dll + "\" --urls " + Url) { UseShellExecute = false, RedirectStandardOutput = true };
         start.Environment["STANDIN_DATA"] = Path.Combine(Root, "data");
         m_process = Process.Start(start);
-        m_process.OutputDataReceived += (s, e) => { };
+        m_process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (m_log) m_log.AppendLine(e.Data); };
         m_process.BeginOutputReadLine();
         Environment.SetEnvironmentVariable("STANDIN_SERVER", Url);
         using (HttpClient http = new HttpClient())

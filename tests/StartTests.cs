@@ -60,6 +60,7 @@ public sealed class StartRun
 {
     public string Log;
     public string Seen;
+    public string ServerLog;
     public int Tapped;
 
     static StartRun s_run;
@@ -84,6 +85,7 @@ public sealed class StartRun
             host.Send("wait 30");
             host.WaitFor("[engine] scene Loading", world, 90);
             run.Log = host.Output;
+            run.ServerLog = server.Log;
         }
         return s_run = run;
     }
@@ -133,6 +135,14 @@ public class StartTests
         Assert.True(At("[Batch init] InitChannel complete") < At("[Batch init] InitCYTATEC complete"));
         Assert.Contains("setUserInfo USERINFO_GRADE=5", m_run.Log);
         Assert.True(At("[Batch init] InitShop complete") > 0 && At("[Batch init] InitInbox complete") > 0);
+        string[] calls = { "[rpc] user/sdkauth", "[rpc] user/authenticate", "[rpc] shop/items -> 6 products", "[rpc] transaction/inbox -> 21 messages", "[rpc] user/read -> rank 5", "[rpc] session/refresh" };
+        int last = -1;
+        foreach (string call in calls)
+        {
+            int at = m_run.ServerLog.IndexOf(call, StringComparison.Ordinal);
+            Assert.True(at > last, call);
+            last = at;
+        }
     }
 
     [Fact]

@@ -167,9 +167,22 @@ namespace GameServer
                     var call = new Call { Name = Json.Str(entry?["c"]) ?? string.Empty, Args = entry?["a"] as JsonObject ?? new JsonObject() };
                     JsonNode result = checksumOk ? Dispatch(call, ref token) : Fail(call, ERROR_CHECKSUM_FAILED);
                     replies.Add(call.Error != 0 ? new JsonObject { ["e"] = call.Error } : new JsonObject { ["r"] = result });
+                    Console.WriteLine("[rpc] " + call.Name + (call.Error != 0 ? " -> error " + call.Error : Summary(call.Name, result)));
                 }
             }
             return replies;
+        }
+
+        // What a log line tells of a reply: the counts and the rank that the start reads.
+        static string Summary(string name, JsonNode result)
+        {
+            switch (name)
+            {
+                case "shop/items": return " -> " + ((result as JsonArray)?.Count ?? (result as JsonObject)?.Count ?? 0) + " products";
+                case "transaction/inbox": return " -> " + ((result as JsonArray)?.Count ?? (result?["inbox"] as JsonArray)?.Count ?? 0) + " messages";
+                case "user/read": return " -> rank " + result?["data"]?["player"]?["command_rank"];
+                default: return "";
+            }
         }
 
         JsonNode Dispatch(Call call, ref string token)
