@@ -10,7 +10,7 @@ using Xunit;
 
 public class HttpClientTests : EngineTest
 {
-    static HttpListener Listen(out string url, Action<HttpListenerContext> answer)
+    public static HttpListener Listen(out string url, Action<HttpListenerContext> answer)
     {
         for (int port = 38100; ; port++)
         {
