@@ -75,4 +75,74 @@ public class StartRuleTests : EngineTest
             Assert.Equal("From the cache", Localizer.lookup("notices", "cached", null));
         }
     }
+
+    static void RunBatch(params utils.BatchJob[] jobs)
+    {
+        utils.Batch batch = new utils.Batch("test");
+        bool done = false;
+        batch.onComplete = ms => done = true;
+        foreach (utils.BatchJob job in jobs) batch.AddJob(job);
+        batch.Start();
+        Assert.True(RunUntil(() => done, 10f));
+    }
+
+    [Fact]
+    public void WithoutANetworkTheStartStopsAtTheFatalScreen()
+    {
+        Application.offline = true;
+        new InitVerifyNetworkReachability().Perform();
+        Assert.True(RunUntil(() => Application.loadedLevelName == "Fatal", 5f));
+    }
+
+    [Fact]
+    public void TheProcessManagerIsReadyAfterItsFirstFrame()
+    {
+        RunBatch(new InitProcessManager());
+        Assert.NotNull(Engine.ProcessManager.instance);
+    }
+
+    [Fact]
+    public void TheManifestGivesTheRevisionOfThisBuildElseTheCurrentOne()
+    {
+        string manifest = "{\"r1804\":964,\"current\":5}";
+        using (Serve(ctx => Answer(ctx, 200, manifest)))
+        {
+            Global.CYTATEC_URL = "https://api.game.example/";
+            RunBatch(new InitManifest());
+            Assert.Equal(964, utils.ManifestManager.revision);
+            manifest = "{\"current\":5}";
+            RunBatch(new InitManifest());
+            Assert.Equal(5, utils.ManifestManager.revision);
+        }
+    }
+
+    [Fact]
+    public void TheAnnouncementIsKeptForTheTitle()
+    {
+        using (Serve(ctx => Answer(ctx, 200, "{\"newannounce\":true,\"header\":\"News\",\"content\":\"Servers are up\"}")))
+        {
+            Global.CYTATEC_URL = "https://api.game.example/";
+            RunBatch(new InitAnnounce());
+            Assert.True(utils.SystemAnnounceManager.IsNewAnnounce);
+            Assert.Equal("Servers are up", utils.SystemAnnounceManager.getAnnounceContent());
+        }
+    }
+
+    [Fact]
+    public void TheTemplatesReadTheConfigurationThatShipsWithTheGame()
+    {
+        byte[] config = System.IO.File.ReadAllBytes(System.IO.Path.Combine(GameServer.Root, "data", "configuration", "config.964.json"));
+        using (Serve(ctx =>
+        {
+            System.IO.MemoryStream packed = new System.IO.MemoryStream();
+            using (var gz = new System.IO.Compression.GZipStream(packed, System.IO.Compression.CompressionMode.Compress, true)) gz.Write(config, 0, config.Length);
+            ctx.Response.OutputStream.Write(packed.ToArray(), 0, (int)packed.Length);
+            ctx.Response.Close();
+        }))
+        {
+            RunBatch(new InitConfig(), new InitTemplates());
+            Assert.NotEmpty(settings.ObjectTemplate.Templates);
+            Assert.NotEmpty(settings.MechTemplate.Templates);
+        }
+    }
 }

@@ -28,14 +28,7 @@ namespace settings
 			{
 				Dictionary<string, object> data = (Dictionary<string, object>)entry.Value;
 				EnemyTemplate t = new EnemyTemplate();
-				t.Id = entry.Key;
-				t.Name = getPossibleString(data, "Name");
-				t.Template = getPossibleString(data, "Template");
-				t.DeathFX = getPossibleString(data, "DeathFX");
-				t.DeathSFX = getPossibleString(data, "DeathSFX");
-				t.XP = getPossibleInt(data, "XP");
-				t.NeedsLOS = getPossibleBool(data, "NeedsLOS");
-				t.DevOnly = getPossibleBool(data, "DevOnly");
+				readUnit(t, entry.Key, data);
 				t.Weapon = combat.WeaponTemplate.get(getPossibleString(data, "Weapon"));
 				List<object> deaths = data.ContainsKey("Deaths") ? data["Deaths"] as List<object> : null;
 				if (deaths != null)

@@ -27,14 +27,7 @@ namespace settings
 			{
 				Dictionary<string, object> data = (Dictionary<string, object>)entry.Value;
 				MechTemplate t = new MechTemplate();
-				t.Id = entry.Key;
-				t.Name = getPossibleString(data, "Name");
-				t.Template = getPossibleString(data, "Template");
-				t.DeathFX = getPossibleString(data, "DeathFX");
-				t.DeathSFX = getPossibleString(data, "DeathSFX");
-				t.XP = getPossibleInt(data, "XP");
-				t.NeedsLOS = getPossibleBool(data, "NeedsLOS");
-				t.DevOnly = getPossibleBool(data, "DevOnly");
+				readUnit(t, entry.Key, data);
 				t.BaseHealth = getPossibleFloat(data, "BaseHealth");
 				t.BaseSkin = getPossibleString(data, "BaseSkin");
 				t.DisplayScale = data.ContainsKey("DisplayScale") ? getPossibleFloat(data, "DisplayScale") : 1f;

@@ -150,5 +150,18 @@ namespace settings
 			if (data == null || !data.TryGetValue(key, out value)) return null;
 			return value as Dictionary<string, object>;
 		}
+
+		// The fields that every unit's entry holds (mechs and enemies alike).
+		protected static void readUnit(UnitTemplate t, string id, Dictionary<string, object> data)
+		{
+			t.Id = id;
+			t.Name = getPossibleString(data, "Name");
+			t.Template = getPossibleString(data, "Template");
+			t.DeathFX = getPossibleString(data, "DeathFX");
+			t.DeathSFX = getPossibleString(data, "DeathSFX");
+			t.XP = getPossibleInt(data, "XP");
+			t.NeedsLOS = getPossibleBool(data, "NeedsLOS");
+			t.DevOnly = getPossibleBool(data, "DevOnly");
+		}
 	}
 }

@@ -305,6 +305,7 @@ namespace UnityEngine
             s_objects.Clear(); s_behaviours.Clear(); s_invokes.Clear(); s_coroutines.Clear(); s_destroyQueue.Clear(); s_assets.Clear();
             s_pendingLevel = null;
             s_nextFrame = null;
+            Application.loadedLevelName = "";
             Resources.Clear();
         }
     }
