@@ -56,11 +56,16 @@ namespace UnityEngine
             m_task = Send(Rewrite(url), postData, headers);
         }
 
-        // A URL on a host that the game names (*.example) goes to the server that STANDIN_SERVER names.
+        // A URL on a host that the game names (*.example) goes to the server that STANDIN_SERVER
+        // names; so does one on a fixed IP address of another machine (without the setting, it
+        // goes to this machine's same port), so that no call leaves this machine.
         public static string Rewrite(string url)
         {
+            if (!Uri.TryCreate(url, UriKind.Absolute, out Uri u)) return url;
+            bool fixedAddress = System.Net.IPAddress.TryParse(u.Host, out System.Net.IPAddress ip) && !System.Net.IPAddress.IsLoopback(ip);
+            if (!u.Host.EndsWith(".example") && !fixedAddress) return url;
             string server = Environment.GetEnvironmentVariable("STANDIN_SERVER");
-            if (server == null || !Uri.TryCreate(url, UriKind.Absolute, out Uri u) || !u.Host.EndsWith(".example")) return url;
+            if (server == null) return fixedAddress ? "http://127.0.0.1:" + u.Port + u.PathAndQuery : url;
             return server.TrimEnd('/') + u.PathAndQuery;
         }
 
