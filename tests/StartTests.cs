@@ -161,6 +161,12 @@ public class StartTests
     }
 
     [Fact]
+    public void TheAssetBundlesThatTheConfigurationNamesAreLoaded()
+    {
+        Assert.Contains("\"bundles_loaded\":3,\"bundles_total\":3", m_run.Seen);
+    }
+
+    [Fact]
     public void ASessionTheServerDoesNotKnowRestartsTheClient()
     {
         int world = At("[engine] scene WorldScene");
