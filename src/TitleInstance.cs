@@ -23,6 +23,7 @@ public class TitleInstance : MonoBehaviour
     public static float RemainUnSkipCinematicTime = 0f;
 
     private static TitleInstance s_instance = null;
+    private static bool s_updateVersionHint = false;
 
     private SplashScreenController m_splash;
     private bool m_worldRequested = false;
@@ -43,6 +44,10 @@ public class TitleInstance : MonoBehaviour
 
         rendering.FullScreenFade.FadeIn(rendering.FullScreenFade.SCENE_FADE_TIME, true);
 
+        if (s_updateVersionHint)
+        {
+            m_splash.ShowUpdateVersion();
+        }
         if (OnStart != null)
         {
             Callback onStart = OnStart;
@@ -110,6 +115,8 @@ public class TitleInstance : MonoBehaviour
     /// </summary>
     public static void ShowUpdateVersionHint()
     {
+        // The server list arrives while the intros play: the title shows the hint when it starts.
+        s_updateVersionHint = true;
         if (s_instance != null && s_instance.m_splash != null)
         {
             s_instance.m_splash.ShowUpdateVersion();
