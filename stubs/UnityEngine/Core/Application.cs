@@ -9,7 +9,6 @@ namespace UnityEngine
 {
     public enum NetworkReachability { NotReachable = 0, ReachableViaCarrierDataNetwork = 1, ReachableViaLocalAreaNetwork = 2 }
     public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
-    public enum RuntimePlatform { WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
 
     public static class Application
     {
@@ -34,7 +33,6 @@ namespace UnityEngine
 
         public static string persistentDataPath { get { return Folder("persistent"); } }
         public static string temporaryCachePath { get { return Folder("cache"); } }
-        public static string dataPath { get { return Folder("data"); } }
 
         public static bool offline = Environment.GetEnvironmentVariable("STANDIN_OFFLINE") == "1";
         public static NetworkReachability internetReachability
@@ -44,11 +42,8 @@ namespace UnityEngine
 
         public static bool isEditor { get { return false; } }
         public static bool isPlaying { get { return true; } }
-        public static bool isMobilePlatform { get { return true; } }
-        public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
         public static int targetFrameRate { get; set; } = 30;
         public static string loadedLevelName { get; internal set; } = "";
-        public static string version { get { return "1.0"; } }
         public static bool quitRequested { get; private set; }
         public static readonly List<string> openedUrls = new List<string>();
 
@@ -86,7 +81,6 @@ namespace UnityEngine
     {
         public static int width { get; set; } = 1280;
         public static int height { get; set; } = 720;
-        public static float dpi { get { return 160f; } }
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
     }
 
@@ -98,24 +92,20 @@ namespace UnityEngine
 
     public static class Time
     {
-        static readonly System.Diagnostics.Stopwatch s_watch = System.Diagnostics.Stopwatch.StartNew();
         static float s_levelLoadedAt;
 
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float unscaledTime { get; private set; }
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float fixedTime { get { return time; } }
         public static float timeSinceLevelLoad { get { return time - s_levelLoadedAt; } }
-        public static float realtimeSinceStartup { get { return (float)s_watch.Elapsed.TotalSeconds; } }
 
         internal static void Advance(float dt)
         {
             unscaledDeltaTime = dt;
-            unscaledTime += dt;
             deltaTime = dt * timeScale;
             time += deltaTime;
             frameCount++;
@@ -152,19 +142,16 @@ namespace UnityEngine
     public static class Input
     {
         static readonly HashSet<KeyCode> s_down = new HashSet<KeyCode>();
-        static bool s_mouseDown;
 
         // The host presses a key for the next frame.
         public static void PressKey(KeyCode key) { s_down.Add(key); }
 
-        internal static void EndFrame() { s_down.Clear(); s_mouseDown = false; }
+        internal static void EndFrame() { s_down.Clear(); }
 
         public static bool GetKeyDown(KeyCode key) { return s_down.Contains(key); }
-        public static bool GetKeyUp(KeyCode key) { return false; }
-        public static bool GetKey(KeyCode key) { return s_down.Contains(key); }
-        public static bool GetMouseButton(int button) { return s_mouseDown && button == 0; }
-        public static bool GetMouseButtonDown(int button) { return s_mouseDown && button == 0; }
-        public static bool GetMouseButtonUp(int button) { return false; }
+        // No pointer: the host taps objects through NGUI (UICamera.Tap) instead.
+        public static bool GetMouseButton(int button) { return false; }
+        public static bool GetMouseButtonDown(int button) { return false; }
         public static Vector3 mousePosition { get; set; }
         public static int touchCount { get { return 0; } }
     }
