@@ -28,6 +28,19 @@ public static class Program
         "SDKu3dCallbackObj", "GMBridgeCallbackObj", "MemoryManager", "ProcessManager", "FullScreenFade", "NotificationsManager",
     };
 
+    // The scenes whose UI Root holds a HUD (the world's and the battle's).
+    static readonly string[] ScenesWithHud = { "WorldScene", "CombatScene" };
+
+    // The buttons that a scene file wires by message (NGUI's UIButtonMessage) to the scene's root
+    // object: path under the UI Root, and the message.
+    static readonly Dictionary<string, string[][]> SceneButtons = new Dictionary<string, string[][]>
+    {
+        { "WorldScene", new[] {
+            new[] { "HUD/Button Attack", "OnAttack" }, new[] { "HUD/Button Shop", "OnShop" },
+            new[] { "HUD/Popup List/0 Main", "OnSocialWidget" }, new[] { "HUD/Popup List/1 Social", "OnSocial" },
+            new[] { "HUD/Popup List/2 Log", "OnLog" } } },
+    };
+
     static readonly Assembly Game = typeof(global::Global).Assembly;
 
     // Builds the scene as Unity loads one: its objects first, inactive, then the references that
@@ -39,9 +52,21 @@ public static class Program
             Debug.LogWarning("[host] no scene named " + name);
             return;
         }
-        GameObject root = new GameObject(name);
+        // The scene's root object, named as the code finds it (GameObject.Find("Instance")).
+        GameObject root = new GameObject("Instance");
         root.SetActive(false);
         EngineLoop.SceneContent(root);
+        // Each scene's NGUI root; the world's and the battle's hold a HUD.
+        GameObject ui = new GameObject("UI Root", typeof(UIRoot));
+        EngineLoop.SceneContent(ui);
+        if (ScenesWithHud.Contains(name)) new GameObject("HUD").transform.SetParent(ui.transform, false);
+        if (SceneButtons.TryGetValue(name, out string[][] buttons))
+            foreach (string[] button in buttons)
+            {
+                UIButtonMessage message = ui.transform.Find(button[0]).gameObject.AddComponent<UIButtonMessage>();
+                message.target = root;
+                message.functionName = button[1];
+            }
         foreach (string typeName in behaviours)
         {
             Type type = Game.GetType(typeName);
@@ -89,14 +114,23 @@ public static class Program
         return UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).FirstOrDefault(g => g.name == name);
     }
 
+    // A widget's name, with its parent's where the name alone says little ("Label").
+    static string Named(Component widget)
+    {
+        Transform parent = widget.transform.parent;
+        return widget.name == "Label" && parent != null ? parent.name + "/" + widget.name : widget.name;
+    }
+
     static void Show()
     {
         Console.WriteLine("--- screen: " + Application.loadedLevelName);
         foreach (UILabel label in UnityEngine.Object.FindObjectsOfType<UILabel>())
-            if (!string.IsNullOrEmpty(label.text)) Console.WriteLine("  [" + label.name + "] " + label.text);
+            if (!string.IsNullOrEmpty(label.text)) Console.WriteLine("  [" + Named(label) + "] " + label.text);
         foreach (UIProgressBar bar in UnityEngine.Object.FindObjectsOfType<UIProgressBar>())
             Console.WriteLine("  [" + bar.name + "] " + Mathf.RoundToInt(bar.value * 100) + "%");
         foreach (UIButton button in UnityEngine.Object.FindObjectsOfType<UIButton>())
+            Console.WriteLine("  (button) " + button.name);
+        foreach (UIButtonMessage button in UnityEngine.Object.FindObjectsOfType<UIButtonMessage>())
             Console.WriteLine("  (button) " + button.name);
         foreach (MonoBehaviour b in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>())
             if (b.GetType().Assembly == Game && b.GetType().Namespace != null && b.transform.parent != null && b.transform.parent.parent == null && b.isActiveAndEnabled)

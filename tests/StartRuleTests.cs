@@ -102,6 +102,21 @@ public class StartRuleTests : EngineTest
     }
 
     [Fact]
+    public void ACrashReportReachesTheServer()
+    {
+        string body = null;
+        using (Serve(ctx => { body = new System.IO.StreamReader(ctx.Request.InputStream).ReadToEnd(); Answer(ctx, 200, "{}"); }))
+        {
+            Global.CYTATEC_URL = "https://api.game.example/";
+            RunBatch(new InitProcessManager());
+            Logger.Init();
+            Logger.Crash("the crash of this test");
+            Assert.True(RunUntil(() => body != null, 5f));
+            Assert.Contains("the crash of this test", body);
+        }
+    }
+
+    [Fact]
     public void TheManifestGivesTheRevisionOfThisBuildElseTheCurrentOne()
     {
         string manifest = "{\"r1804\":964,\"current\":5}";

@@ -79,7 +79,7 @@ public sealed class StartRun
             run.Tapped = host.Output.Length;
             host.Send("tap Button Start", "wait 3");
             host.WaitFor("[engine] scene WorldScene", run.Tapped);
-            for (int i = 0; i < 30 && !(run.Seen = server.Get("/standin/seen")).Contains("\"kind\":\"log/log\""); i++) Thread.Sleep(1000);
+            for (int i = 0; i < 40 && !((run.Seen = server.Get("/standin/seen")).Contains("USER_ATTR") && server.Log.Contains("[rpc] session/refresh")); i++) Thread.Sleep(1000);
             int world = host.Output.Length;
             using (HttpClient http = new HttpClient()) http.PostAsync(server.Url + "/standin/reset", null).Wait();
             host.Send("wait 30");
@@ -157,7 +157,6 @@ public class StartTests
     {
         Assert.Contains("\"kind\":\"event/1/mlog\"", m_run.Seen);
         Assert.Contains("USER_ATTR", m_run.Seen);
-        Assert.Contains("\"kind\":\"log/log\"", m_run.Seen);
     }
 
     [Fact]

@@ -88,6 +88,18 @@ public class UIButton : UIButtonColor
 	}
 }
 
+// As NGUI's: a click sends the function's message, with the button, to the target (else to itself).
+public class UIButtonMessage : MonoBehaviour
+{
+	public GameObject target;
+	public string functionName;
+
+	void OnClick()
+	{
+		if (enabled) (target != null ? target : gameObject).SendMessage(functionName, gameObject, SendMessageOptions.DontRequireReceiver);
+	}
+}
+
 public class UIToggle : MonoBehaviour
 {
 	public static UIToggle current;

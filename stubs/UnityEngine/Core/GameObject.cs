@@ -111,7 +111,8 @@ namespace UnityEngine
 
         public Component GetComponentInChildren(Type type)
         {
-            return GetComponentsInChildren(type, false).FirstOrDefault();
+            // A blank object that holds none stands for prefab content that would: it gets one.
+            return GetComponentsInChildren(type, false).FirstOrDefault() ?? (m_blank ? GetComponent(type) : null);
         }
 
         public T GetComponentInChildren<T>() { return (T)(object)GetComponentInChildren(typeof(T)); }
