@@ -20,11 +20,13 @@ namespace world
             Dictionary<string, object> blob = worldBlob as Dictionary<string, object>;
             if (blob == null) return;
 
+            int structures = 0, walls = 0;
             if (blob.ContainsKey(KEY_STRUCTURES))
             {
                 foreach (object entry in (List<object>)blob[KEY_STRUCTURES])
                 {
                     createStructure((Dictionary<string, object>)entry, location, active);
+                    structures++;
                 }
             }
             if (blob.ContainsKey(KEY_WALLS))
@@ -32,8 +34,10 @@ namespace world
                 foreach (object entry in (List<object>)blob[KEY_WALLS])
                 {
                     createWall((Dictionary<string, object>)entry, location);
+                    walls++;
                 }
             }
+            Debug.Log("[world] " + location + ": " + structures + " structures and " + walls + " walls built");
         }
 
         private static void createStructure(Dictionary<string, object> data, UserSerialization.ELocation location, bool active)

@@ -1,0 +1,66 @@
+using System;
+using System.Threading;
+using Xunit;
+
+// One host brought from the start to the world once, against a server stand-in of its own: the
+// world's tests share it, as a player goes from one job of the base to the next.
+public sealed class WorldHost : IDisposable
+{
+    public readonly GameServer Server = new GameServer();
+    public readonly HostRun Host;
+    // Where the log stood when the world had loaded.
+    public readonly int Loaded;
+
+    public WorldHost()
+    {
+        Host = new HostRun(Server.Url);
+        for (int i = 0; i < 40 && !Host.Output.Contains("(button) Button Start"); i++)
+        {
+            Host.Send("wait 0.5", "show");
+            Thread.Sleep(700);
+        }
+        Host.Send("tap Button Start", "wait 3");
+        Loaded = Host.WaitFor("[AsyncSceneLoader] scene loaded", 0, 90);
+        // The survey that rank 5 brings up is closed with the back key, as a player would.
+        Do("wait 1", "escape", "wait 0.5");
+    }
+
+    // Runs the commands, then a show; hands back what the host printed from the first command on.
+    public string Do(params string[] commands)
+    {
+        int at = Host.Output.Length;
+        Host.Send(commands);
+        Host.Send("show");
+        int shown = Host.WaitFor("--- screen:", at, 120);
+        Host.WaitFor("\n---", shown + 5, 30);
+        return Host.Output.Substring(at);
+    }
+
+    public void Dispose()
+    {
+        Host.Dispose();
+        Server.Dispose();
+    }
+}
+
+[CollectionDefinition("world")]
+public class WorldCollection : ICollectionFixture<WorldHost> { }
+
+[Collection("world")]
+public class WorldTests
+{
+    readonly WorldHost m_world;
+
+    public WorldTests(WorldHost world) { m_world = world; }
+
+    [Fact]
+    public void TheBaseIsBuiltFromThePlayersWorldAndRunsEachFrame()
+    {
+        string log = m_world.Host.Output;
+        Assert.Contains("[world] Home: 6 structures and 13 walls built", log);
+        Assert.DoesNotContain("[Exception]", log);
+        string screen = m_world.Do("wait 1");
+        Assert.Contains("[Label PlayerPhazon] 4,000", screen);
+        Assert.DoesNotContain("[Exception]", screen);
+    }
+}
