@@ -8,7 +8,7 @@ using System.Text.Json.Nodes;
 
 namespace GameServer
 {
-    public class Game
+    public partial class Game
     {
         // net/CYTATEC.cs: the codes that handleError knows (1 and 4 it treats as a plain failure).
         public const int ERROR_MALFORMED_REQUEST = 1;
@@ -83,7 +83,17 @@ namespace GameServer
                 ["gm/grant_powercells"] = c => Grant(null, 0, (int)Json.Long(c.Args["powercells"])),
                 ["player/set_transactions"] = c => { Blob("player")["transactions"] = c.Args["transactions"]?.DeepClone(); return true; },
             };
+            AddBaseHandlers();
+            AddRankHandlers();
+            AddAccountHandlers();
+            AddHudHandlers();
         }
+
+        // The handlers of each area of the game, in a file of their own (a partial of this class).
+        partial void AddBaseHandlers();
+        partial void AddRankHandlers();
+        partial void AddAccountHandlers();
+        partial void AddHudHandlers();
 
         public void Reset()
         {
