@@ -87,6 +87,9 @@ namespace GameServer
             AddRankHandlers();
             AddAccountHandlers();
             AddHudHandlers();
+            AddScreenHandlers();
+            AddCombatHandlers();
+            AddAllianceHandlers();
         }
 
         // The handlers of each area of the game, in a file of their own (a partial of this class).
@@ -94,6 +97,9 @@ namespace GameServer
         partial void AddRankHandlers();
         partial void AddAccountHandlers();
         partial void AddHudHandlers();
+        partial void AddScreenHandlers();
+        partial void AddCombatHandlers();
+        partial void AddAllianceHandlers();
 
         public void Reset()
         {
