@@ -151,10 +151,13 @@ public static class Program
                 else UICamera.Tap(target);
                 return true;
             case "type":
-                GameObject field = words.Length > 2 ? FindObject(words[1]) : null;
-                UIInput input = field?.GetComponent<UIInput>();
+                // The longest name of an input field that the words begin with; the rest is the text (none: the field is emptied).
+                string[] all = line.Trim().Split(' ');
+                UIInput input = null;
+                int n = all.Length - 1;
+                for (; n >= 1 && input == null; n--) input = FindObject(string.Join(" ", all, 1, n))?.GetComponent<UIInput>();
                 if (input == null) Console.WriteLine("[host] no input field named that");
-                else { input.value = words[2]; input.Submit(); }
+                else { input.value = string.Join(" ", all, n + 2, all.Length - n - 2); input.Submit(); }
                 return true;
             case "escape": Input.PressKey(KeyCode.Escape); return true;
             case "wait": Wait(words.Length > 1 && float.TryParse(words[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float s) ? s : 1f); return true;

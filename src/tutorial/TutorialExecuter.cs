@@ -6,7 +6,7 @@ namespace tutorial
 	/// <summary>
 	/// Drives one tutorial sequence from its own object: the template starts on Start, steps every
 	/// frame and is disposed once its last action is done. The first executer running is the
-	/// tutorial's current one.
+	/// tutorial's current one; when it ends, the base starts its layers again (OnRestartLayers).
 	/// </summary>
 	public class TutorialExecuter : MonoBehaviour
 	{
@@ -25,6 +25,7 @@ namespace tutorial
 				Tutorial.CurrentTutorialExecuter = this;
 			}
 			m_running = true;
+			Debug.Log("[tutorial] " + Template.Id + " runs");
 			Template.init();
 		}
 
@@ -32,10 +33,22 @@ namespace tutorial
 		{
 			if (m_running && Template.update(Time.deltaTime))
 			{
-				// done: the step is complete, and dispose destroys this object
+				// done: the step is complete (a sequence flagged BuildMenuUnlocked unlocks the build
+				// menu), and dispose destroys this object
 				m_running = false;
+				Debug.Log("[tutorial] " + Template.Id + " done");
+				bool current = Tutorial.CurrentTutorialExecuter == this;
 				release();
+				if (Template.BuildMenuUnlocked)
+				{
+					world.Player.getPlayer(world.UserSerialization.ELocation.Home).TutorialData.complete((int)Tutorial.EStep.BuildmenuUnlocked, true);
+				}
 				Template.dispose();
+				// the tutorial that held the base is over: the base picks what runs next
+				if (current && UI.UIDispatcher.Instance.OnRestartLayers != null)
+				{
+					UI.UIDispatcher.Instance.OnRestartLayers();
+				}
 			}
 		}
 

@@ -9,6 +9,7 @@ namespace world
         public override void init()
         {
             base.init();
+            Debug.Log("[world] idle");
             WorldInput.instance.OnStart += onWorldInputStart;
         }
 

@@ -76,7 +76,8 @@ namespace world
                 return m_pending.Contains(id);
             }
 
-            // Returns false when the step is already done or pending.
+            // Returns false when the step is already done or pending. The server keeps the
+            // tutorial's progress: each change goes to it (rpc.Tutorial).
             public bool addPending(int id, bool save)
             {
                 if (m_done.Contains(id) || m_pending.Contains(id))
@@ -84,15 +85,19 @@ namespace world
                     return false;
                 }
                 m_pending.Add(id);
+                rpc.Tutorial.pending(id, true);
                 return true;
             }
 
+            // A step done closes the tutorial log's step that it ends (TutorialLog.TutorialDataStep).
             public void complete(int id, bool save)
             {
                 m_pending.Remove(id);
                 if (!m_done.Contains(id))
                 {
                     m_done.Add(id);
+                    rpc.Tutorial.done(id);
+                    settings.TutorialLog.TutorialDataStep(id);
                 }
             }
         }

@@ -1,5 +1,6 @@
-// Stand-in for the game's servers: one player's state and the RPC handlers; the real servers are not rebuilt.
-// The state is seeded from data/player.json, data/session.json and data/shop.json and kept in memory,
+// Stand-in for the game's servers: the players' state and the RPC handlers; the real servers are not rebuilt.
+// The state is seeded from data/player.json (and data/newplayer.json for each new SDK account, Accounts.cs),
+// data/session.json and data/shop.json and kept in memory,
 // so a change (a rename, a deleted message, a redeemed gift) shows on the next read.
 using System.Text;
 using System.Text.Encodings.Web;
@@ -106,6 +107,7 @@ namespace GameServer
             lock (m_lock)
             {
                 m_user = Json.Load(Path.Combine(m_dataDir, "player.json")).AsObject();
+                ResetAccounts();
                 m_settings = Json.Load(Path.Combine(m_dataDir, "session.json")).AsObject();
                 m_shop = Json.Load(Path.Combine(m_dataDir, "shop.json")).AsArray();
                 m_sessions.Clear();
@@ -203,6 +205,7 @@ namespace GameServer
 
         JsonNode Dispatch(Call call, ref string token)
         {
+            m_user = UserOf(call, token);
             if (Json.Bool(m_user["banned"]))
             {
                 return Fail(call, ERROR_USER_BANNED);
@@ -274,15 +277,16 @@ namespace GameServer
                 return Fail(c, ERROR_UPGRADE_REQUIRED);
             }
 
-            // One login at a time: a newer login turns the earlier sessions into old sessions.
-            foreach (string old in m_sessions.Keys)
+            // One login at a time: a newer login of the player turns its earlier sessions into old sessions.
+            foreach (string old in m_sessions.Keys.Where(t => m_sessionUsers[t] == m_user).ToList())
             {
                 m_oldSessions.Add(old);
+                m_sessions.Remove(old);
             }
-            m_sessions.Clear();
             m_session = Guid.NewGuid().ToString("N");
             long ttl = Json.Long(m_settings["ttl"]);
             m_sessions[m_session] = Now + ttl;
+            m_sessionUsers[m_session] = m_user;
 
             JsonObject payload = m_settings["payload"].DeepClone().AsObject();
             payload["token"] = m_session;
@@ -373,7 +377,7 @@ namespace GameServer
             {
                 return Fail(c, ERROR_NAME_TOO_LONG);
             }
-            if (m_user["other_names"].AsArray().Any(n => string.Equals(Json.Str(n), name, StringComparison.OrdinalIgnoreCase)))
+            if (NameInUse(name))
             {
                 return Fail(c, ERROR_NAME_IN_USE);
             }

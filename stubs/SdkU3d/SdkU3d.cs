@@ -1,4 +1,4 @@
-// Stand-in for the publisher's native SDK wrapper SdkU3d (sign-in and billing are not rebuilt): it keeps the properties, answers one fixed account and leaves every order unpaid.
+// Stand-in for the publisher's native SDK wrapper SdkU3d (sign-in and billing are not rebuilt): it keeps the properties, answers one account (STANDIN_ACCOUNT names another) and leaves every order unpaid.
 using LitJson;
 using System.Collections.Generic;
 using UnityEngine;
@@ -7,7 +7,7 @@ namespace BrivoRix.Unity3d
 {
     public static class SdkU3d
     {
-        private const string STANDIN_UID = "standin-user";
+        private static readonly string STANDIN_UID = System.Environment.GetEnvironmentVariable("STANDIN_ACCOUNT") ?? "standin-user";
         private const string STANDIN_SESSION = "standin-session-token";
 
         private static Dictionary<string, string> s_props = new Dictionary<string, string>();
@@ -137,7 +137,7 @@ namespace BrivoRix.Unity3d
 
         //============== sign-in ==============
 
-        // The one account of the stand-in: its properties are set, then OnLoginDone is sent.
+        // The account of the stand-in: its properties are set, then OnLoginDone is sent.
         public static void ntLogin()
         {
             log("ntLogin answers the account " + STANDIN_UID);

@@ -33,7 +33,12 @@ namespace UnityEngine
 
         public Transform root { get { Transform t = this; while (t.m_parent != null) t = t.m_parent; return t; } }
         public int childCount { get { return m_children.Count; } }
-        public Transform GetChild(int index) { return m_children[index]; }
+        // A blank object holds the children asked for by index too (blank as well).
+        public Transform GetChild(int index)
+        {
+            while (index >= m_children.Count && (gameObject.m_blank || gameObject.m_sceneContent)) new GameObject(m_children.Count.ToString()).transform.SetParent(this, false);
+            return m_children[index];
+        }
         public IEnumerator GetEnumerator() { return m_children.ToArray().GetEnumerator(); }
         public void DetachChildren() { foreach (Transform c in m_children.ToArray()) c.SetParent(null); }
         public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.m_parent) if (t == p) return true; return false; }
