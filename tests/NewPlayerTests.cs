@@ -1,0 +1,80 @@
+using System;
+using System.Threading;
+using Xunit;
+
+// A new player: a second SDK account, whose record the server stand-in makes fresh, brought from the
+// start to the name entry that the opening's tutorial opens. The names it refuses are tried first.
+public sealed class NewPlayerHost : IDisposable
+{
+    public readonly GameServer Server = new GameServer();
+    public readonly HostRun Host;
+    // What the name entry answered to an empty name and to the name that another player holds.
+    public readonly string EmptyName, NameInUse;
+
+    public NewPlayerHost()
+    {
+        Host = new HostRun(Server.Url, "new-recruit");
+        for (int i = 0; i < 40 && !Host.Output.Contains("(button) Button Start"); i++)
+        {
+            Host.Send("wait 0.5", "show");
+            Thread.Sleep(700);
+        }
+        Host.Send("tap Button Start");
+        Host.WaitFor("[tutorial] openingCine runs", 0, 120);
+        Do("tap TutorialText", "wait 0.5", "tap TutorialText", "wait 0.5");
+        EmptyName = Do("type Label Name", "tap Button", "wait 0.5");
+        Do("tap Button OK", "wait 0.5");
+        NameInUse = Do("type Label Name Commander", "tap Button", "wait 1");
+        Do("tap Button OK", "wait 0.5");
+    }
+
+    public string Do(params string[] commands)
+    {
+        int at = Host.Output.Length;
+        Host.Send(commands);
+        Host.Send("show");
+        int shown = Host.WaitFor("--- screen:", at, 120);
+        Host.WaitFor("\n---", shown + 5, 30);
+        return Host.Output.Substring(at);
+    }
+
+    public void Dispose()
+    {
+        Host.Dispose();
+        Server.Dispose();
+    }
+}
+
+public class NewPlayerTests : IClassFixture<NewPlayerHost>
+{
+    readonly NewPlayerHost m_player;
+
+    public NewPlayerTests(NewPlayerHost player) { m_player = player; }
+
+    [Fact]
+    public void TheOpeningRunsToTheRegisteredNameOnTheHudAndOnToIdle()
+    {
+        Assert.Contains("[account] new-recruit -> new player", m_player.Server.Log);
+        string named = m_player.Do("type Label Name Nova", "tap Button", "wait 2");
+        Assert.Contains("[Label PlayerName] Nova", named);
+        Assert.Contains("[tutorial] openingCine done", named);
+        Assert.Contains("[TutorialText/Label] The build menu is unlocked.", named);
+        string idle = m_player.Do("tap TutorialText", "wait 1");
+        Assert.Contains("[world] idle", idle);
+        Assert.Contains("done [0,10] pending []", m_player.Server.Log);
+        Assert.DoesNotContain("[Exception]", m_player.Host.Output);
+    }
+
+    [Fact]
+    public void AnEmptyNameGetsTheCodesOwnError()
+    {
+        // The client's own check: the server would have answered "That name cannot be used."
+        Assert.Contains("[Label Body] Please enter a name.", m_player.EmptyName);
+    }
+
+    [Fact]
+    public void TheNameOfAnotherPlayerIsInUse()
+    {
+        Assert.Contains("[Label Body] That name is already taken.", m_player.NameInUse);
+    }
+}
