@@ -59,7 +59,12 @@ public static class Program
         // Each scene's NGUI root; the world's and the battle's hold a HUD.
         GameObject ui = new GameObject("UI Root", typeof(UIRoot));
         EngineLoop.SceneContent(ui);
-        if (ScenesWithHud.Contains(name)) new GameObject("HUD").transform.SetParent(ui.transform, false);
+        if (ScenesWithHud.Contains(name))
+        {
+            new GameObject("HUD").transform.SetParent(ui.transform, false);
+            // The 3D scene's own camera, which the world's camera (Camera.main) moves.
+            new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
+        }
         if (SceneButtons.TryGetValue(name, out string[][] buttons))
             foreach (string[] button in buttons)
             {
@@ -132,6 +137,8 @@ public static class Program
             Console.WriteLine("  (button) " + button.name);
         foreach (UIButtonMessage button in UnityEngine.Object.FindObjectsOfType<UIButtonMessage>())
             Console.WriteLine("  (button) " + button.name);
+        Camera cam = Camera.main;
+        if (cam != null && cam.CompareTag("MainCamera")) Console.WriteLine("  (camera) " + cam.transform.position);
         foreach (MonoBehaviour b in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>())
             if (b.GetType().Assembly == Game && b.GetType().Namespace != null && b.transform.parent != null && b.transform.parent.parent == null && b.isActiveAndEnabled)
                 Console.WriteLine("  (playing) " + b.GetType().Name);
@@ -160,14 +167,35 @@ public static class Program
                 else { input.value = string.Join(" ", all, n + 2, all.Length - n - 2); input.Submit(); }
                 return true;
             case "escape": Input.PressKey(KeyCode.Escape); return true;
+            case "drag":
+                float[] at = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries).Skip(1)
+                    .Select(w => float.TryParse(w, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float v) ? v : float.NaN).ToArray();
+                if (at.Length != 4 || at.Any(float.IsNaN)) Console.WriteLine("[host] drag X1 Y1 X2 Y2");
+                else Drag(new Vector3(at[0], at[1]), new Vector3(at[2], at[3]));
+                return true;
             case "wait": Wait(words.Length > 1 && float.TryParse(words[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float s) ? s : 1f); return true;
             case "show": Show(); return true;
             case "quit": return false;
-            default: Console.WriteLine("[host] commands: tap NAME, type NAME TEXT, escape, wait SECONDS, show, quit"); return true;
+            default: Console.WriteLine("[host] commands: tap NAME, type NAME TEXT, escape, drag X1 Y1 X2 Y2, wait SECONDS, show, quit"); return true;
         }
     }
 
     const float FRAME = 1f / 30f;
+
+    // Presses the pointer on the world (no widget under it) at one screen point, moves it to the
+    // other over a few frames, and lets go.
+    static void Drag(Vector3 from, Vector3 to)
+    {
+        const int STEPS = 8;
+        UICamera.hoveredObject = null;
+        for (int i = 0; i <= STEPS; i++)
+        {
+            Input.SetPointer(Vector3.Lerp(from, to, (float)i / STEPS), true);
+            Frame();
+        }
+        Input.SetPointer(to, false);
+        Frame();
+    }
 
     static void Wait(float seconds)
     {

@@ -146,13 +146,22 @@ namespace UnityEngine
         // The host presses a key for the next frame.
         public static void PressKey(KeyCode key) { s_down.Add(key); }
 
-        internal static void EndFrame() { s_down.Clear(); }
+        static bool s_pointer, s_pressed;
+
+        // The host's pointer (one finger, or the left button): held down at a screen point, or up.
+        public static void SetPointer(Vector3 position, bool down)
+        {
+            s_pressed |= down && !s_pointer;
+            s_pointer = down;
+            mousePosition = position;
+        }
+
+        internal static void EndFrame() { s_down.Clear(); s_pressed = false; }
 
         public static bool GetKeyDown(KeyCode key) { return s_down.Contains(key); }
-        // No pointer: the host taps objects through NGUI (UICamera.Tap) instead.
-        public static bool GetMouseButton(int button) { return false; }
-        public static bool GetMouseButtonDown(int button) { return false; }
-        public static Vector3 mousePosition { get; set; }
-        public static int touchCount { get { return 0; } }
+        public static bool GetMouseButton(int button) { return button == 0 && s_pointer; }
+        public static bool GetMouseButtonDown(int button) { return button == 0 && s_pressed; }
+        public static Vector3 mousePosition { get; private set; }
+        public static int touchCount { get { return s_pointer ? 1 : 0; } }
     }
 }
