@@ -130,8 +130,10 @@ namespace BrivoRix.Unity3d
             return ConstProp.AUTH_NATIVE;
         }
 
+        // The stand-in has none of the SDK's own views (exit view, user centre ...).
         public static bool hasFeature(string feature)
         {
+            log("hasFeature " + feature + ": no");
             return false;
         }
 
