@@ -119,11 +119,13 @@ public static class Program
         return UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).FirstOrDefault(g => g.name == name);
     }
 
-    // A widget's name, with its parent's where the name alone says little ("Label").
+    // A widget's name, with its parents' where the name alone says little ("Label", a button's "Badge").
     static string Named(Component widget)
     {
-        Transform parent = widget.transform.parent;
-        return widget.name == "Label" && parent != null ? parent.name + "/" + widget.name : widget.name;
+        string name = widget.name;
+        for (Transform t = widget.transform; (t.name == "Label" || t.name == "Badge") && t.parent != null; t = t.parent)
+            name = t.parent.name + "/" + name;
+        return name;
     }
 
     static void Show()

@@ -127,16 +127,24 @@ namespace metaMap
             return m_battlePointsMultiplier;
         }
 
+        // Each changes the notifications, which the world's attack button shows.
         public void pendingWin(int sectorId)
         {
             m_pendingLosses.Remove(sectorId);
             if (!m_pendingWins.Contains(sectorId)) m_pendingWins.Add(sectorId);
+            notifsUpdated();
         }
 
         public void pendingLoss(int sectorId)
         {
             m_pendingWins.Remove(sectorId);
             if (!m_pendingLosses.Contains(sectorId)) m_pendingLosses.Add(sectorId);
+            notifsUpdated();
+        }
+
+        private static void notifsUpdated()
+        {
+            if (UI.UIDispatcher.Instance.OnUpdateNotif != null) UI.UIDispatcher.Instance.OnUpdateNotif();
         }
     }
 }

@@ -942,10 +942,11 @@ namespace world
             return status;
         }
 
-        // A resource never goes below zero.
+        // A resource never goes below zero; the HUD shows the new amount.
         public void updateResources(int index, int amount, EUpdateResourcesContext context, string itemId)
         {
             m_resources[index] = Math.Max(0, m_resources[index] + amount);
+            UI.UIDispatcher.Instance.OnUpdatePlayerUI();
         }
 
         // The SDK payment path: the server has credited the order and sends the influence it now
