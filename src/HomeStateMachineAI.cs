@@ -18,7 +18,11 @@ public class HomeStateMachineAI : StateMachineAI
 	protected override void OnDestroy()
 	{
 		base.OnDestroy();
-		WorldDispatcher.instance.OnGetResourcesPerHour -= this.onGetResourcesPerHour;
+		// Leaving the world, the dispatcher may be gone before the structures.
+		if (WorldDispatcher.instance != null)
+		{
+			WorldDispatcher.instance.OnGetResourcesPerHour -= this.onGetResourcesPerHour;
+		}
 	}
 	
 	protected override string getStateMachineName(ObjectTemplate template)

@@ -39,6 +39,12 @@ namespace settings
 		public string InitName;
 		public int Price;
 		public int[] Amounts;
+		// Structures built from the build menu or reached by an upgrade: what building (or upgrading
+		// to) this template costs, how long it takes (seconds), and what a resource building holds
+		// at most before it is collected.
+		public int[] Cost;
+		public int BuildTime;
+		public int Capacity;
 
 		private float[] m_resourcesPerHour;
 		private string m_displayTemplate;
@@ -90,6 +96,9 @@ namespace settings
 			InitName = getPossibleString(data, "InitName");
 			Price = getPossibleInt(data, "Price");
 			Amounts = data.ContainsKey("Amounts") ? getPossibleResources(data, "Amounts") : null;
+			Cost = data.ContainsKey("Cost") ? getPossibleResources(data, "Cost") : null;
+			BuildTime = getPossibleInt(data, "BuildTime");
+			Capacity = getPossibleInt(data, "Capacity");
 			m_resourcesPerHour = getPossibleFloatArray(data, "ResourcesPerHour");
 			m_displayTemplate = getPossibleString(data, "DisplayTemplate");
 			m_displayPristine = getPossibleBool(data, "DisplayPristine");

@@ -18,6 +18,8 @@ namespace settings
 		public static float CreateChanceModifier;
 		public static int MaxNameLength;
 		public static int RenameCost;
+		// A speed-up costs one influence per this many seconds left (at least one).
+		public static int SpeedUpSecondsPerInfluence;
 		// Highest threshold first: the first state a value reaches sets the colour.
 		public static List<HealthBarState> HealthBarStates = new List<HealthBarState>();
 
@@ -37,6 +39,7 @@ namespace settings
 			CreateChanceModifier = getPossibleFloat(section, "CreateChanceModifier");
 			MaxNameLength = getPossibleInt(section, "MaxNameLength");
 			RenameCost = getPossibleInt(section, "RenameCost");
+			SpeedUpSecondsPerInfluence = Mathf.Max(1, getPossibleInt(section, "SpeedUpSecondsPerInfluence"));
 			s_resourceCaps = getPossibleResources(section, "ResourceCaps");
 			s_battleXPCap = getPossibleInt(section, "BattleXPCap");
 			HealthBarStates = new List<HealthBarState>();
@@ -79,6 +82,11 @@ namespace settings
 		{
 			if (caps == null || i < 0 || i >= caps.Length || caps[i] <= 0) return amount;
 			return Mathf.Min(amount, caps[i]);
+		}
+
+		public static int speedUpCost(long seconds)
+		{
+			return Mathf.Max(1, (int)((seconds + SpeedUpSecondsPerInfluence - 1) / SpeedUpSecondsPerInfluence));
 		}
 
 		// Elo: the attacker's new rating after a battle against the defender.

@@ -8,7 +8,8 @@ namespace units
 	/// <summary>
 	/// A structure's state machine, named by its object template (the home or away machine of the
 	/// subclass) and started in the initial state of that machine's template. The machine runs in
-	/// this component's Update; StateDispatcher asks it which state a structure is in.
+	/// this component's Update; StateDispatcher asks it which state a structure is in. A machine
+	/// given a SavedState (a world blob's "state", as Statemachine.serialize wrote it) starts there.
 	/// </summary>
 	public class StateMachineAI : MonoBehaviour
 	{
@@ -17,6 +18,8 @@ namespace units
 		private string m_templateName;
 		private Statemachine m_stateMachine;
 		private int m_id;
+
+		public string SavedState;
 
 		public static Statemachine getStateMachine(int id)
 		{
@@ -45,13 +48,41 @@ namespace units
 			}
 			m_stateMachine = new Statemachine(gameObject, name);
 			m_stateMachine.Template = machineTemplate;
-			m_stateMachine.addState(machineTemplate.InitState, new states.IdleState());
-			if (machineTemplate.InitState != "destroyed")
+			foreach (KeyValuePair<string, StateMachineTemplate.StateTemplate> state in machineTemplate.States)
+			{
+				m_stateMachine.addState(state.Key, createState(state.Value));
+			}
+			if (!machineTemplate.States.ContainsKey(machineTemplate.InitState))
+			{
+				m_stateMachine.addState(machineTemplate.InitState, new states.IdleState());
+			}
+			if (machineTemplate.InitState != "destroyed" && !machineTemplate.States.ContainsKey("destroyed"))
 			{
 				m_stateMachine.addState("destroyed", new states.IdleState());
 			}
 			s_machines[m_id] = m_stateMachine;
-			m_stateMachine.init(machineTemplate.InitState);
+			if (SavedState != null)
+			{
+				m_stateMachine.deserialize(SavedState);
+			}
+			else
+			{
+				m_stateMachine.init(machineTemplate.InitState);
+			}
+		}
+
+		private static State createState(StateMachineTemplate.StateTemplate template)
+		{
+			System.Type type = System.Type.GetType("units.states.structure." + template.Class) ?? System.Type.GetType("units.states." + template.Class);
+			if (type == null)
+			{
+				throw new System.ArgumentException("no state class " + template.Class);
+			}
+			if (type.GetConstructor(new System.Type[] { typeof(string), typeof(string) }) != null)
+			{
+				return (State)System.Activator.CreateInstance(type, template.Success, template.Failure);
+			}
+			return (State)System.Activator.CreateInstance(type);
 		}
 
 		protected virtual void Update()

@@ -35,6 +35,8 @@ namespace world
             Purchase,
             Sync,
             Gift,
+            Build,
+            Collect,
         }
 
         public class TierData

@@ -6,9 +6,12 @@ using utils;
 
 namespace world
 {
-    // The build menu: every structure the player's command rank allows, one row each, the focused
-    // template (when one is given) marked. Closing it calls onClosed and tells
-    // the UI that the store closed.
+    // The build menu: every structure the player's command rank allows that is built from here
+    // (a template with a cost that no other template upgrades into), one row each ("Buy ID") with
+    // its cost and build time, the focused template (when one is given) marked. Picking one the
+    // player can pay for closes the menu and starts its placement; one the player can't afford opens
+    // the purchase of what is missing. Closing it calls onClosed and tells the UI that the store
+    // closed.
     public class StoreController : MonoBehaviour
     {
         private const string PREFAB = "UI/Game/Store";
@@ -25,6 +28,17 @@ namespace world
             controller.m_focus = focus;
         }
 
+        // "250 plasma, 100 credits".
+        public static string costString(int[] cost)
+        {
+            List<string> parts = new List<string>();
+            for (int i = 0; cost != null && i < cost.Length; ++i)
+            {
+                if (cost[i] != 0) parts.Add(TextUtils.getResourceString(i, cost[i]) + " " + TextUtils.getResourceName(i));
+            }
+            return string.Join(", ", parts.ToArray());
+        }
+
         private void Start()
         {
             Player player = Player.getPlayer(UserSerialization.ELocation.Home);
@@ -35,13 +49,17 @@ namespace world
             foreach (ObjectTemplate template in available(player))
             {
                 GameObject item = NGUIUtils.Create(ITEM_PREFAB);
-                item.name = template.Id;
+                item.name = "Buy " + template.Id;
                 item.transform.parent = grid != null ? grid : transform;
                 string name = null;
                 bool pristine = false;
                 ObjectTemplate.getTemplateDisplayName(template, ref name, ref pristine);
-                NGUIUtils.setLabel(item, "Label Name", Localizer.lookup(name));
+                NGUIUtils.setLabel(item, "Label Name", name);
+                TextUtils.setButtonLabel(item, "Label Cost", costString(template.Cost), player.canBuy(template.Cost) == Player.EBuyStatus.Success);
+                NGUIUtils.setLabel(item, "Label Time", TimeUtils.format(template.BuildTime));
                 NGUIUtils.setEnabled(item, "Focus", template == m_focus);
+                ObjectTemplate picked = template;
+                NGUIUtils.setClick(item, delegate { onBuy(picked); }, true);
             }
             if (grid != null)
             {
@@ -55,12 +73,28 @@ namespace world
             List<ObjectTemplate> list = new List<ObjectTemplate>();
             foreach (ObjectTemplate template in ObjectTemplate.Templates.Values)
             {
-                if (template.DevOnly || template.ProductId != null) continue;
+                if (template.DevOnly || template.Cost == null || template.HomeStateMachine == null || UpgradeMatrix.upgradeLeaf(template)) continue;
                 if (template.RequiredCommandRank > player.CommandRank) continue;
                 list.Add(template);
             }
             list.Sort((a, b) => a.RequiredCommandRank != b.RequiredCommandRank ? a.RequiredCommandRank.CompareTo(b.RequiredCommandRank) : string.CompareOrdinal(a.Id, b.Id));
             return list;
+        }
+
+        private void onBuy(ObjectTemplate template)
+        {
+            Player player = Player.getPlayer(UserSerialization.ELocation.Home);
+            if (player.canBuy(template.Cost) != Player.EBuyStatus.Success)
+            {
+                ui.PurchaseResourcesController.Create(template.Cost, null, delegate(ui.PurchaseResourcesController.EResult result, object data)
+                {
+                    if (result == ui.PurchaseResourcesController.EResult.Success && this != null) onBuy(template);
+                }, null, "build " + template.Id, gameObject);
+                return;
+            }
+            onClose();
+            Engine.LayerManager.Current.removeAll();
+            Engine.LayerManager.Current.addLayer(new PlacementLayer(template));
         }
 
         private void onClose()

@@ -72,11 +72,17 @@ namespace world
             }
         }
 
-        // Leaving the base or closing a screen: the cache takes the player, and the inbox record
+        // Leaving the base or closing a screen: the cache takes the player and, in the base, the
+        // world as it stands (a return to the base builds it again from there), and the inbox record
         // changed on the client is sent to the server (the rest goes with each action).
         public static void save()
         {
             savePlayerForCache();
+            Dictionary<string, object> data;
+            if (WorldDispatcher.instance != null && s_blobs.TryGetValue(ELocation.Home, out data))
+            {
+                data[KEY_WORLD] = WorldSerializer.save(GetWorldBlob(ELocation.Home));
+            }
             if (Player.loaded(ELocation.Home))
             {
                 Player player = Player.getPlayer(ELocation.Home);

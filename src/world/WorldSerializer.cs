@@ -5,10 +5,12 @@ using settings;
 namespace world
 {
     // Builds the objects of a world blob ({"map_index", "structures": [{"id", "template", "level",
-    // "x", "y", "rotation"}], "walls": [{"x", "y", "template", "destroyed"}]}) in the scene: each
-    // structure from its template's prefab at its cell, facing its rotation, with the state machine
-    // of the location (home or away), held in the WorldGrid. A world loaded with active false (a
-    // replay) gets its state machines switched off: the recorded events move it instead.
+    // "x", "y", "rotation", "state", "collected"}], "walls": [{"x", "y", "template", "destroyed"}]})
+    // in the scene: each structure from its template's prefab at its cell, facing its rotation, with
+    // the state machine of the location (home or away), held in the WorldGrid. At home a structure
+    // starts in its saved state ("Building,END": as Statemachine.serialize writes it) and carries its
+    // marker. A world loaded with active false (a replay) gets its state machines switched off: the
+    // recorded events move it instead. save() writes the home base back into a blob.
     public class WorldSerializer
     {
         public const string KEY_STRUCTURES = "structures";
@@ -40,20 +42,28 @@ namespace world
             Debug.Log("[world] " + location + ": " + structures + " structures and " + walls + " walls built");
         }
 
-        private static void createStructure(Dictionary<string, object> data, UserSerialization.ELocation location, bool active)
+        public static GameObject createStructure(Dictionary<string, object> data, UserSerialization.ELocation location, bool active)
         {
             ObjectTemplate template;
             if (!ObjectTemplate.Templates.TryGetValue((string)data[KEY_TEMPLATE], out template))
             {
                 Logger.Crash("unknown structure template " + data[KEY_TEMPLATE]);
-                return;
+                return null;
             }
             int x = getInt(data, "x");
             int z = getInt(data, "y");
             GameObject obj = instantiate(template, x, z, getInt(data, "rotation"));
+            StoredDataModule module = obj.GetComponent<StoredDataModule>();
+            module.Id = getInt(data, "id");
+            module.Collected = data.ContainsKey("collected") ? System.Convert.ToInt64(data["collected"]) : 0;
 
-            MonoBehaviour ai;
-            if (location == UserSerialization.ELocation.Home) ai = obj.AddComponent<HomeStateMachineAI>();
+            units.StateMachineAI ai;
+            if (location == UserSerialization.ELocation.Home)
+            {
+                ai = obj.AddComponent<HomeStateMachineAI>();
+                ai.SavedState = data.ContainsKey("state") ? data["state"] as string : null;
+                obj.AddComponent<units.StructureMarker>();
+            }
             else ai = obj.AddComponent<units.AwayStateMachineAI>();
             ai.enabled = active;
             units.CommandShipModule.addShipToObject(obj, template);
@@ -61,6 +71,26 @@ namespace world
 
             WorldGrid.instance.Register(obj.GetInstanceID(), x, z, Mathf.Max(1, Mathf.RoundToInt(template.Size)), template.PathType);
             if (units.UnitFactory.OnObjectCreated != null) units.UnitFactory.OnObjectCreated(obj);
+            return obj;
+        }
+
+        // The blob with the home base's structures as they stand now, each in its machine's state.
+        public static Dictionary<string, object> save(object worldBlob)
+        {
+            Dictionary<string, object> old = worldBlob as Dictionary<string, object>;
+            Dictionary<string, object> blob = old != null ? new Dictionary<string, object>(old) : new Dictionary<string, object>();
+            List<object> structures = new List<object>();
+            foreach (HomeStateMachineAI ai in Object.FindObjectsOfType<HomeStateMachineAI>())
+            {
+                StoredDataModule module = ai.GetComponent<StoredDataModule>();
+                Vector3 pos = ai.transform.position;
+                structures.Add(new Dictionary<string, object> {
+                    { "id", module.Id }, { KEY_TEMPLATE, module.Template }, { "x", Mathf.RoundToInt(pos.x) }, { "y", Mathf.RoundToInt(pos.z) },
+                    { "rotation", Mathf.RoundToInt(ai.transform.rotation.eulerAngles.y) }, { "collected", module.Collected },
+                    { "state", ai.StateMachine != null ? ai.StateMachine.serialize() : ai.SavedState } });
+            }
+            blob[KEY_STRUCTURES] = structures;
+            return blob;
         }
 
         // Away walls can be broken in battle: they carry the wall module that keeps WallManager and
@@ -76,11 +106,13 @@ namespace world
             WorldGrid.instance.Register(obj.GetInstanceID(), x, z, 1, template.PathType);
         }
 
-        private static GameObject instantiate(ObjectTemplate template, int x, int z, int rotation)
+        // The structure's model at its cell, keeping its template (StoredDataModule).
+        public static GameObject instantiate(ObjectTemplate template, int x, int z, int rotation)
         {
             GameObject prefab = template.Template == null ? null : utils.TemplateCache.getTemplate(template.Template);
             GameObject obj = prefab != null ? (GameObject)Object.Instantiate(prefab) : new GameObject();
             obj.name = template.Id;
+            obj.AddComponent<StoredDataModule>().Template = template.Id;
             obj.transform.position = new Vector3(x, 0f, z);
             obj.transform.rotation = Quaternion.Euler(0f, rotation, 0f);
             obj.transform.localScale = Vector3.one * template.DisplayScale;
