@@ -175,7 +175,7 @@ namespace world
         private void finish()
         {
             Engine.LayerManager.Current.removeLayer(this);
-            Engine.LayerManager.Current.addLayer(new Idle());
+            WorldDispatcher.instance.OnSetStartingLayer();
         }
     }
 }

@@ -207,11 +207,11 @@ namespace GameServer
         }
 
         // A defensive merit earned while the player was away: its influence, once.
-        JsonNode ClaimDefensive(Call c)
+        JsonNode ClaimDefensive(Call call)
         {
-            string id = Json.Str(c.Args["template_id"]);
+            string id = Json.Str(call.Args["template_id"]);
             JsonArray list = Blob("player")["rewards"]?[id] as JsonArray;
-            JsonNode reward = list?.FirstOrDefault(r => Json.Long(r["s"]) == Json.Long(c.Args["source_id"]));
+            JsonNode reward = list?.FirstOrDefault(r => Json.Long(r["s"]) == Json.Long(call.Args["source_id"]));
             JsonObject merit = m_config["merits"][id] as JsonObject;
             if (reward == null || merit == null || !Json.Bool(merit["Defense"]))
             {
@@ -219,7 +219,8 @@ namespace GameServer
             }
             long level = Math.Max(1, Json.Long(reward["l"]));
             double each = merit["Reward"].GetValue<double>() * (1 + (merit["LevelBonus"]?.GetValue<double>() ?? 0) * (level - 1));
-            double counts = (reward["c"] as JsonArray)?.Sum(n => n.GetValue<double>()) ?? 1;
+            JsonArray c = reward["c"] as JsonArray;
+            double counts = c != null && c.Count > 0 ? c.Sum(n => n.GetValue<double>()) : 1;
             long value = (long)Math.Ceiling(each * counts);
             list.Remove(reward);
             Resources[2] = Json.Long(Resources[2]) + value;
