@@ -119,6 +119,20 @@ public class BaseTests
         Assert.Equal(influence - 10, Shown(done, "Label PlayerMerits"));
         Assert.Contains("[base] " + id + " finished for 10 influence", m_world.Server.Log);
     }
+
+    [Fact]
+    public void AStructureIsNotPlacedWhereAnotherStands()
+    {
+        // The first turret takes the cell in the middle of the view, or the nearest free one when
+        // that is taken already; the second is dragged onto that middle cell.
+        Build(m_world, "turret");
+        int plasma = Shown(m_world.Do(), "Label PlayerPhazon");
+        int places = Regex.Matches(m_world.Server.Log, @"\[rpc\] world/place").Count;
+        string log = m_world.Do("tap Button Shop", "wait 0.5", "tap Buy turret", "wait 0.5", "drag 700 400 640 360", "tap Button Confirm", "wait 0.5");
+        Assert.Contains("[base] turret can't be placed at", log);
+        Assert.Equal(plasma, Shown(m_world.Do("tap Button Cancel", "wait 0.5"), "Label PlayerPhazon"));
+        Assert.Equal(places, Regex.Matches(m_world.Server.Log, @"\[rpc\] world/place").Count);
+    }
 }
 
 // A base built in one start is there at the next, against the same server.
