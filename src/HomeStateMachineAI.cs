@@ -18,11 +18,7 @@ public class HomeStateMachineAI : StateMachineAI
 	protected override void OnDestroy()
 	{
 		base.OnDestroy();
-		// Leaving the world, the dispatcher may be gone before the structures.
-		if (WorldDispatcher.instance != null)
-		{
-			WorldDispatcher.instance.OnGetResourcesPerHour -= this.onGetResourcesPerHour;
-		}
+		WorldDispatcher.instance.OnGetResourcesPerHour -= this.onGetResourcesPerHour;
 	}
 	
 	protected override string getStateMachineName(ObjectTemplate template)

@@ -265,7 +265,8 @@ namespace UnityEngine
             {
                 string level = s_pendingLevel;
                 s_pendingLevel = null;
-                foreach (GameObject go in s_objects.Where(g => g.transform.parent == null && !g.m_keepOnLoad).ToArray()) DestroyNow(go);
+                // The scene's objects go newest first: what the scene made at run time before its root.
+                foreach (GameObject go in s_objects.Where(g => g.transform.parent == null && !g.m_keepOnLoad).Reverse().ToArray()) DestroyNow(go);
                 Application.loadedLevelName = level;
                 Time.LevelLoaded();
                 Debug.Log("[engine] scene " + level);
