@@ -116,6 +116,9 @@ namespace world
             obj.transform.position = new Vector3(x, 0f, z);
             obj.transform.rotation = Quaternion.Euler(0f, rotation, 0f);
             obj.transform.localScale = Vector3.one * template.DisplayScale;
+            // The model's footprint, which what measures structures reads (the widest places the camera).
+            BoxCollider box = obj.GetComponent<BoxCollider>() ?? obj.AddComponent<BoxCollider>();
+            box.size = Vector3.one * Mathf.Max(1f, template.Size);
             return obj;
         }
 

@@ -11,9 +11,9 @@ namespace UnityEngine
 
     public class BoxCollider : Collider
     {
-        readonly Vector3 m_size = Vector3.one;
+        public Vector3 size { get; set; } = Vector3.one;
 
-        public override Bounds bounds { get { return new Bounds(transform.position, Vector3.Scale(m_size, transform.lossyScale)); } }
+        public override Bounds bounds { get { return new Bounds(transform.position, Vector3.Scale(size, transform.lossyScale)); } }
     }
 
     public class SphereCollider : Collider
