@@ -3,14 +3,15 @@ using UnityEngine;
 
 /// <summary>
 /// The meshes of one material of a GPUSkin, merged into one mesh whose vertices carry the index
-/// of their bone (the child they came from) in the second uv channel; drawn with the bones'
-/// matrices. Nothing is rendered here: the mesh and matrices are kept for the draw.
+/// of their bone (the child they came from) in the second uv channel; drawn with the material of
+/// its bones and their matrices.
 /// </summary>
 public class GPUSkinInstance
 {
 	private string m_name;
 	private List<MeshFilter> m_bones = new List<MeshFilter>();
 	private Mesh m_mesh;
+	private Material m_material;
 	private Matrix4x4[] m_boneMatrices;
 	private bool m_active;
 
@@ -22,6 +23,7 @@ public class GPUSkinInstance
 	public void RegisterBone(MeshFilter filter)
 	{
 		m_bones.Add(filter);
+		m_material = filter.renderer.sharedMaterial;
 	}
 
 	public void FinalizeCache()
@@ -77,5 +79,6 @@ public class GPUSkinInstance
 		{
 			m_boneMatrices[i] = m_bones[i] != null ? inverse * m_bones[i].transform.localToWorldMatrix : Matrix4x4.identity;
 		}
+		Graphics.DrawMesh(m_mesh, worldMatrix, m_material, 0);
 	}
 }

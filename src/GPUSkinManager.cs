@@ -1,13 +1,17 @@
+using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 
 /// <summary>
-/// Skins baked for the GPU are kept on disk under the temporary cache; the manager is started
-/// with each world or combat scene.
+/// Draws the scene's GPU skins: the manager is started with each world or combat scene, and its
+/// LateUpdate sets up each skin it has not seen (its meshes bound by material, its own Update
+/// switched on to follow its object) and draws every one. Skins baked for the GPU are kept on disk
+/// under the temporary cache.
 /// </summary>
 public class GPUSkinManager
 {
     private static bool m_initialized = false;
+    private static HashSet<GPUSkin> m_skins = new HashSet<GPUSkin>();
 
     public static string Folder
     {
@@ -16,6 +20,7 @@ public class GPUSkinManager
 
     public static void Initialize()
     {
+        m_skins.Clear();
         m_initialized = true;
     }
 
@@ -24,6 +29,18 @@ public class GPUSkinManager
         if (!m_initialized)
         {
             Initialize();
+        }
+        foreach (GameObject go in Object.FindObjectsOfType<GameObject>())
+        {
+            foreach (GPUSkin skin in go.GetComponents<GPUSkin>())
+            {
+                if (m_skins.Add(skin))
+                {
+                    skin.SetActive(true);
+                    skin.enabled = true;
+                }
+                skin.Draw();
+            }
         }
     }
 

@@ -24,7 +24,7 @@ public class ResourceLoader
         if (url.IndexOf(':') >= 0)
         {
             string[] tmp = url.Split(':');
-            return (T) AssetBundles.Instance.getObject(tmp[0], tmp[1]);
+            return (T) AssetBundles.Instance.getObject(tmp[0], tmp[1], typeof(T));
         }
         else
         {

@@ -115,8 +115,9 @@ namespace assets
             m_bundles[name] = bundle;
         }
 
-        // From a kept bundle only; null, and a log line, for a bundle not loaded or transient.
-        public Object getObject(string bundleName, string assetName)
+        // The asset of that name and type, from a kept bundle only; null, and a log line, for a
+        // bundle not loaded or transient.
+        public Object getObject(string bundleName, string assetName, Type type)
         {
             AssetBundle bundle;
             if (!m_bundles.TryGetValue(bundleName, out bundle))
@@ -125,7 +126,7 @@ namespace assets
                 return null;
             }
 
-            Object asset = bundle.Load(assetName);
+            Object asset = bundle.Load(assetName, type);
             if (asset == null)
             {
                 Debug.LogError("[AssetBundles] " + assetName + " not found in " + bundleName);

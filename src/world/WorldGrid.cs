@@ -6,7 +6,8 @@ namespace world
 {
     // The base's ground as a square grid of cells, one unit each: a cell holds the instance id of
     // the object standing on it (0 when free) and the id of the spawn zone it belongs to. Init on
-    // entering the world or combat scene, Dispose on leaving.
+    // entering the world or combat scene, Dispose on leaving. The cells taken show in the
+    // terrain's construction mask (TerrainGridTexture).
     public class WorldGrid
     {
         public const int SIZE = 95;
@@ -76,6 +77,7 @@ namespace world
         {
             fill(x, z, size, 0, id);
             m_pathTypes[id] = pathType;
+            if (rendering.TerrainGridTexture.Instance != null) rendering.TerrainGridTexture.Instance.setCells(x, z, size, true);
             if (OnUpdated != null) OnUpdated();
         }
 
@@ -84,6 +86,7 @@ namespace world
             if (Disposing) return;
             fill(x, z, size, id, 0);
             m_pathTypes.Remove(id);
+            if (rendering.TerrainGridTexture.Instance != null) rendering.TerrainGridTexture.Instance.setCells(x, z, size, false);
             if (OnUpdated != null) OnUpdated();
         }
 

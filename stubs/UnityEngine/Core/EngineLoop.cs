@@ -1,7 +1,8 @@
 // Part of the Unity stand-in: the frame loop that Unity runs and that the host and the tests drive.
 // It calls the MonoBehaviour messages by reflection as Unity does (Awake and OnEnable on
 // AddComponent, Start before the first Update, Update, LateUpdate, OnGUI, OnDisable, OnDestroy),
-// runs Invoke and coroutines, destroys at the end of the frame and loads scenes.
+// runs Invoke and coroutines, calls each camera's OnPreCull and OnPostRender (nothing is drawn),
+// destroys at the end of the frame and loads scenes.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -230,6 +231,7 @@ namespace UnityEngine
         public static void Frame(float deltaTime)
         {
             Time.Advance(deltaTime);
+            GL.Drawn.Clear(); Graphics.Drawn.Clear(); GUI.Drawn.Clear();
             Action next = s_nextFrame;
             s_nextFrame = null;
             next?.Invoke();
@@ -254,6 +256,10 @@ namespace UnityEngine
             foreach (Coroutine c in s_coroutines.ToArray())
                 if (!c.m_done && !Waiting(c)) Step(c);
             Broadcast("LateUpdate");
+            foreach (Camera cam in Object.FindObjectsOfType<Camera>())
+                foreach (string message in new[] { "OnPreCull", "OnPostRender" })
+                    foreach (MonoBehaviour mb in cam.GetComponents<MonoBehaviour>())
+                        if (cam.isActiveAndEnabled && mb.m_started && mb.isActiveAndEnabled) Call(mb, message, null);
             Broadcast("OnGUI");
             foreach (var entry in s_destroyQueue.Where(e => e.Value <= Time.time).ToArray())
             {

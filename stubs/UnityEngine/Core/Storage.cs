@@ -1,5 +1,5 @@
 // Stand-in for Unity's PlayerPrefs (a file under the data folder), Resources (files under the
-// game's data/Resources where they exist, else blank placeholders under the path asked for),
+// game's data/Resources where they exist, texts and PNG textures, else blank placeholders under the path asked for),
 // TextAsset, AssetBundle (blank placeholders) and Caching.
 using System;
 using System.Collections.Generic;
@@ -108,6 +108,12 @@ namespace UnityEngine
             {
                 byte[] bytes = File.ReadAllBytes(file);
                 asset = new TextAsset(System.Text.Encoding.UTF8.GetString(bytes), bytes);
+            }
+            else if (file != null && type == typeof(Texture2D))
+            {
+                Texture2D texture = new Texture2D(2, 2);
+                texture.LoadImage(File.ReadAllBytes(file));
+                asset = texture;
             }
             else if (type == typeof(TextAsset)) return null;
             else asset = Placeholder(type, path.Substring(path.LastIndexOf('/') + 1));

@@ -163,7 +163,7 @@ namespace UnityEngine
         public float time { get; set; }
         public float speed { get; set; } = 1f;
         public float weight { get; set; }
-        public float length { get; internal set; }
+        public float length { get; internal set; } = 1f;
 
         public float normalizedTime
         {
@@ -176,7 +176,7 @@ namespace UnityEngine
         public static implicit operator bool(AnimationState state) { return (object)state != null; }
     }
 
-    // No clips are loaded, so each state is made on first use with length 0.
+    // No clips are loaded (art is missing): each state is made on first use, for a blank clip of one second.
     public class Animation : Behaviour
     {
         Dictionary<string, AnimationState> m_states = new Dictionary<string, AnimationState>();

@@ -1,0 +1,177 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// The components that a scene or a prefab carries, each placed on an object as its prefab or
+// scene would place it (or made by the game's own code), run on the engine stand-in's frames;
+// each test reads what the component computed.
+public abstract class ComponentTest : EngineTest
+{
+    protected const float FRAME = 1f / 30f;
+    protected readonly System.IO.StringWriter Log = new System.IO.StringWriter();
+
+    protected ComponentTest() { Debug.Output = Log; }
+
+    protected static Dictionary<string, object> Json(string json)
+    {
+        return (Dictionary<string, object>)MiniJSON.Json.Deserialize(json.Replace('\'', '"'));
+    }
+
+    protected static void Frames(int n)
+    {
+        for (int i = 0; i < n; i++) EngineLoop.Frame(FRAME);
+    }
+
+    // Art is not written: the bundles the game names load blank.
+    protected static void Bundles(params string[] names)
+    {
+        foreach (string name in names) assets.AssetBundles.Instance.addBundle(name, new AssetBundle());
+    }
+}
+
+public class DecalTests : ComponentTest
+{
+    [Fact]
+    public void TheCommandShipsShadowFollowsTheShipAndIsDrawnInOneMeshPerMaterial()
+    {
+        Bundles("units", "structures");
+        settings.ObjectTemplate.Init(Json("{'objects': {'cship01': {'Class': 'CommandShipObjectTemplate', 'ShipTemplate': 'units:prefabs/CommandShip01'}}}"));
+        settings.UpgradeMatrix.PreInit();
+        settings.UpgradeMatrix.Init(Json("{'upgradeMatrix': {}}"));
+        DecalManager.Init();
+        new GameObject("Main Camera").AddComponent<DecalRenderer>();
+        GameObject structure = new GameObject("cship01");
+        structure.transform.position = new Vector3(20f, 0f, 30f);
+        units.CommandShipModule.addShipToObject(structure, settings.ObjectTemplate.Templates["cship01"]);
+        Frames(1);
+
+        var drawn = Graphics.Drawn.Single(d => d.material != null && d.material.name == "StructureShadowAtlas");
+        Vector3[] quad = drawn.mesh.vertices;
+        Assert.Equal(new Vector3(14f, 0.1f, 36f), quad[0]);
+        Assert.Equal(new Vector3(26f, 0.1f, 24f), quad[3]);
+        // The 13th cell of the 4x4 shadow atlas.
+        Assert.Equal(new Vector2(0.25f, 0f), drawn.mesh.uv[0]);
+
+        // Lifted halfway to its end height, the ship's shadow grows by a quarter and darkens.
+        structure.transform.position = new Vector3(30f, 2.5f, 30f);
+        Frames(1);
+        drawn = Graphics.Drawn.Single(d => d.material != null && d.material.name == "StructureShadowAtlas");
+        Assert.Equal(new Vector3(22.5f, 0.125f, 37.5f), drawn.mesh.vertices[0]);
+        Assert.Equal(new Color(0.5f, 0.5f, 0.5f, 1f), drawn.mesh.colors[0]);
+    }
+}
+
+public class TerrainTests : ComponentTest
+{
+    static readonly Color GREEN = new Color(0f, 1f, 0f), BLUE = new Color(0f, 0f, 1f);
+
+    static Texture2D Solid(Color c)
+    {
+        Texture2D t = new Texture2D(64, 64);
+        t.SetPixels(Enumerable.Repeat(c, 64 * 64).ToArray());
+        return t;
+    }
+
+    [Fact]
+    public void TheTerrainIsOneQuadPerValueWithACellOfTheAtlasForEachMixOfTextures()
+    {
+        // The scene's ManagerUpdater, with its template: texture 0 on the left pixel, texture 1 on the right.
+        GameObject scene = new GameObject("ManagerUpdater");
+        TerrainAtlasTemplate template = scene.AddComponent<TerrainAtlasTemplate>();
+        template.AtlasValues = new Texture2D(2, 1);
+        template.AtlasValues.SetPixels(new[] { new Color(5f / 255f, 0f, 0f), new Color(15f / 255f, 0.5f, 0f) });
+        template.Texture1 = Solid(Color.red);
+        template.Texture2 = Solid(GREEN);
+        template.Texture3 = template.Texture4 = Solid(BLUE);
+        ManagerUpdater updater = scene.AddComponent<ManagerUpdater>();
+        updater.template = template;
+        updater.TerrainMaterial = new Material(Shader.Find("Terrain"));
+        Frames(1);
+
+        Mesh terrain = Graphics.Drawn.Single(d => d.material == updater.TerrainMaterial).mesh;
+        Assert.Equal(8, terrain.vertexCount);
+        // The right pixel is all texture 1: the second cell of the atlas, pure green.
+        Assert.Equal(new Vector2(65f / 2048f, 1f / 2048f), terrain.uv[4]);
+        Texture2D atlas = (Texture2D)updater.TerrainMaterial.GetTexture("_MainTex");
+        Assert.Equal(GREEN, atlas.GetPixel(64 + 10, 10));
+        // The left pixel blends red into green across its cell.
+        Assert.Equal(GREEN, atlas.GetPixel(0, 0));
+        Assert.Equal(Color.Lerp(GREEN, Color.red, 0.5f), atlas.GetPixel(32, 10));
+    }
+
+    [Fact]
+    public void TheCellsThatBuildingsTakeShowInTheConstructionMaskAndOneCellGapsCloseUp()
+    {
+        world.WorldGrid.Init();
+        rendering.TerrainGridTexture.Init();
+        Texture2D mask = Resources.Load<Texture2D>("World/ConstructionMask");
+        world.WorldGrid.instance.Register(1, 20, 30, 3, 0);
+        world.WorldGrid.instance.Register(2, 10, 10, 1, 1);
+        world.WorldGrid.instance.Register(3, 12, 10, 1, 1);
+        Assert.Equal(Color.white, mask.GetPixel(21, 31));
+        Assert.Equal(Color.black, mask.GetPixel(22, 31));
+        Assert.Equal(Color.white, mask.GetPixel(11, 10));
+        world.WorldGrid.instance.Unregister(3, 12, 10, 1, 1);
+        Assert.Equal(Color.black, mask.GetPixel(11, 10));
+    }
+}
+
+public class GpuTests : ComponentTest
+{
+    [Fact]
+    public void ParticlesAreQuadsAroundTheEmitterThatRetireAfterTheirLifeAndThenTheEmitterGoes()
+    {
+        GameObject emitter = new GameObject("Sparks");
+        emitter.transform.position = new Vector3(5f, 1f, 5f);
+        GPUParticleSystem particles = emitter.AddComponent<GPUParticleSystem>();
+        particles.Rate = 2f;
+        particles.EmitTime = 0.05f;
+        particles.MinLifeTime = particles.MaxLifeTime = 0.5f;
+        Frames(1);
+
+        Mesh mesh = Graphics.Drawn.Single().mesh;
+        Assert.Equal(32 * 4, mesh.vertexCount);
+        // Two particles this frame, from the pool's last slots: unit quads around the emitter.
+        Assert.Equal(new[] { new Vector3(6f, 1f, 6f), new Vector3(6f, 1f, 4f), new Vector3(4f, 1f, 6f), new Vector3(4f, 1f, 4f) }, mesh.vertices.Skip(124));
+        Assert.Equal(0.5f, mesh.uv2[124].y);
+        Assert.Equal(8, mesh.vertices.Count(v => v != Vector3.zero));
+
+        Frames(10);
+        Assert.Equal(16, Graphics.Drawn.Single().mesh.vertices.Count(v => v != Vector3.zero));
+        // Emission ended after 0.05 s; once the last particle has retired the emitter goes.
+        Frames(10);
+        Assert.Empty(Graphics.Drawn);
+        Assert.True(emitter == null);
+    }
+
+    [Fact]
+    public void TheManagerDrawsEachSkinAsOneMeshPerMaterialAtItsObject()
+    {
+        GPUSkinManager.Initialize();
+        // A rig's prefab: the skin on its root, two parts in one material.
+        GameObject rig = new GameObject("Rig");
+        rig.AddComponent<GPUSkin>();
+        Material paint = new Material(Shader.Find("Skin")) { name = "Paint" };
+        foreach (string part in new[] { "Body", "Arm" })
+        {
+            GameObject child = new GameObject(part);
+            child.transform.SetParent(rig.transform, false);
+            child.AddComponent<MeshFilter>().mesh = new Mesh { vertices = new Vector3[3], triangles = new[] { 0, 1, 2 } };
+            child.AddComponent<MeshRenderer>().sharedMaterial = paint;
+        }
+        rig.SendMessage("SetTemplateName", "Rig");
+        rig.transform.position = new Vector3(3f, 0f, 7f);
+        for (int i = 0; i < 2; i++)
+        {
+            Frames(1);
+            GPUSkinManager.LateUpdate();
+        }
+
+        var drawn = Graphics.Drawn.Single();
+        Assert.Equal("Rig.Paint", drawn.mesh.name);
+        Assert.Equal(new[] { 0f, 0f, 0f, 1f, 1f, 1f }, drawn.mesh.uv2.Select(uv => uv.x));
+        Assert.Equal(new Vector3(3f, 0f, 7f), drawn.matrix.MultiplyPoint(Vector3.zero));
+        Assert.All(rig.GetComponentsInChildren<MeshRenderer>(), r => Assert.False(r.enabled));
+    }
+}
