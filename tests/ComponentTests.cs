@@ -175,3 +175,153 @@ public class GpuTests : ComponentTest
         Assert.All(rig.GetComponentsInChildren<MeshRenderer>(), r => Assert.False(r.enabled));
     }
 }
+
+public class FadeTests : ComponentTest
+{
+    // A renderer under parent, in a material of its own of that colour.
+    protected static Renderer Part(GameObject parent, string name, Color color)
+    {
+        GameObject part = new GameObject(name);
+        part.transform.SetParent(parent.transform, false);
+        Renderer r = part.AddComponent<MeshRenderer>();
+        r.sharedMaterial = new Material(Shader.Find("Diffuse")) { name = name, color = color };
+        return r;
+    }
+
+    // A component as its prefab holds it: its fields set before it wakes.
+    protected static T Place<T>(GameObject go, System.Action<T> set) where T : Component
+    {
+        go.SetActive(false);
+        T c = go.AddComponent<T>();
+        set(c);
+        go.SetActive(true);
+        return c;
+    }
+
+    [Fact]
+    public void TheFullScreenFadeClearsAfterItsDelayOneSixtiethOfASecondEachFrame()
+    {
+        float reported = -1f;
+        rendering.FadeDispatcher.Instance.OnFade = (alpha, contextChange) => reported = alpha;
+        EngineLoop.NotInScenes.Add("FullScreenFade");
+        // As the world does when it has loaded.
+        rendering.FullScreenFade.FadeIn(0.4f, 0.2f, true);
+        Frames(1);
+        Assert.Equal(1f, GUI.Drawn.Single().color.a);
+        // The delay runs out on the 6th frame; each frame after it takes 1/60 s off the 0.4 s.
+        Frames(12);
+        Assert.Equal(0.75f, GUI.Drawn.Single().color.a, 3);
+        Assert.Equal(1f - 5f / 24f, reported, 3);
+        Frames(20);
+        Assert.False(rendering.FullScreenFade.ActivelyFading());
+        rendering.FadeDispatcher.Instance.OnFade = null;
+    }
+
+    [Fact]
+    public void FadeColorTintsTheIconsAndAKilledUnitsGreyGoesBackToWhite()
+    {
+        GameObject unit = new GameObject("Unit");
+        Renderer icon = Part(unit, "icon", Color.white), hull = Part(unit, "Hull", Color.white);
+        rendering.FadeColor fade = unit.AddComponent<rendering.FadeColor>();
+        fade.fade(1f, Color.white, rendering.FadeColor.DISABLED_COLOR);
+        Frames(15);
+        Assert.Equal(0.6f, icon.material.color.r, 2);
+        Assert.Equal(Color.white, hull.material.color);
+        Frames(16);
+        Assert.Equal(0.2f, icon.material.color.g, 3);
+        Assert.False(fade.enabled);
+        unit.SendMessage("Killed");
+        Frames(16);
+        Assert.Equal(Color.white, icon.material.color);
+    }
+
+    [Fact]
+    public void AFadeBehaviourLerpsItsRenderersToTheirColourAndHidesItsObjectAtZero()
+    {
+        GameObject matte = new GameObject("Matte");
+        Renderer r = Part(matte, "Quad", new Color(1f, 0.5f, 0.25f, 1f));
+        FadeBehaviour fade = Place<FadeBehaviour>(matte, f => { f.Type = FadeBehaviour.FadeType.Alpha; f.Speed = 3f; });
+        fade.SetValue(0f);
+        Assert.False(matte.activeSelf);
+        fade.FadeIn();
+        Frames(5);
+        Assert.Equal(0.5f, r.material.color.a, 3);
+        Assert.Equal(0.25f, r.material.color.b);
+        Frames(5);
+        Assert.Equal(new Color(1f, 0.5f, 0.25f, 1f), r.material.color);
+        fade.FadeOut();
+        Frames(10);
+        Assert.False(matte.activeSelf);
+    }
+
+    [Fact]
+    public void AResourceMarkerTurnsToFaceTheCamera()
+    {
+        Bundles("misc");
+        GameObject camera = new GameObject("Main Camera") { tag = "MainCamera" };
+        camera.AddComponent<Camera>();
+        camera.transform.position = new Vector3(0f, 0f, -10f);
+        GameObject building = new GameObject("Mint");
+        new world.ui.ResourceIcon(new[] { 0, 100, 0 }, building, 1.5f, null);
+        Frames(1);
+        Transform marker = building.transform.GetChild(0);
+        Assert.Equal(Quaternion.LookRotation(camera.transform.position - marker.position), marker.rotation);
+        camera.transform.position = new Vector3(10f, 0f, 0f);
+        Frames(1);
+        Assert.Equal(Quaternion.LookRotation(camera.transform.position - marker.position), marker.rotation);
+    }
+
+    [Fact]
+    public void CinematicBordersSlideInHidingTheHudAndSlideOutShowingItAgain()
+    {
+        settings.ClientSettings.Init(Json("{'clientSettings': {'CinematicBorderPercent': 0.12, 'CinematicBorderTimeout': 0.5, 'CinematicBorderWideScreenMultiplier': 0.8, 'WideScreenAspect': 1.7}}"));
+        bool hud = true;
+        UI.UIDispatcher.Instance.OnHideHud = () => hud = false;
+        UI.UIDispatcher.Instance.OnShowHud = () => hud = true;
+        new tutorial.CinematicBorders(Json("{'Open': true}")).init();
+        Frames(2);
+        // A wide screen: the bars take 12% x 0.8 of its height.
+        Rect[] bars = GUI.Drawn.Select(d => d.rect).ToArray();
+        Assert.Equal(new Rect(0f, 0f, 1280f, 69.12f), bars[0]);
+        Assert.Equal(720f - 69.12f, bars[1].y, 3);
+        Assert.False(hud);
+
+        new tutorial.CinematicBorders(Json("{'Open': false}")).init();
+        Frames(8);
+        Assert.Equal(-69.12f * (1f - (0.5f - 8f / 30f) / 0.5f), GUI.Drawn[0].rect.y, 2);
+        Frames(9);
+        Assert.Empty(GUI.Drawn);
+        Assert.True(hud);
+        UI.UIDispatcher.Instance.OnHideHud = UI.UIDispatcher.Instance.OnShowHud = null;
+    }
+
+    [Fact]
+    public void TheBlurredBackdropFadesInOverAPausedSceneAndDisposingResumesIt()
+    {
+        GameObject root = new GameObject("UI Root", typeof(UIRoot));
+        new GameObject("Camera", typeof(Camera)).transform.SetParent(root.transform, false);
+        new GameObject("HUD").transform.SetParent(root.transform, false);
+        utils.NGUIUtils.SceneInit();
+        Camera main = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" }.GetComponent<Camera>();
+
+        // As the survey opens over the world.
+        GameObject backdrop = UI.BlurredBackBufferDeferred.Create();
+        backdrop.GetComponent<UI.BlurredBackBufferDeferred>().AddCamera(Camera.main);
+        backdrop.GetComponent<UI.BlurredBackBufferDeferred>().AddCamera(utils.NGUIUtils.UiCam);
+        Frames(3);
+        UITexture texture = backdrop.GetComponent<UITexture>();
+        Assert.True(texture.enabled);
+        Assert.Equal(new[] { 128, 64 }, new[] { texture.mainTexture.width, texture.mainTexture.height });
+        Assert.Equal(2, Object.FindObjectsOfType<Camera>().Length);
+        Assert.True(BuildGrid.DISABLED);
+        Frames(8);
+        Assert.Equal(1f, texture.alpha);
+        Assert.Equal(0, main.cullingMask);
+
+        UI.BlurredBackBufferDeferred.Dispose(backdrop);
+        Frames(1);
+        Assert.Equal(-1, main.cullingMask);
+        Assert.False(BuildGrid.DISABLED);
+        Assert.True(backdrop == null);
+    }
+}
