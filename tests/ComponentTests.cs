@@ -23,6 +23,26 @@ public abstract class ComponentTest : EngineTest
         for (int i = 0; i < n; i++) EngineLoop.Frame(FRAME);
     }
 
+    // A renderer under parent, in a material of its own of that colour.
+    protected static Renderer Part(GameObject parent, string name, Color color)
+    {
+        GameObject part = new GameObject(name);
+        part.transform.SetParent(parent.transform, false);
+        Renderer r = part.AddComponent<MeshRenderer>();
+        r.sharedMaterial = new Material(Shader.Find("Diffuse")) { name = name, color = color };
+        return r;
+    }
+
+    // A component as its prefab holds it: its fields set before it wakes.
+    protected static T Place<T>(GameObject go, System.Action<T> set) where T : Component
+    {
+        go.SetActive(false);
+        T c = go.AddComponent<T>();
+        set(c);
+        go.SetActive(true);
+        return c;
+    }
+
     // Art is not written: the bundles the game names load blank.
     protected static void Bundles(params string[] names)
     {
@@ -178,26 +198,6 @@ public class GpuTests : ComponentTest
 
 public class FadeTests : ComponentTest
 {
-    // A renderer under parent, in a material of its own of that colour.
-    protected static Renderer Part(GameObject parent, string name, Color color)
-    {
-        GameObject part = new GameObject(name);
-        part.transform.SetParent(parent.transform, false);
-        Renderer r = part.AddComponent<MeshRenderer>();
-        r.sharedMaterial = new Material(Shader.Find("Diffuse")) { name = name, color = color };
-        return r;
-    }
-
-    // A component as its prefab holds it: its fields set before it wakes.
-    protected static T Place<T>(GameObject go, System.Action<T> set) where T : Component
-    {
-        go.SetActive(false);
-        T c = go.AddComponent<T>();
-        set(c);
-        go.SetActive(true);
-        return c;
-    }
-
     [Fact]
     public void TheFullScreenFadeClearsAfterItsDelayOneSixtiethOfASecondEachFrame()
     {
@@ -323,5 +323,209 @@ public class FadeTests : ComponentTest
         Assert.Equal(-1, main.cullingMask);
         Assert.False(BuildGrid.DISABLED);
         Assert.True(backdrop == null);
+    }
+}
+
+public class StructureTests : ComponentTest
+{
+    // A building of the base as its prefab and the world make it: its template's name given by
+    // message, held by the object manager.
+    static GameObject Building(string template, Vector3 position)
+    {
+        GameObject go = new GameObject(template);
+        go.AddComponent<StoredDataModule>();
+        go.SendMessage("SetTemplateName", template);
+        go.transform.position = position;
+        Engine.ObjectManager.instance.registerPlayerUnit(go);
+        return go;
+    }
+
+    static void Templates()
+    {
+        Dictionary<string, object> config = Json("{'weapons': {'gun': {'MaxRange': 10.0}}, 'objects': {"
+            + "'turret': {'Weapon': 'gun', 'NeedsLOS': true, 'Size': 1.0, 'HomeStateMachine': 'home'},"
+            + "'hq': {'Size': 4.0, 'HomeStateMachine': 'home', 'CollectionMultiplier': [1.0, 1.5, 2.0]},"
+            + "'mint': {'Size': 2.0, 'HomeStateMachine': 'home', 'ResourcesPerHour': [0.0, 100.0, 0.0]},"
+            + "'mint_site': {'Size': 2.0, 'HomeStateMachine': 'site', 'ResourcesPerHour': [0.0, 100.0, 0.0]}},"
+            + "'stateMachines': {'home': {'InitState': 'idle'}, 'site': {'InitState': 'building'}}}");
+        combat.WeaponTemplate.Init(config);
+        settings.ObjectTemplate.Init(config);
+        settings.StateMachineTemplate.Init(config);
+    }
+
+    [Fact]
+    public void TheBuildGridShowsThePlacementAndTheShadowsThatBuildingsCastInATurretsRange()
+    {
+        Templates();
+        Engine.ObjectManager.instance.deinit();
+        world.WorldDispatcher.Init();
+        world.BeamManager.Init();
+        world.WallManager.Init(world.UserSerialization.ELocation.Home);
+        GameObject turret = Building("turret", new Vector3(10f, 0f, 10f));
+        Building("hq", new Vector3(14f, 0f, 10f));
+        new GameObject("Main Camera", typeof(Camera)).AddComponent<BuildGrid>();
+        // The turret is picked up to be placed again where it stands.
+        BuildGrid.Id = turret.GetInstanceID();
+        BuildGrid.SetWeapon(settings.ObjectTemplate.Templates["turret"].Weapon, turret);
+        BuildGrid.SetPosition(turret.transform.position);
+        BuildGrid.InvalidCells.Add(new Vector2(3f, 4f));
+        Frames(1);
+
+        // The headquarters casts its shadow out to 1.25 x (range + 1) from the turret.
+        Vector3[] shadow = GameObject.Find("LOS Stencil").GetComponent<MeshFilter>().mesh.vertices;
+        Assert.Equal(8, shadow.Length);
+        Assert.Equal(new Vector3(2f, 0f, -2f), shadow[0]);
+        Assert.Equal(13.75f, shadow[4].magnitude, 3);
+        Material range = utils.MaterialCache.getMaterial("Material/LOSDiffuse");
+        Assert.Equal(11f, range.GetFloat("_WeaponRange"));
+        Assert.Equal(new Vector4(10f, 0f, 10f, 0f), range.GetVector("_CenterPosition"));
+        // The grid under the turret in the colour of a valid place, the invalid cell in red.
+        Assert.Equal(new Vector3(10f, 0f, 10f), Graphics.Drawn.Single(d => d.material == null).matrix.MultiplyPoint(Vector3.zero));
+        Material grid = Resources.Load<Material>("UI/3D/Materials/BuildGrid");
+        Assert.Equal(new Color(0.412f, 0.757f, 1f), grid.GetColor("_ColorValid"));
+        Assert.Equal(new[] { new Vector3(2.5f, 0.05f, 3.5f), new Vector3(2.5f, 0.05f, 4.5f), new Vector3(3.5f, 0.05f, 4.5f), new Vector3(3.5f, 0.05f, 3.5f) }, GL.Drawn.Select(v => v.vertex));
+        Assert.All(GL.Drawn, v => Assert.Equal(Color.red, v.color));
+        BuildGrid.VALID_PLACEMENT = false;
+        Frames(1);
+        Assert.Equal(new Color(1f, 0.328125f, 0.328125f), grid.GetColor("_ColorValid"));
+        BuildGrid.VALID_PLACEMENT = true;
+        BuildGrid.InvalidCells.Clear();
+        BuildGrid.SetPosition(BuildGrid.INVALID);
+    }
+
+    static GameObject Child(GameObject parent, string name, params System.Type[] components)
+    {
+        GameObject child = new GameObject(name, components);
+        child.transform.SetParent(parent.transform, false);
+        return child;
+    }
+
+    [Fact]
+    public void AScaffoldUnpacksForItsClipThenShowsItsBotAtWorkAndPacksUpBackwards()
+    {
+        // The scaffold prefab of a 2x2 building.
+        GameObject scaffold = new GameObject("Scaffold");
+        GameObject bot = Child(scaffold, "Scaffold3x3_Bot", typeof(Animation)), anim = Child(scaffold, "Scaffold2x2_Anim", typeof(Animation));
+        GameObject sparks = Child(scaffold, "Sparks"), main = Child(scaffold, "Scaffold2x2");
+        units.ScaffoldingModule module = Place<units.ScaffoldingModule>(scaffold, m => { m.Type = "Scaffold"; m.Size = 2; });
+        Frames(15);
+        Assert.True(anim.activeSelf);
+        Assert.False(main.activeSelf || bot.activeSelf || sparks.activeSelf);
+        Frames(16);
+        Assert.True(main.activeSelf && bot.activeSelf && sparks.activeSelf);
+        Assert.False(anim.activeSelf);
+        Assert.True(bot.GetComponent<Animation>()["Repair"].enabled);
+        Assert.Equal(0.5f, bot.GetComponent<Animation>()["Repair"].speed);
+
+        module.PackUp();
+        Assert.Equal(-1f, anim.GetComponent<Animation>()["UnPack"].speed);
+        Assert.True(anim.activeSelf);
+        Frames(34);
+        Assert.True(scaffold == null);
+    }
+
+    [Fact]
+    public void ARepairDroneFliesAnArcToTheStructureRepairsItAndItsSelectionFadesOut()
+    {
+        world.WorldDispatcher.Init();
+        GameObject structure = new GameObject("turret");
+        structure.transform.position = new Vector3(40f, 0f, 0f);
+        Renderer hull = Part(Child(structure, "Pristine"), "Hull", Color.white);
+        Child(structure, "Destroyed").SetActive(false);
+        structure.transform.Find("Pristine").gameObject.SetActive(false);
+        SelectionRenderer selection = Place<SelectionRenderer>(structure, s => s.AllowGhost = true);
+
+        GameObject drone = new GameObject("Drone");
+        drone.transform.position = new Vector3(0f, 2f, 0f);
+        Part(drone, "Body", Color.white);
+        drone.AddComponent<units.BuilderModule>().setRepair(new world.repair.RepairingStructure(structure));
+        Frames(1);
+        bool busy = false;
+        world.WorldDispatcher.instance.OnObjectRepairing(structure.GetInstanceID(), ref busy);
+        Assert.True(busy);
+        GameObject ghost = structure.transform.Find("Ghost").gameObject;
+        Assert.True(ghost.activeSelf);
+
+        // Halfway there the drone is at the top of its arc; at the end it hides at the structure.
+        Assert.True(RunUntil(() => drone.transform.position.x >= 20f));
+        Assert.Equal(6f, drone.transform.position.y, 0);
+        Assert.True(RunUntil(() => !drone.GetComponentInChildren<MeshRenderer>().enabled));
+        Assert.True((drone.transform.position - new Vector3(40f, 2f, 0f)).magnitude < 0.001f);
+        Assert.True(RunUntil(() => drone == null));
+        // Repaired: the structure shows whole, and its selection fades out.
+        Assert.True(structure.transform.Find("Pristine").gameObject.activeSelf);
+        Assert.Equal("DiffuseSelected", hull.material.shader.name);
+        Frames(5);
+        Assert.InRange(hull.material.GetFloat("_Fade"), 0.1f, 0.9f);
+        Frames(5);
+        Assert.True(hull.material.GetFloat("_Fade") <= 0f);
+    }
+
+    [Fact]
+    public void HomeBuildingsAddUpTheirHourlyRateButNotWhileTheyAreBeingBuilt()
+    {
+        Templates();
+        world.WorldDispatcher.Init();
+        world.WorldGrid.Init();
+        // Two mints at work, one being built, and the headquarters, as the world builds them.
+        world.WorldSerializer.load(Json("{'structures': [{'template': 'mint', 'x': 10, 'y': 10}, {'template': 'mint', 'x': 14, 'y': 10},"
+            + "{'template': 'mint_site', 'x': 18, 'y': 10}, {'template': 'hq', 'x': 20, 'y': 20}]}"), world.UserSerialization.ELocation.Home, true);
+        Frames(1);
+        object total = 0f;
+        world.WorldDispatcher.instance.OnGetResourcesPerHour(1, ref total);
+        Assert.Equal(200f, total);
+    }
+
+    [Fact]
+    public void APadSetsTheCollectionBonusOfItsBuildingAndItsDeliveryShipTakesOff()
+    {
+        Templates();
+        Bundles("structures_Resource");
+        GameObject hq = new GameObject("hq");
+        hq.AddComponent<StoredDataModule>().Template = "hq";
+        HomePadComponent pad = hq.AddComponent<HomePadComponent>();
+        Frames(1);
+        Assert.Equal(new[] { 1f, 1.5f, 2f }, HomePadComponent.CurrentBonus);
+
+        GameObject ship = pad.Ship;
+        Assert.Same(hq.transform, ship.transform.parent);
+        pad.takeoff(2f);
+        // The one-second clip is stretched over the two seconds of the take-off.
+        Assert.Equal(0.5f, ship.GetComponentInChildren<Animation>()["TakeOff"].speed);
+        Frames(59);
+        Assert.False(ship == null);
+        Frames(2);
+        Assert.True(ship == null);
+
+        // An away pad keeps the bonus of the home base, and its ship goes when the pad is destroyed.
+        HomePadComponent.CurrentBonus[1] = 1f;
+        GameObject enemyHq = new GameObject("hq");
+        enemyHq.AddComponent<StoredDataModule>().Template = "hq";
+        AwayPadComponent away = enemyHq.AddComponent<AwayPadComponent>();
+        ship = away.Ship;
+        Frames(1);
+        Assert.Equal(1f, HomePadComponent.CurrentBonus[1]);
+        enemyHq.SendMessage("Killed");
+        Frames(1);
+        Assert.True(ship == null);
+    }
+
+    [Fact]
+    public void AThreatMarkerGlowsInWithItsClipAndHidesWhenTurnedOff()
+    {
+        GameObject marker = new GameObject("Indicator");
+        Renderer glow = Part(marker, "Glow", Color.white);
+        Animation clip = marker.AddComponent<Animation>();
+        IndicatorBehaviour indicator = marker.AddComponent<IndicatorBehaviour>();
+        Frames(1);
+        Assert.Equal(3100, glow.material.renderQueue);
+        indicator.Enable();
+        Frames(25);
+        Assert.Equal(1f, glow.material.GetFloat("_Intensity"));
+        Assert.Equal(1f, clip["IndicatorThreat"].normalizedTime);
+        indicator.Disable();
+        Frames(25);
+        Assert.Equal(0f, glow.material.GetFloat("_Intensity"));
+        Assert.False(marker.activeSelf);
     }
 }

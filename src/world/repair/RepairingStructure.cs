@@ -4,7 +4,7 @@ namespace world.repair
 {
 	/// <summary>
 	/// A damaged base structure a repair drone flies to; completing it makes the structure pristine
-	/// again and tells the world it changed.
+	/// again and tells the world it changed and the object that it was repaired.
 	/// </summary>
 	public class RepairingStructure
 	{
@@ -35,6 +35,10 @@ namespace world.repair
 			if (m_obj != null)
 			{
 				utils.UnityUtils.setMode(m_obj, "Pristine");
+			}
+			if (WorldDispatcher.instance != null && WorldDispatcher.instance.OnObjectRepair != null)
+			{
+				WorldDispatcher.instance.OnObjectRepair(m_id);
 			}
 			WorldDispatcher.worldUpdated();
 		}
