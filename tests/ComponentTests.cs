@@ -529,3 +529,190 @@ public class StructureTests : ComponentTest
         Assert.False(marker.activeSelf);
     }
 }
+
+public class EffectTests : ComponentTest
+{
+    static GameObject Child(GameObject parent, string name, params System.Type[] components)
+    {
+        GameObject child = new GameObject(name, components);
+        child.transform.SetParent(parent.transform, false);
+        return child;
+    }
+
+    static Camera MainCamera(Vector3 position)
+    {
+        GameObject camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
+        camera.transform.position = position;
+        return camera.GetComponent<Camera>();
+    }
+
+    [Fact]
+    public void ABlinkingRigFadesOutAtItsSourceAndInWhereItLandsThenGetsItsMaterialsBack()
+    {
+        Engine.audio.AudioManager.Init();
+        Engine.ObjectManager.instance.deinit();
+        GameObject rig = new GameObject("Rig");
+        Renderer hull = Part(rig, "Hull", Color.white);
+        Material own = hull.material;
+        GameObject weapon = Child(rig, "Weapon_Cannon");
+        Engine.ObjectManager.instance.registerPlayerUnit(rig);
+        int id = rig.GetInstanceID();
+
+        new combat.StartBlinkFX(id, new Vector3(0f, 0f, 10f), 2).execute();
+        Assert.False(weapon.activeSelf);
+        Assert.Equal(new Vector4(0f, 2f, 2.5f, 0f), hull.material.GetVector("_Center"));
+        Frames(4);
+        Assert.Equal(4f / 30f / 0.25f, hull.material.GetFloat("_Fade"), 3);
+        Frames(5);
+        Assert.Equal(1f, hull.material.GetFloat("_Fade"));
+
+        rig.transform.position = new Vector3(0f, 0f, 10f);
+        new combat.EndBlinkFX(id).execute();
+        Assert.Equal(new Vector4(0f, 2f, 7.5f, 0f), hull.material.GetVector("_Center"));
+        Frames(9);
+        Assert.Equal(0f, hull.material.GetFloat("_Fade"));
+        Assert.True(weapon.activeSelf);
+        Frames(91);
+        Assert.Null(rig.GetComponent<BlinkFXBehaviour>());
+        Assert.Same(own, hull.material);
+    }
+
+    [Fact]
+    public void TheEmpDropsItsLaserSwellsItsSphereAndFadesOutWhenTold()
+    {
+        MainCamera(new Vector3(0f, 10f, -10f));
+        GameObject emp = new GameObject("DisablePower");
+        foreach (string part in new[] { "DisablePowerLaser", "DisablePowerSphere", "DisablePowerShockWave" }) Part(emp, part, Color.white);
+        GameObject flare = Child(emp, "Flare");
+        Part(flare, "A", Color.white);
+        Child(emp, "Radius");
+        DisablePowerBehaviour behaviour = Place<DisablePowerBehaviour>(emp, b => b.WeaponRadius = 6f);
+        Frames(15);
+        Transform laser = emp.transform.Find("DisablePowerLaser");
+        Assert.Equal(1.5f, laser.localPosition.y, 1);
+        Assert.Equal(Vector3.one * 6f, emp.transform.Find("Radius").localScale);
+        Frames(46);
+        Assert.Equal(Vector3.zero, laser.localPosition);
+        Assert.True(flare.activeSelf);
+        Material sphere = emp.transform.Find("DisablePowerSphere").GetComponent<Renderer>().material;
+        Assert.Equal(3f, sphere.GetFloat("_Intensity"));
+        Assert.Equal(Quaternion.LookRotation(new Vector3(0f, 10f, -10f)) * Quaternion.AngleAxis(180f, Vector3.up), flare.transform.localRotation);
+
+        behaviour.FadeOut();
+        Frames(2);
+        Assert.False(flare.activeSelf);
+        Assert.Equal(0f, laser.GetComponent<Renderer>().material.GetFloat("_Intensity"));
+        Frames(60);
+        Assert.Equal(0f, sphere.GetFloat("_Intensity"));
+        Frames(31);
+        Assert.True(emp == null);
+    }
+
+    [Fact]
+    public void AMagneticRiftOpensToItsRadiusAndClosesWhenKilled()
+    {
+        GameObject rift = new GameObject("MagneticRift");
+        GameObject vortex = Part(rift, "Vortex", Color.white).gameObject;
+        ParticleSystem waves = Child(rift, "Waves", typeof(ParticleSystem)).GetComponent<ParticleSystem>();
+        Child(rift, "Center", typeof(ParticleSystem));
+        MagneticRiftFXBehaviour fx = rift.AddComponent<MagneticRiftFXBehaviour>();
+        fx.Initialize(5f);
+        Assert.Equal(Vector3.one * 7f, vortex.transform.localScale);
+        Assert.Equal(14.5f, waves.startSize);
+        Frames(30);
+        // Deployed after half a second, the vortex brightens from black to white over one.
+        Assert.Equal(0.5f, vortex.GetComponent<Renderer>().material.color.r, 1);
+        fx.OnKilled();
+        Frames(1);
+        Assert.False(waves.enableEmission);
+        Frames(14);
+        Assert.Equal(0.5f, vortex.GetComponent<Renderer>().material.color.r, 1);
+        Frames(140);
+        Assert.True(rift == null);
+    }
+
+    [Fact]
+    public void ArtilleryHitsLandAroundItsCentreAndGoBackToThePool()
+    {
+        Engine.ProcessManager.Init(data => { });
+        utils.ObjectPool.Init();
+        GameObject hitTemplate = Resources.Load<GameObject>("fx/Hit");
+        Part(hitTemplate, "Flash", Color.white);
+        GameObject strike = new GameObject("Artillery");
+        strike.transform.position = new Vector3(20f, 0f, 20f);
+        Place<ArtilleryHitBehaviour>(strike, a => { a.HitFXTemplate = hitTemplate; a.NumHits = 2; a.DeathDelay = 1f; });
+        Frames(14);
+        // NumHits 2 fires three hits, each a quarter to the whole radius from the centre.
+        GameObject[] hits = Object.FindObjectsOfType<GameObject>().Where(g => g.name == "Hit(Clone)").ToArray();
+        Assert.Equal(3, hits.Length);
+        Assert.All(hits, h => Assert.InRange((h.transform.position - strike.transform.position).magnitude, 1.25f, 5f));
+        Assert.All(hits, h => Assert.Equal(3f, h.GetComponentInChildren<Renderer>().material.GetFloat("_LUTIndex")));
+        Frames(35);
+        Assert.True(strike == null);
+        Assert.All(hits, h => Assert.False(h != null && h.activeSelf));
+    }
+
+    [Fact]
+    public void ADashHitFadesItsModelAndGoesAfterItsLife()
+    {
+        GameObject hit = new GameObject("DashHit");
+        Renderer model = Part(hit, "Model", Color.white);
+        Place<DashHitFXBehaviour>(hit, d => d.LifeTime = 1f);
+        Frames(10);
+        // Each frame takes a fixed step of 0.02 s off its life.
+        Assert.Equal(0.2f, model.material.GetFloat("_Fade"), 3);
+        Frames(22);
+        Assert.True(hit == null);
+    }
+
+    [Fact]
+    public void ABeamGrowsToItsLengthInItsColoursAndEndsAfterItsShot()
+    {
+        GameObject beam = new GameObject("Beam");
+        Part(beam, "MuzzleFlash", Color.white).gameObject.AddComponent<ParticleSystem>();
+        Renderer additive = Part(beam, "Additive", Color.white);
+        Place<BeamBehaviour>(beam, b => { b.BeamLength = 40f; b.StartVariation = 0f; b.GrowTime = 0.4f; b.ShotTime = 1f; b.LUTIndex = 4; });
+        Frames(1);
+        Assert.Equal(0f, beam.transform.localScale.z);
+        Assert.Equal(4f, additive.material.GetFloat("_LUTIndex"));
+        Frames(6);
+        Assert.Equal(0.5f, beam.transform.localScale.x, 3);
+        Assert.Equal(1f, beam.transform.localScale.z, 3);
+        Frames(8);
+        Assert.Equal(new Vector3(1f, 1f, 2f), beam.transform.localScale);
+        Frames(17);
+        Assert.True(beam == null);
+    }
+
+    [Fact]
+    public void ATurretsBeamLinksToTheReflectorAheadAndTheReflectorShowsItsLinkRing()
+    {
+        Dictionary<string, object> config = Json("{'weapons': {'beam': {'MaxRange': 10.0}}, 'objects': {'emitter': {'Weapon': 'beam'}, 'reflector': {'Weapon': 'beam'}}}");
+        combat.WeaponTemplate.Init(config);
+        settings.ObjectTemplate.Init(config);
+        world.WorldDispatcher.Init();
+        world.BeamManager.Init();
+        Engine.ObjectManager.instance.deinit();
+        GameObject source = new GameObject("emitter"), reflector = new GameObject("reflector");
+        reflector.transform.position = new Vector3(0f, 0f, 6f);
+        foreach (GameObject go in new[] { source, reflector })
+        {
+            go.AddComponent<StoredDataModule>();
+            Engine.ObjectManager.instance.registerPlayerUnit(go);
+        }
+        source.AddComponent<units.BeamSource>();
+        reflector.AddComponent<units.BeamReflectorDecal>();
+        source.SendMessage("SetTemplateName", "emitter");
+        reflector.SendMessage("SetTemplateName", "reflector");
+        Frames(32);
+
+        Assert.Equal(reflector.GetInstanceID(), world.BeamManager.Instance.getLink(source.GetInstanceID()));
+        Assert.Equal(6f, world.BeamManager.getRange(source.GetInstanceID()));
+        reflector.SendMessage("ShowDecal", true);
+        GameObject[] rings = reflector.GetComponentsInChildren<MeshFilter>(true).Select(f => f.gameObject).ToArray();
+        Assert.Equal(2, rings.Length);
+        Assert.All(rings, r => Assert.True(r.activeSelf));
+        reflector.SendMessage("SetDecalColor", Color.red);
+        Assert.All(rings, r => Assert.Equal(Color.red, r.GetComponent<Renderer>().material.color));
+    }
+}
