@@ -716,3 +716,235 @@ public class EffectTests : ComponentTest
         Assert.All(rings, r => Assert.Equal(Color.red, r.GetComponent<Renderer>().material.color));
     }
 }
+
+public class ScreenTests : ComponentTest
+{
+    static GameObject Child(GameObject parent, string name, params System.Type[] components)
+    {
+        GameObject child = new GameObject(name, components);
+        child.transform.SetParent(parent.transform, false);
+        return child;
+    }
+
+    [Fact]
+    public void TheMechPurchaseFadesInAndWaitsForATapWithTheFlaresOn()
+    {
+        GameObject purchase = new GameObject("MechPurchase");
+        Child(purchase, "BackgroundMatte", typeof(TweenAlpha));
+        Child(purchase, "Label", typeof(TweenAlpha));
+        Child(purchase, "BackgroundLines", typeof(TweenColor));
+        Child(purchase, "Vignette", typeof(TweenColor));
+        Child(purchase, "MechTemplateAnchor", typeof(TweenPosition));
+        Child(purchase, "TopMatte", typeof(TweenHeight));
+        Child(purchase, "BottomMatte", typeof(TweenHeight));
+        GameObject tap = Child(purchase, "TapToContinueLabel");
+        GameObject fx = Child(purchase, "FX");
+        Part(fx, "Glow", Color.white);
+        Part(fx, "Smoke", Color.white);
+        Child(fx, "Embers", typeof(ParticleSystem));
+        Camera foreground = new GameObject("UICamera Foreground", typeof(Camera)).GetComponent<Camera>();
+        purchase.AddComponent<MechPurchaseBehaviour>();
+        Frames(1);
+        Assert.False(tap.activeSelf);
+        Assert.True(((Behaviour)foreground.GetComponent("FlareLayer")).enabled);
+        Frames(61);
+        Assert.True(tap.activeSelf);
+    }
+
+    [Fact]
+    public void TheIntroShowsEachCaptionForSevenSecondsAndSetsTheTitlesCinematicTime()
+    {
+        PlayerPrefs.SetString("namespace", "intro");
+        utils.StringCache.Set(Localizer.systemLanguage + ".intro.json.gz", "{\"intro\": {\"overlay0\": \"Year 2207.\", \"overlay1\": \"The colonies fell.\"}}");
+        Localizer.OnComplete = () => { };
+        Localizer.init();
+        GameObject root = new GameObject("UI Root", typeof(UIRoot));
+        new GameObject("Camera", typeof(Camera)).transform.SetParent(root.transform, false);
+        utils.NGUIUtils.SceneInit();
+        GameObject intro = new GameObject("Intro", typeof(UIPanel));
+        UILabel caption = Child(intro, "Label", typeof(UILabel)).GetComponent<UILabel>();
+        GameObject skip = Child(intro, "SkipLabel", typeof(UILabel));
+        skip.SetActive(false);
+        intro.AddComponent<IntroUIController>();
+        Frames(1);
+        Assert.Equal(16f, TitleInstance.CinematicTimeout);
+        Assert.Equal(10f, TitleInstance.RemainUnSkipCinematicTime);
+
+        Frames(240);
+        Assert.Equal("Year 2207.", caption.text);
+        Assert.Equal(1f, caption.alpha);
+        Frames(61);
+        Assert.True(skip.activeSelf);
+        Frames(180);
+        Assert.Equal("The colonies fell.", caption.text);
+        Localizer.destroy();
+        PlayerPrefs.DeleteKey("namespace");
+    }
+
+    [Fact]
+    public void TheCameraCirclesItsPointAtItsDistanceLookingAtItsTarget()
+    {
+        GameObject camera = new GameObject("Camera");
+        CameraMoveSin move = camera.AddComponent<CameraMoveSin>();
+        move.Speed = 90f;
+        move.Distance = 2f;
+        move.InitialPos = new Vector3(0f, 5f, -10f);
+        move.InitialTargetPos = Vector3.zero;
+        Frames(15);
+        Assert.Equal(2f, (camera.transform.position - move.InitialPos).magnitude, 3);
+        Assert.True(Vector3.Dot(camera.transform.forward, (Vector3.zero - camera.transform.position).normalized) > 0.9999f);
+    }
+
+    [Fact]
+    public void RandomTextFillsItsLabelInItsPatternAndChangesWithTime()
+    {
+        UILabel label = new GameObject("Readout", typeof(UILabel)).GetComponent<UILabel>();
+        Place<NGUIRandomTextGenerator>(new GameObject("Generator"), g =>
+        {
+            g.LabelRef = label; g.NumLines = 2; g.NumLineChars = 8; g.NumericOnly = true;
+            g.RepeatPattern = "."; g.RepeatNthChar = 4; g.Animate = true; g.UpdateThreshold = 0.5f;
+        });
+        Frames(1);
+        Assert.Matches(@"^(\d\.\d{4}\.\d{3}\n)\d\.\d{4}\.\d{3}$", label.text);
+        string first = label.text;
+        Frames(16);
+        Assert.NotEqual(first, label.text);
+    }
+}
+
+public class MetaMapTests : ComponentTest
+{
+    static GameObject Child(GameObject parent, string name, params System.Type[] components)
+    {
+        GameObject child = new GameObject(name, components);
+        child.transform.SetParent(parent.transform, false);
+        return child;
+    }
+
+    public MetaMapTests()
+    {
+        metaMap.MetaMapDispatcher.Instance = new metaMap.MetaMapDispatcher();
+        new GameObject("MetaCamera", typeof(Camera)).AddComponent<metaMap.MetaCamera>();
+    }
+
+    [Fact]
+    public void AFleetsTrajectoryArcsBetweenItsSectorsAndItsIndicatorIsWhereTheServerTimePutsIt()
+    {
+        settings.MetaMap.Init(Json("{'metaMap': {'Sectors': {'0': {'Position': [0, 0]}, '1': {'Position': [20, 10]}}, 'AttackCostByRank': []}}"));
+        long now = utils.TimeUtils.getServerTimeMilliseconds() / 1000;
+        GameObject spline = utils.GameUtils.addTrajectory(0, 1, now - 500, now + 500, "Meta2/Prefabs/TrajectoryEnemy3D", "Meta2/Prefabs/IndictatorTriangle");
+        Frames(1);
+
+        GameObject trajectory = Object.FindObjectsOfType<MeshFilter>().Single(f => f.name.StartsWith("Trajectory(")).gameObject;
+        Assert.True(trajectory.GetComponent<MeshFilter>().mesh.vertexCount > 3);
+        // Halfway along, the fleet is at the top of its arch over the planet.
+        Transform indicator = trajectory.transform.GetChild(1);
+        Assert.Equal(1.125f, indicator.position.magnitude, 2);
+        Assert.Equal(Vector3.one * 0.05f, indicator.localScale);
+        // Of its three detail windows along the way, two show: at the last stop passed and the next.
+        FadeBehaviour[] windows = spline.GetComponentsInChildren<FadeBehaviour>(true);
+        Assert.Equal(3, windows.Length);
+        Assert.Equal(2, windows.Count(w => w.gameObject.activeSelf));
+
+        // Zoomed in to a sector, the indicator fades out and the 3D fleet shows.
+        metaMap.MetaMapDispatcher.Instance.OnZoneToSector();
+        Frames(31);
+        Assert.False(indicator.gameObject.activeSelf);
+        Assert.True(trajectory.transform.GetChild(0).gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void ADetailMarkerFadesItsLabelsWithDistanceAndReadsItsFeed()
+    {
+        GameObject marker = new GameObject("Marker");
+        marker.transform.position = new Vector3(0f, 0f, -1f);
+        Renderer body = Part(marker, "Body", Color.white);
+        GameObject feed = new GameObject("Feed");
+        feed.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
+        DetailMarkerTextBoxBehaviour box = Place<DetailMarkerTextBoxBehaviour>(marker, m => { m.HeaderText = "SECTOR 7"; m.LabelType = DetailMarkerBehaviour.ELabelType.RotationY; });
+        box.RegisterTransformForLabel(feed.transform);
+        Frames(1);
+        UILabel[] labels = Object.FindObjectsOfType<UILabel>();
+        Assert.Contains(labels, l => l.text == "SECTOR 7");
+        Assert.Contains(labels, l => l.text == feed.transform.localRotation.y.ToString());
+        Assert.Equal(Quaternion.LookRotation(-metaMap.MetaCamera.Instance.Camera.transform.forward), marker.transform.rotation);
+
+        box.SetFade(0.875f);
+        Assert.All(labels, l => Assert.Equal(0.5f, l.alpha));
+        box.SetFade(0.7f);
+        Assert.All(labels, l => Assert.False(l.gameObject.activeSelf));
+    }
+
+    [Fact]
+    public void TheSectorTimerFillsItsRingsAndTurnsItsHands()
+    {
+        Bundles();
+        GameObject sector = new GameObject("Sector");
+        MetaMapSectorTimer timer = MetaMapSectorTimer.Create(sector);
+        timer.NormalizedTime = 0.25f;
+        Frames(1);
+        Transform clock = timer.transform;
+        // A quarter of the large ring, and the millionth that each frame adds: seven segments of its 24.
+        Mesh large = clock.Find("LargeTimerMesh").GetComponent<MeshFilter>().mesh;
+        Assert.Equal(16, large.vertexCount);
+        Assert.Equal(0.9f, clock.Find("LargeTimerMesh").GetComponent<Renderer>().material.color.g, 4);
+        Assert.Equal(0.6f, clock.Find("MediumTimerMesh").GetComponent<Renderer>().material.color.g, 4);
+        Assert.Equal(Quaternion.AngleAxis(90f, Vector3.forward).eulerAngles.z, clock.Find("LargeHand").localRotation.eulerAngles.z, 1);
+        timer.Paused = true;
+        Frames(1);
+        Assert.Equal(50, large.vertexCount);
+        Assert.Equal(50, clock.Find("MediumTimerMesh").GetComponent<MeshFilter>().mesh.vertexCount);
+    }
+
+    [Fact]
+    public void AProgressBarShowsItsPercentAndFades()
+    {
+        GameObject bar = new GameObject("Progress");
+        Renderer fill = Part(bar, "ProgressBar", new Color(0f, 1f, 0f, 1f));
+        UILabel label = new GameObject("LabelProgress", typeof(UILabel)).GetComponent<UILabel>();
+        label.transform.SetParent(bar.transform, false);
+        UIPanel panel = Child(bar, "Panel", typeof(UIPanel)).GetComponent<UIPanel>();
+        MetaMapProgressBarBehaviour progress = bar.AddComponent<MetaMapProgressBarBehaviour>();
+        Frames(1);
+        progress.SetProgress(0.999f);
+        Assert.Equal("99%", label.text);
+        Assert.Equal(0.999f * 1.1f, fill.material.GetFloat("_Fade"), 4);
+        progress.SetFade(0.5f);
+        Assert.Equal(new Color(0f, 0.5f, 0f, 0.5f), fill.material.color);
+        Assert.Equal(0.5f, panel.alpha);
+    }
+
+    [Fact]
+    public void TheNavigationOverlayTurnsItsPlanetAndReadsOutCoordinatesAndAltitude()
+    {
+        GameObject uiRoot = new GameObject("UI Root", typeof(UIRoot));
+        GameObject overlay = Child(uiRoot, "NavigationOverlay", typeof(TweenAlpha), typeof(UIPanel));
+        UISprite screen = Child(uiRoot, "NavigationScreen", typeof(UISprite)).GetComponent<UISprite>();
+        UILabel coord = Child(overlay, "LabelCoordinate", typeof(UILabel)).GetComponent<UILabel>();
+        UILabel zoom = Child(overlay, "LabelZoom", typeof(UILabel)).GetComponent<UILabel>();
+        GameObject navigation = new GameObject("Navigation");
+        GameObject planet = Child(navigation, "NavigationPlanet");
+        new GameObject("NavigationRoot");
+        navigation.AddComponent<MetamapNavigationBehaviour>();
+        Frames(2);
+
+        metaMap.MetaCamera camera = metaMap.MetaCamera.Instance;
+        camera.CurrentThetaAngle = 30f;
+        camera.CurrentPhiAngle = 20f;
+        camera.CurrentZoom = 67.5f;
+        metaMap.MetaMapDispatcher.Instance.OnPan();
+        metaMap.MetaMapDispatcher.Instance.OnZoom();
+        Assert.Equal("150\u00b000'E\n20\u00b000'S", coord.text);
+        // Half zoom is 5050 km, and a little more or less that the angles add (sin 30 + cos 20, in radians, / 4).
+        Assert.StartsWith("5049.9 ", zoom.text);
+        Assert.Equal(145, screen.height);
+        Assert.Equal(Quaternion.AngleAxis(20f, Vector3.right) * Quaternion.AngleAxis(30f, Vector3.down) * Quaternion.AngleAxis(90f, Vector3.right), planet.transform.rotation);
+
+        UI.UIDispatcher.Instance.showHud(false);
+        Assert.False(overlay.activeSelf);
+        UI.UIDispatcher.Instance.showHud(true);
+        Assert.True(overlay.activeSelf);
+        Object.Destroy(navigation);
+        Frames(1);
+    }
+}
