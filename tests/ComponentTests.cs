@@ -6,12 +6,18 @@ using Xunit;
 // The components that a scene or a prefab carries, each placed on an object as its prefab or
 // scene would place it (or made by the game's own code), run on the engine stand-in's frames;
 // each test reads what the component computed.
-public abstract class ComponentTest : EngineTest
+public abstract class ComponentTest : EngineTest, System.IDisposable
 {
     protected const float FRAME = 1f / 30f;
     protected readonly System.IO.StringWriter Log = new System.IO.StringWriter();
 
     protected ComponentTest() { Debug.Output = Log; }
+
+    public new void Dispose()
+    {
+        Debug.Output = System.Console.Out;
+        base.Dispose();
+    }
 
     protected static Dictionary<string, object> Json(string json)
     {
@@ -754,8 +760,7 @@ public class ScreenTests : ComponentTest
     [Fact]
     public void TheIntroShowsEachCaptionForSevenSecondsAndSetsTheTitlesCinematicTime()
     {
-        PlayerPrefs.SetString("namespace", "intro");
-        utils.StringCache.Set(Localizer.systemLanguage + ".intro.json.gz", "{\"intro\": {\"overlay0\": \"Year 2207.\", \"overlay1\": \"The colonies fell.\"}}");
+        utils.StringCache.Set(Localizer.systemLanguage + "." + utils.ManifestManager.revision + ".json.gz", "{\"intro\": {\"overlay0\": \"Year 2207.\", \"overlay1\": \"The colonies fell.\"}}");
         Localizer.OnComplete = () => { };
         Localizer.init();
         GameObject root = new GameObject("UI Root", typeof(UIRoot));
@@ -778,7 +783,6 @@ public class ScreenTests : ComponentTest
         Frames(180);
         Assert.Equal("The colonies fell.", caption.text);
         Localizer.destroy();
-        PlayerPrefs.DeleteKey("namespace");
     }
 
     [Fact]

@@ -5,7 +5,7 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// Each test starts on a fresh engine with its own data folder.
+// Each test starts on a fresh engine with its own data folder (and cache).
 public abstract class EngineTest : IDisposable
 {
     protected readonly string Home = Path.Combine(Path.GetTempPath(), "standin-test-" + Guid.NewGuid().ToString("N"));
@@ -15,6 +15,7 @@ public abstract class EngineTest : IDisposable
         EngineLoop.Reset();
         Application.Home = Home;
         Application.offline = false;
+        utils.StringCache.CACHE_PATH = Application.temporaryCachePath + "/";
     }
 
     protected static bool RunUntil(Func<bool> condition, float seconds = 10f)
