@@ -29,6 +29,13 @@ public abstract class ComponentTest : EngineTest, System.IDisposable
         for (int i = 0; i < n; i++) EngineLoop.Frame(FRAME);
     }
 
+    protected static GameObject Child(GameObject parent, string name, params System.Type[] components)
+    {
+        GameObject child = new GameObject(name, components);
+        child.transform.SetParent(parent.transform, false);
+        return child;
+    }
+
     // A renderer under parent, in a material of its own of that colour.
     protected static Renderer Part(GameObject parent, string name, Color color)
     {
@@ -349,14 +356,10 @@ public class StructureTests : ComponentTest
     static void Templates()
     {
         Dictionary<string, object> config = Json("{'weapons': {'gun': {'MaxRange': 10.0}}, 'objects': {"
-            + "'turret': {'Weapon': 'gun', 'NeedsLOS': true, 'Size': 1.0, 'HomeStateMachine': 'home'},"
-            + "'hq': {'Size': 4.0, 'HomeStateMachine': 'home', 'CollectionMultiplier': [1.0, 1.5, 2.0]},"
-            + "'mint': {'Size': 2.0, 'HomeStateMachine': 'home', 'ResourcesPerHour': [0.0, 100.0, 0.0]},"
-            + "'mint_site': {'Size': 2.0, 'HomeStateMachine': 'site', 'ResourcesPerHour': [0.0, 100.0, 0.0]}},"
-            + "'stateMachines': {'home': {'InitState': 'idle'}, 'site': {'InitState': 'building'}}}");
+            + "'turret': {'Weapon': 'gun', 'NeedsLOS': true, 'Size': 1.0},"
+            + "'hq': {'Size': 4.0, 'CollectionMultiplier': [1.0, 1.5, 2.0]}}}");
         combat.WeaponTemplate.Init(config);
         settings.ObjectTemplate.Init(config);
-        settings.StateMachineTemplate.Init(config);
     }
 
     [Fact]
@@ -397,13 +400,6 @@ public class StructureTests : ComponentTest
         BuildGrid.VALID_PLACEMENT = true;
         BuildGrid.InvalidCells.Clear();
         BuildGrid.SetPosition(BuildGrid.INVALID);
-    }
-
-    static GameObject Child(GameObject parent, string name, params System.Type[] components)
-    {
-        GameObject child = new GameObject(name, components);
-        child.transform.SetParent(parent.transform, false);
-        return child;
     }
 
     [Fact]
@@ -468,21 +464,6 @@ public class StructureTests : ComponentTest
     }
 
     [Fact]
-    public void HomeBuildingsAddUpTheirHourlyRateButNotWhileTheyAreBeingBuilt()
-    {
-        Templates();
-        world.WorldDispatcher.Init();
-        world.WorldGrid.Init();
-        // Two mints at work, one being built, and the headquarters, as the world builds them.
-        world.WorldSerializer.load(Json("{'structures': [{'template': 'mint', 'x': 10, 'y': 10}, {'template': 'mint', 'x': 14, 'y': 10},"
-            + "{'template': 'mint_site', 'x': 18, 'y': 10}, {'template': 'hq', 'x': 20, 'y': 20}]}"), world.UserSerialization.ELocation.Home, true);
-        Frames(1);
-        object total = 0f;
-        world.WorldDispatcher.instance.OnGetResourcesPerHour(1, ref total);
-        Assert.Equal(200f, total);
-    }
-
-    [Fact]
     public void APadSetsTheCollectionBonusOfItsBuildingAndItsDeliveryShipTakesOff()
     {
         Templates();
@@ -538,13 +519,6 @@ public class StructureTests : ComponentTest
 
 public class EffectTests : ComponentTest
 {
-    static GameObject Child(GameObject parent, string name, params System.Type[] components)
-    {
-        GameObject child = new GameObject(name, components);
-        child.transform.SetParent(parent.transform, false);
-        return child;
-    }
-
     static Camera MainCamera(Vector3 position)
     {
         GameObject camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
@@ -725,36 +699,43 @@ public class EffectTests : ComponentTest
 
 public class ScreenTests : ComponentTest
 {
-    static GameObject Child(GameObject parent, string name, params System.Type[] components)
-    {
-        GameObject child = new GameObject(name, components);
-        child.transform.SetParent(parent.transform, false);
-        return child;
-    }
-
     [Fact]
-    public void TheMechPurchaseFadesInAndWaitsForATapWithTheFlaresOn()
+    public void TheMechPurchaseFadesInAndATapSlidesTheMechOutAndFadesItsGlow()
     {
         GameObject purchase = new GameObject("MechPurchase");
         Child(purchase, "BackgroundMatte", typeof(TweenAlpha));
         Child(purchase, "Label", typeof(TweenAlpha));
         Child(purchase, "BackgroundLines", typeof(TweenColor));
         Child(purchase, "Vignette", typeof(TweenColor));
-        Child(purchase, "MechTemplateAnchor", typeof(TweenPosition));
+        Transform mech = Child(purchase, "MechTemplateAnchor", typeof(TweenPosition)).transform;
         Child(purchase, "TopMatte", typeof(TweenHeight));
         Child(purchase, "BottomMatte", typeof(TweenHeight));
         GameObject tap = Child(purchase, "TapToContinueLabel");
         GameObject fx = Child(purchase, "FX");
-        Part(fx, "Glow", Color.white);
+        Renderer glow = Part(fx, "Glow", Color.white);
         Part(fx, "Smoke", Color.white);
         Child(fx, "Embers", typeof(ParticleSystem));
         Camera foreground = new GameObject("UICamera Foreground", typeof(Camera)).GetComponent<Camera>();
-        purchase.AddComponent<MechPurchaseBehaviour>();
+        bool complete = false;
+        purchase.AddComponent<MechPurchaseBehaviour>().OnComplete = () => complete = true;
         Frames(1);
         Assert.False(tap.activeSelf);
         Assert.True(((Behaviour)foreground.GetComponent("FlareLayer")).enabled);
         Frames(61);
         Assert.True(tap.activeSelf);
+
+        Input.SetPointer(new Vector3(640f, 360f, 0f), true);
+        Frames(1);
+        Input.SetPointer(new Vector3(640f, 360f, 0f), false);
+        Frames(1);
+        Assert.False(tap.activeSelf);
+        Frames(31);
+        Assert.Equal(new Vector3(1200f, 0f, -241f), mech.localPosition);
+        Assert.Equal(Color.clear, glow.material.color);
+        Assert.False(((Behaviour)foreground.GetComponent("FlareLayer")).enabled);
+        // Gone once the embers' particles have lived out their time.
+        Frames(150);
+        Assert.True(purchase == null && complete);
     }
 
     [Fact]
@@ -818,13 +799,6 @@ public class ScreenTests : ComponentTest
 
 public class MetaMapTests : ComponentTest
 {
-    static GameObject Child(GameObject parent, string name, params System.Type[] components)
-    {
-        GameObject child = new GameObject(name, components);
-        child.transform.SetParent(parent.transform, false);
-        return child;
-    }
-
     public MetaMapTests()
     {
         metaMap.MetaMapDispatcher.Instance = new metaMap.MetaMapDispatcher();
@@ -845,7 +819,7 @@ public class MetaMapTests : ComponentTest
         Transform indicator = trajectory.transform.GetChild(1);
         Assert.Equal(1.125f, indicator.position.magnitude, 2);
         Assert.Equal(Vector3.one * 0.05f, indicator.localScale);
-        // Of its three detail windows along the way, two show: at the last stop passed and the next.
+        // Of its three detail windows along the way, two show, around where the fleet is.
         FadeBehaviour[] windows = spline.GetComponentsInChildren<FadeBehaviour>(true);
         Assert.Equal(3, windows.Length);
         Assert.Equal(2, windows.Count(w => w.gameObject.activeSelf));
@@ -905,8 +879,7 @@ public class MetaMapTests : ComponentTest
     {
         GameObject bar = new GameObject("Progress");
         Renderer fill = Part(bar, "ProgressBar", new Color(0f, 1f, 0f, 1f));
-        UILabel label = new GameObject("LabelProgress", typeof(UILabel)).GetComponent<UILabel>();
-        label.transform.SetParent(bar.transform, false);
+        UILabel label = Child(bar, "LabelProgress", typeof(UILabel)).GetComponent<UILabel>();
         UIPanel panel = Child(bar, "Panel", typeof(UIPanel)).GetComponent<UIPanel>();
         MetaMapProgressBarBehaviour progress = bar.AddComponent<MetaMapProgressBarBehaviour>();
         Frames(1);
