@@ -1031,7 +1031,7 @@ public class WorldInstance : MonoBehaviour
 
 	private void onCommandRankClicked()
 	{
-		if (world.ui.UpgradeRankController.allowPlayerToUpgradeCommandRank())
+		if (world.ui.LevelChooseController.allowPlayerToUpgradeCommandRank())
 		{
 			onUpgradeRank();
 		}

@@ -7,7 +7,7 @@ namespace UI
 	/// <summary>
 	/// The campaigns the promo server runs besides the store's promotions, read with promo/fetch
 	/// and read again every few minutes while the base is open. blinkRig is the campaign that sells
-	/// the Blink rig; null until the server has named it.
+	/// the Blink rig; one that is not running until the server has named it.
 	/// </summary>
 	public class PromoData
 	{
@@ -28,7 +28,7 @@ namespace UI
 		private const string BLINK_RIG = "blinkRig";
 		private const float REFRESH_SECONDS = 300f;
 
-		public static Campaign blinkRig = null;
+		public static Campaign blinkRig = new Campaign();
 
 		private float m_refreshTimeout = REFRESH_SECONDS;
 		private bool m_pulling = false;
@@ -60,7 +60,7 @@ namespace UI
 		{
 			m_pulling = false;
 			Dictionary<string, object> campaigns = data as Dictionary<string, object>;
-			blinkRig = (campaigns != null) ? read(campaigns, BLINK_RIG) : null;
+			blinkRig = ((campaigns != null) ? read(campaigns, BLINK_RIG) : null) ?? new Campaign();
 		}
 
 		private static Campaign read(Dictionary<string, object> campaigns, string id)

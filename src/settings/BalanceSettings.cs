@@ -50,6 +50,7 @@ namespace settings
 
 		private static Dictionary<string, LoadoutSlot> s_loadoutSlots;
 		private static List<int[]> s_lootByRank;
+		private static List<int[]> s_commandRankCost;
 		private static float[] s_pvpLootPercent;
 		private static float s_arenaLootMultiplier;
 		private static float[] s_arenaXPMultipliers;
@@ -63,6 +64,13 @@ namespace settings
 				Dictionary<string, object> wrap = new Dictionary<string, object>();
 				wrap["r"] = o;
 				s_lootByRank.Add(getPossibleResources(wrap, "r"));
+			}
+			s_commandRankCost = new List<int[]>();
+			foreach (object o in (List<object>)section["CommandRankCost"])
+			{
+				Dictionary<string, object> wrap = new Dictionary<string, object>();
+				wrap["r"] = o;
+				s_commandRankCost.Add(getPossibleResources(wrap, "r"));
 			}
 			s_pvpLootPercent = getPossibleFloatArray(section, "PvpLootPercent") ?? new float[3];
 			s_arenaLootMultiplier = getPossibleFloat(section, "ArenaLootMultiplier");
@@ -128,6 +136,14 @@ namespace settings
 				}
 			}
 			return loot;
+		}
+
+		// What raising the command rank from commandRank to the next costs (plasma, credit,
+		// influence); null at the highest rank.
+		public static int[] getCommandRankCost(int commandRank)
+		{
+			if (s_commandRankCost == null || commandRank < 1 || commandRank > s_commandRankCost.Count) return null;
+			return (int[])s_commandRankCost[commandRank - 1].Clone();
 		}
 
 		// Battle XP multiplier of an arena battle for a player of this command rank (the last entry

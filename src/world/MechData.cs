@@ -43,7 +43,8 @@ namespace world
                     {
                         m_damage[mech.Id] = 1.0f - System.Convert.ToSingle(dict["health"]);
                     }
-                    if (dict.ContainsKey("repair_end") && dict["repair_end"] != null)
+                    // 0: no repair under way.
+                    if (dict.ContainsKey("repair_end") && dict["repair_end"] != null && System.Convert.ToInt64(dict["repair_end"]) > 0)
                     {
                         m_repairEnd[mech.Id] = System.Convert.ToInt64(dict["repair_end"]);
                     }

@@ -37,6 +37,7 @@ namespace world
             Gift,
             Build,
             Collect,
+            CommandRank,
         }
 
         public class TierData
@@ -703,6 +704,7 @@ namespace world
         public int CommandRank
         {
             get { return m_commandRank; }
+            set { m_commandRank = value; }
         }
 
         public TierData Tier

@@ -30,7 +30,7 @@ namespace world.ui
 		{
 			Player player = Player.getPlayer(UserSerialization.ELocation.Home);
 			NGUIUtils.setLabel(m_button, "Label", player.CommandRank.ToString());
-			NGUIUtils.setEnabled(m_button, "Badge", UpgradeRankController.allowPlayerToUpgradeCommandRank());
+			NGUIUtils.setEnabled(m_button, "Badge", LevelChooseController.allowPlayerToUpgradeCommandRank());
 		}
 	}
 }

@@ -290,7 +290,7 @@ namespace world.ui {
             public bool SetPristine;
         }
 
-        void onUpgradeRankSuccess(object dataObj) {
+        public static void onUpgradeRankSuccess(object dataObj) {
             if (WorldDispatcher.instance != null && WorldDispatcher.instance.OnInboxUpdated != null) {
                 // Only a dictionary with an "action" entry can trigger an inbox reload, and
                 // achievements are reported whatever the payload.
@@ -311,7 +311,7 @@ namespace world.ui {
             Platform.Achievements.report();
         }
 
-        private void OnInboxLoadSuccess(object inboxData) {
+        private static void OnInboxLoadSuccess(object inboxData) {
             WorldDispatcher.inboxUpdated(inboxData);
         }
     }

@@ -7,38 +7,39 @@ using utils;
 namespace world.ui
 {
 	/// <summary>
-	/// The command rank upgrade popup: the rank now and the next, and the upgrade button. The
-	/// server checks and takes the cost (player/upgrade_rank); the player is then read back from
-	/// it, so the new rank and resources are the server's.
+	/// The command rank upgrade popup: the rank now and the next, what it costs, and the upgrade
+	/// button. The cost is spent here and the server checks and takes it too (player/upgrade_rank);
+	/// the new rank is then read back from the user record (user/read), so it is the server's.
 	/// </summary>
 	public class UpgradeRankController : MonoBehaviour
 	{
+		private static readonly string[] COST_LABELS = { "Label Cost Phazon", "Label Cost Credits", "Label Cost Merits" };
+
 		public LevelLayer.OnEvent OnClosed;
 
 		private bool m_busy = false;
 		private bool m_success = false;
-
-		/// <summary>
-		/// True past rank 1, once the upgrade request tutorial step is done, or while the upgrade
-		/// intro should show.
-		/// </summary>
-		public static bool allowPlayerToUpgradeCommandRank()
-		{
-			Player player = Player.getPlayer(UserSerialization.ELocation.Home);
-			return player.CommandRank > 1 ||
-				player.TutorialData.isDone(Constants.eTutorial.CommRankUpgradeRequestSent) ||
-				Tutorial.shouldShowCommandRankUpgradeIntro();
-		}
+		private int[] m_cost;
 
 		void Start()
 		{
 			Player player = Player.getPlayer(UserSerialization.ELocation.Home);
 			UnityUtils.convertStrings(gameObject);
 			NGUIUtils.setLabel(gameObject, "Label Rank", player.CommandRank.ToString());
-			NGUIUtils.setLabel(gameObject, "Label NextRank", (player.CommandRank + 1).ToString());
 			NGUIUtils.setClick(gameObject, "Button Close", onClose);
 			NGUIUtils.setClick(gameObject, "Button Upgrade", onUpgrade);
 			ProcessManager.setOnBack(onBack);
+			// Past the highest rank there is nothing to buy.
+			m_cost = BalanceSettings.getCommandRankCost(player.CommandRank);
+			NGUIUtils.setButtonEnable(gameObject, "Button Upgrade", m_cost != null);
+			if (m_cost != null)
+			{
+				NGUIUtils.setLabel(gameObject, "Label NextRank", (player.CommandRank + 1).ToString());
+				for (int i = 0; i < COST_LABELS.Length; i++)
+				{
+					TextUtils.setResourceLabel(gameObject, m_cost, i, COST_LABELS[i]);
+				}
+			}
 		}
 
 		private void onBack(object data)
@@ -48,30 +49,47 @@ namespace world.ui
 
 		private void onUpgrade()
 		{
-			if (m_busy)
+			if (m_busy || m_cost == null)
 			{
 				return;
 			}
+			Player player = Player.getPlayer(UserSerialization.ELocation.Home);
+			if (player.spend(m_cost, Player.EUpdateResourcesContext.CommandRank) == Player.EBuyStatus.NoCash)
+			{
+				PurchaseResourcesController.Create(m_cost, "notices:commandRank_noCash", onPurchasedResources, null, "commandRank", null, new List<Camera> { NGUIUtils.UiCam });
+				return;
+			}
+			resourcesUpdated(-1);
 			m_busy = true;
 			NGUIUtils.setButtonEnable(gameObject, "Button Upgrade", false);
-			Player player = Player.getPlayer(UserSerialization.ELocation.Home);
 			net.ResponsePromise promise = rpc.Player.upgrade_rank(player.CommandRank, player.resources());
 			promise.onSuccess = onUpgraded;
 			promise.onFailure = onFailed;
 		}
 
-		private void onUpgraded(object data)
+		private void onPurchasedResources(PurchaseResourcesController.EResult result, object data)
 		{
-			net.ResponsePromise promise = rpc.User.read(net.CYTATEC.instance.getUserId());
-			promise.onSuccess = onPlayerRead;
-			promise.onFailure = onFailed;
+			if (result == PurchaseResourcesController.EResult.Success)
+			{
+				onUpgrade();
+			}
 		}
 
-		// { "data": { "player": ... } }, as user/read answers.
+		private void onUpgraded(object data)
+		{
+			LevelChooseController.onUpgradeRankSuccess(data);
+			net.ResponsePromise promise = rpc.User.read(net.CYTATEC.instance.getUserId());
+			promise.onSuccess = onPlayerRead;
+		}
+
+		// { "data": { "player": { "command_rank": ... } } }, as user/read answers.
 		private void onPlayerRead(object userData)
 		{
 			Dictionary<string, object> data = (userData as Dictionary<string, object>)["data"] as Dictionary<string, object>;
-			Player.load(data["player"], UserSerialization.ELocation.Home);
+			Player player = Player.getPlayer(UserSerialization.ELocation.Home);
+			player.CommandRank = SettingsReader.getPossibleInt((Dictionary<string, object>)data["player"], "command_rank");
+			Debug.Log("[rank] command rank " + player.CommandRank);
+			StatsManager.advance_command_rank(player.CommandRank);
 			m_success = true;
 			if (WorldDispatcher.instance != null && WorldDispatcher.instance.OnCommandRankUpdated != null)
 			{
@@ -80,13 +98,30 @@ namespace world.ui
 			onClose();
 		}
 
+		// The server refused: what was spent comes back.
 		private void onFailed(int code)
 		{
+			Player player = Player.getPlayer(UserSerialization.ELocation.Home);
+			for (int i = 0; i < m_cost.Length; i++)
+			{
+				player.updateResources(i, m_cost[i], Player.EUpdateResourcesContext.CommandRank, null);
+			}
+			resourcesUpdated(1);
+			Debug.Log("[rank] upgrade refused (" + code + ")");
 			m_busy = false;
 			NGUIUtils.setButtonEnable(gameObject, "Button Upgrade", true);
 			PopupLayer popup = new PopupLayer(Localizer.lookup("notices", "commandRank_upgradeFailed"), PopupLayer.EType.Ok);
 			popup.AdditionalCameras.Add(NGUIUtils.UiCam);
 			LayerManager.Current.addLayer(popup);
+		}
+
+		// sign: -1 when the cost was paid, 1 when it came back.
+		private void resourcesUpdated(int sign)
+		{
+			if (WorldDispatcher.instance != null)
+			{
+				WorldDispatcher.instance.OnResourcesUpdated(System.Array.ConvertAll(m_cost, c => sign * c));
+			}
 		}
 
 		private void onClose()
