@@ -253,7 +253,7 @@ namespace GameServer
                 return false;
             }
             Research[id] = Now;
-            Console.WriteLine("[research] " + id + " started, " + ResearchTime(id, type) + " s");
+            Console.WriteLine("[research] " + id + " started, " + ResearchTime(id, type) + " s, resources " + Json.Text(Resources) + ", xp " + tier["points"]);
             return Reply();
         }
 
