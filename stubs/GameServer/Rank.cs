@@ -27,7 +27,6 @@ namespace GameServer
             m_handlers["player/buy_power_instant"] = c => BuyPower(c, POWER_READY);
             m_handlers["player/start_power"] = StartPower;
             m_handlers["player/stop_power"] = StopPower;
-            m_handlers["player/skip_power"] = c => SkipPowers(c, new JsonArray(c.Args["id"]?.DeepClone()));
             m_handlers["player/skip_powers"] = c => SkipPowers(c, Json.Array(c.Args["ids"]));
             m_handlers["player/power_complete"] = PowerComplete;
             m_handlers["player/set_player_news"] = c => { Blob("player")["news"] = c.Args["items"]?.DeepClone(); return true; };
