@@ -100,7 +100,7 @@ namespace GameServer
 
         JsonArray Powers
         {
-            get { return Blob("player")["powers"].AsArray(); }
+            get { return Blob("player")["powers"] as JsonArray ?? (JsonArray)(Blob("player")["powers"] = new JsonArray()); }
         }
 
         JsonObject Power(JsonNode id)
@@ -208,7 +208,7 @@ namespace GameServer
 
         JsonObject Research
         {
-            get { return Blob("player")["research"].AsObject(); }
+            get { return Blob("player")["research"] as JsonObject ?? (JsonObject)(Blob("player")["research"] = new JsonObject()); }
         }
 
         // How long a research runs, as world/ResearchData.cs reads it: a power's UpgradeTime, or for a
