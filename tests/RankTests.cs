@@ -31,6 +31,14 @@ public class RankTests
         Assert.Equal(plasma - cost, Value(after, "Label PlayerPhazon"));
         Assert.Contains("[rank] command rank " + (rank + 1), m_world.Server.Log);
         Assert.Contains("[rpc] user/read -> rank " + (rank + 1), m_world.Server.Log);
+
+        // The next rank costs more than the player holds: the server is not asked, the purchase of
+        // what is missing opens instead.
+        int calls = Regex.Matches(m_world.Server.Log, "player/upgrade_rank").Count;
+        string unaffordable = m_world.Do("tap CommandRank Button", "wait 1", "tap Button Upgrade", "wait 1");
+        Assert.Contains("[PurchaseResources] commandRank: missing", unaffordable);
+        Assert.Equal(calls, Regex.Matches(m_world.Server.Log, "player/upgrade_rank").Count);
+        m_world.Do("tap Button Close", "wait 0.5", "tap Button Close", "wait 0.5");
     }
 
     [Fact]
@@ -64,9 +72,13 @@ public class RankRuleTests : EngineTest, IDisposable
 {
     readonly GameServer m_server = new GameServer();
     readonly world.Player m_player;
+    // The configuration and texts downloaded here are cached in this test's own folder.
+    readonly string m_cache;
 
     public RankRuleTests()
     {
+        m_cache = utils.StringCache.CACHE_PATH;
+        utils.StringCache.CACHE_PATH = Home + "/";
         Global.CYTATEC_URL = "https://api.game.example/";
         Run(new InitProcessManager());
         Run(new InitManifest());
@@ -128,16 +140,6 @@ public class RankRuleTests : EngineTest, IDisposable
         Assert.True(RunUntil(() => m_player.resources()[0] == before[0]));
         Assert.Equal(before, m_player.resources());
         Assert.Equal(6, m_player.CommandRank);
-    }
-
-    [Fact]
-    public void ARankThePlayerCannotAffordIsNotAskedFor()
-    {
-        m_player.spend(m_player.resources(), world.Player.EUpdateResourcesContext.Sync);
-        Upgrade();
-        RunUntil(() => false, 1f);
-        Assert.DoesNotContain("upgrade_rank", m_server.Log);
-        Assert.Equal(5, m_player.CommandRank);
     }
 
     [Fact]
@@ -212,6 +214,7 @@ public class RankRuleTests : EngineTest, IDisposable
     public new void Dispose()
     {
         net.CYTATEC.reset();
+        utils.StringCache.CACHE_PATH = m_cache;
         m_server.Dispose();
         base.Dispose();
     }
