@@ -72,13 +72,9 @@ public class RankRuleTests : EngineTest, IDisposable
 {
     readonly GameServer m_server = new GameServer();
     readonly world.Player m_player;
-    // The configuration and texts downloaded here are cached in this test's own folder.
-    readonly string m_cache;
 
     public RankRuleTests()
     {
-        m_cache = utils.StringCache.CACHE_PATH;
-        utils.StringCache.CACHE_PATH = Home + "/";
         Global.CYTATEC_URL = "https://api.game.example/";
         Run(new InitProcessManager());
         Run(new InitManifest());
@@ -214,7 +210,6 @@ public class RankRuleTests : EngineTest, IDisposable
     public new void Dispose()
     {
         net.CYTATEC.reset();
-        utils.StringCache.CACHE_PATH = m_cache;
         m_server.Dispose();
         base.Dispose();
     }

@@ -31,8 +31,6 @@ public class StartRuleTests : EngineTest
         int requests = 0;
         using (Serve(ctx => { if (ctx.Request.Url.AbsolutePath.StartsWith("/configuration/")) requests++; Answer(ctx, 500, "down"); }))
         {
-            // No copy cached by an earlier test of this run.
-            utils.StringCache.Delete("config." + utils.ManifestManager.revision + ".json.gz");
             new InitConfig().Perform();
             Assert.True(RunUntil(() => Application.loadedLevelName == "Fatal", 20f));
             Assert.Equal(3, requests);

@@ -1,6 +1,6 @@
 // Stand-in for the game's servers: command rank, mech repair, the power build queue and research,
 // kept in the player's record. Costs, times and ranks come from the shipped configuration
-// (data/configuration/config.964.json), as the client reads them. A refused call answers false,
+// (m_config: data/configuration), as the client reads them. A refused call answers false,
 // which the client's rpc wrappers turn into their failure code.
 using System.Text.Json.Nodes;
 
@@ -17,8 +17,6 @@ namespace GameServer
         const int RESEARCH_SLOT_UPGRADE = 2;
         const int RESEARCH_POWER_UPGRADE = 6;
 
-        JsonObject m_config;
-
         partial void AddRankHandlers()
         {
             m_handlers["player/upgrade_rank"] = UpgradeRank;
@@ -34,33 +32,9 @@ namespace GameServer
             m_handlers["research/complete"] = CompleteResearch;
         }
 
-        JsonObject Config
-        {
-            get { return m_config ??= Json.Load(Path.Combine(m_dataDir, "configuration", "config.964.json")).AsObject(); }
-        }
-
         JsonObject Reply()
         {
             return new JsonObject { ["r"] = Resources.DeepClone(), ["xp"] = Blob("player")["tier"]["points"].DeepClone() };
-        }
-
-        // Takes the cost off the resources; false, taking nothing, when one of them is short.
-        bool Pay(JsonNode cost)
-        {
-            long[] amounts = new long[3];
-            for (int i = 0; i < 3 && i < cost.AsArray().Count; i++)
-            {
-                amounts[i] = Json.Long(cost[i]);
-                if (Json.Long(Resources[i]) < amounts[i])
-                {
-                    return false;
-                }
-            }
-            for (int i = 0; i < 3; i++)
-            {
-                Resources[i] = Json.Long(Resources[i]) - amounts[i];
-            }
-            return true;
         }
 
         // player/upgrade_rank {rank}: the rank the client holds goes up by one, for the cost of that
@@ -69,8 +43,8 @@ namespace GameServer
         {
             JsonObject player = Blob("player");
             long rank = Json.Long(player["command_rank"]);
-            JsonArray costs = Config["balance"]["CommandRankCost"].AsArray();
-            if (Json.Long(c.Args["rank"]) != rank || rank < 1 || rank > costs.Count || !Pay(costs[(int)rank - 1]))
+            JsonArray costs = m_config["balance"]["CommandRankCost"].AsArray();
+            if (Json.Long(c.Args["rank"]) != rank || rank < 1 || rank > costs.Count || !Pay(Amounts(costs[(int)rank - 1])))
             {
                 Console.WriteLine("[rank] upgrade from rank " + rank + " refused");
                 return false;
@@ -110,15 +84,15 @@ namespace GameServer
 
         JsonObject PowerTemplate(JsonObject power)
         {
-            return Config["powers"][Json.Str(power["t"])] as JsonObject;
+            return m_config["powers"][Json.Str(power["t"])] as JsonObject;
         }
 
         // player/buy_power {id, pid, time}: a new charge of the power joins the queue (waiting), or
         // is ready at once (buy_power_instant); it costs the power's PowerCost.
         JsonNode BuyPower(Call c, int state)
         {
-            JsonObject template = Config["powers"][Json.Str(c.Args["pid"]) ?? ""] as JsonObject;
-            if (template == null || Power(c.Args["id"]) != null || Json.Long(template["RequiredCommandRank"]) > Json.Long(Blob("player")["command_rank"]) || !Pay(template["PowerCost"]))
+            JsonObject template = m_config["powers"][Json.Str(c.Args["pid"]) ?? ""] as JsonObject;
+            if (template == null || Power(c.Args["id"]) != null || Json.Long(template["RequiredCommandRank"]) > Json.Long(Blob("player")["command_rank"]) || !Pay(Amounts(template["PowerCost"])))
             {
                 return false;
             }
@@ -217,10 +191,10 @@ namespace GameServer
         {
             if (type == RESEARCH_POWER_UPGRADE)
             {
-                return Json.Long(Config["powers"][id]?["UpgradeTime"]);
+                return Json.Long(m_config["powers"][id]?["UpgradeTime"]);
             }
             string[] parts = id.Split('.');
-            JsonNode slot = Config["balance"]["LoadoutSlots"][parts[0]];
+            JsonNode slot = m_config["balance"]["LoadoutSlots"][parts[0]];
             int level = int.Parse(parts[2]);
             return level < 0 ? Json.Long(slot["UpgradeTime"]) : Json.Long(slot["LevelUpgradeTimes"][level]);
         }
@@ -232,22 +206,22 @@ namespace GameServer
             string id = Json.Str(c.Args["id"]) ?? "";
             int type = (int)Json.Long(c.Args["type"]);
             JsonObject tier = Blob("player")["tier"].AsObject();
-            bool slot = id.Split('.').Length == 3 && Config["balance"]["LoadoutSlots"][id.Split('.')[0]] != null;
-            bool known = (type == RESEARCH_POWER_UPGRADE && Config["powers"][id] != null) || ((type == RESEARCH_SLOT_UNLOCK || type == RESEARCH_SLOT_UPGRADE) && slot);
+            bool slot = id.Split('.').Length == 3 && m_config["balance"]["LoadoutSlots"][id.Split('.')[0]] != null;
+            bool known = (type == RESEARCH_POWER_UPGRADE && m_config["powers"][id] != null) || ((type == RESEARCH_SLOT_UNLOCK || type == RESEARCH_SLOT_UPGRADE) && slot);
             if (!known || Research.ContainsKey(id))
             {
                 return false;
             }
             if (type == RESEARCH_SLOT_UNLOCK)
             {
-                long xp = Json.Long(Config["balance"]["LoadoutSlots"][id.Split('.')[0]]["RequiredXP"]);
+                long xp = Json.Long(m_config["balance"]["LoadoutSlots"][id.Split('.')[0]]["RequiredXP"]);
                 if (Json.Long(tier["points"]) < xp)
                 {
                     return false;
                 }
                 tier["points"] = Json.Long(tier["points"]) - xp;
             }
-            else if (type == RESEARCH_POWER_UPGRADE && !Pay(Config["powers"][id]["Cost"]))
+            else if (type == RESEARCH_POWER_UPGRADE && !Pay(Amounts(m_config["powers"][id]["Cost"])))
             {
                 return false;
             }
