@@ -209,6 +209,10 @@ public class RankRuleTests : EngineTest, IDisposable
 
     public new void Dispose()
     {
+        // The player read here is forgotten, as the dispatcher and the session are.
+        world.UserSerialization.load(null, world.UserSerialization.ELocation.Home);
+        world.Player.clearPlayer(world.UserSerialization.ELocation.Home);
+        world.WorldDispatcher.Dispose();
         net.CYTATEC.reset();
         m_server.Dispose();
         base.Dispose();
