@@ -17,7 +17,7 @@ public static class Program
         { "TitleScene", new[] { "TitleInstance", "UI.SplashScreenController" } },
         { "LoadScene", new[] { "LoadSceneInstance" } },
         { "WorldScene", new[] { "WorldInstance" } },
-        { "CombatScene", new[] { "CombatInstance" } },
+        { "CombatScene", new[] { "CombatInstance", "CombatUI" } },
         { "MetaScene2", new[] { "metaMap.MetaMapInstance" } },
         { "Fatal", new[] { "fatal.FatalInstance" } },
     };
@@ -39,6 +39,8 @@ public static class Program
             new[] { "HUD/Button Attack", "OnAttack" }, new[] { "HUD/Button Shop", "OnShop" },
             new[] { "HUD/Popup List/0 Main", "OnSocialWidget" }, new[] { "HUD/Popup List/1 Social", "OnSocial" },
             new[] { "HUD/Popup List/2 Log", "OnLog" } } },
+        { "CombatScene", new[] {
+            new[] { "HUD/Button Quit", "OnQuitClicked" }, new[] { "HUD/Button Pause", "OnPauseClicked" }, new[] { "HUD/Button Speed", "OnChangeSpeed" } } },
     };
 
     static readonly Assembly Game = typeof(global::Global).Assembly;
@@ -184,6 +186,11 @@ public static class Program
 
     const float FRAME = 1f / 30f;
 
+    // STANDIN_SPEED runs the frames that many times faster than real time (game time still
+    // advances FRAME a frame).
+    static readonly float Speed = float.TryParse(Environment.GetEnvironmentVariable("STANDIN_SPEED"),
+        System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float v) && v > 0 ? v : 1f;
+
     // Presses the pointer on the world (no widget under it) at one screen point, moves it to the
     // other over a few frames, and lets go.
     static void Drag(Vector3 from, Vector3 to)
@@ -207,7 +214,7 @@ public static class Program
     static void Frame()
     {
         EngineLoop.Frame(FRAME);
-        Thread.Sleep((int)(FRAME * 1000));
+        Thread.Sleep((int)(FRAME * 1000 / Speed));
     }
 
     public static void Main()

@@ -177,7 +177,7 @@ public class UnitAI : MonoBehaviour {
 	protected virtual ERange GetRange(Vector3 pos, Vector3 target, float combinedRadii, ref Vector3 destination) {
 		Vector3 delta = target - pos;
 		delta.y = 0.0f;
-		float range = TargetAquireRange;
+		float range = m_weapon != null ? m_weapon.getMaxRange() : 0.0f;
 		float dist = delta.magnitude - combinedRadii;
 		if (dist <= range) {
 			destination = pos;
@@ -192,9 +192,11 @@ public class UnitAI : MonoBehaviour {
 		return GetRange(pos, target, combinedRadii, ref destination);
 	}
 
+	// A unit that moves looks for targets over the whole battlefield and walks up to them; one
+	// that stands (StaticAI) only within its weapon's reach.
 	public virtual float TargetAquireRange {
 		get {
-			return m_weapon != null ? m_weapon.getMaxRange() : 0.0f;
+			return world.WorldGrid.SIZE * 2.0f;
 		}
 	}
 

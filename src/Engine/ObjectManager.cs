@@ -67,10 +67,12 @@ namespace Engine
 		public void combatInit()
 		{
 			deinit();
+			combat.CombatDispatcher.instance.OnUnitKilled += onUnitKilled;
 		}
 
 		public void deinit()
 		{
+			combat.CombatDispatcher.instance.OnUnitKilled -= onUnitKilled;
 			m_entries.Clear();
 			m_playerUnits.Clear();
 			m_playerMechs.Clear();
@@ -103,6 +105,20 @@ namespace Engine
 		{
 			list.Remove(obj);
 			m_entries.Remove(obj.GetInstanceID());
+		}
+
+		// A unit killed in battle is out of it: it is no longer a target, nor one of its side.
+		private void onUnitKilled(object data)
+		{
+			combat.CombatDispatcher.UnitKilledData killed = data as combat.CombatDispatcher.UnitKilledData;
+			Entry entry;
+			if (killed != null && m_entries.TryGetValue(killed.id, out entry))
+			{
+				m_playerMechs.Remove(entry.obj);
+				m_enemyUnits.Remove(entry.obj);
+				m_enemyStructures.Remove(entry.obj);
+				remove(entry.obj, m_playerUnits);
+			}
 		}
 
 		public void registerPlayerUnit(GameObject obj)

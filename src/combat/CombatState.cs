@@ -126,6 +126,8 @@ namespace combat
 		public static void Init()
 		{
 			instance = new CombatState();
+			Mechs = new List<world.Mech>();
+			ReinforcementState = new List<object>();
 			StartSeconds = TimeUtils.getServerTime();
 			PhaseState = EPhaseState.Frozen;
 			if (Mode != EMode.Replay)
@@ -134,7 +136,15 @@ namespace combat
 			}
 			world.Player player = world.Player.getPlayer(world.UserSerialization.ELocation.Home);
 			instance.RequiresCollision = player != null && player.PowersData.requiresCollision();
+			// The loot on offer: a bot's by the target's rank, a player's a share of what it holds.
+			settings.BalanceSettings.Seed seed = new settings.BalanceSettings.Seed();
+			Dictionary<string, object> target = world.UserSerialization.GetPlayerBlob(world.UserSerialization.ELocation.Away) as Dictionary<string, object>;
+			seed.Resources = target != null ? settings.SettingsReader.getPossibleIntArray(target, "resources") : null;
+			instance.CombatResources.Init(TargetCommandRank, seed, Bot, Type == EType.Arena);
+			int[] caps;
+			settings.Settings.getResourceCaps(out caps, out instance.MaxBattlePoints);
 			CombatDispatcher.instance.OnUnitKilled += instance.onUnitKilled;
+			CombatDispatcher.instance.OnGainXP += instance.onGainXP;
 		}
 
 		public static void Dispose()
@@ -142,6 +152,7 @@ namespace combat
 			if (instance != null)
 			{
 				CombatDispatcher.instance.OnUnitKilled -= instance.onUnitKilled;
+				CombatDispatcher.instance.OnGainXP -= instance.onGainXP;
 			}
 			instance = null;
 			Restarting = false;
@@ -218,12 +229,19 @@ namespace combat
 			}
 			if (!ObjectsKilled.Contains(killed.id))
 			{
+				// Each structure that falls hands over its share of the loot.
+				CombatResources.addAttackerLoot(1.0f / NumObjects);
 				ObjectsKilled.Add(killed.id);
 			}
 			if (killed.type != null && killed.type.StartsWith("MainHull"))
 			{
 				MainHullDestroyed = true;
 			}
+		}
+
+		private void onGainXP(string template, int xp)
+		{
+			BattlePoints += xp;
 		}
 
 		// The combat is over: its end time is what the session length is measured to.

@@ -39,7 +39,7 @@ namespace combat
 		{
 			CombatResources resources = CombatState.instance.CombatResources;
 			int looted = resources.LootedByAttacker[resource];
-			int available = resources.getTotalResourcesThatCanBeStolenFromDefender(resource);
+			int available = resource < resources.AttackerLootAvailable.Length ? resources.AttackerLootAvailable[resource] : 0;
 			string text = TextUtils.getResourceString(resource, looted) + "/" + TextUtils.getResourceString(resource, available);
 			if (resource == 0)
 			{

@@ -13,6 +13,8 @@ namespace settings
 		public string Type;
 		public string Template;
 		public int RequiredXP;
+		// A weapon component's gun (config["weapons"]).
+		public string Weapon;
 		// Mech ids that may use this component; null or empty for all.
 		public string[] LimitUse;
 
@@ -39,6 +41,7 @@ namespace settings
 				t.Type = getPossibleString(data, "Type");
 				t.Template = getPossibleString(data, "Template");
 				t.RequiredXP = getPossibleInt(data, "RequiredXP");
+				t.Weapon = getPossibleString(data, "Weapon");
 				t.LimitUse = getPossibleStringArray(data, "LimitUse");
 				ComponentTemplates[entry.Key] = t;
 			}

@@ -22,6 +22,8 @@ namespace settings
 		public string HomeStateMachine;
 		public string AwayStateMachine;
 		public int XP;
+		// A structure's health in battle.
+		public int Health;
 		public int RequiredCommandRank;
 		public int RequiredCommandShipLevel;
 		public int PathType;
@@ -80,6 +82,7 @@ namespace settings
 			HomeStateMachine = getPossibleString(data, "HomeStateMachine");
 			AwayStateMachine = getPossibleString(data, "AwayStateMachine");
 			XP = getPossibleInt(data, "XP");
+			Health = getPossibleInt(data, "Health");
 			RequiredCommandRank = getPossibleInt(data, "RequiredCommandRank");
 			RequiredCommandShipLevel = getPossibleInt(data, "RequiredCommandShipLevel");
 			PathType = getPossibleInt(data, "PathType");

@@ -6,7 +6,7 @@ using settings;
 namespace world
 {
     // First step of building a world: loads the prefabs of every structure and wall the world blob
-    // names, a few a frame on the host behaviour, then hands the blob back through onCreated
+    // names, from the next frame on, a few a frame on the host behaviour, then hands the blob back through onCreated
     // (which builds the world with WorldSerializer.load).
     public class Creator
     {
@@ -22,6 +22,7 @@ namespace world
         private static IEnumerator load(int userId, UserSerialization.ELocation location, OnEvent onCreated, object worldBlob)
         {
             int loaded = 0;
+            yield return null;
             foreach (string url in templateUrls(worldBlob as Dictionary<string, object>))
             {
                 utils.TemplateCache.getTemplate(url);

@@ -10,7 +10,8 @@ namespace world
     // the state machine of the location (home or away), held in the WorldGrid. At home a structure
     // starts in its saved state ("Building,END": as Statemachine.serialize writes it) and carries its
     // marker. A world loaded with active false (a replay) gets its state machines switched off: the
-    // recorded events move it instead. save() writes the home base back into a blob.
+    // recorded events move it instead. save() writes the home base back into a blob. Away
+    // structures and walls are fought over: each gets a body and an enemy brain.
     public class WorldSerializer
     {
         public const string KEY_STRUCTURES = "structures";
@@ -66,6 +67,7 @@ namespace world
             }
             else ai = obj.AddComponent<units.AwayStateMachineAI>();
             ai.enabled = active;
+            if (location == UserSerialization.ELocation.Away) addCombat(obj, template, template.Weapon != null ? typeof(StaticAI) : typeof(EnemyStructureAI));
             units.CommandShipModule.addShipToObject(obj, template);
             obj.SendMessage("SetTemplateName", template.Id, SendMessageOptions.DontRequireReceiver);
 
@@ -102,8 +104,22 @@ namespace world
             int x = getInt(data, "x");
             int z = getInt(data, "y");
             GameObject obj = instantiate(template, x, z, 0);
-            if (location != UserSerialization.ELocation.Home) obj.AddComponent<EnemyWallModule>();
+            if (location != UserSerialization.ELocation.Home)
+            {
+                obj.AddComponent<EnemyWallModule>();
+                addCombat(obj, template, typeof(EnemyWallAI));
+            }
             WorldGrid.instance.Register(obj.GetInstanceID(), x, z, 1, template.PathType);
+        }
+
+        // A structure fought over: its body (health from the template) and its brain, which a
+        // weapon makes a defence.
+        private static void addCombat(GameObject obj, ObjectTemplate template, System.Type ai)
+        {
+            units.DefenseBodyModule body = obj.AddComponent<units.DefenseBodyModule>();
+            body.setBaseHealth(template.Health);
+            body.setTemplateId(template.Id, combat.CombatState.TutorialTarget != null);
+            ((UnitAI)obj.AddComponent(ai)).SetTemplateData(template.Id, template);
         }
 
         // The structure's model at its cell, keeping its template (StoredDataModule).

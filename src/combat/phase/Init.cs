@@ -4,8 +4,8 @@ using UnityEngine;
 
 namespace combat.phase
 {
-	// The battle itself: starts it on the first frame, then runs the battle steps until no enemy
-	// object that keeps the base from falling is left.
+	// The battle itself: starts it on the first frame, then takes the player's input and runs
+	// the battle steps until no enemy object that keeps the base from falling is left.
 	public class Init : Phase
 	{
 		private bool m_started = false;
@@ -16,17 +16,33 @@ namespace combat.phase
 			CombatState.PhaseState = CombatState.EPhaseState.Frozen;
 		}
 
+		// The camera looks at the middle of the enemy base, and the battlefield takes the
+		// player's input.
+		private static void start()
+		{
+			Vector3 centre = Vector3.zero;
+			List<GameObject> enemies = ObjectManager.instance.CopyEnemyUnits();
+			foreach (GameObject obj in enemies)
+			{
+				centre += obj.transform.position / enemies.Count;
+			}
+			world.WorldCamera.instance.setPosition(centre);
+			CombatInstance.LayerManager.addLayer(CombatState.ScoutMode() ? new ScoutIdle() : new Idle());
+		}
+
 		public override void update(float time, CombatInstance combat)
 		{
 			if (!m_started)
 			{
 				m_started = true;
+				start();
 				CombatState.PhaseState = CombatState.EPhaseState.Active;
 				CombatDispatcher dispatcher = CombatDispatcher.instance;
 				if (dispatcher.OnStart != null) dispatcher.OnStart();
 				if (dispatcher.OnCombatStart != null) dispatcher.OnCombatStart();
 			}
 
+			world.WorldInput.instance.update(time);
 			combat.updateBattle(time);
 
 			bool defended = defenseLeft();

@@ -71,7 +71,7 @@ namespace units.states
 		// Pushes toward a point, around obstructions of the grid.
 		protected void moveTo(ObjectManager.Store store, UnitAI ai, Vector3 dest)
 		{
-			Vector3 clear = world.WorldGrid.instance.getClearPos(store.position, dest, OwnerId, ai.IgnoreCollision,
+			Vector3 clear = world.WorldGrid.instance.getClearPos(store.position, dest, OwnerId, 0,
 			                                                     store.locomotor.Hover, false, ai.Large);
 			Vector3 force = CombatUtils.getForce(store, clear);
 			Quaternion facing = Quaternion.identity;
