@@ -164,7 +164,7 @@ public class StartTests
     [Fact]
     public void TheAssetBundlesThatTheConfigurationNamesAreLoaded()
     {
-        Assert.Contains("\"bundles_loaded\":3,\"bundles_total\":3", m_run.Seen);
+        Assert.Contains("\"bundles_loaded\":4,\"bundles_total\":4", m_run.Seen);
     }
 
     [Fact]
