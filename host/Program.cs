@@ -18,7 +18,7 @@ public static class Program
         { "LoadScene", new[] { "LoadSceneInstance" } },
         { "WorldScene", new[] { "WorldInstance" } },
         { "CombatScene", new[] { "CombatInstance", "CombatUI" } },
-        { "MetaScene2", new[] { "metaMap.MetaMapInstance" } },
+        { "MetaScene2", new[] { "metaMap.MetaMapInstance", "MetamapNavigationBehaviour", "MetaMapTrajectoryBehaviour" } },
         { "Fatal", new[] { "fatal.FatalInstance" } },
     };
 
@@ -67,6 +67,7 @@ public static class Program
             // The 3D scene's own camera, which the world's camera (Camera.main) moves.
             new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
         }
+        if (name == "CombatScene") ui.transform.Find("HUD/Timer/Label TimerHeader");
         if (SceneButtons.TryGetValue(name, out string[][] buttons))
             foreach (string[] button in buttons)
             {

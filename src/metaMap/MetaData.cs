@@ -9,6 +9,10 @@ namespace metaMap
     {
         private class Sector
         {
+            public int Id;
+            // The player who holds the sector: the target of an attack on it.
+            public long TargetId;
+            public string TargetName;
             public bool Unlocked;
             public bool Owned;
         }
@@ -46,6 +50,9 @@ namespace metaMap
                         continue;
                     }
                     Sector sector = new Sector();
+                    sector.Id = dict.ContainsKey("id") ? System.Convert.ToInt32(dict["id"]) : metaData.m_sectors.Count;
+                    sector.TargetId = dict.ContainsKey("target") ? System.Convert.ToInt64(dict["target"]) : 0;
+                    sector.TargetName = dict.ContainsKey("name") ? dict["name"] as string : null;
                     sector.Unlocked = dict.ContainsKey("unlocked") && dict["unlocked"] is bool && (bool)dict["unlocked"];
                     sector.Owned = dict.ContainsKey("owned") && dict["owned"] is bool && (bool)dict["owned"];
                     metaData.m_sectors.Add(sector);
@@ -103,6 +110,35 @@ namespace metaMap
         public int getNotifs()
         {
             return m_pendingWins.Count + m_pendingLosses.Count;
+        }
+
+        public bool isUnlocked(int id)
+        {
+            return m_sectors.Exists(sector => sector.Id == id && sector.Unlocked);
+        }
+
+        public bool isOwned(int id)
+        {
+            return m_sectors.Exists(sector => sector.Id == id && sector.Owned);
+        }
+
+        public int targetId(int id)
+        {
+            Sector sector = m_sectors.Find(s => s.Id == id);
+            return sector != null ? (int)sector.TargetId : 0;
+        }
+
+        public string targetName(int id)
+        {
+            Sector sector = m_sectors.Find(s => s.Id == id);
+            return sector != null ? sector.TargetName : null;
+        }
+
+        // The first sector held: where the player's fleet sets out from.
+        public int homeSector()
+        {
+            Sector sector = m_sectors.Find(s => s.Owned);
+            return sector != null ? sector.Id : 0;
         }
 
         public int numUnlockedSectors()

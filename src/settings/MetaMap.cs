@@ -61,6 +61,11 @@ namespace settings
 			}
 		}
 
+		public static List<Sector> Sectors
+		{
+			get { return new List<Sector>(s_sectors.Values); }
+		}
+
 		public static Sector getSector(int id)
 		{
 			Sector s;

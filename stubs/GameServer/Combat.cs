@@ -19,6 +19,7 @@ namespace GameServer
             m_handlers["combat/attack"] = Attack;
             m_handlers["combat/invasion"] = Invasion;
             m_handlers["combat/attack_self"] = c => { Mechs(c.Args["mechs"]); return new JsonObject { ["result"] = true }; };
+            m_handlers["player/buy_attack"] = BuyAttack;
             m_handlers["player/rate_app_data"] = c => { Blob("player")["rate_game"] = c.Args["rg"]?.DeepClone(); return true; };
         }
 
@@ -52,11 +53,25 @@ namespace GameServer
                 player["initial_targets"] = beaten + 1;
             }
             long sector = Json.Long(c.Args["sector"]);
-            if (win && Blob("meta")["sectors"].AsArray().FirstOrDefault(s => Json.Long(s["id"]) == sector) is JsonObject won)
+            JsonArray sectors = Blob("meta")["sectors"].AsArray();
+            int index = sectors.ToList().FindIndex(s => Json.Long(s["id"]) == sector);
+            if (win && index >= 0)
             {
-                won["owned"] = true;
+                // A sector won is held, and opens the next.
+                sectors[index]["owned"] = true;
+                if (index + 1 < sectors.Count) sectors[index + 1]["unlocked"] = true;
             }
             return new JsonObject { ["battle_id"] = ++m_battles, ["r"] = Resources.DeepClone() };
+        }
+
+        // An attack's cost by the player's command rank (config metaMap.AttackCostByRank).
+        JsonNode BuyAttack(Call c)
+        {
+            JsonArray costs = m_config["metaMap"]["AttackCostByRank"].AsArray();
+            JsonArray cost = costs[Math.Clamp((int)Json.Long(Blob("player")["command_rank"]) - 1, 0, costs.Count - 1)].AsArray();
+            if (Enumerable.Range(0, 3).Any(i => Json.Long(Resources[i]) < Json.Long(cost[i]))) return false;
+            for (int i = 0; i < 3; i++) Resources[i] = Json.Long(Resources[i]) - Json.Long(cost[i]);
+            return new JsonObject { ["r"] = Resources.DeepClone(), ["resourcedouble"] = false };
         }
 
         // The defender's record of the attack.
