@@ -2,7 +2,8 @@ using UnityEngine;
 
 namespace combat.phase
 {
-	// The battle is over: the field freezes, the end screen shows the result, and once the
+	// The battle is over: the field freezes, the end screen (the scene's, or made from its prefab)
+	// shows the result, and once the
 	// result has reached the server (or at once when there was nothing to send) the player goes
 	// home.
 	public class Complete : Phase
@@ -26,11 +27,11 @@ namespace combat.phase
 			if (CombatState.instance != null)
 			{
 				CombatEndScreenController screen = Object.FindObjectOfType(typeof(CombatEndScreenController)) as CombatEndScreenController;
-				if (screen != null)
+				if (screen == null)
 				{
-					string label = Localizer.lookup("combat", m_success ? "victory" : "defeat");
-					screen.Initialize(label, CombatState.instance.DamagePercent, m_success || m_victory100);
+					screen = utils.NGUIUtils.Create("UI/Combat/CombatEndScreen").GetComponent<CombatEndScreenController>();
 				}
+				screen.Initialize(CombatState.TargetUserName, CombatState.instance.DamagePercent, m_success || m_victory100);
 			}
 		}
 
