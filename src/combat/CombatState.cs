@@ -223,7 +223,9 @@ namespace combat
 		private void onUnitKilled(object data)
 		{
 			CombatDispatcher.UnitKilledData killed = data as CombatDispatcher.UnitKilledData;
-			if (killed == null || !killed.tally)
+			// Walls are not among the structures the damage counts (NumObjects).
+			Engine.ObjectManager.Entry entry = killed != null ? Engine.ObjectManager.instance.getEntry(killed.id) : null;
+			if (killed == null || !killed.tally || (entry != null && entry.unitAi is EnemyWallAI))
 			{
 				return;
 			}

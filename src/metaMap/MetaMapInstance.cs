@@ -7,7 +7,7 @@ namespace metaMap
 {
 	/// <summary>
 	/// The root behaviour of the meta map scene (MetaScene2): the planet's sectors (config
-	/// "metaMap") as the player's meta data holds them, each a marker named "Sector ID" with its
+	/// "metaMap") as the player's meta data on the server holds them, each a marker named "Sector ID" with its
 	/// progress bar, and a timer on the sectors held. A tap on an open sector turns the camera to
 	/// it and shows its panel (the target, the attack's cost); "Button Sector Attack" pays, flies
 	/// the fleet there and starts the battle against the sector's target; "Button Back" goes home.
@@ -38,9 +38,21 @@ namespace metaMap
 			m_layerManager = new Engine.LayerManager();
 		}
 
+		// The sectors as the server holds them now: the player's record is read again.
 		void Start()
 		{
-			MetaData data = MetaData.getMetaData(UserSerialization.ELocation.Home);
+			// The fleet's flight waits for an attack.
+			GetComponent<MetaMapTrajectoryBehaviour>().enabled = false;
+			net.ResponsePromise promise = rpc.User.read(net.CYTATEC.instance.getUserId());
+			promise.onSuccess = delegate(object record)
+			{
+				Dictionary<string, object> blobs = ((Dictionary<string, object>)record)["data"] as Dictionary<string, object>;
+				build(MetaData.load(blobs["meta"], UserSerialization.ELocation.Home));
+			};
+		}
+
+		private void build(MetaData data)
+		{
 			GameObject ui = GameObject.Find("UI Root");
 			List<settings.MetaMap.Sector> sectors = settings.MetaMap.Sectors;
 			foreach (settings.MetaMap.Sector sector in sectors)
@@ -76,8 +88,6 @@ namespace metaMap
 				button.target = gameObject;
 				button.functionName = name == "Button Back" ? "OnBack" : "OnSectorAttack";
 			}
-			// The fleet's flight waits for an attack.
-			GetComponent<MetaMapTrajectoryBehaviour>().enabled = false;
 			rendering.FullScreenFade.FadeIn(0.4f, true);
 			Debug.Log("[meta] " + sectors.Count + " sectors, " + data.numUnlockedSectors() + " open, " + data.numOwnedSectors() + " held");
 		}
@@ -86,7 +96,7 @@ namespace metaMap
 		{
 			// Once the scene's behaviours have started: the navigation planet takes the planet's
 			// texture, and a sector's bar shows it taken, full once held.
-			if (!m_barsSet)
+			if (!m_barsSet && m_panel != null)
 			{
 				m_barsSet = true;
 				GetComponent<MetamapNavigationBehaviour>().Init();

@@ -61,6 +61,7 @@ namespace GameServer
                 sectors[index]["owned"] = true;
                 if (index + 1 < sectors.Count) sectors[index + 1]["unlocked"] = true;
             }
+            Console.WriteLine("[combat] " + UserId + (win ? " won" : " lost") + " against " + target + ": resources " + Json.Text(Resources) + ", xp " + player["tier"]["points"] + ", rating " + player["rating"]);
             return new JsonObject { ["battle_id"] = ++m_battles, ["r"] = Resources.DeepClone() };
         }
 
