@@ -15,13 +15,15 @@ public sealed class HostRun : IDisposable
     readonly Process m_process;
     readonly StringBuilder m_output = new StringBuilder();
 
-    // account: the SDK account that signs in (STANDIN_ACCOUNT); none: the seeded player's.
-    public HostRun(string server, string account = null)
+    // account: the SDK account that signs in (STANDIN_ACCOUNT); none: the seeded player's. speed:
+    // STANDIN_SPEED, how many times faster than real time the frames run.
+    public HostRun(string server, string account = null, string speed = null)
     {
         string dll = Path.Combine(GameServer.Root, "host", "bin", "Debug", "net10.0", "Host.dll");
         ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + dll + "\"") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
         start.Environment["STANDIN_SERVER"] = server;
         if (account != null) start.Environment["STANDIN_ACCOUNT"] = account;
+        if (speed != null) start.Environment["STANDIN_SPEED"] = speed;
         start.Environment["STANDIN_HOME"] = Path.Combine(Path.GetTempPath(), "standin-host-" + Guid.NewGuid().ToString("N"));
         m_process = Process.Start(start);
         m_process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (m_output) m_output.AppendLine(e.Data); };

@@ -1,0 +1,169 @@
+using System;
+using System.Text.RegularExpressions;
+using Xunit;
+
+// The seeded player's battles, from the world through the meta map, with a host whose frames run ten
+// times faster than real time: sector 1 fought and won, sector 2 left to the timer, then attacked
+// again and quit. What the screen showed at each step is kept for the tests.
+public sealed class CombatHost : IDisposable
+{
+    public readonly GameServer Server = new GameServer();
+    public readonly HostRun Host;
+    public readonly string World, Meta, Meta2, Panel, Built, Fight, Victory, Back, Expired, Asked, Quit, Home;
+
+    public CombatHost()
+    {
+        Host = new HostRun(Server.Url, null, "10");
+        for (int i = 0; i < 40 && !Host.Output.Contains("(button) Button Start"); i++)
+        {
+            Host.Send("wait 0.5", "show");
+            System.Threading.Thread.Sleep(300);
+        }
+        Host.Send("tap Button Start", "wait 3");
+        Host.WaitFor("[AsyncSceneLoader] scene loaded", 0, 90);
+        World = Do("wait 1", "escape", "wait 0.5");
+        Meta = Do("tap Button Attack", "wait 3");
+        Panel = Do("tap Sector 1", "wait 2");
+        Built = Do("tap Button Sector Attack", "wait 8");
+        Fight = Do("drag 640 100 640 100", "wait 6");
+        Victory = Until("CombatStateLabel", "wait 1");
+        Back = Do("wait 8", "escape", "wait 0.5");
+        Meta2 = Do("tap Button Attack", "wait 3");
+        Do("tap Sector 2", "wait 2", "tap Button Sector Attack", "wait 8");
+        Expired = Until("CombatStateLabel", "wait 5");
+        Do("wait 8", "escape", "wait 0.5", "tap Button Attack", "wait 3", "tap Sector 2", "wait 2", "tap Button Sector Attack", "wait 8");
+        Asked = Do("drag 640 100 640 100", "wait 4", "tap Button Quit", "wait 0.5");
+        Quit = Do("tap Button Yes", "wait 1");
+        Home = Do("wait 8", "escape", "wait 0.5");
+    }
+
+    public string Do(params string[] commands)
+    {
+        int at = Host.Output.Length;
+        Host.Send(commands);
+        Host.Send("show");
+        int shown = Host.WaitFor("--- screen:", at, 120);
+        Host.WaitFor("\n---", shown + 5, 30);
+        return Host.Output.Substring(at);
+    }
+
+    // Runs the step until the screen shows the text.
+    string Until(string text, string step)
+    {
+        for (int i = 0; i < 60; i++)
+        {
+            string screen = Do(step);
+            if (screen.Contains(text)) return screen;
+        }
+        throw new TimeoutException("no " + text + " in:\n" + Host.Output);
+    }
+
+    public void Dispose()
+    {
+        Host.Dispose();
+        Server.Dispose();
+    }
+}
+
+[CollectionDefinition("combat")]
+public class CombatCollection : ICollectionFixture<CombatHost> { }
+
+[Collection("combat")]
+public class CombatTests
+{
+    readonly CombatHost m_run;
+
+    public CombatTests(CombatHost run) { m_run = run; }
+
+    static int Number(string screen, string label)
+    {
+        return int.Parse(Regex.Match(screen, Regex.Escape("[" + label + "] ") + "([0-9,]+)").Groups[1].Value.Replace(",", ""));
+    }
+
+    [Fact]
+    public void TheMetaMapShowsTheSectorsAndATappedSectorsTarget()
+    {
+        Assert.Contains("--- screen: MetaScene2", m_run.Meta);
+        Assert.Contains("Sector 0: held", m_run.Meta);
+        Assert.Contains("Sector 1: Raider Camp", m_run.Meta);
+        Assert.Contains("Sector 2: locked", m_run.Meta);
+        Assert.Contains("[Label Target] Raider Camp", m_run.Panel);
+        Assert.Contains("[Label Cost] 200", m_run.Panel);
+        // The camera turned and zoomed in to the sector: the navigation's readout follows it.
+        Assert.Matches(@"\[LabelZoom\] 10000", m_run.Meta);
+        Assert.DoesNotMatch(@"\[LabelZoom\] 10000", m_run.Panel);
+    }
+
+    [Fact]
+    public void TheBattleSceneIsBuiltFromTheTargetsBase()
+    {
+        Assert.Contains("--- screen: CombatScene", m_run.Built);
+        Assert.Contains("[world] Away: 5 structures and 7 walls built", m_run.Built);
+        Assert.Contains("[Label Name] Raider Camp", m_run.Built);
+        Assert.Contains("[Label Rank] 4", m_run.Built);
+        Assert.Contains("[Label_Resource] 0/480", m_run.Built);
+    }
+
+    [Fact]
+    public void TheMechsDropWhereTheGroundIsTappedAndFightTheBase()
+    {
+        Assert.Contains("[combat] 3 mechs dropped", m_run.Fight);
+        Assert.Contains("[HealthBar_Enemy]", m_run.Fight);
+        Assert.True(Number(m_run.Fight, "ScoreBar") > 0);
+        Assert.True(Number(m_run.Fight, "Label_Resource") > 0);
+        Assert.DoesNotContain("[Exception]", m_run.Host.Output);
+    }
+
+    [Fact]
+    public void TheHudCountsTheTimeDownAndTheDamageAndLootUp()
+    {
+        Assert.Contains("[Label TimerHeader] Time Left", m_run.Built);
+        int before = Number(m_run.Built, "Label Timer");
+        Assert.Contains("[Label Timer] 2:", m_run.Fight);
+        Assert.Contains("[Label PlayerPhazon] 3,800", m_run.Built);
+        Assert.True(Number(m_run.Fight, "Label PlayerPhazon") > 3800);
+        Assert.Contains("[Label Count] 3", m_run.Built);
+        Assert.True(before >= 2);
+    }
+
+    [Fact]
+    public void AVictoryIsReportedAndItsLootXPAndRatingReachTheServerAndTheHud()
+    {
+        Assert.Contains("[CombatStateLabel] Victory", m_run.Victory);
+        Assert.Contains("[ProgressBar/Label] ", m_run.Victory);
+        Assert.Contains("[Batch combat_complete] all 2 jobs complete", m_run.Host.Output);
+        Assert.Contains("[combat] 10001 won against 20001: resources [4280,2860,120], xp 450, rating 1214", m_run.Server.Log);
+        Assert.Contains("[Label PlayerPhazon] 4,280", m_run.Back);
+        Assert.Contains("[Label PlayerCredits] 2860", m_run.Back);
+        Assert.Contains("[XP] 450", m_run.Back);
+    }
+
+    [Fact]
+    public void ASecondBattleInTheSameRunIsBuiltAndRunsAsTheFirst()
+    {
+        // Sector 1 won is held now, and sector 2 open.
+        Assert.Contains("Sector 1: held", m_run.Meta2);
+        Assert.Contains("Sector 2: Iron Bastion", m_run.Meta2);
+        Assert.Contains("[world] Away: 6 structures and 0 walls built", m_run.Host.Output);
+        Assert.Contains("[Label Name] Iron Bastion", m_run.Expired);
+    }
+
+    [Fact]
+    public void TheTimerRunningOutEndsTheBattleAsADefeatThatKeepsNothing()
+    {
+        Assert.Contains("[Label Timer] 0:00", m_run.Expired);
+        Assert.Contains("[CombatStateLabel] Defeat", m_run.Expired);
+        // No attack began: nothing is reported (CombatComplete.noSave).
+        Assert.DoesNotContain("against 20002", m_run.Server.Log.Substring(0, m_run.Server.Log.LastIndexOf("buy_attack")));
+    }
+
+    [Fact]
+    public void QuittingAsksFirstAndEndsTheBattleAsALossOnTheServer()
+    {
+        Assert.Contains("Leave the battle?", m_run.Asked);
+        Assert.Contains("(button) Button No", m_run.Asked);
+        Assert.Contains("[CombatStateLabel] Defeat", m_run.Quit);
+        Assert.Contains("[combat] 10001 lost against 20002", m_run.Server.Log);
+        Assert.Contains("--- screen: WorldScene", m_run.Home);
+    }
+}
