@@ -7,13 +7,11 @@ namespace GameServer
     public partial class Game
     {
         JsonObject m_targets;
-        JsonObject m_config;
         long m_battles;
 
         partial void AddCombatHandlers()
         {
             m_targets = Json.Load(Path.Combine(m_dataDir, "targets.json")).AsObject();
-            m_config = Json.Load(Path.Combine(m_dataDir, "configuration", "config.964.json")).AsObject();
             Func<Call, JsonNode> read = m_handlers["user/read"];
             m_handlers["user/read"] = c => m_targets[Json.Long(c.Args["id"]).ToString()] is JsonObject t ? Target(Json.Long(c.Args["id"]), t) : read(c);
             m_handlers["combat/attack"] = Attack;
