@@ -4,7 +4,8 @@ using Engine;
 
 /// <summary>
 /// A unit of the attacking player: registered as a player unit, it fights the enemy units and
-/// structures in range and walks to the point it is ordered to (CombatDispatcher.OnMove).
+/// structures in range and walks to the point it is ordered to (CombatDispatcher.OnMove); it waits
+/// while its special ability runs.
 /// </summary>
 public class PlayerControlledAI : UnitAI
 {
@@ -24,11 +25,17 @@ public class PlayerControlledAI : UnitAI
 		m_stateMachine.addState("disabled", new units.states.DisabledState(OwnerId));
 		CombatInstance.AIProcess.addStateMachine(m_stateMachine, "findTarget");
 		CombatDispatcher.instance.OnMove += onMove;
+		CombatDispatcher.instance.OnIdle += onIdle;
+		CombatDispatcher.instance.OnSpecialAbilityExecute += onIdle;
+		CombatDispatcher.instance.OnSpecialAbilityComplete += onAbilityComplete;
 	}
 
 	protected override void OnDestroy()
 	{
 		CombatDispatcher.instance.OnMove -= onMove;
+		CombatDispatcher.instance.OnIdle -= onIdle;
+		CombatDispatcher.instance.OnSpecialAbilityExecute -= onIdle;
+		CombatDispatcher.instance.OnSpecialAbilityComplete -= onAbilityComplete;
 		if (m_stateMachine != null && CombatInstance.AIProcess != null)
 		{
 			CombatInstance.AIProcess.removeStateMachine(m_stateMachine);
@@ -75,6 +82,24 @@ public class PlayerControlledAI : UnitAI
 			Position = pos;
 			Weapon.stop();
 			m_stateMachine.setState("moveToPos");
+		}
+	}
+
+	// While its special ability runs the mech leaves its weapon and waits; then it fights on.
+	private void onIdle(int id, object data)
+	{
+		if (id == OwnerId && m_stateMachine != null && m_enabled)
+		{
+			Weapon.stop();
+			m_stateMachine.setState("idle");
+		}
+	}
+
+	private void onAbilityComplete(int id, object data)
+	{
+		if (id == OwnerId && m_stateMachine != null && m_enabled)
+		{
+			m_stateMachine.setState("findTarget");
 		}
 	}
 

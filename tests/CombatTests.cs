@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -165,5 +167,92 @@ public class CombatTests
         Assert.Contains("[CombatStateLabel] Defeat", m_run.Quit);
         Assert.Contains("[combat] 10001 lost against 20002", m_run.Server.Log);
         Assert.Contains("--- screen: WorldScene", m_run.Home);
+    }
+}
+
+// The seeded player with a blink rig beside its mechs and a decoy rig ready in its power queue (a
+// copy of data/ that says so), in one battle: the power and the abilities from their HUD buttons.
+public sealed class AbilityHost : IDisposable
+{
+    public readonly GameServer Server;
+    public readonly HostRun Host;
+    public readonly string Dropped, Decoy, Abilities;
+    readonly string m_data = Path.Combine(Path.GetTempPath(), "standin-data-" + Guid.NewGuid().ToString("N"));
+
+    public AbilityHost()
+    {
+        foreach (string file in Directory.GetFiles(Path.Combine(GameServer.Root, "data"), "*", SearchOption.AllDirectories))
+        {
+            string copy = Path.Combine(m_data, Path.GetRelativePath(Path.Combine(GameServer.Root, "data"), file));
+            Directory.CreateDirectory(Path.GetDirectoryName(copy));
+            File.Copy(file, copy);
+        }
+        JsonNode record = JsonNode.Parse(File.ReadAllText(Path.Combine(m_data, "player.json")));
+        JsonObject player = record["data"]["player"].AsObject();
+        player["powers"] = JsonNode.Parse("[{\"i\": 1, \"t\": \"decoyRig\", \"s\": 2}]");
+        player["mechs"].AsArray().Add(JsonNode.Parse("{\"id\": 4, \"template\": \"mech06_01_03\", \"level\": 1, \"health\": 1.0}"));
+        File.WriteAllText(Path.Combine(m_data, "player.json"), record.ToJsonString());
+        Server = new GameServer(m_data);
+        Host = new HostRun(Server.Url, null, "10");
+        for (int i = 0; i < 40 && !Host.Output.Contains("(button) Button Start"); i++)
+        {
+            Host.Send("wait 0.5", "show");
+            System.Threading.Thread.Sleep(300);
+        }
+        Host.Send("tap Button Start", "wait 3");
+        Host.WaitFor("[AsyncSceneLoader] scene loaded", 0, 90);
+        Do("wait 1", "escape", "wait 0.5", "tap Button Attack", "wait 3", "tap Sector 1", "wait 2", "tap Button Sector Attack", "wait 8");
+        Dropped = Do("drag 640 100 640 100", "wait 2");
+        Decoy = Do("tap Power decoyRig", "wait 2");
+        Abilities = Do("tap Ability Striker", "wait 0.2", "drag 540 350 760 350", "wait 3", "tap Ability Blink Rig", "wait 0.2", "drag 640 130 640 250", "wait 3");
+    }
+
+    public string Do(params string[] commands)
+    {
+        int at = Host.Output.Length;
+        Host.Send(commands);
+        Host.Send("show");
+        int shown = Host.WaitFor("--- screen:", at, 120);
+        Host.WaitFor("\n---", shown + 5, 30);
+        return Host.Output.Substring(at);
+    }
+
+    public void Dispose()
+    {
+        Host.Dispose();
+        Server.Dispose();
+        Directory.Delete(m_data, true);
+    }
+}
+
+[CollectionDefinition("abilities")]
+public class AbilityCollection : ICollectionFixture<AbilityHost> { }
+
+[Collection("abilities")]
+public class AbilityTests
+{
+    readonly AbilityHost m_run;
+
+    public AbilityTests(AbilityHost run) { m_run = run; }
+
+    [Fact]
+    public void TheDecoyRigFromItsPowerButtonTakesTheFieldAndWearsDown()
+    {
+        Assert.Contains("(button) Power decoyRig", m_run.Dropped);
+        Assert.Contains("[combat] power decoyRig used", m_run.Decoy);
+        Assert.Matches(@"\[HealthBar\] [0-9]+%", m_run.Decoy);
+        Assert.Contains("[Label Timer] 0:0", m_run.Decoy);
+    }
+
+    [Fact]
+    public void TheCuttingLaserAndTheBlinkRunFromTheirButtonsOverTheGroundDragged()
+    {
+        Assert.Contains("(button) Ability Striker", m_run.Dropped);
+        Assert.Contains("[combat] CuttingLaser over 9 points", m_run.Abilities);
+        Assert.Contains("[combat] CuttingLaser hit", m_run.Abilities);
+        Assert.Contains("[combat] Blink over 2 points", m_run.Abilities);
+        Assert.Contains("[combat] mech06_01_03 set at (999.0, 999.0, 999.0)", m_run.Abilities);
+        Assert.Matches(@"\[combat\] mech06_01_03 set at \([0-9.]+, 0\.0, [0-9.]+\)", m_run.Abilities);
+        Assert.DoesNotContain("[Exception]", m_run.Host.Output);
     }
 }

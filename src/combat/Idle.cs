@@ -8,30 +8,60 @@ namespace combat
     // camera. Scouting, the gesture takes this layer's place and hands a new one back when it
     // ends; in a battle this layer stays under it (the ground layers add none back there), and a
     // press let go where it began is the player's order: the first drops the mechs there, each
-    // later one sends them to that point, where they fight what is in range.
+    // later one sends them to that point, where they fight what is in range. A special ability
+    // armed from its button (Ability NAME) takes the next gesture as its targets instead.
     public class Idle : Engine.Layer
     {
         private const float TAP_DISTANCE = 0.05f;
 
         private Vector3 m_anchor;
+        // The mechs' special abilities by owner; the one armed from its HUD button takes the next
+        // gesture on the ground as its targets (its DragSelector), and runs each battle step.
+        private static Dictionary<int, units.SpecialAbility> s_abilities = new Dictionary<int, units.SpecialAbility>();
+        private static units.SpecialAbility s_armed;
+        private units.DragSelector m_selector;
+        private List<units.SpecialAbility> m_running = new List<units.SpecialAbility>();
 
         public override void init()
         {
             base.init();
             world.WorldInput.instance.OnStart += onWorldInputStart;
+            world.WorldInput.instance.OnMove += onWorldInputMove;
             world.WorldInput.instance.OnEnd += onWorldInputEnd;
+            s_abilities.Clear();
+            s_armed = null;
         }
 
         public override void deinit()
         {
             world.WorldInput.instance.OnStart -= onWorldInputStart;
+            world.WorldInput.instance.OnMove -= onWorldInputMove;
             world.WorldInput.instance.OnEnd -= onWorldInputEnd;
+            foreach (units.SpecialAbility ability in m_running) ability.dispose();
+            m_running.Clear();
             base.deinit();
+        }
+
+        public override void update(float time)
+        {
+            foreach (units.SpecialAbility ability in m_running.ToArray())
+            {
+                if (ability.update(time))
+                {
+                    m_running.Remove(ability);
+                    ability.dispose();
+                }
+            }
         }
 
         private void onWorldInputStart(Vector3 pos)
         {
             m_anchor = pos;
+            if (s_armed != null)
+            {
+                m_selector = s_armed.getSelector(utils.GroundUtils.getGroundPosition(pos));
+                return;
+            }
             if (CombatState.ScoutMode())
             {
                 Engine.LayerManager.Current.removeLayer(this);
@@ -39,8 +69,23 @@ namespace combat
             Engine.LayerManager.Current.addLayer(new world.GroundStart(pos));
         }
 
+        private void onWorldInputMove(Vector3 pos)
+        {
+            if (m_selector != null) m_selector.drag(utils.GroundUtils.getGroundPosition(pos));
+        }
+
         private void onWorldInputEnd(Vector3 pos)
         {
+            if (m_selector != null)
+            {
+                s_armed.Targets = m_selector.Targets;
+                if (s_armed.execute()) m_running.Add(s_armed);
+                Debug.Log("[combat] " + s_armed.Template.Id + " over " + m_selector.Targets.Count + " points");
+                CombatUI.Instance.setAbilityToggle(0);
+                s_armed = null;
+                m_selector = null;
+                return;
+            }
             if ((pos - m_anchor).sqrMagnitude > TAP_DISTANCE || CombatState.PhaseState != CombatState.EPhaseState.Active)
             {
                 return;
@@ -90,8 +135,27 @@ namespace combat
                 CombatState.Mechs.Add(mech);
                 CombatState.ReinforcementState.Add(0);
                 CombatState.instance.DeployTimes[mech.Id] = utils.TimeUtils.getServerTime();
+                if (mech.Template.SpecialAbility != null) addAbility(obj, mech);
             }
             Debug.Log("[combat] " + mechs.Count + " mechs dropped at " + ground);
+        }
+
+        // The ability's button in the HUD's grid ("Ability " and the mech's name) arms it.
+        private static void addAbility(GameObject obj, Mech mech)
+        {
+            int id = obj.GetInstanceID();
+            s_abilities[id] = units.SpecialAbility.create(obj, mech);
+            GameObject grid = CombatUI.Instance.AbilityGrid.gameObject;
+            grid.SetActive(true);
+            GameObject button = new GameObject("Ability " + mech.Template.Name);
+            button.transform.parent = grid.transform;
+            CombatUI.Instance.setAbilityButton(id, button);
+            utils.NGUIUtils.setClick(button, () =>
+            {
+                if (Engine.ObjectManager.instance.destroyed(id)) return;
+                s_armed = s_abilities[id];
+                CombatUI.Instance.setAbilityToggle(id);
+            }, true);
         }
     }
 }

@@ -3,6 +3,7 @@ using Engine;
 
 namespace combat
 {
+	// Puts a unit at a position at once (a blink), logged.
 	public class SetPosition : Event
 	{
 		private int m_id;
@@ -20,6 +21,7 @@ namespace combat
 			if (entry != null)
 			{
 				entry.transform.position = m_position;
+				Debug.Log("[combat] " + entry.obj.name + " set at " + m_position);
 			}
 		}
 	}

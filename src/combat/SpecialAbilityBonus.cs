@@ -16,6 +16,7 @@ namespace combat
 
 		public override void execute()
 		{
+			Debug.Log("[combat] " + m_ability.Template.Id + " hit");
 			if (CombatDispatcher.instance.OnSpecialAbilityHit != null)
 			{
 				CombatDispatcher.instance.OnSpecialAbilityHit();

@@ -8,8 +8,9 @@ namespace combat
 {
 	/// <summary>
 	/// The support powers of the combat HUD: a button per power the player has ready. A tap uses
-	/// the power (UIDispatcher.OnPowerStarted with its index); the button counts down the power's
-	/// active time, then OnPowerComplete. In replays the buttons only show.
+	/// the power ("Power ID"; UIDispatcher.OnPowerStarted with its index; the battle counts it used,
+	/// and the decoy rig takes the field); the button counts down the power's active time, then
+	/// OnPowerComplete. In replays the buttons only show.
 	/// </summary>
 	public class SupportPowersUI
 	{
@@ -33,6 +34,7 @@ namespace combat
 				Power power = new Power();
 				power.Template = ready[i];
 				power.Button = UnityUtils.copy(template);
+				power.Button.name = "Power " + ready[i].Id;
 				power.Button.SetActive(true);
 				NGUIUtils.getWidget<UISprite>(power.Button, "Icon").spriteName = ready[i].Icon;
 				NGUIUtils.setLabel(power.Button, "Label", Localizer.lookup(ready[i].Name));
@@ -72,6 +74,29 @@ namespace combat
 			}
 		}
 
+		// The decoy rig stands beside the player's mechs, draws the defences' fire and wears down
+		// over the power's active time.
+		private static void decoy(PowerTemplate template)
+		{
+			Vector3 pos = Vector3.zero;
+			List<GameObject> mechs = Engine.ObjectManager.instance.PlayerMechs;
+			foreach (GameObject mech in mechs)
+			{
+				pos += mech.transform.position / mechs.Count;
+			}
+			GameObject prefab = TemplateCache.getTemplate("units:prefabs/powers/DecoyRig");
+			GameObject obj = prefab != null ? (GameObject)Object.Instantiate(prefab) : new GameObject();
+			obj.name = "DecoyRig";
+			obj.transform.position = pos + Vector3.forward * 2.0f;
+			BodyModule body = obj.AddComponent<BodyModule>();
+			body.setBaseHealth((int)SettingsReader.getPossibleFloat(template.DecoyRig, "Health"));
+			units.DecoyRigAI ai = obj.AddComponent<units.DecoyRigAI>();
+			ai.setStats(template);
+			ai.Template = new UnitTemplate();
+			ai.Template.Id = template.Id;
+			ai.Template.Name = template.Name;
+		}
+
 		public void dispose()
 		{
 			m_powers.Clear();
@@ -91,6 +116,12 @@ namespace combat
 				button.isEnabled = false;
 			}
 			NGUIUtils.setEnabled(power.Button, "Label Timer", true);
+			CombatState.instance.PowersUsed.Add(power.Template.Id);
+			if (power.Template.DecoyRig != null)
+			{
+				decoy(power.Template);
+			}
+			Debug.Log("[combat] power " + power.Template.Id + " used");
 			if (UI.UIDispatcher.Instance.OnPowerStarted != null)
 			{
 				UI.UIDispatcher.Instance.OnPowerStarted(index);

@@ -30,6 +30,15 @@ namespace units
 			}
 		}
 
+		// The mech's special ability (its template's SpecialAbility) of the class the template names.
+		public static SpecialAbility create(GameObject owner, Mech mech)
+		{
+			string id = mech.Template.SpecialAbility;
+			if (SpecialAbilityTemplate.getTemplate(id) is BlinkSpecialAbilityTemplate) return new Blink(owner.GetInstanceID(), mech, id);
+			if (id == "CuttingLaser") return new CuttingLaser(owner, mech, id);
+			return new SpecialAbility(owner.GetInstanceID(), mech, id);
+		}
+
 		public int Owner
 		{
 			get { return m_owner; }
