@@ -32,7 +32,8 @@ public sealed class CombatHost : IDisposable
         Back = Do("wait 8", "escape", "wait 0.5");
         Meta2 = Do("tap Button Attack", "wait 3");
         Do("tap Sector 2", "wait 2", "tap Button Sector Attack", "wait 8");
-        Expired = Until("CombatStateLabel", "wait 5");
+        Do("wait 166");
+        Expired = Until("CombatStateLabel", "wait 1");
         Do("wait 8", "escape", "wait 0.5", "tap Button Attack", "wait 3", "tap Sector 2", "wait 2", "tap Button Sector Attack", "wait 8");
         Asked = Do("drag 640 100 640 100", "wait 4", "tap Button Quit", "wait 0.5");
         Quit = Do("tap Button Yes", "wait 1");
@@ -41,6 +42,12 @@ public sealed class CombatHost : IDisposable
 
     public string Do(params string[] commands)
     {
+        return Do(Host, commands);
+    }
+
+    public static string Do(HostRun host, params string[] commands)
+    {
+        HostRun Host = host;
         int at = Host.Output.Length;
         Host.Send(commands);
         Host.Send("show");
@@ -49,15 +56,35 @@ public sealed class CombatHost : IDisposable
         return Host.Output.Substring(at);
     }
 
+    // A copy of data/ in the folder, whose seeded player the change edits.
+    public static void CopyData(string folder, Action<JsonObject> change)
+    {
+        string data = Path.Combine(GameServer.Root, "data");
+        foreach (string file in Directory.GetFiles(data, "*", SearchOption.AllDirectories))
+        {
+            string copy = Path.Combine(folder, Path.GetRelativePath(data, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(copy));
+            File.Copy(file, copy);
+        }
+        JsonNode record = JsonNode.Parse(File.ReadAllText(Path.Combine(folder, "player.json")));
+        change(record["data"]["player"].AsObject());
+        File.WriteAllText(Path.Combine(folder, "player.json"), record.ToJsonString());
+    }
+
     // Runs the step until the screen shows the text.
-    string Until(string text, string step)
+    public string Until(string text, string step)
+    {
+        return Until(Host, text, step);
+    }
+
+    public static string Until(HostRun host, string text, string step)
     {
         for (int i = 0; i < 60; i++)
         {
-            string screen = Do(step);
+            string screen = Do(host, step);
             if (screen.Contains(text)) return screen;
         }
-        throw new TimeoutException("no " + text + " in:\n" + Host.Output);
+        throw new TimeoutException("no " + text + " in:\n" + host.Output);
     }
 
     public void Dispose()
@@ -181,17 +208,11 @@ public sealed class AbilityHost : IDisposable
 
     public AbilityHost()
     {
-        foreach (string file in Directory.GetFiles(Path.Combine(GameServer.Root, "data"), "*", SearchOption.AllDirectories))
+        CombatHost.CopyData(m_data, player =>
         {
-            string copy = Path.Combine(m_data, Path.GetRelativePath(Path.Combine(GameServer.Root, "data"), file));
-            Directory.CreateDirectory(Path.GetDirectoryName(copy));
-            File.Copy(file, copy);
-        }
-        JsonNode record = JsonNode.Parse(File.ReadAllText(Path.Combine(m_data, "player.json")));
-        JsonObject player = record["data"]["player"].AsObject();
-        player["powers"] = JsonNode.Parse("[{\"i\": 1, \"t\": \"decoyRig\", \"s\": 2}]");
-        player["mechs"].AsArray().Add(JsonNode.Parse("{\"id\": 4, \"template\": \"mech06_01_03\", \"level\": 1, \"health\": 1.0}"));
-        File.WriteAllText(Path.Combine(m_data, "player.json"), record.ToJsonString());
+            player["powers"] = JsonNode.Parse("[{\"i\": 1, \"t\": \"decoyRig\", \"s\": 2}]");
+            player["mechs"].AsArray().Add(JsonNode.Parse("{\"id\": 4, \"template\": \"mech06_01_03\", \"level\": 1, \"health\": 1.0}"));
+        });
         Server = new GameServer(m_data);
         Host = new HostRun(Server.Url, null, "10");
         for (int i = 0; i < 40 && !Host.Output.Contains("(button) Button Start"); i++)
@@ -209,12 +230,7 @@ public sealed class AbilityHost : IDisposable
 
     public string Do(params string[] commands)
     {
-        int at = Host.Output.Length;
-        Host.Send(commands);
-        Host.Send("show");
-        int shown = Host.WaitFor("--- screen:", at, 120);
-        Host.WaitFor("\n---", shown + 5, 30);
-        return Host.Output.Substring(at);
+        return CombatHost.Do(Host, commands);
     }
 
     public void Dispose()
@@ -254,5 +270,83 @@ public class AbilityTests
         Assert.Contains("[combat] mech06_01_03 set at (999.0, 999.0, 999.0)", m_run.Abilities);
         Assert.Matches(@"\[combat\] mech06_01_03 set at \([0-9.]+, 0\.0, [0-9.]+\)", m_run.Abilities);
         Assert.DoesNotContain("[Exception]", m_run.Host.Output);
+    }
+}
+
+// The seeded player sent back into the tutorial (no initial target beaten) with its mechs half
+// damaged and no repair under way: the attack asks first, and the tutorial's first battle follows.
+public sealed class TutorialHost : IDisposable
+{
+    public readonly GameServer Server;
+    public readonly HostRun Host;
+    public readonly string Asked, Repair, Battle, Won;
+    readonly string m_data = Path.Combine(Path.GetTempPath(), "standin-data-" + Guid.NewGuid().ToString("N"));
+
+    public TutorialHost()
+    {
+        CombatHost.CopyData(m_data, player =>
+        {
+            player["initial_targets"] = 0;
+            foreach (JsonNode mech in player["mechs"].AsArray())
+            {
+                mech["health"] = 0.5;
+                mech.AsObject().Remove("repair_end");
+            }
+        });
+        Server = new GameServer(m_data);
+        Host = new HostRun(Server.Url, null, "10");
+        for (int i = 0; i < 40 && !Host.Output.Contains("(button) Button Start"); i++)
+        {
+            Host.Send("wait 0.5", "show");
+            System.Threading.Thread.Sleep(300);
+        }
+        Host.Send("tap Button Start", "wait 3");
+        Host.WaitFor("[AsyncSceneLoader] scene loaded", 0, 90);
+        CombatHost.Do(Host, "wait 1", "escape", "wait 0.5");
+        Asked = CombatHost.Do(Host, "tap Button Attack", "wait 1");
+        Repair = CombatHost.Do(Host, "tap Button Yes", "wait 2");
+        Battle = CombatHost.Do(Host, "escape", "wait 1", "tap Button Attack", "wait 1", "tap Button No", "wait 8");
+        CombatHost.Do(Host, "drag 640 100 640 100", "wait 5");
+        Won = CombatHost.Until(Host, "CombatStateLabel", "wait 2");
+    }
+
+    public void Dispose()
+    {
+        Host.Dispose();
+        Server.Dispose();
+        Directory.Delete(m_data, true);
+    }
+}
+
+[CollectionDefinition("tutorial battle")]
+public class TutorialBattleCollection : ICollectionFixture<TutorialHost> { }
+
+[Collection("tutorial battle")]
+public class TutorialBattleTests
+{
+    readonly TutorialHost m_run;
+
+    public TutorialBattleTests(TutorialHost run) { m_run = run; }
+
+    [Fact]
+    public void HurtMechsAreCheckedBeforeTheAttackAndYesGoesToTheRepair()
+    {
+        Assert.Contains("[Label Body] Your mechs are damaged. Repair them before you attack?", m_run.Asked);
+        Assert.Contains("(button) Button No", m_run.Asked);
+        Assert.Contains("--- screen: WorldScene", m_run.Repair);
+        Assert.DoesNotContain("scene LoadScene", m_run.Repair);
+    }
+
+    [Fact]
+    public void TheTutorialsFirstTargetIsFoughtAsAScriptedBase()
+    {
+        Assert.Contains("--- screen: CombatScene", m_run.Battle);
+        Assert.Contains("[Label Name] Training Outpost", m_run.Battle);
+        // The first target hides the timer.
+        Assert.DoesNotContain("[Label Timer]", m_run.Battle);
+        Assert.Contains("[CombatStateLabel] Victory", m_run.Won);
+        // A bot's battle leaves the rating as it was.
+        m_run.Host.WaitFor("[AsyncSceneLoader] scene loaded for user 10001", m_run.Host.Output.IndexOf("CombatStateLabel"), 60);
+        Assert.Contains("[combat] 10001 won against 1: resources [4500,3000,120], xp 415, rating 1200", m_run.Server.Log);
     }
 }

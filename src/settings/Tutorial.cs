@@ -162,9 +162,10 @@ namespace settings
 			{
 				return;
 			}
+			world.Player player = world.Player.getPlayer(world.UserSerialization.ELocation.Home);
+			player.InitialTargets = System.Math.Max(player.InitialTargets, targetIndex(target) + 1);
 			if (targetIndex(target) == s_targets.Count - 1)
 			{
-				world.Player player = world.Player.getPlayer(world.UserSerialization.ELocation.Home);
 				player.TutorialData.addPending((int)EStep.CommandRankIncrease, true);
 			}
 		}

@@ -733,6 +733,7 @@ namespace world
         public int InitialTargets
         {
             get { return m_initialTargets; }
+            set { m_initialTargets = value; }
         }
 
         public MechData MechData
