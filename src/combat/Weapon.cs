@@ -8,7 +8,8 @@ namespace combat
 {
 	// A unit's gun: once given a target it waits PreShotTime, then fires every ShotTime (both
 	// sped up by WeaponSpeed), each shot a DoDamage event on the target and, with a Radius, on
-	// the target's side within it. The AI states call shoot and update each step.
+	// the target's side within it, and its projectile (if any) flying there. The AI states call
+	// shoot and update each step.
 	public class Weapon
 	{
 		public float AdditionalRange;
@@ -108,6 +109,10 @@ namespace combat
 			{
 				stop();
 				return;
+			}
+			if (m_template.Projectile != null && m_owner != null)
+			{
+				ProjectileManager.Create(m_template.Projectile, m_owner.transform, m_target, target.transform.position, m_template.LUTIndex);
 			}
 			if (m_template.Damage != 0.0f)
 			{

@@ -25,6 +25,9 @@ namespace combat
 		public bool TargetLowestHealth;
 		public bool TargetClosestNonWall;
 		public bool TargetAbilityHistory;
+		// The projectile (config "projectiles") that flies each shot to its target; none for a
+		// beam or a gun whose shots are not seen.
+		public string Projectile;
 
 		private static Dictionary<string, WeaponTemplate> s_templates = new Dictionary<string, WeaponTemplate>();
 		private static Dictionary<string, Dictionary<string, object>> s_data = new Dictionary<string, Dictionary<string, object>>();
@@ -80,6 +83,7 @@ namespace combat
 			TargetLowestHealth = getPossibleBool(data, "TargetLowestHealth");
 			TargetClosestNonWall = getPossibleBool(data, "TargetClosestNonWall");
 			TargetAbilityHistory = getPossibleBool(data, "TargetAbilityHistory");
+			Projectile = getPossibleString(data, "Projectile");
 		}
 	}
 }
