@@ -307,7 +307,7 @@ public sealed class TutorialHost : IDisposable
         Repair = CombatHost.Do(Host, "tap Button Yes", "wait 2");
         Battle = CombatHost.Do(Host, "escape", "wait 1", "tap Button Attack", "wait 1", "tap Button No", "wait 8");
         CombatHost.Do(Host, "drag 640 100 640 100", "wait 5");
-        Won = CombatHost.Until(Host, "CombatStateLabel", "wait 2");
+        Won = CombatHost.Until(Host, "CombatStateLabel", "wait 1");
     }
 
     public void Dispose()
@@ -346,7 +346,7 @@ public class TutorialBattleTests
         Assert.DoesNotContain("[Label Timer]", m_run.Battle);
         Assert.Contains("[CombatStateLabel] Victory", m_run.Won);
         // A bot's battle leaves the rating as it was.
-        m_run.Host.WaitFor("[AsyncSceneLoader] scene loaded for user 10001", m_run.Host.Output.IndexOf("CombatStateLabel"), 60);
+        m_run.Host.WaitFor("[AsyncSceneLoader] scene loaded for user 10001", m_run.Host.Output.IndexOf(m_run.Won), 60);
         Assert.Contains("[combat] 10001 won against 1: resources [4500,3000,120], xp 415, rating 1200", m_run.Server.Log);
     }
 }
