@@ -54,6 +54,7 @@ namespace world.ui.bubble
 		/// </summary>
 		public void repairGlobeCreated(GameObject globe, string templateName)
 		{
+			Debug.Log("[combat] " + templateName + " dropped at " + globe.transform.position);
 			foreach (BubbleTemplate template in BubbleTemplate.Templates)
 			{
 				if (template.CombatStarted && template.MechHealth != 0)
