@@ -27,8 +27,10 @@ public sealed class GameServer : IDisposable
         }
     }
 
+    public GameServer() : this(null) { }
+
     // data: the folder the server serves and seeds its player from (default: data/).
-    public GameServer(string data = null)
+    public GameServer(string data)
     {
         TcpListener probe = new TcpListener(System.Net.IPAddress.Loopback, 0);
         probe.Start();

@@ -106,18 +106,7 @@ namespace UnityEngine
             return m_components.FirstOrDefault(c => !c.m_destroyed && (c.GetType().Name == type || c.GetType().FullName == type));
         }
 
-        // A blank object asked for all its components of a widget's type holds two: the prefab
-        // content it stands for holds the ones the code reads (a health bar's two progress bars).
-        public Component[] GetComponents(Type type)
-        {
-            Component[] found = m_components.Where(c => type.IsInstanceOfType(c) && !c.m_destroyed).ToArray();
-            if (found.Length < 2 && m_blank && typeof(MonoBehaviour).IsAssignableFrom(type) && !type.IsAbstract)
-            {
-                AddComponent(type);
-                return GetComponents(type);
-            }
-            return found;
-        }
+        public Component[] GetComponents(Type type) { return m_components.Where(c => type.IsInstanceOfType(c) && !c.m_destroyed).ToArray(); }
         public T[] GetComponents<T>() { return GetComponents(typeof(T)).Cast<T>().ToArray(); }
 
         public Component GetComponentInChildren(Type type)

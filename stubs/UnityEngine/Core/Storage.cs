@@ -1,5 +1,6 @@
 // Stand-in for Unity's PlayerPrefs (a file under the data folder), Resources (files under the
-// game's data/Resources where they exist, texts and PNG textures, else blank placeholders under the path asked for),
+// game's data/Resources where they exist, texts, PNG textures and prefabs listed as their components,
+// else blank placeholders under the path asked for),
 // TextAsset, AssetBundle (blank placeholders) and Caching.
 using System;
 using System.Collections.Generic;
@@ -114,6 +115,13 @@ namespace UnityEngine
                 Texture2D texture = new Texture2D(2, 2);
                 texture.LoadImage(File.ReadAllBytes(file));
                 asset = texture;
+            }
+            else if (file != null && type == typeof(GameObject))
+            {
+                // A prefab whose parts the code reads ships as the list of its components, one a line.
+                GameObject prefab = (GameObject)Placeholder(type, path.Substring(path.LastIndexOf('/') + 1));
+                foreach (string component in File.ReadAllLines(file).Where(l => l.Trim().Length > 0)) prefab.AddComponent(component.Trim());
+                asset = prefab;
             }
             else if (type == typeof(TextAsset)) return null;
             else asset = Placeholder(type, path.Substring(path.LastIndexOf('/') + 1));
