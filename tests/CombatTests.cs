@@ -213,7 +213,7 @@ public sealed class AbilityHost : IDisposable
             player["powers"] = JsonNode.Parse("[{\"i\": 1, \"t\": \"decoyRig\", \"s\": 2}]");
             player["mechs"].AsArray().Add(JsonNode.Parse("{\"id\": 4, \"template\": \"mech06_01_03\", \"level\": 1, \"health\": 1.0}"));
         });
-        Server = new GameServer(m_data);
+        Server = GameServer.Serving(m_data);
         Host = new HostRun(Server.Url, null, "10");
         for (int i = 0; i < 40 && !Host.Output.Contains("(button) Button Start"); i++)
         {
@@ -293,7 +293,7 @@ public sealed class TutorialHost : IDisposable
                 mech.AsObject().Remove("repair_end");
             }
         });
-        Server = new GameServer(m_data);
+        Server = GameServer.Serving(m_data);
         Host = new HostRun(Server.Url, null, "10");
         for (int i = 0; i < 40 && !Host.Output.Contains("(button) Button Start"); i++)
         {

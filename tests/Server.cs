@@ -29,8 +29,10 @@ public sealed class GameServer : IDisposable
 
     public GameServer() : this(null) { }
 
-    // data: the folder the server serves and seeds its player from (default: data/).
-    public GameServer(string data)
+    // A server of the data in that folder (its player seeded from it) instead of data/.
+    public static GameServer Serving(string data) { return new GameServer(data); }
+
+    GameServer(string data)
     {
         TcpListener probe = new TcpListener(System.Net.IPAddress.Loopback, 0);
         probe.Start();
