@@ -114,9 +114,17 @@ public static class Program
         }
     }
 
+    // The object of that name; a path (Row 2/Button04) names its parents too.
     static GameObject FindObject(string name)
     {
-        return UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).FirstOrDefault(g => g.name == name);
+        string[] path = name.Split('/');
+        return UnityEngine.Object.FindObjectsOfType<Transform>().FirstOrDefault(t => IsAt(t, path))?.gameObject;
+    }
+
+    static bool IsAt(Transform t, string[] path)
+    {
+        for (int i = path.Length - 1; i >= 0; i--, t = t.parent) if (t == null || t.name != path[i]) return false;
+        return true;
     }
 
     // A widget's name, with its parents' where the name alone says little ("Label", a button's "Badge").

@@ -8,8 +8,8 @@ namespace UI
 {
 	/// <summary>
 	/// The power cell store: a power cell (object template "powerCell") for its price in
-	/// influence. Short of influence, the influence purchase opens; otherwise the server sells the
-	/// cell (player/buy_promo) and it goes to the inventory.
+	/// influence. Short of influence, the influence purchase opens; otherwise the cell is bought
+	/// (spent, in the inventory) and the server sells it too (player/buy_promo).
 	/// </summary>
 	public class PowerCellStoreController : MonoBehaviour
 	{
@@ -68,20 +68,17 @@ namespace UI
 				GetResourcesController.BuyInfluence(missing, "ui:purchaseInfluence_Body", null, null, gameObject);
 				return;
 			}
+			// Spent here first, as the server is told the resources the client holds after it.
 			m_busy = true;
-			net.ResponsePromise promise = rpc.Player.buy_promo(POWER_CELL, player.resources(), null);
-			promise.onSuccess = delegate(object data)
+			player.spend(price, Player.EUpdateResourcesContext.Purchase, POWER_CELL);
+			player.addToInventory(POWER_CELL, 1);
+			refresh();
+			if (UIDispatcher.Instance.OnUpdatePlayerUI != null)
 			{
-				m_busy = false;
-				Player home = Player.getPlayer(UserSerialization.ELocation.Home);
-				home.spend(price, Player.EUpdateResourcesContext.Purchase, POWER_CELL);
-				home.addToInventory(POWER_CELL, 1);
-				refresh();
-				if (UIDispatcher.Instance.OnUpdatePlayerUI != null)
-				{
-					UIDispatcher.Instance.OnUpdatePlayerUI();
-				}
-			};
+				UIDispatcher.Instance.OnUpdatePlayerUI();
+			}
+			net.ResponsePromise promise = rpc.Player.buy_promo(POWER_CELL, player.resources(), null);
+			promise.onSuccess = delegate(object data) { m_busy = false; };
 			promise.onFailure = delegate(int code) { m_busy = false; };
 		}
 

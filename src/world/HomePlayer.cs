@@ -18,13 +18,18 @@ namespace world
 		{
 		}
 
-		// The player record of a user read: the blink rig state it holds replaces ours.
+		// The player record of a user read: the blink rig state it holds, and the mechs with the rig,
+		// replace ours.
 		public void updateBlinkRigFromServer(object playerData)
 		{
 			Dictionary<string, object> data = playerData as Dictionary<string, object>;
-			if (data != null && data.ContainsKey("blink_rig"))
+			if (data != null && data.ContainsKey("blink_rig_unlocked"))
 			{
-				BlinkRigUnlocked = System.Convert.ToBoolean(data["blink_rig"]);
+				BlinkRigUnlocked = System.Convert.ToBoolean(data["blink_rig_unlocked"]);
+			}
+			if (data != null && data.ContainsKey("mechs"))
+			{
+				MechData.load(data["mechs"]);
 			}
 		}
 	}

@@ -595,7 +595,7 @@ namespace world
             {
                 return null;
             }
-            Player player = new Player();
+            Player player = location == UserSerialization.ELocation.Home ? new HomePlayer() : new Player();
             player.init(data);
             s_players[location] = player;
             return player;
@@ -954,14 +954,19 @@ namespace world
         }
 
         // The SDK payment path: the server has credited the order and sends the influence it now
-        // holds; -1 (a failed or unknown order) changes nothing.
+        // holds; -1 (a failed or unknown order) changes nothing, and the player is told.
         public void onSdkU3dPurchase(string productId, bool success, int currentInfluence)
         {
             if (!success || currentInfluence < 0)
             {
                 Debug.Log("[Player] purchase of " + productId + " not credited");
+                if (Engine.LayerManager.Current != null)
+                {
+                    Engine.LayerManager.Current.addLayer(new Engine.BannerLayer(Localizer.lookup("notices", "purchaseNotCompleted"), null));
+                }
                 return;
             }
+            Debug.Log("[Player] purchase of " + productId + " credited: influence " + currentInfluence);
             int index = (int)EResourceType.InfluenceRes;
             updateResources(index, currentInfluence - m_resources[index], EUpdateResourcesContext.Purchase, productId);
         }

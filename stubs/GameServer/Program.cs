@@ -60,11 +60,16 @@ app.MapPost("/event/1/mlog", async (HttpRequest request) =>
 // The RPC entry point: serverList.json sends the client to https://api.game.example/, which lands here.
 app.MapPost("/", (HttpContext context) => Rpc.Handle(context, game));
 
-// Test hooks: what the analytics calls brought, the one way to pay an order, maintenance, a fresh state.
+// Test hooks: what the analytics calls brought, the one way to pay an order (which the SDK stand-in asks
+// after), maintenance, a fresh state.
 app.MapGet("/standin/seen", () => Results.Text(game.SeenJson(), "application/json"));
 app.MapPost("/standin/paid", (HttpRequest request) => game.MarkPaid(request.Query["order"]) ? Results.Ok() : Results.NotFound());
+app.MapGet("/standin/paid", (HttpRequest request) => game.IsPaid(request.Query["order"]) ? Results.Ok() : Results.NotFound());
 app.MapPost("/standin/maintenance", (HttpRequest request) => { game.Maintenance = request.Query["on"] == "1" || request.Query["on"] == "true"; return Results.Ok(); });
 app.MapPost("/standin/reset", () => { game.Reset(); return Results.Ok(); });
+
+// The payment service's check of an order (the SDK's mpay_result, at the fixed address the code names): 1 when paid.
+app.MapPost("/mp/mpay_result", (HttpRequest request) => Results.Text(Json.Text(new JsonObject { ["ret"] = game.IsPaid(request.Form["sn"]) ? 1 : 0 }), "application/json"));
 
 // The CDN: a file under data/, <name>.json.gz made from data/<name>.json, asset bundles as blank placeholders.
 app.MapGet("/{**path}", (string path) =>

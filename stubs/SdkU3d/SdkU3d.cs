@@ -1,4 +1,5 @@
-// Stand-in for the publisher's native SDK wrapper SdkU3d (sign-in and billing are not rebuilt): it keeps the properties, answers one account (STANDIN_ACCOUNT names another) and leaves every order unpaid.
+// Stand-in for the publisher's native SDK wrapper SdkU3d (sign-in and billing are not rebuilt): it keeps the properties, answers one account (STANDIN_ACCOUNT names another) and leaves every order unpaid
+// until the payment service (the server stand-in, which only a test's own call pays) says it is paid.
 using LitJson;
 using System.Collections.Generic;
 using UnityEngine;
@@ -20,9 +21,12 @@ namespace BrivoRix.Unity3d
         private class NativeSide : MonoBehaviour
         {
             public Queue<string> pending = new Queue<string>();
+            private WWW m_asking;
+            private float m_nextAsk;
 
             void Update()
             {
+                askPayment();
                 for (int i = pending.Count; i > 0; i--)
                 {
                     string json = pending.Dequeue();
@@ -33,7 +37,36 @@ namespace BrivoRix.Unity3d
                         go.SendMessage("OnSdkMsgCallback", json);
                 }
             }
+
+            // One unpaid order a second is asked after; once paid, the order checks out as it does when
+            // the player pays.
+            private void askPayment()
+            {
+                if (m_asking != null && m_asking.isDone)
+                {
+                    NtOrderInfo order = s_unpaid.Find(o => m_asking.url.EndsWith("=" + o.orderId));
+                    if (order != null && m_asking.error == null)
+                    {
+                        s_unpaid.Remove(order);
+                        log("order " + order.orderId + " paid");
+                        order.orderStatus = OrderStatus.OS_SDK_CHECK_OK;
+                        order.transactionReceipt = "standin-receipt-" + order.orderId;
+                        send(ConstProp.CALLBACKTYPE_OnOrderCheck, 0, order.ToJsonData());
+                    }
+                    m_asking = null;
+                }
+                if (m_asking == null && s_unpaid.Count > 0 && Time.time >= m_nextAsk)
+                {
+                    m_nextAsk = Time.time + 1f;
+                    NtOrderInfo order = s_unpaid[0];
+                    s_unpaid.RemoveAt(0);
+                    s_unpaid.Add(order);
+                    m_asking = new WWW("https://pay.sdk.example/standin/paid?order=" + order.orderId);
+                }
+            }
         }
+
+        private static List<NtOrderInfo> s_unpaid = new List<NtOrderInfo>();
 
         private static void send(string callbackType, int code, JsonData data)
         {
@@ -225,6 +258,7 @@ namespace BrivoRix.Unity3d
             answer["orderStatus"] = (int)OrderStatus.OS_SDK_CHECK_ERR;
             answer["transactionReceipt"] = "";
             send(ConstProp.CALLBACKTYPE_OnOrderCheck, 0, answer);
+            s_unpaid.Add(NtOrderInfo.FromJsonData(answer));
         }
 
         public static void removeCheckedOrders(string orderId)

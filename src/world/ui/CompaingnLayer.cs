@@ -4,12 +4,12 @@ using Engine;
 using settings;
 
 namespace world.ui {
-	public class CompaingnLayer : Layer {
+	public class BlinkRigCampaingnLayer : Layer {
 		public delegate void OnEvent(bool success);
 
 		private OnEvent m_onComplete;
 
-		public CompaingnLayer(OnEvent onComplete) {
+		public BlinkRigCampaingnLayer(OnEvent onComplete) {
 			m_onComplete = onComplete;
             // Music is dampened for the pop-up's lifetime and undampened only in onPopupClosed.
             Engine.audio.AudioManager.Instance.dampenMusic(true);

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using Engine;
 using utils;
@@ -5,34 +6,33 @@ using utils;
 namespace world.ui
 {
 	/// <summary>
-	/// The popup that tells a mech went up a level. The level last shown of each mech is kept on
-	/// the device, so each level up is told once; a mech first seen is taken as it is.
+	/// The popup that tells a mech went up a level: the player record asks for it with the mech's
+	/// id in "pending_levelups", which the server hands out once.
 	/// </summary>
 	public class MechLevelupController : MonoBehaviour
 	{
-		private const string SEEN_KEY = "mechLevelSeen_";
+		private const string KEY_LEVELUPS = "pending_levelups";
 
 		private Mech m_mech;
 
 		/// <summary>
-		/// The first mech whose level rose since it was last shown, or null.
+		/// The first mech whose level up the player record asks to tell, or null.
 		/// </summary>
 		public static Mech Show()
 		{
 			Player player = Player.getPlayer(UserSerialization.ELocation.Home);
-			foreach (Mech mech in player.MechData.getAvailableMechs(false))
-			{
-				string key = SEEN_KEY + mech.Id;
-				if (!PlayerPrefs.HasKey(key))
-				{
-					PlayerPrefs.SetInt(key, mech.Level);
-				}
-				else if (mech.Level > PlayerPrefs.GetInt(key))
-				{
-					return mech;
-				}
-			}
-			return null;
+			List<object> ids = pending(KEY_LEVELUPS);
+			return player.MechData.getAvailableMechs(true, true).Find(mech => ids.Exists(id => id.ToString() == mech.Id));
+		}
+
+		/// <summary>
+		/// The list of the home player record under key (a list the screens take their entries off).
+		/// </summary>
+		public static List<object> pending(string key)
+		{
+			Dictionary<string, object> blob = UserSerialization.GetPlayerBlob(UserSerialization.ELocation.Home) as Dictionary<string, object>;
+			List<object> list = blob != null && blob.ContainsKey(key) ? blob[key] as List<object> : null;
+			return list ?? new List<object>();
 		}
 
 		public static MechLevelupController Create(Mech mech)
@@ -46,7 +46,7 @@ namespace world.ui
 		void Start()
 		{
 			UnityUtils.convertStrings(gameObject);
-			string name = (m_mech.Template != null) ? Localizer.lookup(m_mech.Template.Name) : m_mech.Id;
+			string name = (m_mech.Template != null) ? m_mech.Template.Name : m_mech.Id;
 			NGUIUtils.setLabel(gameObject, "Label Name", name);
 			NGUIUtils.setLabel(gameObject, "Label Level", m_mech.Level.ToString());
 			NGUIUtils.setClick(gameObject, "Button Close", onClose);
@@ -64,7 +64,8 @@ namespace world.ui
 			{
 				return;
 			}
-			PlayerPrefs.SetInt(SEEN_KEY + m_mech.Id, m_mech.Level);
+			string id = m_mech.Id;
+			pending(KEY_LEVELUPS).RemoveAll(entry => entry.ToString() == id);
 			m_mech = null;
 			ProcessManager.setOnBack(ProcessManager.DefaultOnBack);
 			Destroy(gameObject);

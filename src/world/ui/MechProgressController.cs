@@ -7,40 +7,25 @@ using utils;
 namespace world.ui
 {
 	/// <summary>
-	/// The screen of a mech newly in the hangar: the rig and the levels it can reach. Each mech
-	/// (by template) is shown once; the mechs of the first run are taken as already shown.
+	/// The screen of a mech newly in the hangar: the rig and the levels it can reach. The player
+	/// record asks for it with the mech's template id in "pending_mechs", which the server hands
+	/// out once.
 	/// </summary>
 	public class MechProgressController : MonoBehaviour
 	{
-		private const string SHOWN_KEY = "mechProgressShown_";
-		private const string STARTED_KEY = "mechProgressStarted";
+		private const string KEY_MECHS = "pending_mechs";
 
 		private string m_mechId;
 		private System.Action m_onClosed;
 		private GameObject[] m_hidden;
 
 		/// <summary>
-		/// The template id of a mech of the player not shown yet, or null.
+		/// The template id of a new mech the player record asks to show, or null.
 		/// </summary>
 		public static string Show()
 		{
-			Player player = Player.getPlayer(UserSerialization.ELocation.Home);
-			bool firstRun = !PlayerPrefs.HasKey(STARTED_KEY);
-			PlayerPrefs.SetInt(STARTED_KEY, 1);
-			foreach (Mech mech in player.MechData.getAvailableMechs(false))
-			{
-				if (mech.Template == null || PlayerPrefs.HasKey(SHOWN_KEY + mech.Template.Id))
-				{
-					continue;
-				}
-				if (firstRun)
-				{
-					PlayerPrefs.SetInt(SHOWN_KEY + mech.Template.Id, 1);
-					continue;
-				}
-				return mech.Template.Id;
-			}
-			return null;
+			List<object> ids = MechLevelupController.pending(KEY_MECHS);
+			return ids.Count > 0 ? ids[0].ToString() : null;
 		}
 
 		/// <summary>
@@ -58,14 +43,15 @@ namespace world.ui
 
 		void Start()
 		{
-			PlayerPrefs.SetInt(SHOWN_KEY + m_mechId, 1);
+			string shown = m_mechId;
+			MechLevelupController.pending(KEY_MECHS).RemoveAll(entry => entry.ToString() == shown);
 			showHidden(false);
 			UnityUtils.convertStrings(gameObject);
 
 			MechTemplate template = MechTemplate.getTemplate(m_mechId);
 			if (template != null)
 			{
-				NGUIUtils.setLabel(gameObject, "Label Name", Localizer.lookup(template.Name));
+				NGUIUtils.setLabel(gameObject, "Label Name", template.Name);
 				BlinkRigCampaignController.createRig(gameObject, template);
 			}
 			Player player = Player.getPlayer(UserSerialization.ELocation.Home);

@@ -8,9 +8,9 @@ namespace world.ui
 {
 	/// <summary>
 	/// Shows the player's pending gifts one at a time: the message and what the gift holds
-	/// (plasma, credit, influence, powerCell). Claiming asks the server (player/claim) and then
-	/// hands the gift to the player; after the last one the HUD comes back and the next pending
-	/// screen follows.
+	/// (plasma, credit, influence, powerCell). Claiming hands the gift to the player and tells the
+	/// server (player/claim); after the last one the HUD comes back and the next pending screen
+	/// follows.
 	/// </summary>
 	public class ShowGiftsController : MonoBehaviour
 	{
@@ -67,14 +67,15 @@ namespace world.ui
 			{
 				return;
 			}
+			// Claimed here first, as the server is told the resources the client holds after it.
 			m_busy = true;
 			Player player = Player.getPlayer(UserSerialization.ELocation.Home);
 			int id = SettingsReader.getPossibleInt(m_gift, "id");
+			player.Gifts.claim(id);
 			net.ResponsePromise promise = rpc.Player.claim(id, player.resources());
 			promise.onSuccess = delegate(object data)
 			{
 				m_busy = false;
-				Player.getPlayer(UserSerialization.ELocation.Home).Gifts.claim(id);
 				showNext();
 			};
 			promise.onFailure = delegate(int code)

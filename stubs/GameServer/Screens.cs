@@ -1,0 +1,120 @@
+// Stand-in for the game's servers: the calls of the inbox, the settings, the purchases, the promotions and
+// the survey; the real servers are not rebuilt. Promotion timings in data/ are seconds from the moment the
+// server answers (a sale that started an hour ago and runs a week: start -3600, end 604800).
+using System.Text.Json.Nodes;
+
+namespace GameServer
+{
+    public partial class Game
+    {
+        partial void AddScreenHandlers()
+        {
+            m_handlers["transaction/plog_mail"] = c => { Record("transaction/plog_mail", c.Args); return true; };
+            m_handlers["promo/fetch"] = c => Timed(Json.Load(Path.Combine(m_dataDir, "promo.json")).AsObject());
+            m_handlers["player/buy_promo"] = BuyPromo;
+            m_handlers["player/claim"] = Claim;
+
+            var authenticate = m_handlers["user/authenticate"];
+            m_handlers["user/authenticate"] = c =>
+            {
+                JsonNode payload = authenticate(c);
+                foreach (JsonNode promo in payload?["promo"] as JsonArray ?? new JsonArray())
+                {
+                    Timed(promo["timing"] as JsonObject);
+                }
+                return payload;
+            };
+
+            // Items given, and the mechs' level-ups and new mechs to show, go out with one read of the
+            // player; the items are in the inventory from then on.
+            var read = m_handlers["user/read"];
+            m_handlers["user/read"] = c =>
+            {
+                JsonNode user = read(c);
+                if (user != null && Blob("player")["pending_inventory"] is JsonObject items)
+                {
+                    JsonObject inventory = Blob("player")["inventory"].AsObject();
+                    foreach (var item in items)
+                    {
+                        inventory[item.Key] = Json.Long(inventory[item.Key]) + Json.Long(item.Value);
+                    }
+                }
+                foreach (string once in new[] { "pending_inventory", "pending_levelups", "pending_mechs" })
+                {
+                    Blob("player").Remove(once);
+                }
+                return user;
+            };
+
+            // The Blink rig's product unlocks the rig once its order is paid.
+            var verify = m_handlers["pay/verify_order"];
+            m_handlers["pay/verify_order"] = c =>
+            {
+                JsonNode reply = verify(c);
+                JsonNode item = m_shop.FirstOrDefault(i => Json.Str(i["pid"]) == Json.Str(c.Args["pid"]));
+                if (Json.Bool(reply["result"]) && Json.Str(item?["type"]) == "mech" && !Json.Bool(Blob("player")["blink_rig_unlocked"]))
+                {
+                    Blob("player")["blink_rig_unlocked"] = true;
+                    JsonArray mechs = Blob("player")["mechs"].AsArray();
+                    mechs.Add(new JsonObject { ["id"] = mechs.Select(m => Json.Long(m["id"])).Max() + 1, ["template"] = Json.Str(item["mech"]), ["level"] = 1, ["health"] = 1.0 });
+                }
+                return reply;
+            };
+        }
+
+        // The SDK stand-in asks whether an order has been paid (GET /standin/paid?order=...).
+        public bool IsPaid(string order)
+        {
+            lock (m_lock)
+            {
+                return order != null && m_orders.TryGetValue(order, out JsonObject known) && Json.Bool(known["paid"]);
+            }
+        }
+
+        JsonObject Timed(JsonObject timed)
+        {
+            foreach (var entry in timed?.ToList() ?? new List<KeyValuePair<string, JsonNode>>())
+            {
+                if (entry.Value is JsonObject inner)
+                {
+                    Timed(inner);
+                }
+                else if (entry.Value is JsonValue && (entry.Key == "start" || entry.Key == "end"))
+                {
+                    timed[entry.Key] = Now + Json.Long(entry.Value);
+                }
+            }
+            return timed;
+        }
+
+        // player/buy_promo: an item of the configuration's objects bought for its price in influence.
+        JsonNode BuyPromo(Call c)
+        {
+            string id = Json.Str(c.Args["id"]) ?? string.Empty;
+            string config = Directory.GetFiles(Path.Combine(m_dataDir, "configuration"), "config.*.json").First();
+            long price = Json.Long(Json.Load(config)["objects"]?[id]?["Price"]);
+            if (price <= 0 || Json.Long(Resources[2]) < price)
+            {
+                return false;
+            }
+            Resources[2] = Json.Long(Resources[2]) - price;
+            JsonObject inventory = Blob("player")["inventory"].AsObject();
+            inventory[id] = Json.Long(inventory[id]) + 1;
+            return new JsonObject { ["r"] = Resources.DeepClone() };
+        }
+
+        // player/claim: a pending gift (cid) goes into the resources and the inventory.
+        JsonNode Claim(Call c)
+        {
+            JsonArray gifts = Blob("player")["gifts"].AsArray();
+            JsonNode gift = gifts.FirstOrDefault(g => Json.Long(g["id"]) == Json.Long(c.Args["cid"]));
+            if (gift == null)
+            {
+                return false;
+            }
+            gifts.Remove(gift);
+            Grant(new JsonArray(gift["plasma"]?.DeepClone(), gift["credit"]?.DeepClone(), gift["influence"]?.DeepClone()), 0, (int)Json.Long(gift["powerCell"]));
+            return new JsonObject { ["r"] = Resources.DeepClone() };
+        }
+    }
+}
