@@ -38,14 +38,19 @@ public class sw_UIWrapContent : MonoBehaviour
 
 	/// <summary>
 	/// Takes the children of the table as the pool, lays them out from the top and binds each. A
-	/// table that holds no rows (a prefab that is not written) gets a pool of blank rows.
+	/// table that holds no rows (a prefab that is not written) gets a pool of blank rows, which
+	/// only the pool lays out.
 	/// </summary>
 	public void PopulateChildren(Transform table)
 	{
 		m_children.Clear();
-		for (int i = 0; table.childCount == i && i < POOLED_ROWS; ++i)
+		if (table.childCount == 0 && table.GetComponent<UITable>() != null)
 		{
-			new GameObject("Row " + i).transform.SetParent(table, false);
+			table.GetComponent<UITable>().enabled = false;
+			for (int i = 0; i < POOLED_ROWS; ++i)
+			{
+				new GameObject("Row " + i).transform.SetParent(table, false);
+			}
 		}
 		for (int i = 0; i < table.childCount; ++i)
 		{

@@ -166,12 +166,18 @@ namespace world
                 }
             }
 
-            // The message is gone from the inbox: its id is forgotten.
+            // The message is gone from the inbox: its id is forgotten, and so is the message in the
+            // inbox the client holds.
             public void delete(int id)
             {
                 if (m_done.Remove(id) | m_seen.Remove(id))
                 {
                     m_dirty = true;
+                }
+                List<object> inbox = UserSerialization.InboxData as List<object>;
+                if (inbox != null)
+                {
+                    inbox.RemoveAll(m => m is Dictionary<string, object> && Convert.ToString(((Dictionary<string, object>)m)["id"]) == id.ToString());
                 }
             }
 
