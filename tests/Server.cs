@@ -27,7 +27,10 @@ public sealed class GameServer : IDisposable
         }
     }
 
-    public GameServer()
+    public GameServer() : this(null) { }
+
+    // data: the data folder to serve and seed from (null: the project's data/).
+    internal GameServer(string data)
     {
         TcpListener probe = new TcpListener(System.Net.IPAddress.Loopback, 0);
         probe.Start();
@@ -36,7 +39,7 @@ public sealed class GameServer : IDisposable
         Url = "http://127.0.0.1:" + port;
         string dll = Path.Combine(Root, "stubs", "GameServer", "bin", "Debug", "net10.0", "GameServer.dll");
         ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + dll + "\" --urls " + Url) { UseShellExecute = false, RedirectStandardOutput = true };
-        start.Environment["STANDIN_DATA"] = Path.Combine(Root, "data");
+        start.Environment["STANDIN_DATA"] = data ?? Path.Combine(Root, "data");
         m_process = Process.Start(start);
         m_process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (m_log) m_log.AppendLine(e.Data); };
         m_process.BeginOutputReadLine();

@@ -201,7 +201,8 @@ namespace utils
         }
 
         // Adds to list the descendants of go whose names start with name ("Card", "Card 1", ...), in
-        // the order of their names.
+        // the order of their names. Where go holds none, those numbered 1 to 6 are looked up ("Card 1"
+        // ...): a window whose prefab is not written holds them blank.
         public static void getTransforms(this GameObject go, string name, List<Transform> list)
         {
             List<Transform> found = new List<Transform>();
@@ -211,6 +212,11 @@ namespace utils
                 {
                     found.Add(t);
                 }
+            }
+            for (int i = 1; found.Count == i - 1 && i <= 6; i++)
+            {
+                Transform numbered = go.transform.Find(name + " " + i);
+                if (numbered != null) found.Add(numbered);
             }
             found.Sort((a, b) => string.CompareOrdinal(a.name, b.name));
             list.AddRange(found);

@@ -46,6 +46,19 @@ namespace GameServer
                 return user;
             };
 
+            // The survey is done either way; only a finished one (paperstatus 2) earns its reward, not a "no thanks" (1).
+            var survey = m_handlers["user/surveyreward"];
+            m_handlers["user/surveyreward"] = c =>
+            {
+                Console.WriteLine("[survey] " + UserId + " paperstatus " + Json.Long(c.Args["paperstatus"]));
+                if (Json.Long(c.Args["paperstatus"]) == 2)
+                {
+                    return survey(c);
+                }
+                m_user["survey_done"] = true;
+                return new JsonObject { ["result"] = false };
+            };
+
             // The Blink rig's product unlocks the rig once its order is paid.
             var verify = m_handlers["pay/verify_order"];
             m_handlers["pay/verify_order"] = c =>

@@ -212,6 +212,12 @@ public class UIProgressBar : MonoBehaviour
 
 public class UISlider : UIProgressBar
 {
+	// A tap moves the thumb to the far end, as on a switch, and ends the drag there.
+	void OnClick()
+	{
+		value = value < 0.5f ? 1f : 0f;
+		if (onDragFinished != null) onDragFinished();
+	}
 }
 
 public class UIPopupList : MonoBehaviour

@@ -93,12 +93,19 @@ namespace UnityEngine
             return m;
         }
 
+        // The behaviour whose Awake or Start runs now.
+        internal static MonoBehaviour Starting;
+
         // Calls a message on one behaviour; true if it has such a method. Exceptions are logged, as Unity does.
         internal static bool Call(MonoBehaviour mb, string name, object arg)
         {
             MethodInfo m = Find(mb.GetType(), name);
             if (m == null) return false;
-            object r = Invoke(mb, m, arg);
+            MonoBehaviour outer = Starting;
+            if (name == "Awake" || name == "Start") Starting = mb;
+            object r;
+            try { r = Invoke(mb, m, arg); }
+            finally { Starting = outer; }
             if (r is IEnumerator e) StartCoroutine(mb, e);
             return true;
         }

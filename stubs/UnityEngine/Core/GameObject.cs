@@ -160,14 +160,20 @@ namespace UnityEngine
         }
 
         // The scene's objects by name or path; a name the scene does not hold gives a blank
-        // placeholder under that name, the same one each time. Names of objects that the game
-        // creates itself (EngineLoop.NotInScenes) are not scene content: for those Find returns null.
+        // placeholder under that name, the same one each time: in the window (a blank prefab's
+        // clone) whose own Awake or Start looks it up, which its prefab would hold. Names of objects
+        // that the game creates itself (EngineLoop.NotInScenes) are not scene content: for those
+        // Find returns null.
         public static GameObject Find(string name)
         {
             GameObject found = FindInScene(name);
             if (found != null || EngineLoop.NotInScenes.Contains(name)) return found;
             string leaf = name.Substring(name.LastIndexOf('/') + 1);
-            return new GameObject(leaf) { m_blank = true };
+            GameObject blank = new GameObject(leaf) { m_blank = true };
+            Transform window = EngineLoop.Starting != null ? EngineLoop.Starting.transform : null;
+            while (window != null && !(window.gameObject.m_blank && window.name.EndsWith("(Clone)"))) window = window.parent;
+            if (window != null) blank.transform.SetParent(window, false);
+            return blank;
         }
 
         internal static GameObject FindInScene(string name)
