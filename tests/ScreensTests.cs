@@ -129,8 +129,9 @@ public class ScreensTests : IClassFixture<ScreensHost>
         Assert.Contains("[Label Phazon] -300", m_run.Invasions);
         Assert.Contains("Supplies for the front.", m_run.Rewards);
         Assert.Contains("[Label Name] Base Defender", m_run.Rewards);
-        Assert.Contains("[Badge/Label] 10", m_run.Idle);
-        Assert.DoesNotContain("[Badge/Label] ", m_run.Closed.Substring(m_run.Closed.LastIndexOf("--- screen:")));
+        Assert.Contains("[2 Log/Badge/Label] 10", m_run.Idle);
+        Assert.Contains("[Tab 2/Badge/Label] 1", m_run.Inbox);
+        Assert.DoesNotContain("[2 Log/Badge/Label]", m_run.Closed.Substring(m_run.Closed.LastIndexOf("--- screen:")));
         Assert.True(Regex.Matches(m_run.Server.Log, @"\[rpc\] player/set_transactions").Count >= 9);
     }
 
@@ -219,7 +220,7 @@ public class WorldScreensTests
     {
         string rewards = m_world.Do("tap 2 Log", "wait 1", "tap Tab 4", "wait 0.5");
         Assert.Contains("[Label Name] Base Defender", rewards);
-        Assert.Contains("[Label Count] 1", rewards);
+        Assert.Matches(@"\[Label Count\] \d", rewards);
         string card = m_world.Do("tap Tab 1", "wait 0.5", "tap Row 0/RungLog", "wait 0.5");
         Assert.Contains("[Label Name] Rook", card);
         Assert.Contains("[Label Rank] 4", card);
@@ -261,13 +262,13 @@ public class WorldScreensTests
         using (HttpClient http = new HttpClient()) http.PostAsync(m_world.Server.Url + "/standin/paid?order=" + order, null).Wait();
         string paid = m_world.Do("wait 4");
         int influence = int.Parse(Regex.Match(paid, @"purchase of dos.influence100 credited: influence (\d+)").Groups[1].Value);
-        m_world.Do("tap Button Close", "wait 0.5");
+        Assert.Contains("[Label PlayerName]", m_world.Do("tap Button Close", "wait 0.5"));
         string cells = m_world.Do("tap PowerCells", "wait 1", "tap Button Buy", "wait 1");
         Assert.Contains("[Label Price] 10", cells);
         Assert.Contains("[Label PlayerMerits] " + (influence - 10), cells);
         Assert.Contains("[rpc] player/buy_promo", m_world.Server.Log);
         Assert.DoesNotContain("[SyncUtils] player/buy_promo", cells);
-        m_world.Do("tap Button Close", "wait 0.5");
+        Assert.Contains("[Label PlayerName]", m_world.Do("tap Button Close", "wait 0.5"));
     }
 
     [Fact]

@@ -108,6 +108,8 @@ namespace UI
 				return;
 			}
 			Engine.ProcessManager.setOnBack(Engine.ProcessManager.DefaultOnBack);
+			// The backdrop (a child of the store) gives the HUD back before it goes with the store.
+			disposeBackBuffer();
 			Destroy(gameObject);
 			if (UIDispatcher.Instance.OnStoreClosed != null)
 			{
@@ -115,13 +117,18 @@ namespace UI
 			}
 		}
 
-		private void OnDestroy()
+		private void disposeBackBuffer()
 		{
 			if (m_blurredBackBuffer != null)
 			{
 				BlurredBackBufferDeferred.Dispose(m_blurredBackBuffer);
 				m_blurredBackBuffer = null;
 			}
+		}
+
+		private void OnDestroy()
+		{
+			disposeBackBuffer();
 			m_items.Clear();
 		}
 	}
