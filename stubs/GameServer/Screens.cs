@@ -26,18 +26,19 @@ namespace GameServer
             };
 
             // Items given, and the mechs' level-ups and new mechs to show, go out with one read of the
-            // player; the items are in the inventory from then on.
+            // player's own record; the items are in the inventory from then on.
             var read = m_handlers["user/read"];
             m_handlers["user/read"] = c =>
             {
                 JsonNode user = read(c);
-                if (user != null && Blob("player")["pending_inventory"] is JsonObject items)
+                if (user == null || Json.Long(c.Args["id"]) != UserId)
                 {
-                    JsonObject inventory = Blob("player")["inventory"].AsObject();
-                    foreach (var item in items)
-                    {
-                        inventory[item.Key] = Json.Long(inventory[item.Key]) + Json.Long(item.Value);
-                    }
+                    return user;
+                }
+                JsonObject inventory = Blob("player")["inventory"].AsObject();
+                foreach (var item in Blob("player")["pending_inventory"] as JsonObject ?? new JsonObject())
+                {
+                    inventory[item.Key] = Json.Long(inventory[item.Key]) + Json.Long(item.Value);
                 }
                 foreach (string once in new[] { "pending_inventory", "pending_levelups", "pending_mechs" })
                 {
@@ -103,14 +104,12 @@ namespace GameServer
         // player/buy_promo: an item of the configuration's objects bought for its price in influence.
         JsonNode BuyPromo(Call c)
         {
-            string id = Json.Str(c.Args["id"]) ?? string.Empty;
-            string config = Directory.GetFiles(Path.Combine(m_dataDir, "configuration"), "config.*.json").First();
-            long price = Json.Long(Json.Load(config)["objects"]?[id]?["Price"]);
-            if (price <= 0 || Json.Long(Resources[2]) < price)
+            string id = Json.Str(c.Args["id"]);
+            long price = Json.Long(Template(id)?["Price"]);
+            if (price <= 0 || !Pay(new long[] { 0, 0, price }))
             {
                 return false;
             }
-            Resources[2] = Json.Long(Resources[2]) - price;
             JsonObject inventory = Blob("player")["inventory"].AsObject();
             inventory[id] = Json.Long(inventory[id]) + 1;
             return new JsonObject { ["r"] = Resources.DeepClone() };
