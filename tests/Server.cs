@@ -32,7 +32,8 @@ public sealed class GameServer : IDisposable
     // A server of the data in that folder (its player seeded from it) instead of data/.
     public static GameServer Serving(string data) { return new GameServer(data); }
 
-    GameServer(string data)
+    // data: the data folder to serve and seed from (null: the project's data/).
+    internal GameServer(string data)
     {
         TcpListener probe = new TcpListener(System.Net.IPAddress.Loopback, 0);
         probe.Start();
