@@ -114,9 +114,18 @@ public static class Program
         }
     }
 
+    // By name, or by a path of names ("Member Rook/Button Kick": a Button Kick under Member Rook).
     static GameObject FindObject(string name)
     {
-        return UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).FirstOrDefault(g => g.name == name);
+        string[] path = name.Split('/');
+        return UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).FirstOrDefault(g => g.name == name || Under(g.transform, path, path.Length - 1));
+    }
+
+    static bool Under(Transform t, string[] path, int i)
+    {
+        if (t.name != path[i]) return false;
+        for (Transform p = t.parent; i > 0 && p != null; p = p.parent) if (p.name == path[i - 1]) i--;
+        return i == 0;
     }
 
     // A widget's name, with its parents' where the name alone says little ("Label", a button's "Badge").

@@ -1087,7 +1087,7 @@ public class WorldInstance : MonoBehaviour
 		enterScreen(true);
 		m_layerManager.removeAll();
 		
-		world.ui.AllianceScreenController.Create(onAllianceScreenClosed);
+		world.ui.AllianceScreenController.Create(onAllianceScreenClosed, data);
 	}
 
 	private void onLeaderboardsClicked()

@@ -14,7 +14,7 @@ namespace UI
 
 		/// <summary>
 		/// Asks the server to join the alliance. On success the reply is the alliance joined
-		/// ({"info", "members"}), which becomes the player's alliance; a refusal is shown in a popup.
+		/// ({"info", "members"}), which becomes the player's alliance (leaving the one he was in); a refusal is shown in a popup.
 		/// </summary>
 		public static void startJoin(string allianceId, OnJoinResult cb)
 		{
@@ -23,16 +23,14 @@ namespace UI
 			net.ResponsePromise promise = net.CYTATEC.instance.call("alliance", "join", args);
 			promise.onSuccess = delegate(object data)
 			{
-				Dictionary<string, object> reply = data as Dictionary<string, object>;
-				if (reply == null || !reply.ContainsKey("info"))
+				Alliance alliance = Alliance.load(data);
+				if (alliance == null)
 				{
 					showPopup(null, Localizer.lookup("notices", "alliance_join_failed"));
 					cb(false);
 					return;
 				}
-				object members;
-				reply.TryGetValue("members", out members);
-				Alliance.PlayerAlliance = new Alliance(AllianceInfo.load(reply["info"]), MemberDirectory.load(members));
+				Alliance.setPlayerAlliance(alliance);
 				cb(true);
 			};
 			promise.onFailure = delegate(int code)

@@ -14,6 +14,8 @@ namespace settings
 		}
 
 		public static int AllianceUnlockCR;
+		// What founding an alliance costs (plasma, credit, influence).
+		public static int[] AllianceCreateCost;
 		public static float CombatTimerSeconds;
 		public static float CreateChanceModifier;
 		public static int MaxNameLength;
@@ -35,6 +37,7 @@ namespace settings
 		{
 			Dictionary<string, object> section = getSection(config, "settings");
 			AllianceUnlockCR = getPossibleInt(section, "AllianceUnlockCR");
+			AllianceCreateCost = getPossibleResources(section, "AllianceCreateCost");
 			CombatTimerSeconds = getPossibleFloat(section, "CombatTimerSeconds");
 			CreateChanceModifier = getPossibleFloat(section, "CreateChanceModifier");
 			MaxNameLength = getPossibleInt(section, "MaxNameLength");

@@ -718,10 +718,11 @@ namespace world
             set { m_rating = value; }
         }
 
-        // The alliance id, null when the player is in none.
+        // The alliance id, null when the player is in none; set when he joins, founds or leaves one.
         public string Alliance
         {
             get { return m_alliance; }
+            set { m_alliance = string.IsNullOrEmpty(value) ? null : value; }
         }
 
         public int MapIndex

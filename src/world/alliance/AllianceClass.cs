@@ -116,13 +116,139 @@ namespace world.alliance
       };
     }
 
-    private static void setPlayerAlliance(Alliance alliance)
+    // The player's alliance is now this one (null: none): the player's record takes its id.
+    public static void setPlayerAlliance(Alliance alliance)
     {
       PlayerAlliance = alliance;
+      world.Player player = world.Player.getPlayer(world.UserSerialization.ELocation.Home);
+      if (player != null)
+      {
+        player.Alliance = alliance != null ? alliance.Info.Id : null;
+      }
+      UnityEngine.Debug.Log("[alliance] the player's alliance: " + (alliance != null ? alliance.Info.Name + " (" + alliance.Members.Count + " members)" : "none"));
       if (onAllianceChanged != null)
       {
         onAllianceChanged();
       }
+    }
+
+    // An alliance reply ({"info", "members"}), or null.
+    public static Alliance load(object data)
+    {
+      Dictionary<string, object> reply = data as Dictionary<string, object>;
+      if (reply == null || !reply.ContainsKey("info"))
+      {
+        return null;
+      }
+      object members;
+      reply.TryGetValue("members", out members);
+      return new Alliance(AllianceInfo.load(reply["info"]), MemberDirectory.load(members));
+    }
+
+    public delegate void OnAlliance(Alliance alliance);
+    public delegate void OnAlliances(List<AllianceInfo> alliances);
+
+    // Any alliance, as the screen shows it (null when there is none of that id).
+    public static void read(string allianceId, OnAlliance cb)
+    {
+      Dictionary<string, object> args = new Dictionary<string, object>();
+      args.Add("aid", allianceId);
+      net.ResponsePromise promise = net.CYTATEC.instance.call("alliance", "read", args);
+      promise.onSuccess = delegate(object data) { cb(load(data)); };
+      promise.onFailure = delegate(int code) { cb(null); };
+    }
+
+    // The alliances whose name or tag holds the query (every one for an empty query).
+    public static void search(string query, OnAlliances cb)
+    {
+      Dictionary<string, object> args = new Dictionary<string, object>();
+      args.Add("query", query ?? string.Empty);
+      net.ResponsePromise promise = net.CYTATEC.instance.call("alliance", "search", args);
+      promise.onSuccess = delegate(object data)
+      {
+        List<AllianceInfo> found = new List<AllianceInfo>();
+        List<object> list = data as List<object>;
+        if (list != null)
+        {
+          foreach (object info in list)
+          {
+            found.Add(AllianceInfo.load(info));
+          }
+        }
+        cb(found);
+      };
+      promise.onFailure = delegate(int code) { cb(new List<AllianceInfo>()); };
+    }
+
+    // Founds an alliance that the player leads; the server takes its cost (settings.Settings.AllianceCreateCost).
+    public static void create(string name, string tag, string description, string insignia, InvitationalLevel level, OnResult cb)
+    {
+      Dictionary<string, object> args = new Dictionary<string, object>();
+      args.Add("name", name);
+      args.Add("tag", tag);
+      args.Add("description", description);
+      args.Add("insignia", insignia);
+      args.Add("invitational_level", level.ToString());
+      net.ResponsePromise promise = net.CYTATEC.instance.call("alliance", "create", args);
+      promise.onSuccess = delegate(object data)
+      {
+        Alliance alliance = load(data);
+        if (alliance == null)
+        {
+          cb(new AllianceResult(ERROR_FAILURE));
+          return;
+        }
+        List<object> resources = ((Dictionary<string, object>)data).ContainsKey("r") ? ((Dictionary<string, object>)data)["r"] as List<object> : null;
+        world.Player player = world.Player.getPlayer(world.UserSerialization.ELocation.Home);
+        for (int i = 0; resources != null && i < resources.Count && i < 3; i++)
+        {
+          player.updateResources(i, System.Convert.ToInt32(resources[i]) - player.getResource(i), world.Player.EUpdateResourcesContext.Sync, "alliance");
+        }
+        UI.UIDispatcher.Instance.OnUpdatePlayerUI();
+        setPlayerAlliance(alliance);
+        AllianceResult result = new AllianceResult();
+        result.Alliance = alliance;
+        cb(result);
+      };
+      promise.onFailure = delegate(int code) { cb(new AllianceResult(code)); };
+    }
+
+    // Asks to join an alliance that takes members by application.
+    public static void apply(string allianceId, string message, OnResult cb)
+    {
+      Dictionary<string, object> args = new Dictionary<string, object>();
+      args.Add("aid", allianceId);
+      args.Add("message", message);
+      call("apply", args, cb, false);
+    }
+
+    public void leave(OnResult cb)
+    {
+      Dictionary<string, object> args = new Dictionary<string, object>();
+      args.Add("aid", m_info.Id);
+      call("leave", args, delegate(AllianceResult result)
+      {
+        if (result.isOK())
+        {
+          setPlayerAlliance(null);
+        }
+        if (cb != null) cb(result);
+      }, false);
+    }
+
+    public void promote(int userId, OnResult cb)
+    {
+      answerApplication("promote", userId, cb);
+    }
+
+    public void demote(int userId, OnResult cb)
+    {
+      answerApplication("demote", userId, cb);
+    }
+
+    public void kick(int userId, OnResult cb)
+    {
+      answerApplication("kick", userId, cb);
     }
 
     public bool memberHasRight(int userId, string right)
@@ -157,12 +283,13 @@ namespace world.alliance
       answerApplication("decline_application", userId, cb);
     }
 
+    // An action of the player on a member or an applicant (userId); the alliance is read again after it.
     private void answerApplication(string action, int userId, OnResult cb)
     {
       Dictionary<string, object> args = new Dictionary<string, object>();
       args.Add("aid", m_info.Id);
       args.Add("uid", userId);
-      call(action, args, cb, action == "accept_application");
+      call(action, args, cb, action != "decline_application");
     }
 
     // A reply of false fails; reread: the player's alliance is read again after a success.
