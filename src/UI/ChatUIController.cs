@@ -110,7 +110,8 @@ namespace UI
             foreach (string name in new string[] { "Scroll View Chat Big", "Scroll View Chat Small" })
             {
                 GameObject scroll = UnityUtils.getTransform(content, name).gameObject;
-                if (scroll.GetComponent<UIScrollView>() != null) continue;
+                // Asked for a component, a blank placeholder makes one: look for the rows instead.
+                if (scroll.GetComponentsInChildren<sw_UIWrapContent>(true).Length > 0) continue;
                 scroll.AddComponent<UIPanel>();
                 scroll.AddComponent<UIScrollView>();
                 GameObject table = new GameObject("Table");

@@ -31,6 +31,11 @@ c2s_interfaces = { "127.0.0.1" }
 modules_disabled = { "s2s"; "offline" }
 modules_enabled = { "roster"; "saslauth"; "disco"; "ping"; "time"; "version" }
 
+-- One account may be signed in from more than one client at once (the tests run several hosts of
+-- the seeded player side by side): a second login under the same resource gets one of its own
+-- (dosclient#1) rather than closing the first.
+conflict_resolve = "increment"
+
 c2s_require_encryption = false
 allow_unencrypted_plain_auth = true
 authentication = "gametoken"

@@ -29,11 +29,19 @@ namespace daltezo.chat
 
 		/// <summary>
 		/// Sends json (a DosChatMessage) to the room roomJid: a room of the service gets it as a
-		/// group message and echoes it back; a private talk keeps its own copy at once.
+		/// group message and echoes it back; a private talk keeps its own copy at once. A player's
+		/// text that the text filter refuses (utils.TextRegexManager, by the room's channel) is not sent.
 		/// </summary>
 		public void SendMessage(string json, string roomJid, string roomName)
 		{
 			ChatRoom room = m_controller.GetRoomByJid(roomJid);
+			DosHumanReadableChatMessage text = DosChatMessage.Parse(json) as DosHumanReadableChatMessage;
+			string channel = room != null && room.RoomType == EChatRoom.ALLIANCE ? "alliance" : "global";
+			if (text != null && !string.IsNullOrEmpty(text.HumanReadableMessage) && !utils.TextRegexManager.wordPass(channel, text.HumanReadableMessage))
+			{
+				ChatLogger.Log("not sent to " + roomName + ": the text filter refused \"" + text.HumanReadableMessage + "\"");
+				return;
+			}
 			string id = m_controller.SendChat(roomJid, json, room == null || room.RoomType != EChatRoom.PRIVATE);
 			if (id != null && room != null && room.RoomType == EChatRoom.PRIVATE)
 			{

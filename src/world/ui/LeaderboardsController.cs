@@ -7,7 +7,7 @@ namespace world.ui
 {
 	/// <summary>
 	/// The leaderboards: the best players by rating (leaderboard/top), one row each with rank,
-	/// name, command rank and rating. A tap on a row opens the player's card.
+	/// name, command rank, rating and alliance. A tap on a row opens the player's card.
 	/// </summary>
 	public class LeaderboardsController : AllianceRootController
 	{
@@ -40,7 +40,7 @@ namespace world.ui
 			promise.onSuccess = onLeaderboard;
 		}
 
-		// [{"i": user id, "n": name, "cr": command rank, "r": rating, "a": alliance id}, ...] best first.
+		// [{"i": user id, "n": name, "cr": command rank, "r": rating, "a": alliance id, "an": its name}, ...] best first.
 		private void onLeaderboard(object data)
 		{
 			List<object> entries = data as List<object>;
@@ -68,6 +68,7 @@ namespace world.ui
 				NGUIUtils.setLabel(row, "Label Name", info.PlayerName);
 				NGUIUtils.setLabel(row, "Label CommandRank", info.CommandRank.ToString());
 				NGUIUtils.setLabel(row, "Label Rating", SettingsReader.getPossibleInt(entry, "r").ToString());
+				NGUIUtils.setLabel(row, "Label Alliance", SettingsReader.getPossibleString(entry, "an"));
 				NGUIUtils.setClick(row, () => UI.PlayerCardController.Create(row, info, UI.PlayerCardController.AnchorPosition.Center, UI.PlayerCardController.ArrowPosition.Left), true);
 			}
 		}

@@ -1,4 +1,5 @@
-// Stand-in for Unity's Android bridge: no Java VM here, so every call answers a plain default.
+// Stand-in for Unity's Android bridge: no Java VM here, so every call answers a plain default, but
+// for the publisher's text review, which checks the text it is given (Review).
 using System;
 
 namespace UnityEngine
@@ -37,7 +38,23 @@ namespace UnityEngine
         public void Call(string methodName, params object[] args) { }
         public T Call<T>(string methodName, params object[] args) { return Answer<T>(methodName); }
         public void CallStatic(string methodName, params object[] args) { }
-        public T CallStatic<T>(string methodName, params object[] args) { return Answer<T>(); }
+        public T CallStatic<T>(string methodName, params object[] args)
+        {
+            if (m_className == TextReview && (methodName == "reviewWords" || methodName == "reviewNickname") && typeof(T) == typeof(string))
+                return (T)(object)Review(args[args.Length - 1] as string);
+            return Answer<T>();
+        }
+
+        // The publisher's text review service, which the game reaches through this bridge: a text
+        // that holds one of its blocked words is refused (code 201), any other passes (code 200).
+        const string TextReview = "com.zenvalor.environment.EnvManager";
+        static readonly string[] s_blocked = { "cheat", "hack" };
+
+        static string Review(string text)
+        {
+            bool blocked = text != null && Array.Exists(s_blocked, w => text.IndexOf(w, StringComparison.OrdinalIgnoreCase) >= 0);
+            return blocked ? "{\"code\":201,\"message\":\"blocked\",\"regularId\":\"1\"}" : "{\"code\":200,\"message\":\"pass\",\"regularId\":\"-1\"}";
+        }
         public T GetStatic<T>(string fieldName) { return Answer<T>(); }
 
         public void Dispose() { m_jobject = IntPtr.Zero; }
