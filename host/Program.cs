@@ -114,18 +114,17 @@ public static class Program
         }
     }
 
-    // By name, or by a path of names ("Member Rook/Button Kick": a Button Kick under Member Rook).
+    // The object of that name; a path (Row 2/Button04) names its parents too.
     static GameObject FindObject(string name)
     {
         string[] path = name.Split('/');
-        return UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).FirstOrDefault(g => g.name == name || Under(g.transform, path, path.Length - 1));
+        return UnityEngine.Object.FindObjectsOfType<Transform>().FirstOrDefault(t => IsAt(t, path))?.gameObject;
     }
 
-    static bool Under(Transform t, string[] path, int i)
+    static bool IsAt(Transform t, string[] path)
     {
-        if (t.name != path[i]) return false;
-        for (Transform p = t.parent; i > 0 && p != null; p = p.parent) if (p.name == path[i - 1]) i--;
-        return i == 0;
+        for (int i = path.Length - 1; i >= 0; i--, t = t.parent) if (t == null || t.name != path[i]) return false;
+        return true;
     }
 
     // A widget's name, with its parents' where the name alone says little ("Label", a button's "Badge").

@@ -11,6 +11,8 @@ public class sw_UIWrapContent : MonoBehaviour
 {
 	public delegate void OnInitializeItem(Transform item, int panelIndex, int logicalIndex);
 
+	private const int POOLED_ROWS = 6;
+
 	public int itemSize = 100;
 	public bool cullContent = true;
 	// The range of row positions in items (y / itemSize); minIndex == maxIndex means no limit.
@@ -35,11 +37,21 @@ public class sw_UIWrapContent : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Takes the children of the table as the pool, lays them out from the top and binds each.
+	/// Takes the children of the table as the pool, lays them out from the top and binds each. A
+	/// table that holds no rows (a prefab that is not written) gets a pool of blank rows, which
+	/// only the pool lays out.
 	/// </summary>
 	public void PopulateChildren(Transform table)
 	{
 		m_children.Clear();
+		if (table.childCount == 0 && table.GetComponent<UITable>() != null)
+		{
+			table.GetComponent<UITable>().enabled = false;
+			for (int i = 0; i < POOLED_ROWS; ++i)
+			{
+				new GameObject("Row " + i).transform.SetParent(table, false);
+			}
+		}
 		for (int i = 0; i < table.childCount; ++i)
 		{
 			m_children.Add(table.GetChild(i));

@@ -1,5 +1,5 @@
-// Stand-in for Unity's Android bridge: no Java VM here, so every call answers a plain default, but
-// for the publisher's text review, which checks the text it is given (Review).
+// Stand-in for Unity's Android bridge: no Java VM here, so every call answers a plain default, but for the
+// publisher's text review (TextReview).
 using System;
 
 namespace UnityEngine
@@ -37,29 +37,34 @@ namespace UnityEngine
 
         public void Call(string methodName, params object[] args) { }
         public T Call<T>(string methodName, params object[] args) { return Answer<T>(methodName); }
-        public void CallStatic(string methodName, params object[] args) { }
+        // What the game asks of Java without an answer shows in the log (the GM page it opens ...).
+        public void CallStatic(string methodName, params object[] args) { Debug.Log("[engine] Java " + m_className + "." + methodName); }
         public T CallStatic<T>(string methodName, params object[] args)
         {
-            if (m_className == TextReview && (methodName == "reviewWords" || methodName == "reviewNickname") && typeof(T) == typeof(string))
-                return (T)(object)Review(args[args.Length - 1] as string);
+            if (m_className == TextReview.CLASS && typeof(T) == typeof(string)) return (T)(object)TextReview.Review(args[args.Length - 1] as string);
             return Answer<T>();
-        }
-
-        // The publisher's text review service, which the game reaches through this bridge: a text
-        // that holds one of its blocked words is refused (code 201), any other passes (code 200).
-        const string TextReview = "com.zenvalor.environment.EnvManager";
-        static readonly string[] s_blocked = { "cheat", "hack" };
-
-        static string Review(string text)
-        {
-            bool blocked = text != null && Array.Exists(s_blocked, w => text.IndexOf(w, StringComparison.OrdinalIgnoreCase) >= 0);
-            return blocked ? "{\"code\":201,\"message\":\"blocked\",\"regularId\":\"1\"}" : "{\"code\":200,\"message\":\"pass\",\"regularId\":\"-1\"}";
         }
         public T GetStatic<T>(string fieldName) { return Answer<T>(); }
 
         public void Dispose() { m_jobject = IntPtr.Zero; }
 
         public override string ToString() { return m_className ?? "java.lang.Object"; }
+    }
+
+    // The publisher's text review (reviewNickname, reviewWords): a text that holds a word of its list
+    // is refused (code 201), any other passes (200).
+    static class TextReview
+    {
+        public const string CLASS = "com.zenvalor.environment.EnvManager";
+        static readonly string[] s_refused = { "admin", "moderator", "gamemaster" };
+
+        public static string Review(string text)
+        {
+            foreach (string word in s_refused)
+                if (text != null && text.IndexOf(word, StringComparison.OrdinalIgnoreCase) >= 0)
+                    return "{\"code\":201,\"message\":\"refused\",\"regularId\":\"" + word + "\"}";
+            return "{\"code\":200,\"message\":\"pass\",\"regularId\":\"-1\"}";
+        }
     }
 
     public class AndroidJavaClass : AndroidJavaObject
