@@ -28,8 +28,10 @@ namespace world.ui
 				if (data.ContainsKey ("insignia")) {
 					m_insignia = data ["insignia"].ToString ();
 				}
+				m_commandRank = SettingsReader.getPossibleInt (data, "cr");
 			}
 			m_playerName = getSenderName (message);
+			m_playerId = getSenderId (message);
 			
 		}
 		
