@@ -34,6 +34,9 @@ public class sw_UIWrapContent : MonoBehaviour
 		{
 			m_scrollStart = m_scroll.transform.localPosition.y;
 		}
+		// As NGUI's: the pool lays its rows out again, after a table that holds them has laid them
+		// out its own way on its Start.
+		SortBasedOnScrollMovement();
 	}
 
 	/// <summary>

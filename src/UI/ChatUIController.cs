@@ -127,7 +127,9 @@ namespace UI
                     {
                         GameObject l = new GameObject(label);
                         l.transform.SetParent(row.transform, false);
-                        l.AddComponent<UILabel>();
+                        // A row's widgets hang from its top, one row high.
+                        l.transform.localPosition = new Vector3(0f, -20f, 0f);
+                        l.AddComponent<UILabel>().height = 40;
                     }
                     GameObject replay = new GameObject("Button Replay");
                     replay.transform.SetParent(row.transform, false);

@@ -16,12 +16,13 @@ namespace utils
         /// The descendant of go named name, searched depth first.
         /// Scenes and prefabs are not part of this build: a child that the prefab would hold is taken
         /// from the blank placeholder that GameObject.Find made up for that name (moved under go), or
-        /// else made blank under go, so that the code that fills it in runs.
+        /// else made blank under go, so that the code that fills it in runs. A clone ("(Clone)") is
+        /// made by the game as it runs, never prefab content: with none there, there is none (null).
         /// </summary>
         public static Transform getTransform(this GameObject go, string name)
         {
             Transform found = findChild(go.transform, name);
-            if (found != null)
+            if (found != null || name.EndsWith("(Clone)"))
             {
                 return found;
             }

@@ -20,6 +20,8 @@ namespace world.ui
 		private System.Action m_onClosed;
 		private string m_allianceId;
 		private Alliance m_shown;
+		// The alliance shown is another than the player's own.
+		private bool m_other;
 		private GameObject m_memberTemplate;
 		private GameObject m_allianceTemplate;
 		private List<GameObject> m_rows = new List<GameObject>();
@@ -87,7 +89,7 @@ namespace world.ui
 
 		private void onAllianceChanged()
 		{
-			if (m_shown == null || isOwn(m_shown) || Alliance.PlayerAlliance != null)
+			if (!m_other || Alliance.PlayerAlliance != null)
 			{
 				show(Alliance.PlayerAlliance);
 			}
@@ -97,6 +99,7 @@ namespace world.ui
 		private void show(Alliance alliance)
 		{
 			m_shown = alliance;
+			m_other = alliance != null && !isOwn(alliance);
 			bool none = Alliance.PlayerAlliance == null;
 			NGUIUtils.setEnabled(gameObject, "Label NoAlliance", none && alliance == null);
 			NGUIUtils.setEnabled(gameObject, "Info", alliance != null);
