@@ -112,7 +112,6 @@ public class AllianceTests
 
             other.Say("{\"HumanReadableMessage\":\"hi " + id + "\",\"SenderName\":\"Tester\",\"SenderId\":" + other.UserId + ",\"DuplicateId\":\"" + id + "\"}");
             string shown = m_world.Do("wait 1", "tap Chat(Clone)/Button Alliance", "wait 0.5", "tap Chat(Clone)/Button Global", "wait 1").Replace("\r", "");
-            System.IO.File.WriteAllText("/tmp/alliance-shown.txt", m_world.Host.Output);
             Assert.Contains("[Label Name] Tester\n  [Label Message] hi " + id, shown);
 
             // The pooled rows (Chat Item 0 ...) show in their order: the one that holds the message.
