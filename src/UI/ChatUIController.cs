@@ -110,7 +110,8 @@ namespace UI
             foreach (string name in new string[] { "Scroll View Chat Big", "Scroll View Chat Small" })
             {
                 GameObject scroll = UnityUtils.getTransform(content, name).gameObject;
-                if (scroll.GetComponent<UIScrollView>() != null) continue;
+                // Asked for a component, a blank placeholder makes one: look for the rows instead.
+                if (scroll.GetComponentsInChildren<sw_UIWrapContent>(true).Length > 0) continue;
                 scroll.AddComponent<UIPanel>();
                 scroll.AddComponent<UIScrollView>();
                 GameObject table = new GameObject("Table");
@@ -126,7 +127,9 @@ namespace UI
                     {
                         GameObject l = new GameObject(label);
                         l.transform.SetParent(row.transform, false);
-                        l.AddComponent<UILabel>();
+                        // A row's widgets hang from its top, one row high.
+                        l.transform.localPosition = new Vector3(0f, -20f, 0f);
+                        l.AddComponent<UILabel>().height = 40;
                     }
                     GameObject replay = new GameObject("Button Replay");
                     replay.transform.SetParent(row.transform, false);
