@@ -11,6 +11,7 @@ public sealed class CombatHost : IDisposable
 {
     public readonly GameServer Server = new GameServer();
     public readonly HostRun Host;
+    public readonly string Visit, VisitLeft;
     public readonly string World, Meta, Meta2, Panel, Built, Fight, Victory, Back, Expired, Asked, Quit, Home;
 
     public CombatHost()
@@ -24,6 +25,8 @@ public sealed class CombatHost : IDisposable
         Host.Send("tap Button Start", "wait 3");
         Host.WaitFor("[AsyncSceneLoader] scene loaded", 0, 90);
         World = Do("wait 1", "escape", "wait 0.5");
+        Visit = Do("tap 2 Log", "wait 1", "tap Tab 1", "wait 1", "tap Row 0/RungLog", "wait 1", "tap Button Visit", "wait 8");
+        VisitLeft = Do("tap Button Quit", "wait 0.5", "tap Button Yes", "wait 10", "escape", "wait 0.5");
         Meta = Do("tap Button Attack", "wait 3");
         Panel = Do("tap Sector 1", "wait 2");
         Built = Do("tap Button Sector Attack", "wait 8");
@@ -107,6 +110,15 @@ public class CombatTests
     static int Number(string screen, string label)
     {
         return int.Parse(Regex.Match(screen, Regex.Escape("[" + label + "] ") + "([0-9,]+)").Groups[1].Value.Replace(",", ""));
+    }
+
+    [Fact]
+    public void AVisitFromAPlayersCardShowsHisBaseAndLeavingItGoesBackToTheWorld()
+    {
+        Assert.Contains("[world] Away: 4 structures and 5 walls built", m_run.Visit);
+        Assert.Contains("[Label Name] Rook", m_run.Visit);
+        Assert.Contains("[engine] scene WorldScene", m_run.VisitLeft);
+        Assert.DoesNotContain("against 10003", m_run.Server.Log);
     }
 
     [Fact]
