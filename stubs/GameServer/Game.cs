@@ -91,6 +91,8 @@ namespace GameServer
             AddScreenHandlers();
             AddCombatHandlers();
             AddAllianceHandlers();
+            AddReplayHandlers();
+            AddZoneWarHandlers();
         }
 
         // The handlers of each area of the game, in a file of their own (a partial of this class).
@@ -101,6 +103,8 @@ namespace GameServer
         partial void AddScreenHandlers();
         partial void AddCombatHandlers();
         partial void AddAllianceHandlers();
+        partial void AddReplayHandlers();
+        partial void AddZoneWarHandlers();
 
         public void Reset()
         {
