@@ -153,7 +153,7 @@ public class BaseReturnTests
     }
 
     [Fact]
-    public void WhatWasBuiltIsThereAtTheNextStart()
+    public void WhatWasBuiltIsThereBackFromTheMetaMapAndAtTheNextStart()
     {
         using (GameServer server = new GameServer())
         {
@@ -163,6 +163,9 @@ public class BaseReturnTests
                 host.Send("tap Button Shop", "wait 0.5", "tap Buy credit_mint", "wait 0.5", "tap Button Confirm", "wait 1");
                 int at = host.WaitFor("[base] credit_mint ");
                 id = Regex.Match(host.Output.Substring(at), @"credit_mint (\d+) placed").Groups[1].Value;
+                // Leaving for the meta map saves the world; coming back from it shows what was built.
+                host.Send("tap Button Attack", "wait 3", "tap Button Back", "wait 3");
+                host.WaitFor("[world] Home: 7 structures", host.WaitFor("[engine] scene MetaScene2", at));
             }
             using (HostRun host = EnterWorld(server))
             {
