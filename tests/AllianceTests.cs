@@ -216,3 +216,46 @@ public class AllianceInboxTests : IClassFixture<WorldHost>
         Assert.DoesNotContain("Marshal Ito:Join Red Dawn.", m_world.Do("tap JoinedAlliance(Clone)/Button Close", "wait 1"));
     }
 }
+
+// The gates before the alliance and the chat, each on a player of its own: below the unlock rank the
+// alliance button explains; a player banned from the chat can't speak.
+public class AllianceGateTests
+{
+    static string World(Action<System.Text.Json.Nodes.JsonObject> change, params string[] commands)
+    {
+        string data = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "standin-data-" + Guid.NewGuid().ToString("N"));
+        CombatHost.CopyData(data, player => { });
+        string file = System.IO.Path.Combine(data, "player.json");
+        var record = System.Text.Json.Nodes.JsonNode.Parse(System.IO.File.ReadAllText(file)).AsObject();
+        change(record);
+        System.IO.File.WriteAllText(file, record.ToJsonString());
+        using (GameServer server = GameServer.Serving(data))
+        using (HostRun host = new HostRun(server.Url))
+        {
+            for (int i = 0; i < 40 && !host.Output.Contains("(button) Button Start"); i++)
+            {
+                host.Send("wait 0.5", "show");
+                Thread.Sleep(700);
+            }
+            host.Send("tap Button Start");
+            host.WaitFor("[AsyncSceneLoader] scene loaded", 0, 90);
+            return CombatHost.Do(host, commands);
+        }
+    }
+
+    [Fact]
+    public void BelowTheUnlockRankTheAllianceButtonTellsTheRank()
+    {
+        string screen = World(r => r["data"]["player"]["command_rank"] = 3, "wait 1", "tap Button Alliance", "wait 1");
+        Assert.Contains("[Label Body] Alliances open at command rank 4.", screen);
+        Assert.DoesNotContain("[Label Name] Iron Wolves", screen);
+    }
+
+    [Fact]
+    public void APlayerBannedFromTheChatCannotSpeak()
+    {
+        string screen = World(r => r["chat_banned"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 3600, "wait 1", "escape", "wait 0.5", "type Chat Input hello all", "wait 2");
+        Assert.Contains("[Chat Input] you are forbidded to speak", screen);
+        Assert.DoesNotContain("hello all", screen.Replace("type Chat Input hello all", ""));
+    }
+}
