@@ -43,7 +43,10 @@ namespace GameServer
             if (!m_accounts.TryGetValue(uid, out JsonObject user))
             {
                 user = Json.Load(Path.Combine(m_dataDir, "newplayer.json")).AsObject();
-                user["id"] = m_accounts.Values.Max(u => Json.Long(u["id"])) + 1;
+                // The next id that no player holds: neither an account nor one of the other players' bases.
+                long id = m_accounts.Values.Max(u => Json.Long(u["id"])) + 1;
+                while (m_targets.ContainsKey(id.ToString())) id++;
+                user["id"] = id;
                 user["sdk_uid"] = uid;
                 user["date_created"] = Now;
                 user["date_modified"] = Now;
