@@ -1,12 +1,16 @@
 using UnityEngine;
+using Engine;
 using settings;
 using utils;
 using world;
 
 namespace zonewar
 {
-    // The zone war screen of the base: how many hexes the player's alliance holds and the victory
-    // points they are worth. Closing it hands the base back to its starting layers.
+    // The zone war screen of the base: the two alliances, how many hexes the player's alliance holds
+    // and the victory points they are worth, and a row for each hex ("Hex x,y") telling its holder
+    // and its score (ZoneWarSettings.VictoryAmount and CounterAmount). Join or leave the war; a tap on
+    // a hex places the player there, Button Remove takes him off. Closing it hands the base back to
+    // its starting layers.
     public class ZoneWarScreenController : MonoBehaviour
     {
         private const string PREFAB = "UI/ZoneWar/ZoneWarScreen";
@@ -19,29 +23,68 @@ namespace zonewar
 
         private void Start()
         {
-            Player player = Player.getPlayer(UserSerialization.ELocation.Home);
-            int held = 0;
-            int points = 0;
-            if (ZoneWarManager.Instance != null && player != null && !string.IsNullOrEmpty(player.Alliance))
+            NGUIUtils.setLabel(gameObject, "Label Title", Localizer.lookup("ui", "zoneWar_Title"));
+            for (int y = 0; y < ZoneWarSettings.MapSize; y++)
             {
-                for (int y = 0; y < ZoneWarSettings.MapSize; y++)
+                for (int x = 0; x < ZoneWarSettings.MapSize; x++)
                 {
-                    for (int x = 0; x < ZoneWarSettings.MapSize; x++)
-                    {
-                        if (ZoneWarManager.Instance.State.HexStates(x, y).getOwningAlliance() != player.Alliance) continue;
-                        ++held;
-                        points += ZoneWarSettings.getHex(x, y).VictoryPoints;
-                    }
+                    int hexX = x, hexY = y;
+                    NGUIUtils.setClick(gameObject, "Hex " + x + "," + y, () => ZoneWarManager.Instance.placeMember(hexX, hexY));
                 }
             }
-            NGUIUtils.setLabel(gameObject, "Label Title", Localizer.lookup("ui", "zoneWar_Title"));
-            NGUIUtils.setLabel(gameObject, "Label Hexes", held.ToString());
-            NGUIUtils.setLabel(gameObject, "Label Points", points.ToString());
+            NGUIUtils.setClick(gameObject, "Button Join", onJoin);
+            NGUIUtils.setClick(gameObject, "Button Remove", () => ZoneWarManager.Instance.removeMember());
             NGUIUtils.setClick(gameObject, "Button Close", onClose);
+            ProcessManager.setOnBack(data => onClose());
+            ZoneWarManager.OnChanged += refresh;
+            refresh();
+        }
+
+        private void OnDestroy()
+        {
+            ZoneWarManager.OnChanged -= refresh;
+        }
+
+        private void refresh()
+        {
+            ZoneWarState state = ZoneWarManager.Instance.State;
+            string alliance = ZoneWarManager.Instance.AllianceId;
+            int held = 0;
+            int points = 0;
+            int victory = 0;
+            for (int y = 0; y < ZoneWarSettings.MapSize; y++)
+            {
+                for (int x = 0; x < ZoneWarSettings.MapSize; x++)
+                {
+                    string owner = state.HexStates(x, y).getOwningAlliance();
+                    string text = "";
+                    if (owner != null)
+                    {
+                        text = state.Names[owner] + ": " + state.HexStates(x, y).Members[owner].Count + " placed, victory "
+                            + ZoneWarSettings.VictoryAmount(x, y) + ", counter " + ZoneWarSettings.CounterAmount(x, y) + ", " + ZoneWarSettings.getHex(x, y).VictoryPoints + " points";
+                    }
+                    NGUIUtils.setLabel(gameObject, "Hex " + x + "," + y, text);
+                    if (owner != alliance) continue;
+                    ++held;
+                    points += ZoneWarSettings.getHex(x, y).VictoryPoints;
+                    victory += ZoneWarSettings.VictoryAmount(x, y);
+                }
+            }
+            NGUIUtils.setLabel(gameObject, "Label Sides", string.Join(" vs ", new System.Collections.Generic.List<object>(state.Names.Values).ConvertAll(n => n.ToString()).ToArray()));
+            NGUIUtils.setLabel(gameObject, "Label Hexes", held.ToString());
+            NGUIUtils.setLabel(gameObject, "Label Points", points + " points, victory " + victory);
+            NGUIUtils.setLabel(gameObject, "Button Join", ZoneWarManager.Instance.hasJoined() ? "Leave" : "Join");
+        }
+
+        private void onJoin()
+        {
+            if (ZoneWarManager.Instance.hasJoined()) ZoneWarManager.Instance.leave();
+            else ZoneWarManager.Instance.join();
         }
 
         private void onClose()
         {
+            ProcessManager.setOnBack(ProcessManager.DefaultOnBack);
             Destroy(gameObject);
             if (WorldDispatcher.instance != null && WorldDispatcher.instance.OnSetStartingLayer != null)
             {

@@ -4,13 +4,22 @@ using settings;
 namespace zonewar
 {
     // The state of the player's alliance's zone war as the zone_war service reports it:
-    // {"hexes": [{"x", "y", ...hex state}], "scores": {user id: defence}}.
+    // {"names": {alliance id: name}, "joined": [user ids], "hexes": [{"x", "y", ...hex state}],
+    // "scores": {user id: defence}}. Each reply is the whole war: a hex it leaves out is empty.
     public class ZoneWarState
     {
+        public Dictionary<string, object> Names = new Dictionary<string, object>();
+        public List<object> Joined = new List<object>();
+
         private ZoneWarHexState[,] m_hexes;
         private Dictionary<int, int> m_scores = new Dictionary<int, int>();
 
         public ZoneWarState()
+        {
+            clear();
+        }
+
+        private void clear()
         {
             int size = ZoneWarSettings.MapSize;
             m_hexes = new ZoneWarHexState[size, size];
@@ -25,6 +34,9 @@ namespace zonewar
 
         public void read(Dictionary<string, object> data)
         {
+            clear();
+            Names = data.ContainsKey("names") ? (Dictionary<string, object>)data["names"] : Names;
+            Joined = data.ContainsKey("joined") ? (List<object>)data["joined"] : Joined;
             List<object> hexes = data.ContainsKey("hexes") ? data["hexes"] as List<object> : null;
             if (hexes != null)
             {
@@ -35,9 +47,9 @@ namespace zonewar
                 }
             }
             Dictionary<string, object> scores = data.ContainsKey("scores") ? data["scores"] as Dictionary<string, object> : null;
+            m_scores.Clear();
             if (scores != null)
             {
-                m_scores.Clear();
                 foreach (KeyValuePair<string, object> entry in scores) m_scores[int.Parse(entry.Key)] = System.Convert.ToInt32(entry.Value);
             }
         }
