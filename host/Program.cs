@@ -20,6 +20,7 @@ public static class Program
         { "CombatScene", new[] { "CombatInstance", "CombatUI" } },
         { "MetaScene2", new[] { "metaMap.MetaMapInstance", "MetamapNavigationBehaviour", "MetaMapTrajectoryBehaviour" } },
         { "Fatal", new[] { "fatal.FatalInstance" } },
+        { "ZoneWarSandbox", new[] { "ZoneWarSandboxManager" } },
     };
 
     // Objects that the game creates itself, not scene content: GameObject.Find must not make them up.
@@ -68,6 +69,14 @@ public static class Program
             new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
         }
         if (name == "CombatScene") ui.transform.Find("HUD/Timer/Label TimerHeader");
+        if (name == "ZoneWarSandbox")
+        {
+            // The sandbox's camera, the list of a sector's enemies, and the ground that a press off
+            // the sectors meets.
+            new GameObject("ZoneWarCamera", typeof(Camera)) { tag = "MainCamera" }.AddComponent(Game.GetType("ZoneWarSandboxCamera"));
+            ui.transform.Find("EnemyList").gameObject.AddComponent(Game.GetType("ZoneWarSandboxEnemyList"));
+            root.AddComponent<BoxCollider>().size = new Vector3(100f, 0f, 100f);
+        }
         if (SceneButtons.TryGetValue(name, out string[][] buttons))
             foreach (string[] button in buttons)
             {
@@ -186,10 +195,21 @@ public static class Program
                 if (at.Length != 4 || at.Any(float.IsNaN)) Console.WriteLine("[host] drag X1 Y1 X2 Y2");
                 else Drag(new Vector3(at[0], at[1]), new Vector3(at[2], at[3]));
                 return true;
+            case "press":
+                // press X Y SECONDS: holds the pointer at a screen point for that long, then lets go.
+                string[] p = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                if (p.Length != 4) { Console.WriteLine("[host] press X Y SECONDS"); return true; }
+                Vector3 at1 = new Vector3(float.Parse(p[1], System.Globalization.CultureInfo.InvariantCulture), float.Parse(p[2], System.Globalization.CultureInfo.InvariantCulture));
+                UICamera.hoveredObject = null;
+                Input.SetPointer(at1, true);
+                Wait(float.Parse(p[3], System.Globalization.CultureInfo.InvariantCulture));
+                Input.SetPointer(at1, false);
+                Frame();
+                return true;
             case "wait": Wait(words.Length > 1 && float.TryParse(words[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float s) ? s : 1f); return true;
             case "show": Show(); return true;
             case "quit": return false;
-            default: Console.WriteLine("[host] commands: tap NAME, type NAME TEXT, escape, drag X1 Y1 X2 Y2, wait SECONDS, show, quit"); return true;
+            default: Console.WriteLine("[host] commands: tap NAME, type NAME TEXT, escape, drag X1 Y1 X2 Y2, press X Y SECONDS, wait SECONDS, show, quit"); return true;
         }
     }
 
@@ -226,11 +246,12 @@ public static class Program
         Thread.Sleep((int)(FRAME * 1000 / Speed));
     }
 
-    public static void Main()
+    // The first scene to build: the loading scene, or the one named (ZoneWarSandbox, which no code loads).
+    public static void Main(string[] args)
     {
         foreach (string name in CreatedByTheGame) EngineLoop.NotInScenes.Add(name);
         EngineLoop.SceneBuilder = BuildScene;
-        Application.LoadLevel("Loading");
+        Application.LoadLevel(args.Length > 0 ? args[0] : "Loading");
 
         BlockingCollection<string> commands = new BlockingCollection<string>();
         new Thread(() =>

@@ -6,7 +6,7 @@ using UnityEngine;
 public class ZoneWarSandboxCamera : MonoBehaviour
 {
     private const float ZOOM_TIME = 0.5f;
-    private const float HEIGHT = 60f;
+    private const float HEIGHT = 6f;
     private const float ZOOMED_IN_SCALE = 0.3f;
     private static readonly Vector3 VIEW_DIRECTION = new Vector3(0f, 1f, -0.6f);
 

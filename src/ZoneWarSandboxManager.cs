@@ -147,6 +147,7 @@ public class ZoneWarSandboxManager : MonoBehaviour {
 
         m_sectorSelection.SetActive(true);
         m_sectorSelection.transform.position = m_sectors[id].transform.position;
+        Debug.Log("[sandbox] sector " + id + " selected");
     }
 
     /// <summary>

@@ -24,6 +24,7 @@ namespace UnityEngine
         static readonly Dictionary<(Type, string), MethodInfo> s_methods = new Dictionary<(Type, string), MethodInfo>();
         static string s_pendingLevel;
         static Action s_nextFrame;
+        static GameObject s_mouseDown;
 
         // Builds the named scene: set by whoever plays Unity's part (the host, a test).
         public static Action<string> SceneBuilder;
@@ -254,6 +255,7 @@ namespace UnityEngine
                     Call(mb, "Start", null);
                 }
             }
+            MouseEvents();
             Broadcast("Update");
             foreach (Invocation inv in s_invokes.Where(i => i.At <= Time.time).ToArray())
             {
@@ -284,6 +286,23 @@ namespace UnityEngine
                 Time.LevelLoaded();
                 Debug.Log("[engine] scene " + level);
                 SceneBuilder?.Invoke(level);
+            }
+        }
+
+        // Unity's mouse events, before Update: a press sends OnMouseDown to the object whose collider
+        // is under the pointer (seen by the main camera), the release OnMouseUp to the same object.
+        static void MouseEvents()
+        {
+            if (Input.GetMouseButtonDown(0) && Camera.main != null)
+            {
+                s_mouseDown = Physics.Pick(Camera.main.ScreenPointToRay(Input.mousePosition))?.gameObject;
+                s_mouseDown?.SendMessage("OnMouseDown", SendMessageOptions.DontRequireReceiver);
+            }
+            else if (!Input.GetMouseButton(0) && s_mouseDown != null)
+            {
+                GameObject up = s_mouseDown;
+                s_mouseDown = null;
+                if (!up.m_destroyed) up.SendMessage("OnMouseUp", SendMessageOptions.DontRequireReceiver);
             }
         }
 
