@@ -16,11 +16,12 @@ public sealed class HostRun : IDisposable
     readonly StringBuilder m_output = new StringBuilder();
 
     // account: the SDK account that signs in (STANDIN_ACCOUNT); none: the seeded player's. speed:
-    // STANDIN_SPEED, how many times faster than real time the frames run.
-    public HostRun(string server, string account = null, string speed = null)
+    // STANDIN_SPEED, how many times faster than real time the frames run. scene: the first scene
+    // to build (none: the loading scene).
+    public HostRun(string server, string account = null, string speed = null, string scene = null)
     {
         string dll = Path.Combine(GameServer.Root, "host", "bin", "Debug", "net10.0", "Host.dll");
-        ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + dll + "\"") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
+        ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + dll + "\"" + (scene != null ? " " + scene : "")) { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
         start.Environment["STANDIN_SERVER"] = server;
         if (account != null) start.Environment["STANDIN_ACCOUNT"] = account;
         if (speed != null) start.Environment["STANDIN_SPEED"] = speed;
