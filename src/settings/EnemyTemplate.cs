@@ -2,8 +2,8 @@ using System.Collections.Generic;
 
 namespace settings
 {
-	// Enemy units from config["enemies"], keyed by id: unit values, weapon and the special deaths
-	// (a prefab played in place of the unit, rolled by Percent).
+	// Enemy units from config["enemies"], keyed by id: unit values, health, weapon and the special
+	// deaths (a prefab played in place of the unit, rolled by Percent).
 	public class EnemyTemplate : UnitTemplate
 	{
 		public class Death
@@ -17,6 +17,7 @@ namespace settings
 		public static Dictionary<string, EnemyTemplate> Templates = new Dictionary<string, EnemyTemplate>();
 
 		public combat.WeaponTemplate Weapon;
+		public int Health;
 
 		private List<Death> m_deaths = new List<Death>();
 
@@ -30,6 +31,7 @@ namespace settings
 				EnemyTemplate t = new EnemyTemplate();
 				readUnit(t, entry.Key, data);
 				t.Weapon = combat.WeaponTemplate.get(getPossibleString(data, "Weapon"));
+				t.Health = getPossibleInt(data, "Health");
 				List<object> deaths = data.ContainsKey("Deaths") ? data["Deaths"] as List<object> : null;
 				if (deaths != null)
 				{

@@ -35,6 +35,8 @@ namespace settings
 		public float RepairAmount;
 		public float[] CollectionMultiplier;
 		public List<CreationTemplate> CreateOnDeath;
+		// The spawn wave (config "spawnWaves") a structure sends out in battle (SpawnerAI).
+		public string SpawnWave;
 		public combat.WeaponTemplate Weapon;
 		public string ProductId;
 		public string ProductType;
@@ -92,6 +94,7 @@ namespace settings
 			DisplayScale = data.ContainsKey("DisplayScale") ? getPossibleFloat(data, "DisplayScale") : 1f;
 			HealthBarOffset = getPossibleFloat(data, "HealthBarOffset");
 			RepairAmount = getPossibleFloat(data, "RepairAmount");
+			SpawnWave = getPossibleString(data, "SpawnWave");
 			CollectionMultiplier = getPossibleFloatArray(data, "CollectionMultiplier");
 			Weapon = combat.WeaponTemplate.get(getPossibleString(data, "Weapon"));
 			ProductId = getPossibleString(data, "ProductId");

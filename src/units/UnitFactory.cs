@@ -45,6 +45,18 @@ namespace units
 			return marker;
 		}
 
+		// An enemy unit of the template at pos, with its body (the template's health) and its brain
+		// (EnemyAI) holding the template's weapon.
+		public static GameObject createEnemy(EnemyTemplate template, Vector3 pos)
+		{
+			GameObject obj = instantiate(template.Template, template.Id);
+			obj.transform.position = pos;
+			obj.AddComponent<BodyModule>().setBaseHealth(template.Health);
+			obj.AddComponent<EnemyAI>().Template = template;
+			if (OnObjectCreated != null) OnObjectCreated(obj);
+			return obj;
+		}
+
 		private static GameObject instantiate(string url, string name)
 		{
 			GameObject prefab = url == null ? null : utils.TemplateCache.getTemplate(url);

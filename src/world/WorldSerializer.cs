@@ -67,7 +67,7 @@ namespace world
             }
             else ai = obj.AddComponent<units.AwayStateMachineAI>();
             ai.enabled = active;
-            if (location == UserSerialization.ELocation.Away) addCombat(obj, template, template.Weapon != null ? typeof(StaticAI) : typeof(EnemyStructureAI));
+            if (location == UserSerialization.ELocation.Away) addCombat(obj, template, combatAI(template));
             units.CommandShipModule.addShipToObject(obj, template);
             obj.SendMessage("SetTemplateName", template.Id, SendMessageOptions.DontRequireReceiver);
 
@@ -120,6 +120,15 @@ namespace world
             body.setBaseHealth(template.Health);
             body.setTemplateId(template.Id, combat.CombatState.TutorialTarget != null);
             ((UnitAI)obj.AddComponent(ai)).SetTemplateData(template.Id, template);
+        }
+
+        // A structure's brain in battle: a beam reflector's, a spawner's, a defence's (a weapon) or
+        // a plain structure's.
+        private static System.Type combatAI(ObjectTemplate template)
+        {
+            if (template is BeamReflectorObjectTemplate) return typeof(units.BeamReflectorAI);
+            if (template.SpawnWave != null) return typeof(SpawnerAI);
+            return template.Weapon != null ? typeof(StaticAI) : typeof(EnemyStructureAI);
         }
 
         // The structure's model at its cell, keeping its template (StoredDataModule).

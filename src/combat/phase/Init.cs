@@ -5,7 +5,8 @@ using UnityEngine;
 namespace combat.phase
 {
 	// The battle itself: starts it on the first frame, then takes the player's input and runs
-	// the battle steps until no enemy object that keeps the base from falling is left.
+	// the battle steps (and the hints' timers) until no enemy object that keeps the base from
+	// falling is left.
 	public class Init : Phase
 	{
 		private bool m_started = false;
@@ -44,6 +45,7 @@ namespace combat.phase
 
 			world.WorldInput.instance.update(time);
 			combat.updateBattle(time);
+			Hints.Update(time);
 
 			bool defended = defenseLeft();
 			if (defended)

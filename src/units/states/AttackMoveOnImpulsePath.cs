@@ -34,7 +34,8 @@ namespace units.states
 			{
 				return EResult.EContinue;
 			}
-			Vector3 delta = m_ai.Position - store.position;
+			// A point that a structure stands on is reached at the free cell nearest to it.
+			Vector3 delta = world.WorldGrid.instance.getClearPos(store.position, m_ai.Position, OwnerId, 0, store.locomotor.Hover, false, m_ai.Large) - store.position;
 			delta.y = 0.0f;
 			if (delta.magnitude <= ARRIVE_DISTANCE)
 			{
