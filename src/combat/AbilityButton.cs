@@ -5,8 +5,8 @@ namespace combat
 {
 	/// <summary>
 	/// The button of one ability in the combat HUD. Status holds CombatUI's flags (ACTIVE,
-	/// COUNTDOWN, DISABLED, DEAD); CombatUI turns them into the button's look. In replays the
-	/// button keeps quiet (toggleSoundComponents).
+	/// COUNTDOWN, DISABLED, DEAD); CombatUI turns them into the button's look (a dead one no
+	/// longer takes taps). In replays the button keeps quiet (toggleSoundComponents).
 	/// </summary>
 	public class AbilityButton : MonoBehaviour
 	{
@@ -17,21 +17,30 @@ namespace combat
 
 		private bool m_sounds = true;
 		private bool m_selected = false;
+		private bool m_active = false;
 
 		public void setDead()
 		{
+			UIButton button = GetComponent<UIButton>();
+			if (button != null)
+			{
+				button.isEnabled = false;
+			}
+			Debug.Log("[combat] " + name + ": dead");
 			NGUIUtils.setEnabled(gameObject, "Sprite Dead", true);
 			NGUIUtils.setEnabled(gameObject, "Sprite Disabled", false);
 			NGUIUtils.setEnabled(gameObject, "Sprite Active", false);
 		}
 
-		public void setInteractable(bool interactable, bool active)
+		// A button counting down or disabled shows it; an active one shows its ability running.
+		public void setInteractable(bool waiting, bool active)
 		{
-			UIButton button = GetComponent<UIButton>();
-			if (button != null)
+			NGUIUtils.setEnabled(gameObject, "Sprite Countdown", waiting);
+			if (active != m_active)
 			{
-				button.isEnabled = interactable;
+				Debug.Log("[combat] " + name + (active ? ": active" : ": ready"));
 			}
+			m_active = active;
 			NGUIUtils.setEnabled(gameObject, "Sprite Active", active);
 		}
 

@@ -9,7 +9,9 @@ namespace combat
     // ends; in a battle this layer stays under it (the ground layers add none back there), and a
     // press let go where it began is the player's order: the first drops the mechs there, each
     // later one sends them to that point, where they fight what is in range. A special ability
-    // armed from its button (Ability NAME) takes the next gesture as its targets instead.
+    // armed from its button (Ability NAME) takes the next gesture as its targets instead. The
+    // button shows its ability active while it runs, charges up once it is done, and is dead
+    // with its mech.
     public class Idle : Engine.Layer
     {
         private const float TAP_DISTANCE = 0.05f;
@@ -28,6 +30,7 @@ namespace combat
             world.WorldInput.instance.OnStart += onWorldInputStart;
             world.WorldInput.instance.OnMove += onWorldInputMove;
             world.WorldInput.instance.OnEnd += onWorldInputEnd;
+            CombatDispatcher.instance.OnUnitKilled += onUnitKilled;
             s_abilities.Clear();
             s_armed = null;
         }
@@ -37,6 +40,7 @@ namespace combat
             world.WorldInput.instance.OnStart -= onWorldInputStart;
             world.WorldInput.instance.OnMove -= onWorldInputMove;
             world.WorldInput.instance.OnEnd -= onWorldInputEnd;
+            CombatDispatcher.instance.OnUnitKilled -= onUnitKilled;
             foreach (units.SpecialAbility ability in m_running) ability.dispose();
             m_running.Clear();
             base.deinit();
@@ -50,8 +54,25 @@ namespace combat
                 {
                     m_running.Remove(ability);
                     ability.dispose();
+                    setStatus(ability.Owner, CombatUI.ACTIVE, false);
+                    CombatUI.Instance.playAbilityChargeUp(ability.Owner);
                 }
             }
+        }
+
+        private static void setStatus(int id, int flag, bool set)
+        {
+            AbilityButton button;
+            if (CombatUI.Instance.AbilityButtonScripts.TryGetValue(id, out button))
+            {
+                button.Status = set ? button.Status | flag : button.Status & ~flag;
+                CombatUI.Instance.AbilitySpriteDirty = true;
+            }
+        }
+
+        private void onUnitKilled(object data)
+        {
+            setStatus(((CombatDispatcher.UnitKilledData)data).id, CombatUI.DEAD, true);
         }
 
         private void onWorldInputStart(Vector3 pos)
@@ -79,7 +100,11 @@ namespace combat
             if (m_selector != null)
             {
                 s_armed.Targets = m_selector.Targets;
-                if (s_armed.execute()) m_running.Add(s_armed);
+                if (s_armed.execute())
+                {
+                    m_running.Add(s_armed);
+                    setStatus(s_armed.Owner, CombatUI.ACTIVE, true);
+                }
                 Debug.Log("[combat] " + s_armed.Template.Id + " over " + m_selector.Targets.Count + " points");
                 CombatUI.Instance.setAbilityToggle(0);
                 s_armed = null;

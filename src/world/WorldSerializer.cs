@@ -64,6 +64,8 @@ namespace world
                 ai = obj.AddComponent<HomeStateMachineAI>();
                 ai.SavedState = data.ContainsKey("state") ? data["state"] as string : null;
                 obj.AddComponent<units.StructureMarker>();
+                // The base's own structures are the player's objects of the scene (getObject finds the mech bay).
+                Engine.ObjectManager.instance.registerPlayerUnit(obj);
             }
             else ai = obj.AddComponent<units.AwayStateMachineAI>();
             ai.enabled = active;

@@ -1,0 +1,163 @@
+using System;
+using System.IO;
+using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using Xunit;
+
+// The seeded player with sector 3 open (the Drone Nest: a drone bay, a beam turret feeding a beam
+// reflector, a plasma extractor), its Vanguard nearly wrecked and the extractor's repair globe
+// dropped every time (a copy of data/ that says so), in one battle: the drones, the reflected
+// beam, the globe and its hint, a mech's death on its ability button.
+public sealed class BattleHost : IDisposable
+{
+    public readonly GameServer Server;
+    public readonly HostRun Host;
+    public readonly string Built, Dropped, Picked, Won;
+    readonly string m_data = Path.Combine(Path.GetTempPath(), "standin-data-" + Guid.NewGuid().ToString("N"));
+
+    public BattleHost()
+    {
+        CombatHost.CopyData(m_data, player =>
+        {
+            player.Parent["meta"]["sectors"][3]["unlocked"] = true;
+            player["mechs"][0]["health"] = 0.2;
+        });
+        string config = Path.Combine(m_data, "configuration", "config.964.json");
+        File.WriteAllText(config, File.ReadAllText(config).Replace("\"Percent\": 20.0,", "\"Percent\": 100.0,"));
+        Server = GameServer.Serving(m_data);
+        Host = Start(Server);
+        Built = Do("tap Button Attack", "wait 3", "tap Sector 3", "wait 2", "tap Button Sector Attack", "wait 8");
+        Do("drag 640 100 640 100", "wait 1");
+        Dropped = CombatHost.Until(Host, "repair_globe dropped", "wait 0.5");
+        // The globe at (8, 0, 8) is at (426, 300) on the screen of the battle's camera.
+        Do("drag 426 300 426 300");
+        Picked = CombatHost.Until(Host, "HealthPickup", "wait 0.5");
+        Won = CombatHost.Until(Host, "CombatStateLabel", "wait 1");
+    }
+
+    // A host started on the server, signed in and in the world, the survey closed.
+    public static HostRun Start(GameServer server)
+    {
+        HostRun host = new HostRun(server.Url, null, "10");
+        for (int i = 0; i < 40 && !host.Output.Contains("(button) Button Start"); i++)
+        {
+            host.Send("wait 0.5", "show");
+            System.Threading.Thread.Sleep(300);
+        }
+        host.Send("tap Button Start", "wait 3");
+        host.WaitFor("[AsyncSceneLoader] scene loaded", 0, 90);
+        CombatHost.Do(host, "wait 1", "escape", "wait 0.5");
+        return host;
+    }
+
+    public string Do(params string[] commands)
+    {
+        return CombatHost.Do(Host, commands);
+    }
+
+    public void Dispose()
+    {
+        Host.Dispose();
+        Server.Dispose();
+        Directory.Delete(m_data, true);
+    }
+}
+
+[CollectionDefinition("battle")]
+public class BattleCollection : ICollectionFixture<BattleHost> { }
+
+[Collection("battle")]
+public class BattleTests
+{
+    readonly BattleHost m_run;
+
+    public BattleTests(BattleHost run) { m_run = run; }
+
+    [Fact]
+    public void TheDroneBaySendsOutItsWaveWhichFormsUpAndFightsTheMechs()
+    {
+        Assert.Contains("[world] Away: 5 structures and 0 walls built", m_run.Built);
+        string log = m_run.Host.Output;
+        int sent = log.IndexOf("[combat] drone_bay sends out wave1: drone, drone");
+        Assert.True(sent > log.IndexOf("[combat] 3 mechs dropped"), log);
+        Assert.True(log.IndexOf("[combat] wave1 in formation around drone_bay") > sent);
+        Assert.Matches(@"\[combat\] drone of drone_bay hits mech0", log);
+        Assert.Matches(@"\[combat\] drone of drone_bay destroyed by mech0[0-9_]+, 0 left", log);
+        // The drones hold the battle until they fall.
+        Assert.True(log.IndexOf("CombatStateLabel] Victory") > log.IndexOf(", 0 left"));
+    }
+
+    [Fact]
+    public void TheBeamReflectorSendsOnTheBeamOfTheTurretThatFeedsIt()
+    {
+        Assert.Matches(@"\[combat\] beam_reflector reflects the beam of beam_turret at mech0", m_run.Host.Output);
+    }
+
+    [Fact]
+    public void TheRepairGlobeHealsTheMechSentToItAndItsHintGoesWithIt()
+    {
+        Assert.Contains("[combat] repair_globe dropped at (8.0, 0.0, 8.0)", m_run.Dropped);
+        Assert.Contains("(button) 0", m_run.Dropped);
+        Assert.Contains("[FloatingText HealthPickup] +150", m_run.Picked);
+        Assert.DoesNotContain("(button) 0", m_run.Picked);
+    }
+
+    [Fact]
+    public void AFallenMechsAbilityButtonIsDead()
+    {
+        Assert.Contains("[combat] Ability Vanguard: dead", m_run.Host.Output);
+        Assert.Contains("[CombatStateLabel] Victory", m_run.Won);
+        Assert.DoesNotContain("[Exception]", m_run.Host.Output);
+    }
+}
+
+[Collection("abilities")]
+public class AbilityStateTests
+{
+    readonly AbilityHost m_run;
+
+    public AbilityStateTests(AbilityHost run) { m_run = run; }
+
+    [Fact]
+    public void AnAbilitysButtonIsActiveWhileItRunsAndReadyAfter()
+    {
+        string log = m_run.Host.Output;
+        int active = log.IndexOf("[combat] Ability Striker: active");
+        Assert.True(active > 0, log);
+        Assert.True(log.IndexOf("[combat] Ability Striker: ready") > active);
+    }
+}
+
+// A player still in the tutorial whose mechs are all wrecked: the attack is refused.
+public class NoMechsTests
+{
+    [Fact]
+    public void WithNoMechReadyTheAttackSaysSoAndPansToTheMechBay()
+    {
+        string data = Path.Combine(Path.GetTempPath(), "standin-data-" + Guid.NewGuid().ToString("N"));
+        CombatHost.CopyData(data, player =>
+        {
+            player["initial_targets"] = 0;
+            foreach (JsonNode mech in player["mechs"].AsArray()) mech["health"] = 0.0;
+        });
+        try
+        {
+            using (GameServer server = GameServer.Serving(data))
+            using (HostRun host = BattleHost.Start(server))
+            {
+                string world = CombatHost.Do(host, "wait 0.5");
+                string refused = CombatHost.Do(host, "tap Button Attack", "wait 2");
+                Assert.Contains("[Label Body] You have no mechs ready to fight. Repair them in the Mech Bay.", refused);
+                Assert.Contains("(camera) (20.0, 41.0, -14.4)", world);
+                // The camera goes over the mech bay (hangar01, at (20, 28)).
+                Assert.Contains("(camera) (20.0, 41.0, -6.4)", refused);
+                Assert.DoesNotContain("scene LoadScene", refused);
+            }
+        }
+        finally
+        {
+            Directory.Delete(data, true);
+        }
+    }
+}
