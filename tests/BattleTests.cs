@@ -161,3 +161,59 @@ public class NoMechsTests
         }
     }
 }
+
+// The campaign levels have no way in from the start (WorldInstance hides Button Levels, no scene
+// holds LevelClick): a level's attack runs here through its own classes, on the scenes that the
+// host builds, for the player that the start signs in.
+public class LevelTests : EngineTest
+{
+    static void Run(params utils.BatchJob[] jobs)
+    {
+        utils.Batch batch = new utils.Batch("test");
+        bool done = false;
+        batch.onComplete = ms => done = true;
+        foreach (utils.BatchJob job in jobs) batch.AddJob(job);
+        batch.Start();
+        Assert.True(RunUntil(() => done));
+    }
+
+    [Fact]
+    public void ALevelsAttackBuildsTheLevelsBaseInTheBattleScene()
+    {
+        StringWriter log = new StringWriter();
+        using (GameServer server = new GameServer())
+        {
+            Global.CYTATEC_URL = "https://api.game.example/";
+            Run(new InitProcessManager());
+            Run(new InitClientPLog(), new InitManifest());
+            Run(new InitConfig(), new InitLocalizer(), new InitTemplates());
+            bool ready = false;
+            net.CYTATEC.instance.OnInitSuccess += payload => { utils.TimeUtils.Init(long.Parse(payload["time"].ToString())); ready = true; };
+            net.CYTATEC.instance.init();
+            Assert.True(RunUntil(() => ready));
+            Run(new InitUser());
+            BrivoRix.Unity3d.SdkU3dManager.AccountInfo = new Platform.SDKAccountInfo();
+            System.Reflection.Assembly host = System.Reflection.Assembly.LoadFrom(Path.Combine(GameServer.Root, "host", "bin", "Debug", "net10.0", "Host.dll"));
+            EngineLoop.SceneBuilder = (Action<string>)Delegate.CreateDelegate(typeof(Action<string>), host.GetType("Program").GetMethod("BuildScene"));
+            Debug.Output = log;
+            try
+            {
+                CombatInstance.AttackLevel(1);
+                Assert.True(RunUntil(() => log.ToString().Contains("[AsyncSceneLoader] scene loaded"), 20f), log.ToString());
+                Assert.Contains("[world] Away: 3 structures and 3 walls built", log.ToString());
+                Assert.Equal(int.MaxValue, combat.CombatState.TargetUserId);
+                Assert.True(Levelstate.IsLevelCombat);
+                Assert.True(CombatInstance.Active());
+            }
+            finally
+            {
+                Debug.Output = Console.Out;
+                Levelstate.IsLevelCombat = false;
+                world.UserSerialization.load(null, world.UserSerialization.ELocation.Home);
+                world.Player.clearPlayer(world.UserSerialization.ELocation.Home);
+                net.CYTATEC.reset();
+                BrivoRix.Unity3d.SdkU3dManager.AccountInfo = null;
+            }
+        }
+    }
+}
