@@ -56,8 +56,9 @@ public class SpawnerAI : EnemyStructureAI
 	protected override void Update()
 	{
 		base.Update();
+		// A replay does not send waves of its own.
 		if (!m_enabled || m_wave == null || CombatState.instance == null || !CombatState.instance.AttackStarted ||
-		    CombatState.PhaseState != CombatState.EPhaseState.Active)
+		    CombatState.PhaseState != CombatState.EPhaseState.Active || CombatState.Mode == CombatState.EMode.Replay)
 		{
 			return;
 		}
