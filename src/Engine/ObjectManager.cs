@@ -53,6 +53,9 @@ namespace Engine
 		private List<GameObject> m_enemyUnits = new List<GameObject>();
 		private List<GameObject> m_enemyStructures = new List<GameObject>();
 		private Dictionary<int, int> m_mechGameIds = new Dictionary<int, int>();
+		// Each object's number in this battle, in the order the objects are first registered: a
+		// replay, whose objects are made anew, names them by it.
+		private List<int> m_gameIds = new List<int>();
 
 		public List<GameObject> PlayerUnits
 		{
@@ -79,6 +82,7 @@ namespace Engine
 			m_enemyUnits.Clear();
 			m_enemyStructures.Clear();
 			m_mechGameIds.Clear();
+			m_gameIds.Clear();
 		}
 
 		private Entry add(GameObject obj, bool player, bool structure)
@@ -94,6 +98,7 @@ namespace Engine
 				entry.store.obj = obj;
 				entry.store.unitAi = entry.unitAi;
 				m_entries[obj.GetInstanceID()] = entry;
+				if (!m_gameIds.Contains(obj.GetInstanceID())) m_gameIds.Add(obj.GetInstanceID());
 			}
 			entry.player = player;
 			entry.structure = structure;
@@ -283,6 +288,27 @@ namespace Engine
 				m_mechGameIds[id] = gameId;
 			}
 			return gameId;
+		}
+
+		public int getGameId(int id)
+		{
+			return m_gameIds.IndexOf(id);
+		}
+
+		// The instance id of the object of that number, 0 when there is none (yet).
+		public int getInstanceId(int gameId)
+		{
+			return gameId >= 0 && gameId < m_gameIds.Count ? m_gameIds[gameId] : 0;
+		}
+
+		// The instance id of the mech of that number, 0 when there is none (yet).
+		public int getMechInstanceId(int gameId)
+		{
+			foreach (KeyValuePair<int, int> kvp in m_mechGameIds)
+			{
+				if (kvp.Value == gameId) return kvp.Key;
+			}
+			return 0;
 		}
 
 		public void store()

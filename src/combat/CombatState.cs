@@ -8,14 +8,16 @@ namespace combat
 	// holds the state of one fought combat, from Init (the combat scene's start) to Dispose.
 	public class CombatState
 	{
-		// Live is the fought attack; nothing sets Default, Normal or Attack, so they name it too.
+		// Live is the fought attack; nothing sets Default, Normal or Attack, so they name it too, and
+		// Authority: the fought battle is the authority its replay follows (its mechs supply the
+		// damage that the replay syncs to).
 		public enum EMode
 		{
 			Live,
 			Replay,
 			Scout,
 			Visit,
-			Authority,
+			Authority = Live,
 			Default = Live,
 			Normal = Live,
 			Attack = Live,
@@ -157,6 +159,8 @@ namespace combat
 			instance = null;
 			Restarting = false;
 			IsAllianceDefenceTest = false;
+			BattleFromRevenge = 0;
+			RevengeTransactionKey = 0;
 		}
 
 		public static bool ScoutMode()
@@ -223,6 +227,7 @@ namespace combat
 		private void onUnitKilled(object data)
 		{
 			CombatDispatcher.UnitKilledData killed = data as CombatDispatcher.UnitKilledData;
+			if (killed != null) UnityEngine.Debug.Log("[combat] " + (killed.type ?? "mech") + " " + Engine.ObjectManager.instance.getGameId(killed.id) + " destroyed");
 			// Walls are not among the structures the damage counts (NumObjects).
 			Engine.ObjectManager.Entry entry = killed != null ? Engine.ObjectManager.instance.getEntry(killed.id) : null;
 			if (killed == null || !killed.tally || (entry != null && entry.unitAi is EnemyWallAI))

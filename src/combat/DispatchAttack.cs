@@ -5,8 +5,9 @@ using utils;
 namespace combat
 {
 	// Reports a finished attack to the server ("combat/attack"): the replay, what was destroyed,
-	// merit, damage, the win, battle points, the rating change and the mechs' state. The battle
-	// id of the reply is kept for the invasion record.
+	// merit, damage, the win, battle points, the rating change, the mechs' state and, for a
+	// revenge, the defence report it answers. The battle id of the reply is kept for the invasion
+	// record.
 	public class DispatchAttack : BatchJob
 	{
 		private Dictionary<string, object> m_args = new Dictionary<string, object>();
@@ -27,6 +28,8 @@ namespace combat
 			m_args.Add("hidden", hidden);
 			m_args.Add("target", CombatState.TargetUserId);
 			m_args.Add("sector", CombatState.MetaSectorId);
+			m_args.Add("irs", CombatState.BattleFromRevenge);
+			m_args.Add("trans", CombatState.RevengeTransactionKey);
 		}
 
 		public override void Perform()

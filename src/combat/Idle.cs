@@ -11,7 +11,8 @@ namespace combat
     // later one sends them to that point, where they fight what is in range. A special ability
     // armed from its button (Ability NAME) takes the next gesture as its targets instead. The
     // button shows its ability active while it runs, charges up once it is done, and is dead
-    // with its mech.
+    // with its mech. Each order is recorded; a replay takes no orders but plays the recorded ones
+    // (drop, move, useAbility).
     public class Idle : Engine.Layer
     {
         private const float TAP_DISTANCE = 0.05f;
@@ -22,7 +23,7 @@ namespace combat
         private static Dictionary<int, units.SpecialAbility> s_abilities = new Dictionary<int, units.SpecialAbility>();
         private static units.SpecialAbility s_armed;
         private units.DragSelector m_selector;
-        private List<units.SpecialAbility> m_running = new List<units.SpecialAbility>();
+        private static List<units.SpecialAbility> s_running = new List<units.SpecialAbility>();
 
         public override void init()
         {
@@ -41,18 +42,18 @@ namespace combat
             world.WorldInput.instance.OnMove -= onWorldInputMove;
             world.WorldInput.instance.OnEnd -= onWorldInputEnd;
             CombatDispatcher.instance.OnUnitKilled -= onUnitKilled;
-            foreach (units.SpecialAbility ability in m_running) ability.dispose();
-            m_running.Clear();
+            foreach (units.SpecialAbility ability in s_running) ability.dispose();
+            s_running.Clear();
             base.deinit();
         }
 
         public override void update(float time)
         {
-            foreach (units.SpecialAbility ability in m_running.ToArray())
+            foreach (units.SpecialAbility ability in s_running.ToArray())
             {
                 if (ability.update(time))
                 {
-                    m_running.Remove(ability);
+                    s_running.Remove(ability);
                     ability.dispose();
                     setStatus(ability.Owner, CombatUI.ACTIVE, false);
                     CombatUI.Instance.playAbilityChargeUp(ability.Owner);
@@ -99,19 +100,16 @@ namespace combat
         {
             if (m_selector != null)
             {
+                CombatState.Replay.addEvent(new combat.replay.Ability(s_armed.Owner, m_selector.Targets));
                 s_armed.Targets = m_selector.Targets;
-                if (s_armed.execute())
-                {
-                    m_running.Add(s_armed);
-                    setStatus(s_armed.Owner, CombatUI.ACTIVE, true);
-                }
+                useAbility(s_armed);
                 Debug.Log("[combat] " + s_armed.Template.Id + " over " + m_selector.Targets.Count + " points");
                 CombatUI.Instance.setAbilityToggle(0);
                 s_armed = null;
                 m_selector = null;
                 return;
             }
-            if ((pos - m_anchor).sqrMagnitude > TAP_DISTANCE || CombatState.PhaseState != CombatState.EPhaseState.Active)
+            if ((pos - m_anchor).sqrMagnitude > TAP_DISTANCE || CombatState.PhaseState != CombatState.EPhaseState.Active || CombatState.Mode == CombatState.EMode.Replay)
             {
                 return;
             }
@@ -122,20 +120,52 @@ namespace combat
             }
             else
             {
-                foreach (GameObject mech in new List<GameObject>(Engine.ObjectManager.instance.PlayerMechs))
-                {
-                    if (CombatDispatcher.instance.OnMove != null) CombatDispatcher.instance.OnMove(mech.GetInstanceID(), ground);
-                }
+                CombatState.Replay.addEvent(new combat.replay.Move(ground));
+                move(ground);
             }
         }
 
-        // Each mech that can fight drops in a pod around the point, with the damage it carries, and
-        // the battle counts it as taken in from now on.
+        public static void move(Vector3 ground)
+        {
+            foreach (GameObject mech in new List<GameObject>(Engine.ObjectManager.instance.PlayerMechs))
+            {
+                if (CombatDispatcher.instance.OnMove != null) CombatDispatcher.instance.OnMove(mech.GetInstanceID(), ground);
+            }
+        }
+
+        public static void useAbility(int owner, List<units.DragSelector.Target> targets)
+        {
+            units.SpecialAbility ability;
+            if (!s_abilities.TryGetValue(owner, out ability)) return;
+            ability.Targets = targets;
+            useAbility(ability);
+        }
+
+        private static void useAbility(units.SpecialAbility ability)
+        {
+            if (ability.execute())
+            {
+                s_running.Add(ability);
+                setStatus(ability.Owner, CombatUI.ACTIVE, true);
+            }
+        }
+
+        // The mechs that can fight are taken in from now on.
         private static void deploy(Vector3 ground)
         {
             Player player = Player.getPlayer(UserSerialization.ELocation.Home);
             CombatState.StartingMechData = player.MechData.save(true);
             List<Mech> mechs = player.MechData.getAvailableMechs(false);
+            List<float> damage = mechs.ConvertAll(m => player.MechData.getDamagePercent(m.Id));
+            CombatState.Replay.addEvent(new combat.replay.Drop(ground, mechs, damage));
+            drop(ground, mechs, damage);
+        }
+
+        // Each mech drops in a pod around the point, with the damage it carries (a replay's mechs
+        // report none to the player's own).
+        public static void drop(Vector3 ground, List<Mech> mechs, List<float> damage)
+        {
+            bool replay = CombatState.Mode == CombatState.EMode.Replay;
             for (int i = 0; i < mechs.Count; ++i)
             {
                 Mech mech = mechs[i];
@@ -144,7 +174,7 @@ namespace combat
                 obj.name = mech.Template.Id;
                 obj.transform.position = ground + Quaternion.Euler(0f, i * 360f / mechs.Count, 0f) * Vector3.forward * (mechs.Count > 1 ? 1.5f : 0f);
                 units.MechBodyModule body = obj.AddComponent<units.MechBodyModule>();
-                body.Mech = mech;
+                if (!replay) body.Mech = mech;
                 body.setBaseHealth((int)mech.Template.BaseHealth);
                 PlayerAI ai = obj.AddComponent<PlayerAI>();
                 ai.Template = mech.Template;
@@ -153,14 +183,14 @@ namespace combat
                     settings.ComponentTemplate component = settings.ComponentTemplate.getComponentTemplate(id);
                     if (component != null && component.Weapon != null) ai.Weapon = Weapon.Create(obj, WeaponTemplate.get(component.Weapon));
                 }
-                float damage = player.MechData.getDamagePercent(mech.Id) * mech.Template.BaseHealth;
-                if (damage > 0f) obj.SendMessage("StartingDamage", damage);
+                if (damage[i] > 0f) obj.SendMessage("StartingDamage", damage[i] * mech.Template.BaseHealth);
                 obj.SetActive(false);
                 units.DropPodMech.CreateDropPod(obj, i * 0.3f);
                 CombatState.Mechs.Add(mech);
                 CombatState.ReinforcementState.Add(0);
                 CombatState.instance.DeployTimes[mech.Id] = utils.TimeUtils.getServerTime();
-                if (mech.Template.SpecialAbility != null) addAbility(obj, mech);
+                if (mech.Template.SpecialAbility != null && replay) s_abilities[obj.GetInstanceID()] = units.SpecialAbility.create(obj, mech);
+                else if (mech.Template.SpecialAbility != null) addAbility(obj, mech);
             }
             Debug.Log("[combat] " + mechs.Count + " mechs dropped at " + ground);
         }

@@ -9,8 +9,8 @@ namespace world
     // in the scene: each structure from its template's prefab at its cell, facing its rotation, with
     // the state machine of the location (home or away), held in the WorldGrid. At home a structure
     // starts in its saved state ("Building,END": as Statemachine.serialize writes it) and carries its
-    // marker. A world loaded with active false (a replay) gets its state machines switched off: the
-    // recorded events move it instead. save() writes the home base back into a blob. Away
+    // marker. A world loaded with active false (a replay) keeps its state machines: a death moves
+    // them (Killed) as in the battle. save() writes the home base back into a blob. Away
     // structures and walls are fought over: each gets a body and an enemy brain.
     public class WorldSerializer
     {
@@ -68,7 +68,6 @@ namespace world
                 Engine.ObjectManager.instance.registerPlayerUnit(obj);
             }
             else ai = obj.AddComponent<units.AwayStateMachineAI>();
-            ai.enabled = active;
             if (location == UserSerialization.ELocation.Away) addCombat(obj, template, combatAI(template));
             units.CommandShipModule.addShipToObject(obj, template);
             obj.SendMessage("SetTemplateName", template.Id, SendMessageOptions.DontRequireReceiver);

@@ -6,7 +6,7 @@ namespace combat.phase
 {
 	// The battle itself: starts it on the first frame, then takes the player's input and runs
 	// the battle steps (and the hints' timers) until no enemy object that keeps the base from
-	// falling is left.
+	// falling is left; a replay runs until it has played the battle to its end.
 	public class Init : Phase
 	{
 		private bool m_started = false;
@@ -48,7 +48,11 @@ namespace combat.phase
 			Hints.Update(time);
 
 			bool defended = defenseLeft();
-			if (defended)
+			if (CombatState.Mode == CombatState.EMode.Replay && CombatState.Replay.Over)
+			{
+				combat.battleComplete(!defended);
+			}
+			else if (defended)
 			{
 				m_defended = true;
 			}

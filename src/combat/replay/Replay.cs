@@ -5,9 +5,12 @@ namespace combat.replay
 {
 	// The record of one battle: the events that a replay cannot compute again, each with the
 	// battle time it happened at. A fought battle records them; a replayed one plays them back
-	// as the battle time passes them.
+	// as the battle time passes them; its length is the fought battle's, at which it ends. Each
+	// second a fought battle records the mechs' damage (Sync).
 	public class Replay
 	{
+		private const float SYNC_SECONDS = 1.0f;
+
 		private class Entry
 		{
 			public float Time;
@@ -17,6 +20,8 @@ namespace combat.replay
 		private List<Entry> m_events = new List<Entry>();
 		private float m_time = 0.0f;
 		private int m_next = 0;
+		private float m_length = 0.0f;
+		private float m_sync = 0.0f;
 
 		public string AttackerName = string.Empty;
 		public string AttackerRating = string.Empty;
@@ -32,6 +37,25 @@ namespace combat.replay
 					m_events[m_next++].Event.play();
 				}
 			}
+			else if (m_time >= m_sync)
+			{
+				m_sync = m_time + SYNC_SECONDS;
+				object mechs = string.Empty;
+				if (units.states.StateDispatcher.instance.OnGetSync != null)
+				{
+					units.states.StateDispatcher.instance.OnGetSync(0, ref mechs);
+				}
+				if ((string)mechs != string.Empty)
+				{
+					addEvent(new Sync((string)mechs));
+				}
+			}
+		}
+
+		// A replay has played to the end of the battle it was recorded from.
+		public bool Over
+		{
+			get { return m_next >= m_events.Count && m_time >= m_length; }
 		}
 
 		public void addEvent(ReplayEvent evnt)
@@ -59,9 +83,12 @@ namespace combat.replay
 			}
 			Dictionary<string, object> ret = new Dictionary<string, object>();
 			ret["events"] = events;
-			ret["name"] = AttackerName;
-			ret["rating"] = AttackerRating;
-			ret["rank"] = AttackerRank;
+			ret["length"] = m_time;
+			// The attacker is the player who fought it.
+			world.Player player = world.Player.getPlayer(world.UserSerialization.ELocation.Home);
+			ret["name"] = net.CYTATEC.instance.getUserName();
+			ret["rating"] = player.Rating.ToString();
+			ret["rank"] = player.CommandRank.ToString();
 			return ret;
 		}
 
@@ -75,6 +102,8 @@ namespace combat.replay
 			replay.AttackerName = data.ContainsKey("name") ? System.Convert.ToString(data["name"]) : string.Empty;
 			replay.AttackerRating = data.ContainsKey("rating") ? System.Convert.ToString(data["rating"]) : string.Empty;
 			replay.AttackerRank = data.ContainsKey("rank") ? System.Convert.ToString(data["rank"]) : string.Empty;
+			replay.m_length = data.ContainsKey("length") ? System.Convert.ToSingle(data["length"]) : 0.0f;
+			Sync last = null;
 			List<object> events = data.ContainsKey("events") ? data["events"] as List<object> : null;
 			if (events != null)
 			{
@@ -88,6 +117,11 @@ namespace combat.replay
 						entry.Time = System.Convert.ToSingle(e["_t"]);
 						entry.Event = evnt;
 						replay.m_events.Add(entry);
+						if (evnt is Sync)
+						{
+							if (last != null) last.Next = (Sync)evnt;
+							last = (Sync)evnt;
+						}
 					}
 				}
 			}
