@@ -17,13 +17,14 @@ namespace world
         public const string KEY_STRUCTURES = "structures";
         public const string KEY_WALLS = "walls";
         public const string KEY_TEMPLATE = "template";
+        public const string KEY_MARKERS = "markers";
 
         public static void load(object worldBlob, UserSerialization.ELocation location, bool active)
         {
             Dictionary<string, object> blob = worldBlob as Dictionary<string, object>;
             if (blob == null) return;
 
-            int structures = 0, walls = 0;
+            int structures = 0, walls = 0, markers = 0;
             if (blob.ContainsKey(KEY_STRUCTURES))
             {
                 foreach (object entry in (List<object>)blob[KEY_STRUCTURES])
@@ -40,7 +41,14 @@ namespace world
                     walls++;
                 }
             }
-            Debug.Log("[world] " + location + ": " + structures + " structures and " + walls + " walls built");
+            if (location == UserSerialization.ELocation.Home && blob.ContainsKey(KEY_MARKERS))
+            {
+                foreach (object entry in (List<object>)blob[KEY_MARKERS])
+                {
+                    createMechMarker((Dictionary<string, object>)entry, ++markers);
+                }
+            }
+            Debug.Log("[world] " + location + ": " + structures + " structures and " + walls + " walls built" + (markers > 0 ? ", " + markers + " mech markers" : ""));
         }
 
         public static GameObject createStructure(Dictionary<string, object> data, UserSerialization.ELocation location, bool active)
@@ -94,6 +102,19 @@ namespace world
             }
             blob[KEY_STRUCTURES] = structures;
             return blob;
+        }
+
+        // A mech fallen in the home base ({"x", "y", "d": the marker's data, units.MechMarkerModule}):
+        // its marker, with a tap proxy ("Mech Marker N") that stands for tapping it.
+        private static void createMechMarker(Dictionary<string, object> data, int n)
+        {
+            GameObject obj = new GameObject("MechMarker");
+            obj.transform.position = new Vector3(getInt(data, "x"), 0f, getInt(data, "y"));
+            obj.AddComponent<units.MechMarkerModule>();
+            obj.SendMessage("Deserialize", data);
+            GameObject tap = utils.UnityUtils.createUIObject("UI/Game/MechMarker");
+            tap.name = "Mech Marker " + n;
+            utils.NGUIUtils.setClick(tap, () => obj.SendMessage(units.MechMarkerModule.CLICKED), true);
         }
 
         // Away walls can be broken in battle: they carry the wall module that keeps WallManager and

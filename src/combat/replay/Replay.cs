@@ -6,7 +6,7 @@ namespace combat.replay
 	// The record of one battle: the events that a replay cannot compute again, each with the
 	// battle time it happened at. A fought battle records them; a replayed one plays them back
 	// as the battle time passes them; its length is the fought battle's, at which it ends. Each
-	// second a fought battle records the mechs' damage (Sync).
+	// second a fought battle records the mechs' damage (Sync) when it has changed.
 	public class Replay
 	{
 		private const float SYNC_SECONDS = 1.0f;
@@ -22,6 +22,7 @@ namespace combat.replay
 		private int m_next = 0;
 		private float m_length = 0.0f;
 		private float m_sync = 0.0f;
+		private string m_synced = string.Empty;
 
 		public string AttackerName = string.Empty;
 		public string AttackerRating = string.Empty;
@@ -45,9 +46,10 @@ namespace combat.replay
 				{
 					units.states.StateDispatcher.instance.OnGetSync(0, ref mechs);
 				}
-				if ((string)mechs != string.Empty)
+				if ((string)mechs != string.Empty && (string)mechs != m_synced)
 				{
-					addEvent(new Sync((string)mechs));
+					m_synced = (string)mechs;
+					addEvent(new Sync(m_synced));
 				}
 			}
 		}
