@@ -15,17 +15,25 @@ public sealed class HostRun : IDisposable
     readonly Process m_process;
     readonly StringBuilder m_output = new StringBuilder();
 
+    public readonly string Home = Path.Combine(Path.GetTempPath(), "standin-host-" + Guid.NewGuid().ToString("N"));
+
     // account: the SDK account that signs in (STANDIN_ACCOUNT); none: the seeded player's. speed:
     // STANDIN_SPEED, how many times faster than real time the frames run. scene: the first scene
-    // to build (none: the loading scene).
-    public HostRun(string server, string account = null, string speed = null, string scene = null)
+    // to build (none: the loading scene). prefs: the PlayerPrefs file that the device holds as the
+    // host starts.
+    public HostRun(string server, string account = null, string speed = null, string scene = null, string prefs = null)
     {
+        if (prefs != null)
+        {
+            Directory.CreateDirectory(Home);
+            File.WriteAllText(Path.Combine(Home, "playerprefs.txt"), prefs);
+        }
         string dll = Path.Combine(GameServer.Root, "host", "bin", "Debug", "net10.0", "Host.dll");
         ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + dll + "\"" + (scene != null ? " " + scene : "")) { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
         start.Environment["STANDIN_SERVER"] = server;
         if (account != null) start.Environment["STANDIN_ACCOUNT"] = account;
         if (speed != null) start.Environment["STANDIN_SPEED"] = speed;
-        start.Environment["STANDIN_HOME"] = Path.Combine(Path.GetTempPath(), "standin-host-" + Guid.NewGuid().ToString("N"));
+        start.Environment["STANDIN_HOME"] = Home;
         m_process = Process.Start(start);
         m_process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (m_output) m_output.AppendLine(e.Data); };
         m_process.BeginOutputReadLine();
