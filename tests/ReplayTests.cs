@@ -250,3 +250,50 @@ public class RevengeTests
         Assert.Single(Regex.Matches(m_run.Server.Log, @"\[rpc\] player/buy_attack"));
     }
 }
+
+// The news of what the player unlocks (player/set_player_news) is kept by the server: a player read
+// again holds it. Against a server of its own, a player signed in and read as the start does.
+public class NewsTests : EngineTest
+{
+    [Fact]
+    public void TheNewsOfAComponentSlotUnlockedIsKeptByTheServer()
+    {
+        using (GameServer server = new GameServer())
+        {
+            Global.CYTATEC_URL = "https://api.game.example/";
+            Run(new InitProcessManager());
+            Run(new InitManifest());
+            Run(new InitConfig(), new InitLocalizer(), new InitTemplates());
+            bool ready = false;
+            net.CYTATEC.instance.OnInitSuccess += payload => { utils.TimeUtils.Init(long.Parse(payload["time"].ToString())); ready = true; };
+            net.CYTATEC.instance.init();
+            Assert.True(RunUntil(() => ready));
+            Run(new InitUser());
+            world.Player.clearPlayer(world.UserSerialization.ELocation.Home);
+            world.WorldDispatcher.Init();
+
+            // A slot's unlock, started and then finished at once: the slot is news.
+            settings.BalanceSettings.LoadoutSlot weapon = settings.BalanceSettings.getLoadoutSlot("Weapon");
+            world.ResearchData research = new world.ResearchData();
+            Assert.True(research.startUnlock(weapon, "1"));
+            research.load(new System.Collections.Generic.Dictionary<string, object> { { "Weapon.1.1", utils.TimeUtils.getServerTime() } });
+            Assert.True(research.completeUpgrade(weapon, "1", 1, true, false));
+            Assert.True(RunUntil(() => server.Log.Contains("[rpc] player/set_player_news")), server.Log);
+            Run(new InitUser());
+            world.Player.clearPlayer(world.UserSerialization.ELocation.Home);
+            Assert.Contains("\"1:Weapon:1\"", MiniJSON.Json.Serialize(world.Player.getPlayer().save()));
+            world.WorldDispatcher.Dispose();
+            net.CYTATEC.reset();
+        }
+    }
+
+    static void Run(params utils.BatchJob[] jobs)
+    {
+        utils.Batch batch = new utils.Batch("test");
+        bool done = false;
+        batch.onComplete = ms => done = true;
+        foreach (utils.BatchJob job in jobs) batch.AddJob(job);
+        batch.Start();
+        Assert.True(RunUntil(() => done));
+    }
+}
