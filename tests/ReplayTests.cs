@@ -12,7 +12,7 @@ public sealed class ReplayHost : IDisposable
 {
     public readonly GameServer Server = new GameServer();
     public readonly HostRun Host;
-    public readonly string Fought, Reports, Watching, Faster, Watched, Refused, Defence, DefenceLeft, Marker, MarkerReplay;
+    public readonly string Fought, Reports, Gone, Watching, Faster, Watched, Refused, Defence, DefenceLeft, Marker, MarkerReplay;
 
     public ReplayHost()
     {
@@ -23,6 +23,7 @@ public sealed class ReplayHost : IDisposable
         Fought = Host.Output.Substring(at);
         Do("wait 8", "escape", "wait 0.5");
         Reports = Do("tap 2 Log", "wait 1", "tap Tab 1", "wait 1");
+        Gone = Do("tap Row 1/RungLog/Button04", "wait 2");
         Watching = Do("tap Row 0/RungLog/Button04", "wait 8");
         Faster = Do("tap Button Speed", "wait 2");
         Until("scene loaded for user 10001", "wait 1");
@@ -117,6 +118,14 @@ public class ReplayTests
         Assert.Contains("[engine] scene WorldScene", m_run.Watched);
         // Watching keeps nothing: no battle is reported.
         Assert.Single(Regex.Matches(m_run.Server.Log, @"\[rpc\] combat/attack"));
+    }
+
+    [Fact]
+    public void AReportWhoseReplayIsNoLongerHeldLeavesThePlayerInTheWorld()
+    {
+        Assert.Contains("[replay] no replay replay-", m_run.Server.Log);
+        Assert.Contains("--- screen: WorldScene", m_run.Gone);
+        Assert.DoesNotContain("scene Fatal", m_run.Host.Output);
     }
 
     [Fact]

@@ -80,14 +80,16 @@ namespace GameServer
             return result;
         }
 
-        // A replay by its key: the events and the user record of the base it was fought on.
+        // A replay by its key: the events and the user record of the base it was fought on (the
+        // seeded reports of the player's attacks name replays that are not held).
         JsonNode GetReplay(Call c)
         {
             string key = Json.Str(c.Args["key"]) ?? "";
             if (Replays[key] is not JsonObject kept)
             {
+                // The reply holds no user: Replay.play leaves it there.
                 Console.WriteLine("[replay] no replay " + key);
-                return Fail(c, ERROR_MALFORMED_REQUEST);
+                return new JsonObject();
             }
             long user = Json.Long(kept["user"]);
             JsonNode record = user == UserId ? new JsonObject { ["id"] = UserId, ["name"] = m_user["name"].DeepClone(), ["data"] = m_user["data"].DeepClone() }
