@@ -125,6 +125,12 @@ public class SpawnerAI : EnemyStructureAI
 		if (data == FORMATION_COMPLETE && m_units.Contains(id) && ++m_formed == m_units.Count)
 		{
 			Debug.Log("[combat] " + m_wave.Id + " in formation around " + Template.Id);
+			// The wave in formation is let loose: each unit takes up its own fight (EnemyAI.Activate).
+			foreach (int unit in m_units)
+			{
+				ObjectManager.Entry entry = ObjectManager.instance.getEntry(unit);
+				if (entry != null) entry.obj.SendMessage("Activate", SendMessageOptions.DontRequireReceiver);
+			}
 		}
 	}
 }

@@ -29,7 +29,8 @@ public sealed class BattleHost : IDisposable
         Host = Start(Server);
         Built = Do("tap Button Attack", "wait 3", "tap Sector 3", "wait 2", "tap Button Sector Attack", "wait 8");
         Do("drag 640 100 640 100", "wait 1");
-        Dropped = CombatHost.Until(Host, "repair_globe dropped", "wait 0.5");
+        // The hint comes up a step after the drop.
+        Dropped = CombatHost.Until(Host, "repair_globe dropped", "wait 0.5") + Do("wait 0.2");
         // The globe at (8, 0, 8) is at (426, 300) on the screen of the battle's camera.
         Do("drag 426 300 426 300");
         Picked = CombatHost.Until(Host, "HealthPickup", "wait 0.5");
@@ -79,11 +80,12 @@ public class BattleTests
     {
         Assert.Contains("[world] Away: 5 structures and 0 walls built", m_run.Built);
         string log = m_run.Host.Output;
-        int sent = log.IndexOf("[combat] drone_bay sends out wave1: drone, drone");
+        int sent = log.IndexOf("[combat] drone_bay sends out wave1: drone, drone, tank");
         Assert.True(sent > log.IndexOf("[combat] 3 mechs dropped"), log);
         Assert.True(log.IndexOf("[combat] wave1 in formation around drone_bay") > sent);
         Assert.Matches(@"\[combat\] drone of drone_bay hits mech0", log);
-        Assert.Matches(@"\[combat\] drone of drone_bay destroyed by mech0[0-9_]+, 0 left", log);
+        Assert.Matches(@"\[combat\] tank of drone_bay hits mech0", log);
+        Assert.Matches(@"\[combat\] (drone|tank) of drone_bay destroyed by mech0[0-9_]+, 0 left", log);
         // The drones hold the battle until they fall.
         Assert.True(log.IndexOf("CombatStateLabel] Victory") > log.IndexOf(", 0 left"));
     }

@@ -18,6 +18,8 @@ namespace settings
 
 		public combat.WeaponTemplate Weapon;
 		public int Health;
+		// The brain of the enemy's prefab (EnemyAI, EnemyTankAI ...): "AI" names its class.
+		public System.Type AI = typeof(EnemyAI);
 
 		private List<Death> m_deaths = new List<Death>();
 
@@ -32,6 +34,8 @@ namespace settings
 				readUnit(t, entry.Key, data);
 				t.Weapon = combat.WeaponTemplate.get(getPossibleString(data, "Weapon"));
 				t.Health = getPossibleInt(data, "Health");
+				string ai = getPossibleString(data, "AI");
+				if (ai != null) t.AI = System.Type.GetType(ai);
 				List<object> deaths = data.ContainsKey("Deaths") ? data["Deaths"] as List<object> : null;
 				if (deaths != null)
 				{

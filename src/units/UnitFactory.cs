@@ -46,13 +46,13 @@ namespace units
 		}
 
 		// An enemy unit of the template at pos, with its body (the template's health) and its brain
-		// (EnemyAI) holding the template's weapon.
+		// (the template's EnemyAI class) holding the template's weapon.
 		public static GameObject createEnemy(EnemyTemplate template, Vector3 pos)
 		{
 			GameObject obj = instantiate(template.Template, template.Id);
 			obj.transform.position = pos;
 			obj.AddComponent<BodyModule>().setBaseHealth(template.Health);
-			obj.AddComponent<EnemyAI>().Template = template;
+			((EnemyAI)obj.AddComponent(template.AI)).Template = template;
 			if (OnObjectCreated != null) OnObjectCreated(obj);
 			return obj;
 		}
