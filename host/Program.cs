@@ -189,6 +189,7 @@ public static class Program
                 else { input.value = string.Join(" ", all, n + 2, all.Length - n - 2); input.Submit(); }
                 return true;
             case "escape": Input.PressKey(KeyCode.Escape); return true;
+            case "menu": Input.PressKey(KeyCode.Menu); return true;
             case "drag":
                 float[] at = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries).Skip(1)
                     .Select(w => float.TryParse(w, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float v) ? v : float.NaN).ToArray();
@@ -209,7 +210,7 @@ public static class Program
             case "wait": Wait(words.Length > 1 && float.TryParse(words[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float s) ? s : 1f); return true;
             case "show": Show(); return true;
             case "quit": return false;
-            default: Console.WriteLine("[host] commands: tap NAME, type NAME TEXT, escape, drag X1 Y1 X2 Y2, press X Y SECONDS, wait SECONDS, show, quit"); return true;
+            default: Console.WriteLine("[host] commands: tap NAME, type NAME TEXT, escape, menu, drag X1 Y1 X2 Y2, press X Y SECONDS, wait SECONDS, show, quit"); return true;
         }
     }
 

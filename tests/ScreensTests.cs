@@ -243,7 +243,7 @@ public class WorldScreensTests
         Assert.Contains("[Music] 0%", links);
         Assert.Contains("[engine] Java com.zenvalor.brivorix.unisdk4UnityPlugin.GmBridgePlugin.OpenGMPage", links);
         Assert.Contains("SdkU3d stand-in: ntShowCompactView True", links);
-        string again = m_world.Do("tap Button Close", "wait 1", "tap Button Settings", "wait 1");
+        string again = m_world.Do("tap Button Close", "wait 1", "menu", "wait 1");
         Assert.Contains("[SFX] 0%", again);
         m_world.Do("tap Music", "tap SFX", "tap Button Close", "wait 1");
         Assert.Contains("[rpc] user/redeemGift", m_world.Server.Log);
