@@ -221,7 +221,7 @@ public class AllianceInboxTests : IClassFixture<WorldHost>
 // alliance button explains; a player banned from the chat can't speak.
 public class AllianceGateTests
 {
-    static string World(Action<System.Text.Json.Nodes.JsonObject> change, params string[] commands)
+    internal static string World(Action<System.Text.Json.Nodes.JsonObject> change, params string[] commands)
     {
         string data = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "standin-data-" + Guid.NewGuid().ToString("N"));
         CombatHost.CopyData(data, player => { });

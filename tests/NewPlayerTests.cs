@@ -78,3 +78,19 @@ public class NewPlayerTests : IClassFixture<NewPlayerHost>
         Assert.Contains("[Label Body] That name is already taken.", m_player.NameInUse);
     }
 }
+
+// After the second win in a row and before the first win on the map (tutorial step 8), the world asks
+// for an attack: the configuration's genericBase sequence.
+public class TutorialPromptTests
+{
+    [Fact]
+    public void BeforeTheFirstWinOnTheMapTheWorldAsksForAnAttack()
+    {
+        string screen = AllianceGateTests.World(r =>
+        {
+            var done = r["data"]["player"]["tutorial"]["done"].AsArray();
+            done.Remove(System.Linq.Enumerable.First(done, n => (int)n == 8));
+        }, "wait 1");
+        Assert.Contains("[TutorialText/Label] Attack another base: tap Attack.", screen);
+    }
+}
