@@ -232,14 +232,8 @@ public class AllianceGateTests
         using (GameServer server = GameServer.Serving(data))
         using (HostRun host = new HostRun(server.Url))
         {
-            for (int i = 0; i < 40 && !host.Output.Contains("(button) Button Start"); i++)
-            {
-                host.Send("wait 0.5", "show");
-                Thread.Sleep(700);
-            }
-            host.Send("tap Button Start");
-            host.WaitFor("[AsyncSceneLoader] scene loaded", 0, 90);
-            return CombatHost.Do(host, commands);
+            host.Start();
+            return host.Do(commands);
         }
     }
 

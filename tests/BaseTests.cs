@@ -141,13 +141,7 @@ public class BaseReturnTests
     static HostRun EnterWorld(GameServer server)
     {
         HostRun host = new HostRun(server.Url);
-        for (int i = 0; i < 40 && !host.Output.Contains("(button) Button Start"); i++)
-        {
-            host.Send("wait 0.5", "show");
-            Thread.Sleep(700);
-        }
-        host.Send("tap Button Start");
-        host.WaitFor("[AsyncSceneLoader] scene loaded", 0, 90);
+        host.Start();
         host.Send("wait 1", "escape", "wait 0.5");
         return host;
     }

@@ -26,7 +26,7 @@ public sealed class BattleHost : IDisposable
         string config = Path.Combine(m_data, "configuration", "config.964.json");
         File.WriteAllText(config, File.ReadAllText(config).Replace("\"Percent\": 20.0,", "\"Percent\": 100.0,"));
         Server = GameServer.Serving(m_data);
-        Host = Start(Server);
+        Host = ReplayHost.Started(Server, null);
         Built = Do("tap Button Attack", "wait 3", "tap Sector 3", "wait 2", "tap Button Sector Attack", "wait 8");
         Do("drag 640 100 640 100", "wait 1");
         // The hint comes up a step after the drop.
@@ -37,24 +37,9 @@ public sealed class BattleHost : IDisposable
         Won = CombatHost.Until(Host, "CombatStateLabel", "wait 1");
     }
 
-    // A host started on the server, signed in and in the world, the survey closed.
-    public static HostRun Start(GameServer server)
-    {
-        HostRun host = new HostRun(server.Url, null, "10");
-        for (int i = 0; i < 40 && !host.Output.Contains("(button) Button Start"); i++)
-        {
-            host.Send("wait 0.5", "show");
-            System.Threading.Thread.Sleep(300);
-        }
-        host.Send("tap Button Start", "wait 3");
-        host.WaitFor("[AsyncSceneLoader] scene loaded", 0, 90);
-        CombatHost.Do(host, "wait 1", "escape", "wait 0.5");
-        return host;
-    }
-
     public string Do(params string[] commands)
     {
-        return CombatHost.Do(Host, commands);
+        return Host.Do(commands);
     }
 
     public void Dispose()
@@ -146,10 +131,10 @@ public class NoMechsTests
         try
         {
             using (GameServer server = GameServer.Serving(data))
-            using (HostRun host = BattleHost.Start(server))
+            using (HostRun host = ReplayHost.Started(server, null))
             {
-                string world = CombatHost.Do(host, "wait 0.5");
-                string refused = CombatHost.Do(host, "tap Button Attack", "wait 2");
+                string world = host.Do("wait 0.5");
+                string refused = host.Do("tap Button Attack", "wait 2");
                 Assert.Contains("[Label Body] You have no mechs ready to fight. Repair them in the Mech Bay.", refused);
                 Assert.Contains("(camera) (20.0, 41.0, -14.4)", world);
                 // The camera goes over the mech bay (hangar01, at (20, 28)).
@@ -169,31 +154,14 @@ public class NoMechsTests
 // host builds, for the player that the start signs in.
 public class LevelTests : EngineTest
 {
-    static void Run(params utils.BatchJob[] jobs)
-    {
-        utils.Batch batch = new utils.Batch("test");
-        bool done = false;
-        batch.onComplete = ms => done = true;
-        foreach (utils.BatchJob job in jobs) batch.AddJob(job);
-        batch.Start();
-        Assert.True(RunUntil(() => done));
-    }
-
     [Fact]
     public void ALevelsAttackBuildsTheLevelsBaseInTheBattleScene()
     {
         StringWriter log = new StringWriter();
         using (GameServer server = new GameServer())
         {
-            Global.CYTATEC_URL = "https://api.game.example/";
-            Run(new InitProcessManager());
-            Run(new InitClientPLog(), new InitManifest());
-            Run(new InitConfig(), new InitLocalizer(), new InitTemplates());
-            bool ready = false;
-            net.CYTATEC.instance.OnInitSuccess += payload => { utils.TimeUtils.Init(long.Parse(payload["time"].ToString())); ready = true; };
-            net.CYTATEC.instance.init();
-            Assert.True(RunUntil(() => ready));
-            Run(new InitUser());
+            SignIn();
+            RunBatch(new InitClientPLog());
             BrivoRix.Unity3d.SdkU3dManager.AccountInfo = new Platform.SDKAccountInfo();
             System.Reflection.Assembly host = System.Reflection.Assembly.LoadFrom(Path.Combine(GameServer.Root, "host", "bin", "Debug", "net10.0", "Host.dll"));
             EngineLoop.SceneBuilder = (Action<string>)Delegate.CreateDelegate(typeof(Action<string>), host.GetType("Program").GetMethod("BuildScene"));

@@ -17,13 +17,7 @@ public sealed class CombatHost : IDisposable
     public CombatHost()
     {
         Host = new HostRun(Server.Url, null, "10");
-        for (int i = 0; i < 40 && !Host.Output.Contains("(button) Button Start"); i++)
-        {
-            Host.Send("wait 0.5", "show");
-            System.Threading.Thread.Sleep(300);
-        }
-        Host.Send("tap Button Start", "wait 3");
-        Host.WaitFor("[AsyncSceneLoader] scene loaded", 0, 90);
+        Host.Start();
         World = Do("wait 1", "escape", "wait 0.5");
         Visit = Do("tap 2 Log", "wait 1", "tap Tab 1", "wait 1", "tap Row 0/RungLog", "wait 1", "tap Button Visit", "wait 8");
         VisitLeft = Do("tap Button Quit", "wait 0.5", "tap Button Yes", "wait 10", "escape", "wait 0.5");
@@ -45,18 +39,7 @@ public sealed class CombatHost : IDisposable
 
     public string Do(params string[] commands)
     {
-        return Do(Host, commands);
-    }
-
-    public static string Do(HostRun host, params string[] commands)
-    {
-        HostRun Host = host;
-        int at = Host.Output.Length;
-        Host.Send(commands);
-        Host.Send("show");
-        int shown = Host.WaitFor("--- screen:", at, 120);
-        Host.WaitFor("\n---", shown + 5, 30);
-        return Host.Output.Substring(at);
+        return Host.Do(commands);
     }
 
     // A copy of data/ in the folder, whose seeded player the change edits.
@@ -84,7 +67,7 @@ public sealed class CombatHost : IDisposable
     {
         for (int i = 0; i < 60; i++)
         {
-            string screen = Do(host, step);
+            string screen = host.Do(step);
             if (screen.Contains(text)) return screen;
         }
         throw new TimeoutException("no " + text + " in:\n" + host.Output);
@@ -227,13 +210,7 @@ public sealed class AbilityHost : IDisposable
         });
         Server = GameServer.Serving(m_data);
         Host = new HostRun(Server.Url, null, "10");
-        for (int i = 0; i < 40 && !Host.Output.Contains("(button) Button Start"); i++)
-        {
-            Host.Send("wait 0.5", "show");
-            System.Threading.Thread.Sleep(300);
-        }
-        Host.Send("tap Button Start", "wait 3");
-        Host.WaitFor("[AsyncSceneLoader] scene loaded", 0, 90);
+        Host.Start();
         Do("wait 1", "escape", "wait 0.5", "tap Button Attack", "wait 3", "tap Sector 1", "wait 2", "tap Button Sector Attack", "wait 8");
         Dropped = Do("drag 640 100 640 100", "wait 2");
         Decoy = Do("tap Power decoyRig", "wait 2");
@@ -242,7 +219,7 @@ public sealed class AbilityHost : IDisposable
 
     public string Do(params string[] commands)
     {
-        return CombatHost.Do(Host, commands);
+        return Host.Do(commands);
     }
 
     public void Dispose()
@@ -307,18 +284,12 @@ public sealed class TutorialHost : IDisposable
         });
         Server = GameServer.Serving(m_data);
         Host = new HostRun(Server.Url, null, "10");
-        for (int i = 0; i < 40 && !Host.Output.Contains("(button) Button Start"); i++)
-        {
-            Host.Send("wait 0.5", "show");
-            System.Threading.Thread.Sleep(300);
-        }
-        Host.Send("tap Button Start", "wait 3");
-        Host.WaitFor("[AsyncSceneLoader] scene loaded", 0, 90);
-        CombatHost.Do(Host, "wait 1", "escape", "wait 0.5");
-        Asked = CombatHost.Do(Host, "tap Button Attack", "wait 1");
-        Repair = CombatHost.Do(Host, "tap Button Yes", "wait 2");
-        Battle = CombatHost.Do(Host, "escape", "wait 1", "tap Button Attack", "wait 1", "tap Button No", "wait 8");
-        CombatHost.Do(Host, "drag 640 100 640 100", "wait 5");
+        Host.Start();
+        Host.Do("wait 1", "escape", "wait 0.5");
+        Asked = Host.Do("tap Button Attack", "wait 1");
+        Repair = Host.Do("tap Button Yes", "wait 2");
+        Battle = Host.Do("escape", "wait 1", "tap Button Attack", "wait 1", "tap Button No", "wait 8");
+        Host.Do("drag 640 100 640 100", "wait 5");
         Won = CombatHost.Until(Host, "CombatStateLabel", "wait 1");
     }
 

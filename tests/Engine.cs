@@ -23,6 +23,32 @@ public abstract class EngineTest : IDisposable
         return EngineLoop.RunUntil(condition, seconds);
     }
 
+    // Runs the jobs as one batch, as the start does, to its end.
+    protected static void RunBatch(params utils.BatchJob[] jobs)
+    {
+        utils.Batch batch = new utils.Batch("test");
+        bool done = false;
+        batch.onComplete = ms => done = true;
+        foreach (utils.BatchJob job in jobs) batch.AddJob(job);
+        batch.Start();
+        Assert.True(RunUntil(() => done));
+    }
+
+    // The start's batch against the server stand-in up to the player: the manifest, the
+    // configuration, texts and templates, the session, the player read.
+    protected static void SignIn()
+    {
+        Global.CYTATEC_URL = "https://api.game.example/";
+        RunBatch(new InitProcessManager());
+        RunBatch(new InitManifest());
+        RunBatch(new InitConfig(), new InitLocalizer(), new InitTemplates());
+        bool ready = false;
+        net.CYTATEC.instance.OnInitSuccess += payload => { utils.TimeUtils.Init(long.Parse(payload["time"].ToString())); ready = true; };
+        net.CYTATEC.instance.init();
+        Assert.True(RunUntil(() => ready));
+        RunBatch(new InitUser());
+    }
+
     public void Dispose()
     {
         EngineLoop.Reset();

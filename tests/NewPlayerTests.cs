@@ -14,13 +14,7 @@ public sealed class NewPlayerHost : IDisposable
     public NewPlayerHost()
     {
         Host = new HostRun(Server.Url, "new-recruit");
-        for (int i = 0; i < 40 && !Host.Output.Contains("(button) Button Start"); i++)
-        {
-            Host.Send("wait 0.5", "show");
-            Thread.Sleep(700);
-        }
-        Host.Send("tap Button Start");
-        Host.WaitFor("[tutorial] openingCine runs", 0, 120);
+        Host.Start("[tutorial] openingCine runs", 120);
         Do("tap TutorialText", "wait 0.5", "tap TutorialText", "wait 0.5");
         EmptyName = Do("type Label Name", "tap Button", "wait 0.5");
         Do("tap Button OK", "wait 0.5");
@@ -30,12 +24,7 @@ public sealed class NewPlayerHost : IDisposable
 
     public string Do(params string[] commands)
     {
-        int at = Host.Output.Length;
-        Host.Send(commands);
-        Host.Send("show");
-        int shown = Host.WaitFor("--- screen:", at, 120);
-        Host.WaitFor("\n---", shown + 5, 30);
-        return Host.Output.Substring(at);
+        return Host.Do(commands);
     }
 
     public void Dispose()

@@ -75,29 +75,11 @@ public class RankRuleTests : EngineTest, IDisposable
 
     public RankRuleTests()
     {
-        Global.CYTATEC_URL = "https://api.game.example/";
-        Run(new InitProcessManager());
-        Run(new InitManifest());
-        Run(new InitConfig(), new InitLocalizer(), new InitTemplates());
-        bool ready = false;
-        net.CYTATEC.instance.OnInitSuccess += payload => { utils.TimeUtils.Init(long.Parse(payload["time"].ToString())); ready = true; };
-        net.CYTATEC.instance.init();
-        Assert.True(RunUntil(() => ready));
-        Run(new InitUser());
+        SignIn();
         world.Player.clearPlayer(world.UserSerialization.ELocation.Home);
         m_player = world.Player.getPlayer();
         world.WorldDispatcher.Init();
         new Engine.LayerManager();
-    }
-
-    static void Run(params utils.BatchJob[] jobs)
-    {
-        utils.Batch batch = new utils.Batch("test");
-        bool done = false;
-        batch.onComplete = ms => done = true;
-        foreach (utils.BatchJob job in jobs) batch.AddJob(job);
-        batch.Start();
-        Assert.True(RunUntil(() => done));
     }
 
     // Waits until the server stand-in has printed the text.

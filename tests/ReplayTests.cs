@@ -40,20 +40,14 @@ public sealed class ReplayHost : IDisposable
     public static HostRun Started(GameServer server, string prefs)
     {
         HostRun host = new HostRun(server.Url, null, "10", null, prefs);
-        for (int i = 0; i < 40 && !host.Output.Contains("(button) Button Start"); i++)
-        {
-            host.Send("wait 0.5", "show");
-            System.Threading.Thread.Sleep(300);
-        }
-        host.Send("tap Button Start", "wait 3");
-        host.WaitFor("[AsyncSceneLoader] scene loaded", 0, 90);
-        CombatHost.Do(host, "wait 1", "escape", "wait 0.5");
+        host.Start();
+        host.Do("wait 1", "escape", "wait 0.5");
         return host;
     }
 
     public string Do(params string[] commands)
     {
-        return CombatHost.Do(Host, commands);
+        return Host.Do(commands);
     }
 
     public string Until(string text, string step)
@@ -210,7 +204,7 @@ public sealed class RevengeHost : IDisposable
 
     public string Do(params string[] commands)
     {
-        return CombatHost.Do(Host, commands);
+        return Host.Do(commands);
     }
 
     public void Dispose()
@@ -269,15 +263,7 @@ public class NewsTests : EngineTest
     {
         using (GameServer server = new GameServer())
         {
-            Global.CYTATEC_URL = "https://api.game.example/";
-            Run(new InitProcessManager());
-            Run(new InitManifest());
-            Run(new InitConfig(), new InitLocalizer(), new InitTemplates());
-            bool ready = false;
-            net.CYTATEC.instance.OnInitSuccess += payload => { utils.TimeUtils.Init(long.Parse(payload["time"].ToString())); ready = true; };
-            net.CYTATEC.instance.init();
-            Assert.True(RunUntil(() => ready));
-            Run(new InitUser());
+            SignIn();
             world.Player.clearPlayer(world.UserSerialization.ELocation.Home);
             world.WorldDispatcher.Init();
 
@@ -288,21 +274,11 @@ public class NewsTests : EngineTest
             research.load(new System.Collections.Generic.Dictionary<string, object> { { "Weapon.1.1", utils.TimeUtils.getServerTime() } });
             Assert.True(research.completeUpgrade(weapon, "1", 1, true, false));
             Assert.True(RunUntil(() => server.Log.Contains("[rpc] player/set_player_news")), server.Log);
-            Run(new InitUser());
+            RunBatch(new InitUser());
             world.Player.clearPlayer(world.UserSerialization.ELocation.Home);
             Assert.Contains("\"1:Weapon:1\"", MiniJSON.Json.Serialize(world.Player.getPlayer().save()));
             world.WorldDispatcher.Dispose();
             net.CYTATEC.reset();
         }
-    }
-
-    static void Run(params utils.BatchJob[] jobs)
-    {
-        utils.Batch batch = new utils.Batch("test");
-        bool done = false;
-        batch.onComplete = ms => done = true;
-        foreach (utils.BatchJob job in jobs) batch.AddJob(job);
-        batch.Start();
-        Assert.True(RunUntil(() => done));
     }
 }

@@ -78,23 +78,12 @@ public sealed class ScreensHost : IDisposable
     void StartHost()
     {
         m_host = new HostRun(Server.Url);
-        for (int i = 0; i < 40 && !m_host.Output.Contains("(button) Button Start"); i++)
-        {
-            m_host.Send("wait 0.5", "show");
-            Thread.Sleep(700);
-        }
-        m_host.Send("tap Button Start", "wait 3");
-        m_host.WaitFor("[AsyncSceneLoader] scene loaded", 0, 90);
+        m_host.Start();
     }
 
     public string Do(params string[] commands)
     {
-        int at = m_host.Output.Length;
-        m_host.Send(commands);
-        m_host.Send("show");
-        int shown = m_host.WaitFor("--- screen:", at, 120);
-        m_host.WaitFor("\n---", shown + 5, 30);
-        return m_host.Output.Substring(at);
+        return m_host.Do(commands);
     }
 
     // The test's own payment of the order that the SDK stand-in answered unpaid in this output.

@@ -76,16 +76,6 @@ public class StartRuleTests : EngineTest
         }
     }
 
-    static void RunBatch(params utils.BatchJob[] jobs)
-    {
-        utils.Batch batch = new utils.Batch("test");
-        bool done = false;
-        batch.onComplete = ms => done = true;
-        foreach (utils.BatchJob job in jobs) batch.AddJob(job);
-        batch.Start();
-        Assert.True(RunUntil(() => done, 10f));
-    }
-
     [Fact]
     public void WithoutANetworkTheStartStopsAtTheFatalScreen()
     {

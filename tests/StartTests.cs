@@ -59,6 +59,30 @@ public sealed class HostRun : IDisposable
         throw new TimeoutException("no \"" + text + "\" in:\n" + Output);
     }
 
+    // Runs the commands, then a show; hands back what the host printed from the first command on.
+    public string Do(params string[] commands)
+    {
+        int at = Output.Length;
+        Send(commands);
+        Send("show");
+        int shown = WaitFor("--- screen:", at, 120);
+        WaitFor("\n---", shown + 5, 30);
+        return Output.Substring(at);
+    }
+
+    // Waits for the title's start button, taps it, then waits (real time) until the log holds the
+    // text; hands back where it stands.
+    public int Start(string until = "[AsyncSceneLoader] scene loaded", int seconds = 90)
+    {
+        for (int i = 0; i < 40 && !Output.Contains("(button) Button Start"); i++)
+        {
+            Send("wait 0.5", "show");
+            Thread.Sleep(500);
+        }
+        Send("tap Button Start", "wait 3");
+        return WaitFor(until, 0, seconds);
+    }
+
     public void Dispose()
     {
         try { Send("quit"); m_process.WaitForExit(10000); } catch (Exception) { }

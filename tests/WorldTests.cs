@@ -14,13 +14,7 @@ public sealed class WorldHost : IDisposable
     public WorldHost()
     {
         Host = new HostRun(Server.Url);
-        for (int i = 0; i < 40 && !Host.Output.Contains("(button) Button Start"); i++)
-        {
-            Host.Send("wait 0.5", "show");
-            Thread.Sleep(700);
-        }
-        Host.Send("tap Button Start", "wait 3");
-        Loaded = Host.WaitFor("[AsyncSceneLoader] scene loaded", 0, 90);
+        Loaded = Host.Start();
         // The survey that rank 5 brings up is closed with the back key, as a player would.
         Do("wait 1", "escape", "wait 0.5");
     }
@@ -28,12 +22,7 @@ public sealed class WorldHost : IDisposable
     // Runs the commands, then a show; hands back what the host printed from the first command on.
     public string Do(params string[] commands)
     {
-        int at = Host.Output.Length;
-        Host.Send(commands);
-        Host.Send("show");
-        int shown = Host.WaitFor("--- screen:", at, 120);
-        Host.WaitFor("\n---", shown + 5, 30);
-        return Host.Output.Substring(at);
+        return Host.Do(commands);
     }
 
     public void Dispose()

@@ -18,27 +18,21 @@ public class ZoneWarTests
         using (GameServer server = GameServer.Serving(data))
         using (HostRun host = new HostRun(server.Url))
         {
-            for (int i = 0; i < 40 && !host.Output.Contains("(button) Button Start"); i++)
-            {
-                host.Send("wait 0.5", "show");
-                System.Threading.Thread.Sleep(300);
-            }
-            host.Send("tap Button Start", "wait 3");
-            host.WaitFor("[zonewar] fetch", 0, 90);
-            string screen = CombatHost.Do(host, "wait 1", "escape", "wait 0.5", "tap Button Alliance", "wait 2", "escape", "wait 1");
+            host.Start("[zonewar] fetch");
+            string screen = host.Do("wait 1", "escape", "wait 0.5", "tap Button Alliance", "wait 2", "escape", "wait 1");
             Assert.Contains("[Label Sides] Iron Wolves vs Red Dawn", screen);
             Assert.Contains("[Hex 1,0] Iron Wolves: 1 placed, victory 1350, counter 0, 0 points", screen);
             Assert.Contains("[Hex 1,1] Red Dawn: 0 placed, victory 0, counter 1350, 10 points", screen);
             Assert.Contains("[Button Join] Join", screen);
-            string placed = CombatHost.Do(host, "tap Button Join", "wait 1", "tap Hex 2,2", "wait 1");
+            string placed = host.Do("tap Button Join", "wait 1", "tap Hex 2,2", "wait 1");
             Assert.Contains("[zonewar] zone_war/add_member 1 10001 at 2,2\n", server.Log);
             Assert.Contains("[Hex 2,2] Iron Wolves: 1 placed, victory 1200, counter 0, 30 points", placed);
             Assert.Contains("[Label Points] 30 points, victory 2550", placed);
             Assert.Contains("[Button Join] Leave", placed);
-            string removed = CombatHost.Do(host, "tap Button Remove", "wait 1");
+            string removed = host.Do("tap Button Remove", "wait 1");
             Assert.DoesNotContain("[Hex 2,2]", removed);
             Assert.Contains("[Label Hexes] 1", removed);
-            string closed = CombatHost.Do(host, "tap Button Close", "wait 1");
+            string closed = host.Do("tap Button Close", "wait 1");
             Assert.DoesNotContain("[Label Sides]", closed);
             Assert.DoesNotContain("[Exception]", host.Output);
         }
@@ -86,15 +80,15 @@ public class ZoneWarSandboxTests
     {
         using (HostRun host = new HostRun(m_server.Url, null, null, "ZoneWarSandbox"))
         {
-            string tapped = CombatHost.Do(host, "wait 0.5", "press 640 320 0.1", "wait 1");
+            string tapped = host.Do("wait 0.5", "press 640 320 0.1", "wait 1");
             Assert.Contains("[sandbox] sector 7 selected", tapped);
             Assert.Contains("(camera) (0.0, 5.1, -1.8)", tapped);
-            string zoomed = CombatHost.Do(host, "drag 640 320 640 320", "wait 1");
+            string zoomed = host.Do("drag 640 320 640 320", "wait 1");
             Assert.Contains("(camera) (0.0, 1.5, -0.1)", zoomed);
             Assert.Contains("[LabelPlayer] TestPlayerD", zoomed);
             Assert.DoesNotContain("selected", zoomed);
-            Assert.Contains("(camera) (0.0, 5.1, -1.8)", CombatHost.Do(host, "press 640 650 0.1", "wait 1.5"));
-            Assert.Contains("[sandbox] sector 13 selected", CombatHost.Do(host, "press 802 320 0.1", "wait 0.5"));
+            Assert.Contains("(camera) (0.0, 5.1, -1.8)", host.Do("press 640 650 0.1", "wait 1.5"));
+            Assert.Contains("[sandbox] sector 13 selected", host.Do("press 802 320 0.1", "wait 0.5"));
             host.Send("tap ButtonHome", "wait 1");
             host.WaitFor("[engine] scene Loading", 0, 30);
             Assert.DoesNotContain("[Exception]", host.Output);
