@@ -16,6 +16,12 @@ public abstract class EngineTest : IDisposable
         Application.Home = Home;
         Application.offline = false;
         utils.StringCache.CACHE_PATH = Application.temporaryCachePath + "/";
+        // A new process holds no user record and no player yet.
+        foreach (world.UserSerialization.ELocation location in Enum.GetValues(typeof(world.UserSerialization.ELocation)))
+        {
+            world.UserSerialization.load(null, location);
+            world.Player.clearPlayer(location);
+        }
     }
 
     protected static bool RunUntil(Func<bool> condition, float seconds = 10f)

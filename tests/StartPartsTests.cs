@@ -8,6 +8,8 @@ using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 
+// The pieces that the start runs before the title: the HTTP client of its downloads, the options
+// it reads, the loading scene's intros, and a button that shows or hides its target.
 public class HttpClientTests : EngineTest
 {
     public static HttpListener Listen(out string url, Action<HttpListenerContext> answer)
