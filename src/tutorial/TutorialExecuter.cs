@@ -34,7 +34,7 @@ namespace tutorial
 			if (m_running && Template.update(Time.deltaTime))
 			{
 				// done: the step is complete (a sequence flagged BuildMenuUnlocked unlocks the build
-				// menu), and dispose destroys this object
+				// menu: the buttons that WorldInstance hid until then show), and dispose destroys this object
 				m_running = false;
 				Debug.Log("[tutorial] " + Template.Id + " done");
 				bool current = Tutorial.CurrentTutorialExecuter == this;
@@ -42,6 +42,8 @@ namespace tutorial
 				if (Template.BuildMenuUnlocked)
 				{
 					world.Player.getPlayer(world.UserSerialization.ELocation.Home).TutorialData.complete((int)Tutorial.EStep.BuildmenuUnlocked, true);
+					utils.NGUIUtils.setEnabled(utils.NGUIUtils.HUD, "Button Shop", true);
+					utils.NGUIUtils.setEnabled(utils.NGUIUtils.HUD, "0 Main", true);
 				}
 				Template.dispose();
 				// the tutorial that held the base is over: the base picks what runs next
