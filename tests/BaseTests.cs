@@ -171,3 +171,16 @@ public class BaseReturnTests
         }
     }
 }
+
+// A collection near the storage cap, on a player whose plasma is 100 short of it.
+public class BaseCapTests
+{
+    [Fact]
+    public void ACollectionStopsAtTheStorageCap()
+    {
+        string screen = AllianceGateTests.World(r => r["data"]["player"]["resources"][0] = 19900,
+            "wait 1", "escape", "wait 0.5", "tap Structure 2", "wait 1", "tap Phazon");
+        Assert.Contains("[base] plasma_extractor 2 collected 100,0,0", screen);
+        Assert.Contains("[Tooltip/Label] plasma: 20,000 of 20,000", screen);
+    }
+}

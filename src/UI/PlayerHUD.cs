@@ -34,6 +34,7 @@ namespace UI
                 parent = t.gameObject;
             }
             m_playerResources = new PlayerResources(parent.transform);
+            PlayerStats.ResourceUI = m_playerResources;
 
             if (mechHealth)
             {

@@ -181,8 +181,8 @@ namespace GameServer
             return Math.Max(1, (seconds + per - 1) / per);
         }
 
-        // What a built resource building made since its last collection (up to what it holds),
-        // counted to the time the client sent when that is not ahead of the server's.
+        // What a built resource building made since its last collection (up to what it holds, and
+        // what the player's storage caps leave room for), counted to the time the client sent when that is not ahead of the server's.
         JsonNode Collect(Call c)
         {
             JsonObject structure = Find(c);
@@ -199,6 +199,7 @@ namespace GameServer
             for (int i = 0; rates != null && i < 3 && i < rates.Count; i++)
             {
                 made[i] = Math.Min(capacity, (long)Math.Floor(rates[i].GetValue<double>() * seconds / 3600.0));
+                made[i] = Math.Max(0, Math.Min(made[i], Json.Long(m_config["settings"]["ResourceCaps"][i]) - Json.Long(Resources[i])));
                 Resources[i] = Json.Long(Resources[i]) + made[i];
             }
             structure["collected"] = ts;

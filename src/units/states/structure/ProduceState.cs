@@ -9,7 +9,8 @@ namespace units.states.structure
 	/// <summary>
 	/// A resource building at work: from its last collection it makes its template's resources per
 	/// hour, up to what it holds (Capacity). Its fill is told each second (OnMatureAmount) and shown
-	/// on its marker; a tap collects what it made, or opens its menu when it holds nothing yet.
+	/// on its marker; a tap collects what it made up to the player's storage caps, or opens its menu
+	/// when it holds nothing yet or the stores are full.
 	/// </summary>
 	public class ProduceState : StructureState
 	{
@@ -48,6 +49,13 @@ namespace units.states.structure
 		{
 			long now = TimeUtils.getServerTime();
 			int[] made = produced(now);
+			// the stores take it up to their caps; a full one (CanCollect) takes nothing
+			Player player = Player.getPlayer(UserSerialization.ELocation.Home);
+			int[] caps = Settings.calculateResourceCaps();
+			for (int i = 0; i < made.Length; ++i)
+			{
+				made[i] = PlayerStats.ResourceUI.CanCollect(i) ? Mathf.Min(made[i], caps[i] - player.getResource(i)) : 0;
+			}
 			if (CostUtils.numCosts(made) == 0)
 			{
 				base.click();
@@ -55,7 +63,6 @@ namespace units.states.structure
 			}
 
 			StoredDataModule module = Owner.GetComponent<StoredDataModule>();
-			Player player = Player.getPlayer(UserSerialization.ELocation.Home);
 			float percent = fill(made);
 			module.Collected = now;
 			for (int i = 0; i < made.Length; ++i)
