@@ -10,7 +10,8 @@ namespace world
     // BuildGrid shows where it stands and whether it fits; while it does not, the world is told
     // (OnInvalidLocation, which disables the HUD's buttons) and confirming is refused. Confirming
     // pays the cost and asks the server to build it (world/place); the structure then stands under
-    // construction until the end time the server gave, and a refusal gives the cost back.
+    // construction until the end time the server gave, and a refusal gives the cost back. The back
+    // key cancels it, as Button Cancel does.
     public class PlacementLayer : Engine.Layer
     {
         private const string WINDOW = "UI/Game/Placement";
@@ -45,6 +46,7 @@ namespace world
             NGUIUtils.setLabel(m_window, "Label Name", m_template.Name);
             NGUIUtils.setClick(m_window, "Button Confirm", onConfirm);
             NGUIUtils.setClick(m_window, "Button Cancel", finish);
+            Engine.ProcessManager.setOnBack(data => finish());
             Debug.Log("[base] placing " + m_template.Id + " at (" + m_x + ", " + m_z + ")");
         }
 
@@ -52,6 +54,7 @@ namespace world
         {
             WorldInput.instance.OnStart -= onPointer;
             WorldInput.instance.OnMove -= onPointer;
+            Engine.ProcessManager.setOnBack(Engine.ProcessManager.DefaultOnBack);
             Object.Destroy(m_window);
             if (m_model != null)
             {

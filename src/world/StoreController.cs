@@ -10,7 +10,7 @@ namespace world
     // (a template with a cost that no other template upgrades into), one row each ("Buy ID") with
     // its cost and build time, the focused template (when one is given) marked. Picking one the
     // player can pay for closes the menu and starts its placement; one the player can't afford opens
-    // the purchase of what is missing. Closing it calls onClosed and tells the UI that the store
+    // the purchase of what is missing. Closing it (or the back key) calls onClosed and tells the UI that the store
     // closed.
     public class StoreController : MonoBehaviour
     {
@@ -44,6 +44,7 @@ namespace world
             Player player = Player.getPlayer(UserSerialization.ELocation.Home);
             NGUIUtils.setLabel(gameObject, "Label Title", Localizer.lookup("ui", "store_Title"));
             NGUIUtils.setClick(gameObject, "Button Close", onClose);
+            Engine.ProcessManager.setOnBack(data => onClose());
 
             Transform grid = UnityUtils.getTransform(gameObject, "Grid");
             foreach (ObjectTemplate template in available(player))
@@ -99,6 +100,7 @@ namespace world
 
         private void onClose()
         {
+            Engine.ProcessManager.setOnBack(Engine.ProcessManager.DefaultOnBack);
             Destroy(gameObject);
             if (UI.UIDispatcher.Instance.OnStoreClosed != null) UI.UIDispatcher.Instance.OnStoreClosed();
             if (m_onClosed != null) m_onClosed();

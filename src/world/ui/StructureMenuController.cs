@@ -7,7 +7,8 @@ namespace world.ui
 {
 	/// <summary>
 	/// The menu of a built structure of the home base: its name and level, and the upgrade to the
-	/// next template of its chain with that level's cost and time (or why there is none).
+	/// next template of its chain with that level's cost and time (or why there is none). The back
+	/// key closes it.
 	/// </summary>
 	public class StructureMenuController : MonoBehaviour
 	{
@@ -50,6 +51,7 @@ namespace world.ui
 			NGUIUtils.setLabel(gameObject, "Label Upgrade", upgrade);
 			NGUIUtils.setClick(gameObject, "Button Upgrade", onUpgrade);
 			NGUIUtils.setClick(gameObject, "Button Close", onClose);
+			Engine.ProcessManager.setOnBack(data => onClose());
 		}
 
 		private void onUpgrade()
@@ -61,6 +63,7 @@ namespace world.ui
 
 		private void onClose()
 		{
+			Engine.ProcessManager.setOnBack(Engine.ProcessManager.DefaultOnBack);
 			Destroy(gameObject);
 		}
 	}
