@@ -102,7 +102,8 @@ public class BaseTests
         int credits = Shown(m_world.Do(), "Label PlayerCredits");
         string log = m_world.Do("tap Button Shop", "wait 0.5", "tap Buy amplifier", "wait 0.5");
         Assert.Contains("[PurchaseResources] build amplifier: missing 0," + (20000 - credits) + ",0", log);
-        m_world.Do("tap Button Close", "wait 0.3", "tap Button Close", "wait 0.3");
+        // With the influence for it, the purchase asks first (Button No); without, its screen opens.
+        m_world.Do("tap Button No", "wait 0.3", "tap Button Close", "wait 0.3", "tap Button Close", "wait 0.3");
         Assert.DoesNotContain("placing amplifier", m_world.Host.Output);
     }
 

@@ -9,13 +9,13 @@ using Xunit;
 // A player whose record asks for a gift, free items, a mech's level-up and a new mech's screen, with
 // 30 influence and a mail reward over the storage caps: brought from the start through the screens that open by themselves, the inbox, the
 // Blink rig offer and a rename that needs influence bought first; then the game starts again against
-// the same server.
+// the same server, and a building that lacks credits is paid for with influence bought first.
 public sealed class ScreensHost : IDisposable
 {
     public readonly GameServer Server;
     public readonly string Start, Go, FreeItem, LevelUp, NewMech, Idle, Inbox, Attacks, Invasions, Rewards, CapsAsk, CapsNo, CapsYes, Deleted, Closed;
     public readonly string RigUnpaid, RigUnlocked, RigProgress, CantAfford, RenamePrompt, Renamed;
-    public readonly string Restart, NoThanks, InboxAgain;
+    public readonly string Restart, NoThanks, InboxAgain, LacksCredits, BuyCredits, BoughtCredits;
     HostRun m_host;
     readonly string m_data = Path.Combine(Path.GetTempPath(), "standin-screens-" + Guid.NewGuid().ToString("N"));
 
@@ -73,6 +73,10 @@ public sealed class ScreensHost : IDisposable
         Restart = Do("wait 1");
         NoThanks = Do("tap Button 2", "wait 1");
         InboxAgain = Do("tap 2 Log", "wait 1", "tap Tab 3", "wait 0.5");
+        LacksCredits = Do("tap Button Close", "wait 0.5", "tap Button Shop", "wait 0.5", "tap Buy amplifier", "wait 0.5");
+        Pay(Do("tap Card 1/Button Buy", "wait 2"));
+        BuyCredits = Do("wait 4", "tap Buy amplifier", "wait 0.5");
+        BoughtCredits = Do("tap Button Yes", "wait 1");
     }
 
     void StartHost()
@@ -167,6 +171,16 @@ public class ScreensTests : IClassFixture<ScreensHost>
         Assert.Contains("[Label PlayerName] Zed", m_run.Renamed);
         Assert.Contains("[Label PlayerName] Zed", m_run.NoThanks);
         Assert.Contains("[Label PlayerMerits] 80", m_run.NoThanks);
+    }
+
+    [Fact]
+    public void CreditsThatABuildingLacksAreBoughtForInfluenceOnceItsPurchaseIsPaid()
+    {
+        // 17,500 credits lacking cost 175 influence (100 credits each); the player holds 80.
+        Assert.Contains("[Label Body] You need 95 more influence.", m_run.LacksCredits);
+        Assert.Contains("credits for 175 influence?", m_run.BuyCredits);
+        Assert.Contains("[base] placing amplifier", m_run.BoughtCredits);
+        Assert.Contains("[purchase] 0 plasma and 17500 credits for 175 influence", m_run.Server.Log);
     }
 
     [Fact]

@@ -31,6 +31,7 @@ namespace settings
 		public static int RATING_BRACKET;
 
 		private static int[] s_resourceCaps;
+		private static int[] s_resourcesPerInfluence;
 		private static int s_battleXPCap;
 
 		public static void Init(Dictionary<string, object> config)
@@ -44,6 +45,7 @@ namespace settings
 			RenameCost = getPossibleInt(section, "RenameCost");
 			SpeedUpSecondsPerInfluence = Mathf.Max(1, getPossibleInt(section, "SpeedUpSecondsPerInfluence"));
 			s_resourceCaps = getPossibleResources(section, "ResourceCaps");
+			s_resourcesPerInfluence = getPossibleResources(section, "ResourcesPerInfluence");
 			s_battleXPCap = getPossibleInt(section, "BattleXPCap");
 			HealthBarStates = new List<HealthBarState>();
 			List<object> states = section.ContainsKey("HealthBarStates") ? section["HealthBarStates"] as List<object> : null;
@@ -85,6 +87,15 @@ namespace settings
 		{
 			if (caps == null || i < 0 || i >= caps.Length || caps[i] <= 0) return amount;
 			return Mathf.Min(amount, caps[i]);
+		}
+
+		// The influence that buys the plasma and credits of resources (ResourcesPerInfluence: how
+		// much of each one influence buys).
+		public static int resourcesCost(int[] resources)
+		{
+			int cost = 0;
+			for (int i = 0; i < 2; i++) cost += (resources[i] + Mathf.Max(1, s_resourcesPerInfluence[i]) - 1) / Mathf.Max(1, s_resourcesPerInfluence[i]);
+			return cost;
 		}
 
 		public static int speedUpCost(long seconds)

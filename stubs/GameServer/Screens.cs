@@ -12,6 +12,7 @@ namespace GameServer
             m_handlers["transaction/plog_mail"] = c => { Record("transaction/plog_mail", c.Args); return true; };
             m_handlers["promo/fetch"] = c => Timed(Json.Load(Path.Combine(m_dataDir, "promo.json")).AsObject());
             m_handlers["player/buy_promo"] = BuyPromo;
+            m_handlers["player/buy_resources"] = BuyResources;
             m_handlers["player/claim"] = Claim;
 
             var authenticate = m_handlers["user/authenticate"];
@@ -112,6 +113,27 @@ namespace GameServer
             }
             JsonObject inventory = Blob("player")["inventory"].AsObject();
             inventory[id] = Json.Long(inventory[id]) + 1;
+            return new JsonObject { ["r"] = Resources.DeepClone() };
+        }
+
+        // player/buy_resources: plasma and credits bought for influence, at the configuration's
+        // ResourcesPerInfluence (how much of each one influence buys).
+        JsonNode BuyResources(Call c)
+        {
+            long[] wanted = Amounts(c.Args["resources"]);
+            long[] per = Amounts(m_config["settings"]["ResourcesPerInfluence"]);
+            long price = 0;
+            for (int i = 0; i < 2; i++)
+            {
+                price += (wanted[i] + Math.Max(1, per[i]) - 1) / Math.Max(1, per[i]);
+            }
+            if (wanted[0] < 0 || wanted[1] < 0 || !Pay(new long[] { 0, 0, price }))
+            {
+                return false;
+            }
+            Resources[0] = Json.Long(Resources[0]) + wanted[0];
+            Resources[1] = Json.Long(Resources[1]) + wanted[1];
+            Console.WriteLine("[purchase] " + wanted[0] + " plasma and " + wanted[1] + " credits for " + price + " influence");
             return new JsonObject { ["r"] = Resources.DeepClone() };
         }
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Engine;
 using Platform;
 using UI;
 using UnityEngine;
@@ -6,8 +7,11 @@ using utils;
 
 namespace world.ui
 {
-    // Opens the influence purchase screen for what the player lacks of a cost (plasma, credits,
-    // influence) and tells the caller how it ended.
+    // What the player lacks of a cost (plasma, credits, influence): the plasma and credits are bought
+    // for influence (Settings.resourcesCost, player/buy_resources) once the player says yes; the
+    // influence lacking for that, or for the cost itself, opens the influence purchase screen. The
+    // caller is told how it ended (after a purchase of influence it asks again, and the resources
+    // are bought).
     public class PurchaseResourcesController : MonoBehaviour
     {
         public enum EResult
@@ -48,8 +52,23 @@ namespace world.ui
             }
 
             Debug.Log("[PurchaseResources] " + reason + ": missing " + string.Join(",", missing));
+            int price = settings.Settings.resourcesCost(missing);
+            int lacking = Mathf.Max(0, (cost.Length > 2 ? cost[2] : 0) + price - player.getResource(2));
+            if (lacking == 0)
+            {
+                Dictionary<string, string> subs = getSubs(missing);
+                subs.Add("cost", price.ToString());
+                PopupLayer popup = new PopupLayer(Localizer.lookup("ui", "purchaseResources_body", subs), PopupLayer.EType.YesNo, delegate(PopupLayer.EResult answer, object unused)
+                {
+                    if (answer == PopupLayer.EResult.Yes) buyResources(missing, price, onEvent, data, reason);
+                    else if (onEvent != null) onEvent(EResult.Cancel, data);
+                });
+                popup.AdditionalCameras.Add(NGUIUtils.UiCam);
+                LayerManager.Current.addLayer(popup);
+                return null;
+            }
             PurchaseResourcesController controller = null;
-            GetResourcesController screen = GetResourcesController.BuyInfluence(missing, body != null ? body : DEFAULT_BODY,
+            GetResourcesController screen = GetResourcesController.BuyInfluence(new int[] { missing[0], missing[1], lacking }, body != null ? body : DEFAULT_BODY,
                 delegate(bool success, object unused) { controller.onScreenClosed(success); }, null, target);
             screen.MissingResources = missing;
 
@@ -82,6 +101,31 @@ namespace world.ui
             }
             subs.Add("value", string.Join(", ", parts.ToArray()));
             return subs;
+        }
+
+        // The plasma and credits missing, for their price in influence.
+        private static void buyResources(int[] missing, int price, OnEvent onEvent, object data, string reason)
+        {
+            Player player = Player.getPlayer(UserSerialization.ELocation.Home);
+            int[] bought = { missing[0], missing[1], -price };
+            for (int i = 0; i < bought.Length; ++i)
+            {
+                player.updateResources(i, bought[i], Player.EUpdateResourcesContext.Purchase, null);
+            }
+            net.ResponsePromise promise = rpc.Player.buy_resources(new int[] { missing[0], missing[1], 0 }, player.resources(), reason, null);
+            promise.onSuccess = delegate(object reply)
+            {
+                Debug.Log("[PurchaseResources] " + reason + ": bought " + missing[0] + "," + missing[1] + " for " + price + " influence");
+                if (onEvent != null) onEvent(EResult.Success, data);
+            };
+            promise.onFailure = delegate(int code)
+            {
+                for (int i = 0; i < bought.Length; ++i)
+                {
+                    player.updateResources(i, -bought[i], Player.EUpdateResourcesContext.Sync, null);
+                }
+                if (onEvent != null) onEvent(EResult.Failure, data);
+            };
         }
 
         private static int[] getMissing(Player player, int[] cost)
