@@ -199,7 +199,7 @@ public class StartTests
     [Fact]
     public void TheAssetBundlesThatTheConfigurationNamesAreLoaded()
     {
-        Assert.Contains("\"bundles_loaded\":4,\"bundles_total\":4", m_run.Seen);
+        Assert.Contains("\"bundles_loaded\":5,\"bundles_total\":5", m_run.Seen);
     }
 
     [Fact]
