@@ -212,9 +212,11 @@ public class UIProgressBar : MonoBehaviour
 
 public class UISlider : UIProgressBar
 {
-	// A tap moves the thumb to the far end, as on a switch, and ends the drag there.
+	// A tap moves the thumb to the far end, as on a switch, and ends the drag there; a plain bar
+	// (one whose change nobody listens to) keeps its value.
 	void OnClick()
 	{
+		if (onChange.Count == 0 && onDragFinished == null) return;
 		value = value < 0.5f ? 1f : 0f;
 		if (onDragFinished != null) onDragFinished();
 	}
