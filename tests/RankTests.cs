@@ -4,7 +4,7 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-// The command rank, the mech bay and the power queue, reached from the start in the shared world.
+// The command rank and the power queue, reached from the start in the shared world.
 [Collection("world")]
 public class RankTests
 {
@@ -33,26 +33,12 @@ public class RankTests
         Assert.Contains("[rpc] user/read -> rank " + (rank + 1), m_world.Server.Log);
 
         // The next rank costs more than the player holds: the server is not asked, the purchase of
-        // what is missing opens instead.
+        // what is missing opens instead (asking first when the influence for it is there).
         int calls = Regex.Matches(m_world.Server.Log, "player/upgrade_rank").Count;
         string unaffordable = m_world.Do("tap CommandRank Button", "wait 1", "tap Button Upgrade", "wait 1");
         Assert.Contains("[PurchaseResources] commandRank: missing", unaffordable);
         Assert.Equal(calls, Regex.Matches(m_world.Server.Log, "player/upgrade_rank").Count);
-        m_world.Do("tap Button Close", "wait 0.5", "tap Button Close", "wait 0.5");
-    }
-
-    [Fact]
-    public void TheMechBayShowsTheMechsAndRepairsTheDamagedOnes()
-    {
-        string bay = m_world.Do("tap Button Rigs", "wait 1");
-        Assert.Contains("[Label Name] Striker", bay);
-        Assert.Contains("[Label Slots] Weapon 0, Ability 0, Frame 0, Core 0", bay);
-        Assert.Matches(@"\[Label Health\] [0-9]{1,2}%", bay);
-        string repaired = m_world.Do("tap Button Repair", "wait 2");
-        Assert.DoesNotMatch(@"\[Label Health\] [0-9]{1,2}%", repaired);
-        Assert.Contains("[mechbay] mech 2 repaired", repaired);
-        Assert.Contains("[repair] mechs [2", m_world.Server.Log);
-        m_world.Do("tap Button Close");
+        m_world.Do("tap Button No", "wait 0.5", "tap Button Close", "wait 0.5", "tap Button Close", "wait 0.5");
     }
 
     [Fact]
@@ -63,6 +49,32 @@ public class RankTests
         Assert.True(first >= 0 && log.IndexOf("[powers] decoyRig 2 building") > first, log);
         Assert.Contains("[powers] decoyRig 2 ready", log);
         Assert.DoesNotContain("refused", log);
+    }
+}
+
+// The mech bay on a world of its own: its repair starts a repair of the world (OnStartRepair), which
+// takes the fallen mech's marker away and claims the defensive rewards, so the shared world's own
+// reward stays for its test.
+public class MechBayTests
+{
+    [Fact]
+    public void TheMechBayRepairsTheDamagedMechsAndTheFallenMechsMarkerGoes()
+    {
+        using (GameServer server = new GameServer())
+        using (HostRun host = new HostRun(server.Url))
+        {
+            host.Start();
+            string bay = host.Do("wait 1", "escape", "wait 0.5", "tap Button Rigs", "wait 1");
+            Assert.Contains("[Label Name] Striker", bay);
+            Assert.Contains("[Label Slots] Weapon 0, Ability 0, Frame 0, Core 0", bay);
+            Assert.Matches(@"\[Label Health\] [0-9]{1,2}%", bay);
+            Assert.Contains("(button) Mech Marker 1", bay);
+            string repaired = host.Do("tap Button Repair", "wait 2");
+            Assert.DoesNotMatch(@"\[Label Health\] [0-9]{1,2}%", repaired);
+            Assert.Contains("[mechbay] mech 2 repaired", repaired);
+            Assert.DoesNotContain("(button) Mech Marker 1", repaired);
+            Assert.Contains("[repair] mechs [2", server.Log);
+        }
     }
 }
 

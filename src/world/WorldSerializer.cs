@@ -105,7 +105,8 @@ namespace world
         }
 
         // A mech fallen in the home base ({"x", "y", "d": the marker's data, units.MechMarkerModule}):
-        // its marker, with a tap proxy ("Mech Marker N") that stands for tapping it.
+        // its marker, with a tap proxy ("Mech Marker N", its child: it goes with the marker) that stands
+        // for tapping it.
         private static void createMechMarker(Dictionary<string, object> data, int n)
         {
             GameObject obj = new GameObject("MechMarker");
@@ -114,6 +115,7 @@ namespace world
             obj.SendMessage("Deserialize", data);
             GameObject tap = utils.UnityUtils.createUIObject("UI/Game/MechMarker");
             tap.name = "Mech Marker " + n;
+            tap.transform.SetParent(obj.transform, false);
             utils.NGUIUtils.setClick(tap, () => obj.SendMessage(units.MechMarkerModule.CLICKED), true);
         }
 

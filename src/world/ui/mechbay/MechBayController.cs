@@ -81,9 +81,14 @@ namespace world.ui.mechbay
 			NGUIUtils.setButtonEnable(gameObject, "Button Repair", damaged);
 		}
 
+		// A repair starts: the world's listeners react (a fallen mech's marker goes).
 		private void onRepair()
 		{
 			NGUIUtils.setButtonEnable(gameObject, "Button Repair", false);
+			if (WorldDispatcher.instance.OnStartRepair != null)
+			{
+				WorldDispatcher.instance.OnStartRepair();
+			}
 			net.ResponsePromise promise = rpc.World.repair();
 			promise.onSuccess = onRepaired;
 			promise.onFailure = delegate(int code) { refresh(); };
