@@ -61,6 +61,9 @@ public class BaseTests
 
         string upgraded = m_world.Do("wait 4", "tap Credits", "tap Phazon");
         Assert.Contains("[base] 2 upgraded to plasma_extractor_02", upgraded);
+        // It produces again from the upgrade's end: the upgrade's own 4 s make nothing.
+        MatchCollection held = Regex.Matches(upgraded, @"\[Structure 2/Label\] Collect (\d+) plasma");
+        Assert.True(held.Count == 0 || int.Parse(held[held.Count - 1].Groups[1].Value) < 4, upgraded);
         Assert.Equal(before - 1800 + 3600, PerHour(upgraded));
         Assert.Contains("[rpc] world/upgrade", m_world.Server.Log);
     }

@@ -75,7 +75,7 @@ namespace GameServer
         }
 
         // Constructions and upgrades whose time has come are done: an upgrade takes its next level,
-        // a new building starts producing from the moment it was finished.
+        // and the building (new or upgraded) produces from the moment it was finished.
         void Settle()
         {
             foreach (JsonObject structure in Structures.OfType<JsonObject>())
@@ -89,7 +89,7 @@ namespace GameServer
         {
             structure.Remove("state");
             if (state == "Upgrading") structure["template"] = Next(Json.Str(structure["template"]));
-            else structure["collected"] = end;
+            structure["collected"] = end;
         }
 
         JsonObject Find(Call c)

@@ -155,7 +155,8 @@ namespace units.states.structure
 	}
 
 	/// <summary>
-	/// A structure going up to the next template of its upgrade chain, which it takes once done.
+	/// A structure going up to the next template of its upgrade chain, which it takes once done; it
+	/// makes nothing while it upgrades, and produces again from then on.
 	/// </summary>
 	public class UpgradingState : ConstructionState
 	{
@@ -172,6 +173,7 @@ namespace units.states.structure
 		protected override void complete(StoredDataModule module)
 		{
 			string next = UpgradeMatrix.getNext(module.Template);
+			module.Collected = m_end > 0 ? m_end : TimeUtils.getServerTime();
 			Owner.SendMessage("SetTemplateName", next);
 			Debug.Log("[base] " + module.Id + " upgraded to " + next);
 			if (StateDispatcher.instance.OnUpgraded != null)
