@@ -61,6 +61,9 @@ public class BaseTests
 
         string upgraded = m_world.Do("wait 4", "tap Credits", "tap Phazon");
         Assert.Contains("[base] 2 upgraded to plasma_extractor_02", upgraded);
+        // It produces again from the upgrade's end: the upgrade's own 4 s make nothing.
+        MatchCollection held = Regex.Matches(upgraded, @"\[Structure 2/Label\] Collect (\d+) plasma");
+        Assert.True(held.Count == 0 || int.Parse(held[held.Count - 1].Groups[1].Value) < 4, upgraded);
         Assert.Equal(before - 1800 + 3600, PerHour(upgraded));
         Assert.Contains("[rpc] world/upgrade", m_world.Server.Log);
     }
@@ -102,7 +105,8 @@ public class BaseTests
         int credits = Shown(m_world.Do(), "Label PlayerCredits");
         string log = m_world.Do("tap Button Shop", "wait 0.5", "tap Buy amplifier", "wait 0.5");
         Assert.Contains("[PurchaseResources] build amplifier: missing 0," + (20000 - credits) + ",0", log);
-        m_world.Do("tap Button Close", "wait 0.3", "tap Button Close", "wait 0.3");
+        // With the influence for it, the purchase asks first (Button No); without, its screen opens.
+        m_world.Do("tap Button No", "wait 0.3", "tap Button Close", "wait 0.3", "tap Button Close", "wait 0.3");
         Assert.DoesNotContain("placing amplifier", m_world.Host.Output);
     }
 
@@ -169,5 +173,18 @@ public class BaseReturnTests
                 Assert.Equal(3700, BaseTests.Shown(host.Output, "Label PlayerPhazon"));
             }
         }
+    }
+}
+
+// A collection near the storage cap, on a player whose plasma is 100 short of it.
+public class BaseCapTests
+{
+    [Fact]
+    public void ACollectionStopsAtTheStorageCap()
+    {
+        string screen = AllianceGateTests.World(r => r["data"]["player"]["resources"][0] = 19900,
+            "wait 1", "escape", "wait 0.5", "tap Structure 2", "wait 1", "tap Phazon");
+        Assert.Contains("[base] plasma_extractor 2 collected 100,0,0", screen);
+        Assert.Contains("[Tooltip/Label] plasma: 20,000 of 20,000", screen);
     }
 }

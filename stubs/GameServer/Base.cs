@@ -75,7 +75,7 @@ namespace GameServer
         }
 
         // Constructions and upgrades whose time has come are done: an upgrade takes its next level,
-        // a new building starts producing from the moment it was finished.
+        // and the building (new or upgraded) produces from the moment it was finished.
         void Settle()
         {
             foreach (JsonObject structure in Structures.OfType<JsonObject>())
@@ -89,7 +89,7 @@ namespace GameServer
         {
             structure.Remove("state");
             if (state == "Upgrading") structure["template"] = Next(Json.Str(structure["template"]));
-            else structure["collected"] = end;
+            structure["collected"] = end;
         }
 
         JsonObject Find(Call c)
@@ -181,8 +181,8 @@ namespace GameServer
             return Math.Max(1, (seconds + per - 1) / per);
         }
 
-        // What a built resource building made since its last collection (up to what it holds),
-        // counted to the time the client sent when that is not ahead of the server's.
+        // What a built resource building made since its last collection (up to what it holds, and
+        // what the player's storage caps leave room for), counted to the time the client sent when that is not ahead of the server's.
         JsonNode Collect(Call c)
         {
             JsonObject structure = Find(c);
@@ -199,6 +199,7 @@ namespace GameServer
             for (int i = 0; rates != null && i < 3 && i < rates.Count; i++)
             {
                 made[i] = Math.Min(capacity, (long)Math.Floor(rates[i].GetValue<double>() * seconds / 3600.0));
+                made[i] = Math.Max(0, Math.Min(made[i], Json.Long(m_config["settings"]["ResourceCaps"][i]) - Json.Long(Resources[i])));
                 Resources[i] = Json.Long(Resources[i]) + made[i];
             }
             structure["collected"] = ts;
