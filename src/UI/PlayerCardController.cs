@@ -60,7 +60,8 @@ namespace UI
 		}
 
 		/// <summary>
-		/// Leaves for the base of the player, to look at it; one's own base is not visited.
+		/// Leaves the world (WorldInstance saves it, as for an attack) for the base of the player, to
+		/// look at it; one's own base is not visited.
 		/// </summary>
 		public static void visitPlayer(int playerId)
 		{
@@ -72,9 +73,9 @@ namespace UI
 			CombatState.TargetUserId = playerId;
 			CombatState.TargetUserName = playerId.ToString();
 			CombatState.TargetCommandRank = 0;
-			if (WorldDispatcher.instance != null)
+			if (WorldDispatcher.instance != null && WorldDispatcher.instance.OnLeaveWorld != null)
 			{
-				WorldDispatcher.leavingWorld();
+				WorldDispatcher.instance.OnLeaveWorld();
 			}
 			LoadSceneInstance.LoadScene(LoadSceneInstance.ESceneType.Visit);
 		}
