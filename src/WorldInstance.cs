@@ -154,6 +154,7 @@ public class WorldInstance : MonoBehaviour
 		world.WorldDispatcher.instance.OnLeaveWorld				+= onLeaveWorld;
 		world.WorldDispatcher.instance.OnCommandRankUpdated		+= onCommandRankUpdated;
 		world.WorldDispatcher.instance.OnInboxUpdated			+= onInboxUpdated;
+		world.WorldDispatcher.instance.OnResourcesUpdated		+= onResourcesUpdated;
 		// This is only listened to while the world is being built, so the largest structure can be
 		// tracked. worldLoadComplete unsubscribes it.
 		units.UnitFactory.OnObjectCreated 						+= onObjectCreated;
@@ -584,6 +585,7 @@ public class WorldInstance : MonoBehaviour
 		world.WorldDispatcher.instance.OnLeaveWorld				-= onLeaveWorld;
 		world.WorldDispatcher.instance.OnCommandRankUpdated		-= onCommandRankUpdated;
 		world.WorldDispatcher.instance.OnInboxUpdated			-= onInboxUpdated;
+		world.WorldDispatcher.instance.OnResourcesUpdated		-= onResourcesUpdated;
 		world.alliance.Alliance.onAllianceChanged				-= onAllianceChanged;
 
 		utils.NGUIUtils.Dispose();
@@ -1188,6 +1190,20 @@ public class WorldInstance : MonoBehaviour
 					  && UI.PromoData.blinkRig.Available());
 	}
 	
+	// Resources granted from the inbox: the player gets them up to the storage caps (the claim's
+	// popup tells that what is over them is lost).
+	private void onResourcesUpdated(object data)
+	{
+		int[] resources							= (int[])data;
+		int[] caps								= settings.Settings.calculateResourceCaps();
+		world.Player player						= world.Player.getPlayer(world.UserSerialization.ELocation.Home);
+		for (int i = 0; i < resources.Length; i++)
+		{
+			int room							= caps[i] > 0 ? Mathf.Max(0, caps[i] - player.getResource(i)) : resources[i];
+			player.updateResources(i, Mathf.Min(resources[i], room), world.Player.EUpdateResourcesContext.Gift, null);
+		}
+	}
+
 	private void onInvalidLocation()
 	{
 		setObjectInvalidLocation(true);

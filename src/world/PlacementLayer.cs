@@ -136,7 +136,6 @@ namespace world
                 }, null, "build " + template.Id, null);
                 return;
             }
-            WorldDispatcher.instance.OnResourcesUpdated(UpgradeManager.negate(template.Cost));
 
             // The model holds its cells until the server answers.
             GameObject model = m_model;

@@ -60,7 +60,6 @@ namespace world
                 }, null, "upgrade", null);
                 return;
             }
-            WorldDispatcher.instance.OnResourcesUpdated(negate(next.Cost));
 
             net.ResponsePromise promise = rpc.World.upgrade(module.Id, false, utils.TimeUtils.getServerTime());
             promise.onSuccess = delegate(object reply)
@@ -78,11 +77,6 @@ namespace world
                 refund(player, next.Cost);
                 Debug.Log("[base] the server refused the upgrade of " + module.Id + " (" + code + ")");
             };
-        }
-
-        public static int[] negate(int[] cost)
-        {
-            return System.Array.ConvertAll(cost, c => -c);
         }
 
         public static void refund(Player player, int[] cost)

@@ -42,8 +42,8 @@ namespace world
         public onCallback OnCommandRankUpdated;
         public onCallback OnNewItemsUpdated;
         public onDataCallback OnMechRepaired;
-        // Resources granted from the inbox (plasma, credits, influence); raised without a check for
-        // listeners, so it starts with an empty handler.
+        // Resources granted from the inbox (plasma, credits, influence), which WorldInstance adds to
+        // the player; raised without a check for listeners, so it starts with an empty handler.
         public onDataCallback OnResourcesUpdated = delegate { };
 
         // Repairs: a repair starts (markers react), an object is repaired (its selection fades), and

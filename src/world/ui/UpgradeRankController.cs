@@ -59,7 +59,6 @@ namespace world.ui
 				PurchaseResourcesController.Create(m_cost, "notices:commandRank_noCash", onPurchasedResources, null, "commandRank", null, new List<Camera> { NGUIUtils.UiCam });
 				return;
 			}
-			resourcesUpdated(-1);
 			m_busy = true;
 			NGUIUtils.setButtonEnable(gameObject, "Button Upgrade", false);
 			net.ResponsePromise promise = rpc.Player.upgrade_rank(player.CommandRank, player.resources());
@@ -106,22 +105,12 @@ namespace world.ui
 			{
 				player.updateResources(i, m_cost[i], Player.EUpdateResourcesContext.CommandRank, null);
 			}
-			resourcesUpdated(1);
 			Debug.Log("[rank] upgrade refused (" + code + ")");
 			m_busy = false;
 			NGUIUtils.setButtonEnable(gameObject, "Button Upgrade", true);
 			PopupLayer popup = new PopupLayer(Localizer.lookup("notices", "commandRank_upgradeFailed"), PopupLayer.EType.Ok);
 			popup.AdditionalCameras.Add(NGUIUtils.UiCam);
 			LayerManager.Current.addLayer(popup);
-		}
-
-		// sign: -1 when the cost was paid, 1 when it came back.
-		private void resourcesUpdated(int sign)
-		{
-			if (WorldDispatcher.instance != null)
-			{
-				WorldDispatcher.instance.OnResourcesUpdated(System.Array.ConvertAll(m_cost, c => sign * c));
-			}
 		}
 
 		private void onClose()

@@ -113,7 +113,6 @@ namespace units.states.structure
 				}, null, "speedUp", null);
 				return;
 			}
-			WorldDispatcher.instance.OnResourcesUpdated(new int[] { 0, 0, -cost[2] });
 
 			StoredDataModule module = Owner.GetComponent<StoredDataModule>();
 			m_speedingUp = true;

@@ -62,7 +62,6 @@ namespace units.states.structure
 			{
 				player.updateResources(i, made[i], Player.EUpdateResourcesContext.Collect, module.Template);
 			}
-			WorldDispatcher.instance.OnResourcesUpdated(made);
 			if (StateDispatcher.instance.OnMatureAmount != null)
 			{
 				StateDispatcher.instance.OnMatureAmount(OwnerId, 0f);
