@@ -79,7 +79,7 @@ namespace GameServer
                 ["user/get_cssdk_token"] = c => new JsonObject { ["result"] = true, ["token"] = new JsonObject { ["uid"] = UserId, ["token"] = "cs-" + m_session } },
                 ["pay/get_order"] = GetOrder,
                 ["pay/verify_order"] = VerifyOrder,
-                ["gm/grant_resources"] = c => Grant(Json.Array(c.Args["resources"]), 0, 0),
+                ["gm/grant_resources"] = c => Grant(Capped(Json.Array(c.Args["resources"])), 0, 0),
                 ["gm/grant_xp"] = c => Grant(null, (int)Json.Long(c.Args["points"]), 0),
                 ["gm/grant_powercells"] = c => Grant(null, 0, (int)Json.Long(c.Args["powercells"])),
                 ["player/set_transactions"] = c => { Blob("player")["transactions"] = c.Args["transactions"]?.DeepClone(); return true; },
@@ -449,6 +449,20 @@ namespace GameServer
             JsonObject inventory = Blob("player")["inventory"].AsObject();
             inventory["powerCell"] = Json.Long(inventory["powerCell"]) + powercells;
             return new JsonObject { ["r"] = Resources.DeepClone() };
+        }
+
+        // A mail reward: what is over the configuration's storage caps (settings.ResourceCaps, 0: no
+        // cap) is lost, as the game's claim popup tells.
+        JsonArray Capped(JsonArray resources)
+        {
+            JsonArray caps = m_config["settings"]["ResourceCaps"].AsArray();
+            JsonArray capped = new JsonArray();
+            for (int i = 0; resources != null && i < 3 && i < resources.Count; i++)
+            {
+                long grant = Json.Long(resources[i]), cap = Json.Long(caps[i]);
+                capped.Add(cap > 0 ? Math.Min(grant, Math.Max(0, cap - Json.Long(Resources[i]))) : grant);
+            }
+            return capped;
         }
 
         // Billing answers unpaid: an order is paid only through POST /standin/paid?order=..., which a test makes.
