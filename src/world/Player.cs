@@ -841,9 +841,11 @@ namespace world
             return Array.IndexOf(COMPONENT_TYPES, type);
         }
 
+        // The HUD shows the new count (power cells), as for the resources.
         public void addToInventory(string item, int count)
         {
             m_inventory[item] = inventoryCount(item) + count;
+            UI.UIDispatcher.Instance.OnUpdatePlayerUI();
         }
 
         // A hit on the mech in battle: the damage, in hit points, counts against its base health.
@@ -883,6 +885,7 @@ namespace world
         public void removeFromInventory(string item, int count)
         {
             m_inventory[item] = Math.Max(0, inventoryCount(item) - count);
+            UI.UIDispatcher.Instance.OnUpdatePlayerUI();
         }
 
         // The battle is over: the mechs' repairs start from now.
