@@ -180,12 +180,14 @@ public static class Program
                 else UICamera.Tap(target);
                 return true;
             case "type":
-                // The longest name of an input field that the words begin with; the rest is the text (none: the field is emptied).
+                // The longest name of an input field on the screen that the words begin with; the rest is the text (none: the
+                // field is emptied). No field of that name: nothing is typed.
                 string[] all = line.Trim().Split(' ');
+                UIInput[] fields = UnityEngine.Object.FindObjectsOfType<UIInput>();
                 UIInput input = null;
                 int n = all.Length - 1;
-                for (; n >= 1 && input == null; n--) input = FindObject(string.Join(" ", all, 1, n))?.GetComponent<UIInput>();
-                if (input == null) Console.WriteLine("[host] no input field named that");
+                for (; n >= 1 && input == null; n--) input = fields.FirstOrDefault(f => IsAt(f.transform, string.Join(" ", all, 1, n).Split('/')));
+                if (input == null) Console.WriteLine("[host] no input field named that: nothing typed");
                 else { input.value = string.Join(" ", all, n + 2, all.Length - n - 2); input.Submit(); }
                 return true;
             case "escape": Input.PressKey(KeyCode.Escape); return true;

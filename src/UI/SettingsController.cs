@@ -177,7 +177,7 @@ public class SettingsController : MonoBehaviour {
 			NGUIUtils.setClick(tableRow.gameObject, "Button", onRename);
 		}
 		NGUIUtils.setLabel(tableRow.gameObject, "Label Title", Localizer.lookup("ui", "settingsNameTitle", null));
-		row = UnityUtils.getTransform(tableRow.gameObject, "Label Name");
+		row = UnityUtils.getTransform(UnityUtils.getTransform(tableRow.gameObject, "Username").gameObject, "Label Name");
 		UIInput input = row.GetComponent<UIInput>();
 		input.defaultText = m_currentName;
 		input.hideInput = false;
@@ -197,7 +197,7 @@ public class SettingsController : MonoBehaviour {
 		NGUIUtils.setLabel(row.gameObject, "Label Name", string.Empty);
 		NGUIUtils.setClick(tableRow.gameObject, "Button", onCheckGift);
 		NGUIUtils.setLabel(tableRow.gameObject, "Label Title", Localizer.lookup("ui", "giftRowLabel", null));
-		row = UnityUtils.getTransform(tableRow.gameObject, "Label Name");
+		row = UnityUtils.getTransform(UnityUtils.getTransform(tableRow.gameObject, "Username").gameObject, "Label Name");
 		UIInput input = row.GetComponent<UIInput>();
 		input.defaultText = string.Empty;
 		input.hideInput = false;
