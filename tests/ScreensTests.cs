@@ -13,7 +13,7 @@ using Xunit;
 public sealed class ScreensHost : IDisposable
 {
     public readonly GameServer Server;
-    public readonly string Start, Go, FreeItem, LevelUp, NewMech, Idle, Inbox, Attacks, Invasions, Rewards, CapsAsk, CapsNo, CapsYes, Deleted, Closed;
+    public readonly string Start, Go, FreeItem, LevelUp, NewMech, Idle, Inbox, Attacks, Invasions, Rewards, CapsAsk, CapsNo, CapsYes, Deleted, Closed, Visited;
     public readonly string RigUnpaid, RigUnlocked, RigProgress, CantAfford, RenamePrompt, Renamed;
     public readonly string Restart, NoThanks, InboxAgain;
     HostRun m_host;
@@ -55,6 +55,8 @@ public sealed class ScreensHost : IDisposable
         CapsYes = Do("tap Row 0/RungSysReward/Button04", "wait 0.5", "tap Button Yes", "wait 1");
         Deleted = Do("tap Tab 3", "wait 0.5", "tap Row 5/RungMessage/Button04", "wait 1");
         Closed = Do("tap Button Close", "wait 1");
+        Visited = Do("tap 2 Log", "wait 1", "tap Tab 1", "wait 0.5", "tap Row 0/RungLog", "wait 0.5", "tap Button Visit", "wait 8", "tap Button Quit", "wait 1", "tap Button Yes", "wait 10");
+        Do("escape", "wait 0.5");
 
         RigUnpaid = Do("tap Button Compaingn", "wait 0.5", "tap Button", "wait 0.5", "tap ButtonConfirm", "wait 2");
         Pay(RigUnpaid);
@@ -143,6 +145,16 @@ public class ScreensTests : IClassFixture<ScreensHost>
         Assert.DoesNotContain("A full convoy.", m_run.CapsYes.Substring(m_run.CapsYes.LastIndexOf("--- screen:")));
         Assert.Contains("[rpc] gm/grant_resources", m_run.Server.Log);
         Assert.Contains("[seen] transaction/plog_mail {\"message\":\"\\nA full convoy.\"", m_run.Server.Log);
+        // The client adds the grant up to the storage caps before the reply is compared, as the server does.
+        Assert.Contains("[Label PlayerPhazon] 20,000", m_run.CapsYes);
+        Assert.DoesNotContain("[SyncUtils]", m_run.CapsYes);
+    }
+
+    [Fact]
+    public void AVisitFromAPlayerCardSavesTheWorldFirstSoWhatWasGainedIsKept()
+    {
+        Assert.Contains("[world] Away: 4 structures", m_run.Visited);
+        Assert.Contains("[Label PlayerPhazon] 20,000", m_run.Visited.Substring(m_run.Visited.LastIndexOf("--- screen: WorldScene")));
     }
 
     [Fact]
@@ -224,10 +236,13 @@ public class WorldScreensTests
         Assert.Contains("[Label Body] Please enter a name.", m_world.Do("tap Username Settings/Button", "wait 0.5"));
         string name = "type Username Settings/Username/Label Name ";
         Assert.Contains("That name contains words that are not allowed.", m_world.Do(name + "TheAdmin", "tap Username Settings/Button", "wait 0.5"));
-        Assert.Contains("Names can be at most 16 characters long.", m_world.Do(name + "AVeryLongNameIndeed", "tap Username Settings/Button", "wait 0.5"));
-        Assert.Contains("[Label Body] That name is already taken.", m_world.Do(name + "Vexa", "tap Username Settings/Button", "wait 0.5", "tap Button Yes", "wait 1"));
-        Assert.Contains("[Label Body] That gift code is not valid.", m_world.Do("type Gift Get/Username/Label Name NOSUCHCODE", "tap Gift Get/Button", "wait 1"));
+        Assert.Contains("Rename yourself AVeryLongNameInd for", m_world.Do(name + "AVeryLongNameIndeed", "tap Username Settings/Button", "wait 0.5"));
+        Assert.Contains("[Label Body] That name is already taken.", m_world.Do("tap Button No", name + "Vexa", "tap Username Settings/Button", "wait 0.5", "tap Button Yes", "wait 1"));
+        // The field set up is the one read: the first code typed is the one sent.
         Assert.Contains("[Label Body] Your gift is waiting in the inbox.", m_world.Do("type Gift Get/Username/Label Name WELCOME", "tap Gift Get/Button", "wait 1", "tap Button OK"));
+        string wrong = m_world.Do("type Gift Get/Username/Label Name NOSUCHCODE", "tap Gift Get/Button", "wait 1");
+        Assert.Contains("[Label Body] That gift code is not valid.", wrong);
+        Assert.DoesNotContain("[host] no input field", wrong);
         string links = m_world.Do("tap Music", "tap SFX", "tap Community/Button", "tap Privacy/Button", "wait 0.5");
         Assert.Contains("[Music] 0%", links);
         Assert.Contains("[engine] Java com.zenvalor.brivorix.unisdk4UnityPlugin.GmBridgePlugin.OpenGMPage", links);
