@@ -90,7 +90,7 @@ namespace UI
 			NGUIUtils.setEnabled(gameObject, "Label Alliance", inAlliance);
 			if (inAlliance)
 			{
-				NGUIUtils.setLabel(gameObject, "Label Alliance", m_info.AllianceId);
+				world.alliance.Alliance.read(m_info.AllianceId, onAllianceRead);
 			}
 
 			bool self = m_info.PlayerId == net.CYTATEC.instance.getUserId();
@@ -121,6 +121,15 @@ namespace UI
 			transform.position = position;
 			NGUIUtils.setEnabled(gameObject, "Sprite ArrowLeft", m_arrowPosition == ArrowPosition.Left);
 			NGUIUtils.setEnabled(gameObject, "Sprite ArrowRight", m_arrowPosition == ArrowPosition.Right);
+		}
+
+		// The card knows the alliance's id: its name is read.
+		void onAllianceRead(world.alliance.Alliance alliance)
+		{
+			if (this != null && alliance != null)
+			{
+				NGUIUtils.setLabel(gameObject, "Label Alliance", alliance.Info.Name);
+			}
 		}
 
 		void onVisit()
