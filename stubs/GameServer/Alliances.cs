@@ -167,10 +167,12 @@ namespace GameServer
             data["alliancename"] = Json.Str(alliance["name"]);
             data["name"] = Json.Str(alliance["name"]);
             data["insignia"] = Json.Str(alliance["insignia"]);
+            JsonObject from = PlayerInfo(fromId);
+            data["cr"] = from["cr"]?.DeepClone();
             JsonObject user = m_accounts.Values.FirstOrDefault(u => Json.Long(u["id"]) == id);
             JsonArray inbox = user != null ? user["inbox"].AsArray() : m_otherInboxes.TryGetValue(id, out JsonArray kept) ? kept : m_otherInboxes[id] = new JsonArray();
             long next = m_accounts.Values.SelectMany(u => u["inbox"].AsArray()).Concat(m_otherInboxes.Values.SelectMany(i => i)).Select(m => Json.Long(m["id"])).DefaultIfEmpty(0).Max() + 1;
-            inbox.Add(new JsonObject { ["id"] = next, ["type"] = type, ["stamp"] = Now, ["from_user_id"] = fromId, ["from_user_name"] = Json.Str(PlayerInfo(fromId)["name"]), ["data"] = data });
+            inbox.Add(new JsonObject { ["id"] = next, ["type"] = type, ["stamp"] = Now, ["from_user_id"] = fromId, ["from_user_name"] = Json.Str(from["name"]), ["data"] = data });
             Console.WriteLine("[alliance] inbox " + id + " <- " + type + " " + Json.Text(data["message"]));
         }
 
