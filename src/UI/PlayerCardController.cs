@@ -60,7 +60,8 @@ namespace UI
 		}
 
 		/// <summary>
-		/// Leaves for the base of the player, to look at it; one's own base is not visited.
+		/// Leaves the world (WorldInstance saves it, as for an attack) for the base of the player, to
+		/// look at it; one's own base is not visited.
 		/// </summary>
 		public static void visitPlayer(int playerId)
 		{
@@ -72,9 +73,9 @@ namespace UI
 			CombatState.TargetUserId = playerId;
 			CombatState.TargetUserName = playerId.ToString();
 			CombatState.TargetCommandRank = 0;
-			if (WorldDispatcher.instance != null)
+			if (WorldDispatcher.instance != null && WorldDispatcher.instance.OnLeaveWorld != null)
 			{
-				WorldDispatcher.leavingWorld();
+				WorldDispatcher.instance.OnLeaveWorld();
 			}
 			LoadSceneInstance.LoadScene(LoadSceneInstance.ESceneType.Visit);
 		}
@@ -89,7 +90,7 @@ namespace UI
 			NGUIUtils.setEnabled(gameObject, "Label Alliance", inAlliance);
 			if (inAlliance)
 			{
-				NGUIUtils.setLabel(gameObject, "Label Alliance", m_info.AllianceId);
+				world.alliance.Alliance.read(m_info.AllianceId, onAllianceRead);
 			}
 
 			bool self = m_info.PlayerId == net.CYTATEC.instance.getUserId();
@@ -120,6 +121,15 @@ namespace UI
 			transform.position = position;
 			NGUIUtils.setEnabled(gameObject, "Sprite ArrowLeft", m_arrowPosition == ArrowPosition.Left);
 			NGUIUtils.setEnabled(gameObject, "Sprite ArrowRight", m_arrowPosition == ArrowPosition.Right);
+		}
+
+		// The card knows the alliance's id: its name is read.
+		void onAllianceRead(world.alliance.Alliance alliance)
+		{
+			if (this != null && alliance != null)
+			{
+				NGUIUtils.setLabel(gameObject, "Label Alliance", alliance.Info.Name);
+			}
 		}
 
 		void onVisit()

@@ -139,7 +139,6 @@ namespace world
                 }, null, "build " + template.Id, null);
                 return;
             }
-            WorldDispatcher.instance.OnResourcesUpdated(UpgradeManager.negate(template.Cost));
 
             // The model holds its cells until the server answers.
             GameObject model = m_model;
