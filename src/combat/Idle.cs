@@ -56,7 +56,7 @@ namespace combat
                     s_running.Remove(ability);
                     ability.dispose();
                     setStatus(ability.Owner, CombatUI.ACTIVE, false);
-                    CombatUI.Instance.playAbilityChargeUp(ability.Owner);
+                    if (CombatUI.Instance.AbilityButtonScripts.ContainsKey(ability.Owner)) CombatUI.Instance.playAbilityChargeUp(ability.Owner);
                 }
             }
         }
