@@ -149,7 +149,8 @@ namespace metaMap
 
 		/// <summary>
 		/// As a revenge is bought (InvasionInboxItemHandler.buyRevenge): the cost is spent on the
-		/// client first, the purchase goes to the server, and the battle starts at once.
+		/// client first (and kept in the cached record, from which the world is built again however
+		/// the battle ends), the purchase goes to the server, and the battle starts at once.
 		/// </summary>
 		private void OnSectorAttack(GameObject button)
 		{
@@ -170,6 +171,7 @@ namespace metaMap
 				return;
 			}
 			rpc.Player.buy_attack(player.CommandRank, false, player.resources());
+			UserSerialization.savePlayerForCache();
 			MetaData data = MetaData.getMetaData(UserSerialization.ELocation.Home);
 			long now = utils.TimeUtils.getServerTimeMilliseconds();
 			MetaMapTrajectoryBehaviour flight = GetComponent<MetaMapTrajectoryBehaviour>();
