@@ -10,7 +10,8 @@ namespace combat
 	/// The support powers of the combat HUD: a button per power the player has ready. A tap uses
 	/// the power ("Power ID"; UIDispatcher.OnPowerStarted with its index; the battle counts it used,
 	/// and the decoy rig takes the field); the button counts down the power's active time, then
-	/// OnPowerComplete. In replays the buttons only show.
+	/// OnPowerComplete. The replay records each use, and a replay plays it (replay.Power); in
+	/// replays the buttons only show.
 	/// </summary>
 	public class SupportPowersUI
 	{
@@ -74,9 +75,9 @@ namespace combat
 			}
 		}
 
-		// The decoy rig stands beside the player's mechs, draws the defences' fire and wears down
-		// over the power's active time.
-		private static void decoy(PowerTemplate template)
+		// The decoy rig stands beside the player's mechs (in a replay, where the battle placed it),
+		// draws the defences' fire and wears down over the power's active time.
+		public static Vector3 decoy(PowerTemplate template, Vector3? at = null)
 		{
 			Vector3 pos = Vector3.zero;
 			List<GameObject> mechs = Engine.ObjectManager.instance.PlayerMechs;
@@ -87,7 +88,7 @@ namespace combat
 			GameObject prefab = TemplateCache.getTemplate("units:prefabs/powers/DecoyRig");
 			GameObject obj = prefab != null ? (GameObject)Object.Instantiate(prefab) : new GameObject();
 			obj.name = "DecoyRig";
-			obj.transform.position = pos + Vector3.forward * 2.0f;
+			obj.transform.position = at ?? pos + Vector3.forward * 2.0f;
 			BodyModule body = obj.AddComponent<BodyModule>();
 			body.setBaseHealth((int)SettingsReader.getPossibleFloat(template.DecoyRig, "Health"));
 			units.DecoyRigAI ai = obj.AddComponent<units.DecoyRigAI>();
@@ -95,6 +96,8 @@ namespace combat
 			ai.Template = new UnitTemplate();
 			ai.Template.Id = template.Id;
 			ai.Template.Name = template.Name;
+			Debug.Log("[combat] decoy rig at " + obj.transform.position);
+			return obj.transform.position;
 		}
 
 		public void dispose()
@@ -117,10 +120,8 @@ namespace combat
 			}
 			NGUIUtils.setEnabled(power.Button, "Label Timer", true);
 			CombatState.instance.PowersUsed.Add(power.Template.Id);
-			if (power.Template.DecoyRig != null)
-			{
-				decoy(power.Template);
-			}
+			Vector3 at = power.Template.DecoyRig != null ? decoy(power.Template) : Vector3.zero;
+			CombatState.Replay.addEvent(new combat.replay.Power(power.Template.Id, at));
 			Debug.Log("[combat] power " + power.Template.Id + " used");
 			if (UI.UIDispatcher.Instance.OnPowerStarted != null)
 			{

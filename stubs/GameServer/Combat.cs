@@ -23,7 +23,7 @@ namespace GameServer
 
         // A battle's result: unless hidden, the loot of the structures destroyed (each hands over its
         // share of what the target offers, as the client counts it), the XP, the rating's change, the
-        // mechs as they came back, a tutorial target or a sector won.
+        // mechs as they came back, the powers used, a tutorial target or a sector won.
         JsonNode Attack(Call c)
         {
             long target = Json.Long(c.Args["target"]);
@@ -44,6 +44,15 @@ namespace GameServer
                 player["rating"] = Json.Long(player["rating"]) + Json.Long(c.Args["rating"]);
             }
             Mechs(c.Args["mechs"]);
+            // Each power that the battle used (its replay's power events) leaves the queue, as on the client (PowersData.used).
+            foreach (JsonNode e in (c.Args["replay"]?["events"] as JsonArray ?? new JsonArray()).Where(e => Json.Str(e["_e"]) == "power"))
+            {
+                if (Powers.FirstOrDefault(p => Json.Long(p["s"]) == POWER_READY && Json.Str(p["t"]) == Json.Str(e["t"])) is JsonNode used)
+                {
+                    Powers.Remove(used);
+                    Console.WriteLine("[powers] " + used["t"] + " " + used["i"] + " used");
+                }
+            }
             JsonArray tutorial = m_config["tutorial"]["InitialTargets"].AsArray();
             int beaten = (int)Json.Long(player["initial_targets"]);
             if (win && beaten < tutorial.Count && Json.Long(tutorial[beaten]["TargetUserId"]) == target)

@@ -37,6 +37,7 @@ namespace combat.replay
 				case "drop": return new Drop(data);
 				case "move": return new Move(new UnityEngine.Vector3(System.Convert.ToSingle(data["x"]), 0f, System.Convert.ToSingle(data["z"])));
 				case "ability": return new Ability(data);
+				case "power": return new Power((string)data["t"], new UnityEngine.Vector3(System.Convert.ToSingle(data["x"]), 0f, System.Convert.ToSingle(data["z"])));
 			}
 			return null;
 		}
@@ -268,6 +269,35 @@ namespace combat.replay
 			List<units.DragSelector.Target> targets = new List<units.DragSelector.Target>();
 			foreach (UnityEngine.Vector3 p in m_points) targets.Add(new units.DragSelector.Target(p));
 			Idle.useAbility(live(m_id), targets);
+		}
+	}
+
+	// A support power used, and where its decoy rig (if it has one) stood.
+	public class Power : ReplayEvent
+	{
+		private string m_id;
+		private UnityEngine.Vector3 m_position;
+
+		public Power(string id, UnityEngine.Vector3 position)
+		{
+			m_id = id;
+			m_position = position;
+		}
+
+		public override string Type { get { return "power"; } }
+
+		public override Dictionary<string, object> data()
+		{
+			return new Dictionary<string, object> { { "t", m_id }, { "x", m_position.x }, { "z", m_position.z } };
+		}
+
+		public override void play()
+		{
+			settings.PowerTemplate template;
+			if (settings.PowerTemplate.PowerTemplates.TryGetValue(m_id, out template) && template.DecoyRig != null)
+			{
+				SupportPowersUI.decoy(template, m_position);
+			}
 		}
 	}
 }
