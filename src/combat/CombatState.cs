@@ -161,6 +161,7 @@ namespace combat
 			IsAllianceDefenceTest = false;
 			BattleFromRevenge = 0;
 			RevengeTransactionKey = 0;
+			Bot = false;
 		}
 
 		public static bool ScoutMode()

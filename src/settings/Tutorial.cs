@@ -109,22 +109,18 @@ namespace settings
 		}
 
 		// The combat scene starts: a battle against an initial target runs that target's tutorial
-		// battle sequence (TutorialBattle, 1-based target index).
+		// battle sequence (TutorialBattle, 1-based target index), whose end does the step of the
+		// same number (eStep: the first battle MonarchGift, the second Firing, the third Battery).
 		public static void combatInit()
 		{
-			InitialTarget target = combat.CombatState.TutorialTarget;
-			if (target == null || TutorialSequences.SequenceTemplates == null)
+			if (combat.CombatState.TutorialTarget == null || TutorialSequences.SequenceTemplates == null)
 			{
 				return;
 			}
-			int id = targetIndex(target) + 1;
-			foreach (TutorialSequences.SequenceTemplate template in TutorialSequences.SequenceTemplates)
+			TutorialSequences.SequenceTemplate template = TutorialSequences.getTutorialBattleSequence();
+			if (template != null)
 			{
-				if (id > 0 && template.TutorialBattle == id)
-				{
-					template.execute(-1);
-					return;
-				}
+				template.execute(template.TutorialBattle);
 			}
 		}
 
