@@ -65,8 +65,10 @@ public static class Program
         if (ScenesWithHud.Contains(name))
         {
             new GameObject("HUD").transform.SetParent(ui.transform, false);
-            // The 3D scene's own camera, which the world's camera (Camera.main) moves.
-            new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
+            // The 3D scene's own camera, which the world's camera (Camera.main) moves; the battle's
+            // draws the projectiles in flight.
+            GameObject camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
+            if (name == "CombatScene") camera.AddComponent(Game.GetType("ProjectileRenderer"));
         }
         if (name == "CombatScene") ui.transform.Find("HUD/Timer/Label TimerHeader");
         if (name == "ZoneWarSandbox")

@@ -1,7 +1,7 @@
 // Stand-in for Unity's PlayerPrefs (a file under the data folder), Resources (files under the
 // game's data/Resources where they exist, texts, PNG textures and prefabs listed as their components,
 // else blank placeholders under the path asked for),
-// TextAsset, AssetBundle (blank placeholders) and Caching.
+// TextAsset, AssetBundle (blank placeholders, or a prefab that data/Resources ships) and Caching.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -118,9 +118,18 @@ namespace UnityEngine
             }
             else if (file != null && type == typeof(GameObject))
             {
-                // A prefab whose parts the code reads ships as the list of its components, one a line.
+                // A prefab whose parts the code reads ships as the list of its components, one a line;
+                // after a component's class come the assets its fields hold (Material=Materials/Bolt).
                 GameObject prefab = (GameObject)Placeholder(type, path.Substring(path.LastIndexOf('/') + 1));
-                foreach (string component in File.ReadAllLines(file).Where(l => l.Trim().Length > 0)) prefab.AddComponent(component.Trim());
+                foreach (string[] line in File.ReadAllLines(file).Select(l => l.Split(' ', StringSplitOptions.RemoveEmptyEntries)).Where(l => l.Length > 0))
+                {
+                    Component component = prefab.AddComponent(line[0]);
+                    foreach (string[] pair in line.Skip(1).Select(f => f.Split('=')))
+                    {
+                        System.Reflection.FieldInfo field = component.GetType().GetField(pair[0]);
+                        field.SetValue(component, Load(pair[1], field.FieldType));
+                    }
+                }
                 asset = prefab;
             }
             else if (type == typeof(TextAsset)) return null;
@@ -130,7 +139,7 @@ namespace UnityEngine
             return asset;
         }
 
-        static string FindFile(string path)
+        internal static string FindFile(string path)
         {
             string folder = Folder;
             if (folder == null) return null;
@@ -168,7 +177,9 @@ namespace UnityEngine
         public Object Load(string assetName, Type type)
         {
             string key = type.FullName + ":" + assetName;
-            if (!m_assets.TryGetValue(key, out Object o)) m_assets[key] = o = Resources.Placeholder(type, assetName);
+            // A prefab shipped under data/Resources at the asset's path is that prefab.
+            if (!m_assets.TryGetValue(key, out Object o))
+                m_assets[key] = o = type == typeof(GameObject) && Resources.FindFile(assetName) != null ? Resources.Load(assetName, type) : Resources.Placeholder(type, assetName);
             return o;
         }
 
