@@ -4,9 +4,10 @@ using UnityEngine;
 
 /// <summary>
 /// Draws the scene's GPU skins: the manager is started with each world or combat scene, and its
-/// LateUpdate sets up each skin it has not seen (its meshes bound by material, its own Update
-/// switched on to follow its object) and draws every one. Skins baked for the GPU are kept on disk
-/// under the temporary cache.
+/// LateUpdate sets up each skin it has not seen once the skin's Start has switched it off (its
+/// meshes bound by material, its own Update switched back on to follow its object; a skin made
+/// during a frame is seen before its Start), and draws each one set up in an earlier frame, once its
+/// Update has placed it. Skins baked for the GPU are kept on disk under the temporary cache.
 /// </summary>
 public class GPUSkinManager
 {
@@ -34,12 +35,15 @@ public class GPUSkinManager
         {
             foreach (GPUSkin skin in go.GetComponents<GPUSkin>())
             {
-                if (m_skins.Add(skin))
+                if (m_skins.Contains(skin))
+                {
+                    skin.Draw();
+                }
+                else if (!skin.enabled && m_skins.Add(skin))
                 {
                     skin.SetActive(true);
                     skin.enabled = true;
                 }
-                skin.Draw();
             }
         }
     }

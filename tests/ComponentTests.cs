@@ -195,6 +195,8 @@ public class GpuTests : ComponentTest
         }
         rig.SendMessage("SetTemplateName", "Rig");
         rig.transform.position = new Vector3(3f, 0f, 7f);
+        // Made during a frame, the skin is seen before its own Start has run.
+        GPUSkinManager.LateUpdate();
         for (int i = 0; i < 2; i++)
         {
             Frames(1);
