@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
@@ -184,6 +185,32 @@ public class LevelTests : EngineTest
                 net.CYTATEC.reset();
                 BrivoRix.Unity3d.SdkU3dManager.AccountInfo = null;
             }
+        }
+    }
+}
+
+// The bonuses of a mech's components, from their configuration entries (the seeded Cutting Laser adds
+// a laser), and an ability's damage against a kind of target (the cutting laser's against walls).
+public class ComponentBonusTests : EngineTest
+{
+    [Fact]
+    public void AMechsBonusesComeFromItsComponentsAndAnAbilitysDamageFromItsTarget()
+    {
+        using (GameServer server = new GameServer())
+        {
+            SignIn();
+            world.Player.clearPlayer(world.UserSerialization.ELocation.Home);
+            world.MechData mechs = world.Player.getPlayer(world.UserSerialization.ELocation.Home).MechData;
+            world.Mech striker = world.Mech.load(new Dictionary<string, object> { { "id", "2" }, { "template", "mech02_01" } });
+            world.Mech vanguard = world.Mech.load(new Dictionary<string, object> { { "id", "1" }, { "template", "mech01_01" } });
+            Assert.Equal(1, units.ComponentUtils.abilityNumLasersAddition(striker, mechs));
+            Assert.Equal(0, units.ComponentUtils.abilityNumLasersAddition(vanguard, mechs));
+            Assert.Equal(1f, units.ComponentUtils.abilityLaserSpeedMultiplier(striker, mechs));
+            // The cutting laser does half its damage to walls.
+            units.SpecialAbility ability = new units.SpecialAbility(0, striker, "CuttingLaser");
+            Assert.Equal(0.5f, ability.DamageMultiplier("wall"));
+            Assert.Equal(1f, ability.DamageMultiplier("turret"));
+            net.CYTATEC.reset();
         }
     }
 }

@@ -29,6 +29,7 @@ namespace combat
 			if (s_lasers != null)
 			{
 				s_lasers.Add(laser);
+				UnityEngine.Debug.Log("[combat] lasers firing: " + s_lasers.Count);
 			}
 			return laser;
 		}

@@ -17,6 +17,8 @@ namespace settings
 		public string Weapon;
 		// Mech ids that may use this component; null or empty for all.
 		public string[] LimitUse;
+		// Its configuration entry, which holds the bonuses it gives (units.ComponentUtils).
+		public Dictionary<string, object> Data;
 
 		public static void InitComponents(Dictionary<string, object> config)
 		{
@@ -43,6 +45,7 @@ namespace settings
 				t.RequiredXP = getPossibleInt(data, "RequiredXP");
 				t.Weapon = getPossibleString(data, "Weapon");
 				t.LimitUse = getPossibleStringArray(data, "LimitUse");
+				t.Data = data;
 				ComponentTemplates[entry.Key] = t;
 			}
 		}

@@ -93,10 +93,10 @@ namespace units
 			get { return true; }
 		}
 
-		// The damage factor against a kind of target; abilities deal their template damage to all.
+		// The damage factor against a kind of target: the template's damage against it over its Damage.
 		public float DamageMultiplier(string templateId)
 		{
-			return 1.0f;
+			return m_template.Damage != 0.0f ? m_template.getDamage(templateId) / m_template.Damage : 1.0f;
 		}
 	}
 }
