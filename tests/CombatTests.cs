@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -12,7 +13,7 @@ public sealed class CombatHost : IDisposable
     public readonly GameServer Server = new GameServer();
     public readonly HostRun Host;
     public readonly string Visit, VisitLeft;
-    public readonly string World, Meta, Meta2, Panel, Built, Fight, Victory, Back, Expired, Asked, Quit, Home;
+    public readonly string World, Meta, Meta2, Panel, Built, Fight, Victory, Back, Expired, AfterExpired, Asked, Quit, Home;
 
     public CombatHost()
     {
@@ -31,7 +32,8 @@ public sealed class CombatHost : IDisposable
         Do("tap Sector 2", "wait 2", "tap Button Sector Attack", "wait 8");
         Do("wait 166");
         Expired = Until("CombatStateLabel", "wait 1");
-        Do("wait 8", "escape", "wait 0.5", "tap Button Attack", "wait 3", "tap Sector 2", "wait 2", "tap Button Sector Attack", "wait 8");
+        AfterExpired = Do("wait 8", "escape", "wait 0.5");
+        Do("tap Button Attack", "wait 3", "tap Sector 2", "wait 2", "tap Button Sector Attack", "wait 8");
         Asked = Do("drag 640 100 640 100", "wait 4", "tap Button Quit", "wait 0.5");
         Quit = Do("tap Button Yes", "wait 1");
         Home = Do("wait 8", "escape", "wait 0.5");
@@ -179,6 +181,9 @@ public class CombatTests
         Assert.Contains("[CombatStateLabel] Defeat", m_run.Expired);
         // No attack began: nothing is reported (CombatComplete.noSave).
         Assert.DoesNotContain("against 20002", m_run.Server.Log.Substring(0, m_run.Server.Log.LastIndexOf("buy_attack")));
+        // The attack's cost stays spent on the client as on the server: the next purchase agrees.
+        Assert.Equal(Number(m_run.Back, "Label PlayerPhazon") - 200, Number(m_run.AfterExpired, "Label PlayerPhazon"));
+        Assert.DoesNotContain("[SyncUtils]", m_run.Host.Output);
     }
 
     [Fact]
@@ -262,13 +267,14 @@ public class AbilityTests
     }
 }
 
-// The seeded player sent back into the tutorial (no initial target beaten) with its mechs half
-// damaged and no repair under way: the attack asks first, and the tutorial's first battle follows.
+// The seeded player sent back into the tutorial (no initial target beaten, the tutorial battles'
+// steps not done) with its mechs half damaged and no repair under way: the attack asks first, and the
+// tutorial's two battles follow, then a sector of the meta map.
 public sealed class TutorialHost : IDisposable
 {
     public readonly GameServer Server;
     public readonly HostRun Host;
-    public readonly string Asked, Repair, Battle, Won;
+    public readonly string Asked, Repair, Battle, Won, Sector;
     readonly string m_data = Path.Combine(Path.GetTempPath(), "standin-data-" + Guid.NewGuid().ToString("N"));
 
     public TutorialHost()
@@ -276,6 +282,9 @@ public sealed class TutorialHost : IDisposable
         CombatHost.CopyData(m_data, player =>
         {
             player["initial_targets"] = 0;
+            JsonArray done = player["tutorial"]["done"].AsArray();
+            done.Remove(done.First(n => (int)n == 1));
+            done.Remove(done.First(n => (int)n == 2));
             foreach (JsonNode mech in player["mechs"].AsArray())
             {
                 mech["health"] = 0.5;
@@ -291,6 +300,10 @@ public sealed class TutorialHost : IDisposable
         Battle = Host.Do("escape", "wait 1", "tap Button Attack", "wait 1", "tap Button No", "wait 8");
         Host.Do("drag 640 100 640 100", "wait 5");
         Won = CombatHost.Until(Host, "CombatStateLabel", "wait 1");
+        Host.Do("wait 8", "escape", "wait 0.5", "tap Button Attack", "wait 8", "drag 640 100 640 100", "wait 5");
+        CombatHost.Until(Host, "CombatStateLabel", "wait 1");
+        Host.Do("wait 8", "escape", "wait 0.5", "tap Button Attack", "wait 3", "tap Sector 1", "wait 2", "tap Button Sector Attack", "wait 8", "drag 640 100 640 100", "wait 6");
+        Sector = CombatHost.Until(Host, "CombatStateLabel", "wait 1");
     }
 
     public void Dispose()
@@ -331,5 +344,18 @@ public class TutorialBattleTests
         // A bot's battle leaves the rating as it was.
         m_run.Host.WaitFor("[AsyncSceneLoader] scene loaded for user 10001", m_run.Host.Output.IndexOf(m_run.Won), 60);
         Assert.Contains("[combat] 10001 won against 1: resources [4500,3000,120], xp 415, rating 1200", m_run.Server.Log);
+    }
+
+    [Fact]
+    public void EachTutorialBattleRunsItsSequenceWhoseStepLetsLaterBattlesCount()
+    {
+        // The first battle's sequence does step 1 (MonarchGift), the second's step 2 (Firing).
+        Assert.Contains("[tutorial] tutorialBattle1 done", m_run.Host.Output);
+        Assert.Contains("[tutorial] tutorialBattle2 done", m_run.Host.Output);
+        Assert.Matches(@"\[tutorial\] 10001 done \[[0-9,]*,1,2\]", m_run.Server.Log);
+        // After the tutorial a sector's battle is no bot's: its loot, XP and rating count.
+        Assert.Contains("[CombatStateLabel] Victory", m_run.Sector);
+        Match sector = Regex.Match(m_run.Server.Log, @"\[combat\] 10001 won against 20001: resources \[[0-9,]+\], xp [0-9]+, rating ([0-9]+)");
+        Assert.True(int.Parse(sector.Groups[1].Value) > 1200, m_run.Server.Log);
     }
 }

@@ -5,8 +5,8 @@ using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Xunit;
 
-// The seeded player, on a server of its own, with frames ten times faster: sector 1 fought and won,
-// its replay watched from the attack's report (sped up) to its end; the defence's replay from its
+// The seeded player, on a server of its own, with frames ten times faster: sector 1 fought (a decoy rig
+// and the Striker's cutting laser used) and won, its replay watched from the attack's report (sped up) to its end; the defence's replay from its
 // report and from the fallen mech's marker, each left at once; the revenge on an alliance member.
 public sealed class ReplayHost : IDisposable
 {
@@ -18,7 +18,8 @@ public sealed class ReplayHost : IDisposable
     {
         Host = Started(Server, null);
         int at = Host.Output.Length;
-        Do("tap Button Attack", "wait 3", "tap Sector 1", "wait 2", "tap Button Sector Attack", "wait 8", "drag 640 100 640 100", "wait 6");
+        Do("tap Button Attack", "wait 3", "tap Sector 1", "wait 2", "tap Button Sector Attack", "wait 8", "drag 640 100 640 100", "wait 2",
+            "tap Power decoyRig", "wait 1", "tap Ability Striker", "wait 0.2", "drag 540 350 760 350", "wait 3");
         Until("CombatStateLabel", "wait 1");
         Fought = Host.Output.Substring(at);
         Do("wait 8", "escape", "wait 0.5");
@@ -112,6 +113,18 @@ public class ReplayTests
         Assert.Contains("[engine] scene WorldScene", m_run.Watched);
         // Watching keeps nothing: no battle is reported.
         Assert.Single(Regex.Matches(m_run.Server.Log, @"\[rpc\] combat/attack"));
+    }
+
+    [Fact]
+    public void TheReplayPlaysTheBattlesPowerWhereItStoodAndItsAbilityWithoutAButton()
+    {
+        string decoy = Regex.Match(m_run.Fought, @"\[combat\] decoy rig at \(.+\)").Value;
+        Assert.NotEmpty(decoy);
+        Assert.Contains(decoy, m_run.Watched);
+        Assert.Contains("[combat] CuttingLaser hit", m_run.Watched);
+        Assert.DoesNotContain("[Exception]", m_run.Host.Output);
+        // The server takes the power used off the queue, as the client does.
+        Assert.Matches(@"\[powers\] decoyRig [0-9]+ used", m_run.Server.Log);
     }
 
     [Fact]
