@@ -199,7 +199,8 @@ public class StartTests
     [Fact]
     public void TheAssetBundlesThatTheConfigurationNamesAreLoaded()
     {
-        Assert.Contains("\"bundles_loaded\":4,\"bundles_total\":4", m_run.Seen);
+        int named = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Path.Combine(GameServer.Root, "data", "configuration", "config.964.json")))["assets"].AsObject().Count;
+        Assert.Contains("\"bundles_loaded\":" + named + ",\"bundles_total\":" + named, m_run.Seen);
     }
 
     [Fact]
