@@ -10,12 +10,9 @@ using Xunit;
 // reflector, a plasma extractor), its Vanguard nearly wrecked and the extractor's repair globe
 // dropped every time (a copy of data/ that says so), in one battle: the drones, the reflected
 // beam, the globe and its hint, a mech's death on its ability button.
-public sealed class BattleHost : IDisposable
+public sealed class BattleHost : DataCopyHost
 {
-    public readonly GameServer Server;
-    public readonly HostRun Host;
     public readonly string Built, Dropped, Picked, Won;
-    readonly string m_data = Path.Combine(Path.GetTempPath(), "standin-data-" + Guid.NewGuid().ToString("N"));
 
     public BattleHost()
     {
@@ -36,18 +33,6 @@ public sealed class BattleHost : IDisposable
         Do("drag 426 300 426 300");
         Picked = CombatHost.Until(Host, "HealthPickup", "wait 0.5");
         Won = CombatHost.Until(Host, "CombatStateLabel", "wait 1");
-    }
-
-    public string Do(params string[] commands)
-    {
-        return Host.Do(commands);
-    }
-
-    public void Dispose()
-    {
-        Host.Dispose();
-        Server.Dispose();
-        Directory.Delete(m_data, true);
     }
 }
 

@@ -197,14 +197,32 @@ public class CombatTests
     }
 }
 
+// A game on a copy of data/ that the fixture edits first (CopyData), its server stand-in and its
+// host; the copy goes with them.
+public abstract class DataCopyHost : IDisposable
+{
+    protected readonly string m_data = Path.Combine(Path.GetTempPath(), "standin-data-" + Guid.NewGuid().ToString("N"));
+    public GameServer Server { get; protected set; }
+    public HostRun Host { get; protected set; }
+
+    public string Do(params string[] commands)
+    {
+        return Host.Do(commands);
+    }
+
+    public void Dispose()
+    {
+        Host.Dispose();
+        Server.Dispose();
+        try { Directory.Delete(m_data, true); } catch (IOException) { }
+    }
+}
+
 // The seeded player with a blink rig beside its mechs and a decoy rig ready in its power queue (a
 // copy of data/ that says so), in one battle: the power and the abilities from their HUD buttons.
-public sealed class AbilityHost : IDisposable
+public sealed class AbilityHost : DataCopyHost
 {
-    public readonly GameServer Server;
-    public readonly HostRun Host;
     public readonly string Dropped, Decoy, Abilities;
-    readonly string m_data = Path.Combine(Path.GetTempPath(), "standin-data-" + Guid.NewGuid().ToString("N"));
 
     public AbilityHost()
     {
@@ -220,18 +238,6 @@ public sealed class AbilityHost : IDisposable
         Dropped = Do("drag 640 100 640 100", "wait 2");
         Decoy = Do("tap Power decoyRig", "wait 2");
         Abilities = Do("tap Ability Striker", "wait 0.2", "drag 540 350 760 350", "wait 3", "tap Ability Blink Rig", "wait 0.2", "drag 640 130 640 250", "wait 3");
-    }
-
-    public string Do(params string[] commands)
-    {
-        return Host.Do(commands);
-    }
-
-    public void Dispose()
-    {
-        Host.Dispose();
-        Server.Dispose();
-        Directory.Delete(m_data, true);
     }
 }
 
@@ -270,12 +276,9 @@ public class AbilityTests
 // The seeded player sent back into the tutorial (no initial target beaten, the tutorial battles'
 // steps not done) with its mechs half damaged and no repair under way: the attack asks first, and the
 // tutorial's two battles follow, then a sector of the meta map.
-public sealed class TutorialHost : IDisposable
+public sealed class TutorialHost : DataCopyHost
 {
-    public readonly GameServer Server;
-    public readonly HostRun Host;
     public readonly string Asked, Repair, Battle, Won, Sector;
-    readonly string m_data = Path.Combine(Path.GetTempPath(), "standin-data-" + Guid.NewGuid().ToString("N"));
 
     public TutorialHost()
     {
@@ -304,13 +307,6 @@ public sealed class TutorialHost : IDisposable
         CombatHost.Until(Host, "CombatStateLabel", "wait 1");
         Host.Do("wait 8", "escape", "wait 0.5", "tap Button Attack", "wait 3", "tap Sector 1", "wait 2", "tap Button Sector Attack", "wait 8", "drag 640 100 640 100", "wait 6");
         Sector = CombatHost.Until(Host, "CombatStateLabel", "wait 1");
-    }
-
-    public void Dispose()
-    {
-        Host.Dispose();
-        Server.Dispose();
-        Directory.Delete(m_data, true);
     }
 }
 

@@ -183,12 +183,9 @@ public class ReplayUrlTests
 
 // Revenge, on a copy of the data where Rook has left the player's alliance, Sable took revenge on
 // the player a minute ago, and the player holds less plasma than an attack costs.
-public sealed class RevengeHost : IDisposable
+public sealed class RevengeHost : DataCopyHost
 {
-    public readonly GameServer Server;
-    public readonly HostRun Host;
     public readonly string Cooldown, NoCash, Battle, Won, Answered;
-    readonly string m_data = Path.Combine(Path.GetTempPath(), "standin-data-" + Guid.NewGuid().ToString("N"));
 
     public RevengeHost()
     {
@@ -213,18 +210,6 @@ public sealed class RevengeHost : IDisposable
         Won = CombatHost.Until(Host, "CombatStateLabel", "wait 1");
         Do("wait 8", "escape", "wait 0.5");
         Answered = Do("tap 2 Log", "wait 1", "tap Tab 2", "wait 1");
-    }
-
-    public string Do(params string[] commands)
-    {
-        return Host.Do(commands);
-    }
-
-    public void Dispose()
-    {
-        Host.Dispose();
-        Server.Dispose();
-        Directory.Delete(m_data, true);
     }
 }
 

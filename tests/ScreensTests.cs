@@ -10,33 +10,23 @@ using Xunit;
 // 30 influence and a mail reward over the storage caps: brought from the start through the screens that open by themselves, the inbox, the
 // Blink rig offer and a rename that needs influence bought first; then the game starts again against
 // the same server, and a building that lacks credits is paid for with influence bought first.
-public sealed class ScreensHost : IDisposable
+public sealed class ScreensHost : DataCopyHost
 {
-    public readonly GameServer Server;
     public readonly string Start, Go, FreeItem, LevelUp, NewMech, Idle, Inbox, Attacks, Invasions, Rewards, CapsAsk, CapsNo, CapsYes, Deleted, Closed, Visited;
     public readonly string RigUnpaid, RigUnlocked, RigProgress, CantAfford, RenamePrompt, Renamed;
     public readonly string Restart, NoThanks, InboxAgain, LacksCredits, BuyCredits, BoughtCredits;
-    HostRun m_host;
-    readonly string m_data = Path.Combine(Path.GetTempPath(), "standin-screens-" + Guid.NewGuid().ToString("N"));
 
     public ScreensHost()
     {
-        Directory.CreateDirectory(m_data);
-        foreach (string file in Directory.GetFiles(Path.Combine(GameServer.Root, "data"), "*", SearchOption.AllDirectories))
+        CombatHost.CopyData(m_data, player =>
         {
-            string copy = Path.Combine(m_data, Path.GetRelativePath(Path.Combine(GameServer.Root, "data"), file));
-            Directory.CreateDirectory(Path.GetDirectoryName(copy));
-            File.Copy(file, copy);
-        }
-        JsonNode record = JsonNode.Parse(File.ReadAllText(Path.Combine(m_data, "player.json")));
-        JsonNode player = record["data"]["player"];
-        player["resources"][2] = 30;
-        player["gifts"] = JsonNode.Parse("[{\"id\": 1, \"msg\": \"A gift from Command.\", \"plasma\": 200, \"powerCell\": 1}]");
-        player["pending_inventory"] = JsonNode.Parse("{\"powerCell\": 2}");
-        player["pending_levelups"] = JsonNode.Parse("[\"1\"]");
-        player["pending_mechs"] = JsonNode.Parse("[\"mech03_01\"]");
-        record["inbox"].AsArray().Add(new JsonObject { ["id"] = 22, ["type"] = "add_resource", ["stamp"] = 1700002100, ["from_user_name"] = "Command", ["data"] = "{\"msg\":\"A full convoy.\",\"Type\":2,\"plasma\":18000,\"credit\":0,\"influence\":0}" });
-        File.WriteAllText(Path.Combine(m_data, "player.json"), record.ToJsonString());
+            player["resources"][2] = 30;
+            player["gifts"] = JsonNode.Parse("[{\"id\": 1, \"msg\": \"A gift from Command.\", \"plasma\": 200, \"powerCell\": 1}]");
+            player["pending_inventory"] = JsonNode.Parse("{\"powerCell\": 2}");
+            player["pending_levelups"] = JsonNode.Parse("[\"1\"]");
+            player["pending_mechs"] = JsonNode.Parse("[\"mech03_01\"]");
+            player.Parent.Parent["inbox"].AsArray().Add(new JsonObject { ["id"] = 22, ["type"] = "add_resource", ["stamp"] = 1700002100, ["from_user_name"] = "Command", ["data"] = "{\"msg\":\"A full convoy.\",\"Type\":2,\"plasma\":18000,\"credit\":0,\"influence\":0}" });
+        });
         Server = new GameServer(m_data);
 
         StartHost();
@@ -69,7 +59,7 @@ public sealed class ScreensHost : IDisposable
         Pay(CantAfford);
         RenamePrompt = Do("wait 4", "tap Username Settings/Button", "wait 0.5");
         Renamed = Do("tap Button Yes", "wait 2");
-        m_host.Dispose();
+        Host.Dispose();
 
         StartHost();
         Restart = Do("wait 1");
@@ -83,13 +73,8 @@ public sealed class ScreensHost : IDisposable
 
     void StartHost()
     {
-        m_host = new HostRun(Server.Url);
-        m_host.Start();
-    }
-
-    public string Do(params string[] commands)
-    {
-        return m_host.Do(commands);
+        Host = new HostRun(Server.Url);
+        Host.Start();
     }
 
     // The test's own payment of the order that the SDK stand-in answered unpaid in this output.
@@ -98,13 +83,6 @@ public sealed class ScreensHost : IDisposable
         string order = Regex.Match(output, @"ntCheckOrder (\S+) answers unpaid").Groups[1].Value;
         using (HttpClient http = new HttpClient())
             Assert.True(http.PostAsync(Server.Url + "/standin/paid?order=" + order, null).Result.IsSuccessStatusCode, "no order to pay in:\n" + output);
-    }
-
-    public void Dispose()
-    {
-        m_host.Dispose();
-        Server.Dispose();
-        try { Directory.Delete(m_data, true); } catch (IOException) { }
     }
 }
 
