@@ -12,7 +12,7 @@ public sealed class ReplayHost : IDisposable
 {
     public readonly GameServer Server = new GameServer();
     public readonly HostRun Host;
-    public readonly string Fought, Reports, Gone, Watching, Faster, Watched, Refused, Defence, DefenceLeft, Marker, MarkerReplay;
+    public readonly string Fought, Reports, Gone, Watching, Faster, Watched, Back, Refused, Defence, DefenceLeft, Marker, MarkerReplay;
 
     public ReplayHost()
     {
@@ -29,7 +29,7 @@ public sealed class ReplayHost : IDisposable
         Faster = Do("tap Button Speed", "wait 2");
         Until("scene loaded for user 10001", "wait 1");
         Watched = Host.Output.Substring(at + Fought.Length);
-        Do("wait 2", "escape", "wait 0.5");
+        Back = Do("wait 2", "escape", "wait 0.5");
         Refused = Do("tap 2 Log", "wait 1", "tap Tab 2", "wait 1", "tap Row 0/RungLog/RevengeButton", "wait 1");
         Defence = Do("tap Button OK", "wait 0.5", "tap Row 0/RungLog/Button04", "wait 8");
         DefenceLeft = Do("tap Button Quit", "wait 8", "escape", "wait 0.5");
@@ -111,6 +111,8 @@ public class ReplayTests
         Assert.Equal(fought, ReplayHost.Destroyed(m_run.Watched));
         Assert.Contains("[CombatStateLabel] Victory", m_run.Watched);
         Assert.Contains("[engine] scene WorldScene", m_run.Watched);
+        // The world was saved as the replay left it: the report rows seen stay seen (9 unread before).
+        Assert.Contains("[2 Log/Badge/Label] 3", m_run.Back);
         // Watching keeps nothing: no battle is reported.
         Assert.Single(Regex.Matches(m_run.Server.Log, @"\[rpc\] combat/attack"));
     }

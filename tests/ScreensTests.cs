@@ -235,6 +235,7 @@ public class WorldScreensTests
         string wrong = m_world.Do("type Gift Get/Username/Label Name NOSUCHCODE", "tap Gift Get/Button", "wait 1");
         Assert.Contains("[Label Body] That gift code is not valid.", wrong);
         Assert.DoesNotContain("[host] no input field", wrong);
+        Assert.Contains("[Label Body] Please enter a gift code.", m_world.Do("tap Button OK", "type Gift Get/Username/Label Name", "tap Gift Get/Button", "wait 1"));
         string links = m_world.Do("tap Music", "tap SFX", "tap Community/Button", "tap Privacy/Button", "wait 0.5");
         Assert.Contains("[Music] 0%", links);
         Assert.Contains("[engine] Java com.zenvalor.brivorix.unisdk4UnityPlugin.GmBridgePlugin.OpenGMPage", links);

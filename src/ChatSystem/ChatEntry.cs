@@ -88,7 +88,7 @@ namespace ChatSystem
 		{
 			DosHumanReadableChatMessage text = m_message as DosHumanReadableChatMessage;
 			if (text == null || string.IsNullOrEmpty(text.ReplayMetaData)) return;
-			world.WorldDispatcher.leavingWorld();
+			world.WorldDispatcher.leaveWorld();
 			combat.replay.Replay.play(text.ReplayMetaData, text.SenderId, "chat");
 		}
 

@@ -427,17 +427,16 @@ public class SettingsController : MonoBehaviour {
 	}
 
 	public void onCheckGift() {
-		if (this.name == null || this.name.Trim().Length == 0 || this.name.Length > 200) {
+		Transform tableRow = UnityUtils.getTransform(gameObject, "Gift Get");
+		Transform row = UnityUtils.getTransform(tableRow.gameObject, "Username");
+		row = UnityUtils.getTransform(row.gameObject,"Label Name");
+		UIInput input = row.GetComponent<UIInput>();
+		var giftCode = input.value;
+		if (giftCode == null || giftCode.Trim().Length == 0 || giftCode.Length > 200) {
 			alert(Localizer.lookup("notices", "giftCodeWrongFormat", null));
 		}
 		else
 		{
-			Transform tableRow = UnityUtils.getTransform(gameObject, "Gift Get");
-			Transform row = UnityUtils.getTransform(tableRow.gameObject, "Username");
-			row = UnityUtils.getTransform(row.gameObject,"Label Name");
-			UIInput input = row.GetComponent<UIInput>();
-			var giftCode = input.value;
-
 			ResponsePromise giftCheckResponse = rpc.User.redeemGift(giftCode);
 			giftCheckResponse.onResponse = onConfirmGift;
 		}

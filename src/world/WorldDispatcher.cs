@@ -84,6 +84,12 @@ namespace world
             raise(instance != null ? instance.OnLeavingWorld : null);
         }
 
+        // Asks the world scene to leave (WorldInstance saves the base, then raises leavingWorld).
+        public static void leaveWorld()
+        {
+            raise(instance != null ? instance.OnLeaveWorld : null);
+        }
+
         // The base changed: something was built, upgraded or repaired, or a home building came up.
         public static void worldUpdated()
         {

@@ -108,7 +108,7 @@ namespace world.ui {
 		private void onReplay() {
 			// The world is left before the replay starts, so the two are not active at the same
 			// time.
-			WorldDispatcher.leavingWorld();
+			WorldDispatcher.leaveWorld();
 			combat.replay.Replay.play(m_metadata, m_playerId, "atk");
 		}
 

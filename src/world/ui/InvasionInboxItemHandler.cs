@@ -338,7 +338,7 @@ namespace world.ui
 		{
 			// The world is left before the replay starts; the replay is played from the defender's
 			// side.
-			WorldDispatcher.leavingWorld();
+			WorldDispatcher.leaveWorld();
 			Replay.play(m_metadata, net.CYTATEC.instance.getUserId(), "def");
 		}
 
