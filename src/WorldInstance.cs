@@ -329,6 +329,10 @@ public class WorldInstance : MonoBehaviour
 			settings.TutorialSequences.SequenceTemplate sequence = settings.TutorialSequences.getSequence("firstInvasion");
 			sequence.execute((int)settings.Tutorial.EStep.InvausionFightNow);
 		}
+		else if (p.TutorialData.hasPending((int) settings.Tutorial.EStep.FirstWinCongratsPop))
+		{
+			settings.TutorialSequences.getFirstVictorySequence().execute((int) settings.Tutorial.EStep.FirstWinCongratsPop);
+		}
 		else if (settings.Tutorial.shouldShowCommandRankUpgradeIntro())
 		{
 			// This clears the current layer manager's layers, which are not necessarily

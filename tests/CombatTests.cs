@@ -275,7 +275,7 @@ public class AbilityTests
 
 // The seeded player sent back into the tutorial (no initial target beaten, the tutorial battles'
 // steps not done) with its mechs half damaged and no repair under way: the attack asks first, and the
-// tutorial's two battles follow, then a sector of the meta map.
+// tutorial's three battles follow, then a sector of the meta map.
 public sealed class TutorialHost : DataCopyHost
 {
     public readonly string Asked, Repair, Battle, Won, Sector;
@@ -286,8 +286,7 @@ public sealed class TutorialHost : DataCopyHost
         {
             player["initial_targets"] = 0;
             JsonArray done = player["tutorial"]["done"].AsArray();
-            done.Remove(done.First(n => (int)n == 1));
-            done.Remove(done.First(n => (int)n == 2));
+            foreach (int step in new[] { 1, 2, 3 }) done.Remove(done.First(n => (int)n == step));
             foreach (JsonNode mech in player["mechs"].AsArray())
             {
                 mech["health"] = 0.5;
@@ -303,8 +302,11 @@ public sealed class TutorialHost : DataCopyHost
         Battle = Host.Do("escape", "wait 1", "tap Button Attack", "wait 1", "tap Button No", "wait 8");
         Host.Do("drag 640 100 640 100", "wait 5");
         Won = CombatHost.Until(Host, "CombatStateLabel", "wait 1");
-        Host.Do("wait 8", "escape", "wait 0.5", "tap Button Attack", "wait 8", "drag 640 100 640 100", "wait 5");
-        CombatHost.Until(Host, "CombatStateLabel", "wait 1");
+        for (int i = 0; i < 2; i++)
+        {
+            Host.Do("wait 8", "escape", "wait 0.5", "tap Button Attack", "wait 8", "drag 640 100 640 100", "wait 5");
+            CombatHost.Until(Host, "CombatStateLabel", "wait 1");
+        }
         Host.Do("wait 8", "escape", "wait 0.5", "tap Button Attack", "wait 3", "tap Sector 1", "wait 2", "tap Button Sector Attack", "wait 8", "drag 640 100 640 100", "wait 6");
         Sector = CombatHost.Until(Host, "CombatStateLabel", "wait 1");
     }
@@ -345,10 +347,11 @@ public class TutorialBattleTests
     [Fact]
     public void EachTutorialBattleRunsItsSequenceWhoseStepLetsLaterBattlesCount()
     {
-        // The first battle's sequence does step 1 (MonarchGift), the second's step 2 (Firing).
+        // The first battle's sequence does step 1 (MonarchGift), the second's step 2 (Firing), the third's 3 (Battery).
         Assert.Contains("[tutorial] tutorialBattle1 done", m_run.Host.Output);
         Assert.Contains("[tutorial] tutorialBattle2 done", m_run.Host.Output);
-        Assert.Matches(@"\[tutorial\] 10001 done \[[0-9,]*,1,2\]", m_run.Server.Log);
+        Assert.Contains("[tutorial] tutorialBattle3 done", m_run.Host.Output);
+        Assert.Matches(@"\[tutorial\] 10001 done \[[0-9,]*,1,2,3\]", m_run.Server.Log);
         // After the tutorial a sector's battle is no bot's: its loot, XP and rating count.
         Assert.Contains("[CombatStateLabel] Victory", m_run.Sector);
         Match sector = Regex.Match(m_run.Server.Log, @"\[combat\] 10001 won against 20001: resources \[[0-9,]+\], xp [0-9]+, rating ([0-9]+)");

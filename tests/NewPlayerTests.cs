@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
@@ -81,5 +82,51 @@ public class TutorialPromptTests
             done.Remove(System.Linq.Enumerable.First(done, n => (int)n == 8));
         }, "wait 1");
         Assert.Contains("[TutorialText/Label] Attack another base: tap Attack.", screen);
+    }
+}
+
+// A new player from the start through the tutorial's three training battles, each with its sequence
+// and the load screen's bar on the way back, to the command rank intro and the first rank.
+public class TutorialEndTests
+{
+    // Frames in small steps, each shown, all sent at once (the host runs no frames of its own
+    // between them): the battle to its end, and the load screen on the way back.
+    static string Shown(HostRun host, int shows)
+    {
+        int at = host.Output.Length;
+        for (int i = 0; i < shows; i++) host.Send("wait 0.25", "show");
+        for (int i = 0; i < 1200 && Regex.Matches(host.Output.Substring(at), "--- screen:").Count < shows; i++) Thread.Sleep(100);
+        return host.Output.Substring(at);
+    }
+
+    [Fact]
+    public void ANewPlayerFightsTheThreeTrainingBattlesThenRaisesTheCommandRank()
+    {
+        using (GameServer server = new GameServer())
+        using (HostRun host = new HostRun(server.Url, "cadet", "10"))
+        {
+            host.Start("[tutorial] openingCine runs", 120);
+            host.Do("tap TutorialText", "wait 0.5", "tap TutorialText", "wait 0.5", "type Label Name Cadet", "tap Button", "wait 2", "tap TutorialText", "wait 1");
+            string[] back = new string[3];
+            for (int i = 0; i < 3; i++)
+            {
+                host.Do("tap Button Attack", "wait 8");
+                host.Send("drag 640 100 640 100");
+                back[i] = Shown(host, 560);
+                Assert.Contains("[CombatStateLabel] Victory", back[i]);
+                Assert.Contains("[tutorial] tutorialBattle" + (i + 1) + " done", host.Output);
+                // The first victory's pop-up opens the mech bay.
+                if (i == 0) Assert.Contains("(button) Button Rigs", host.Do("tap TutorialText", "wait 1"));
+            }
+            Assert.Contains("[Normal/Label] Line of sight", back[0]);
+            Assert.Contains("[Normal/Label] Final test", back[2]);
+            Assert.Contains("[TutorialText/Label] Training is over. Raise your command rank: tap the rank.", host.Do("wait 1"));
+            Assert.Contains("[Label NextRank] 2", host.Do("tap TutorialText", "wait 0.5", "tap CommandRank Button", "wait 1"));
+            Assert.Contains("[Label Rank] 2", host.Do("tap Button Upgrade", "wait 2"));
+            Assert.Contains("[rank] command rank 2", server.Log);
+            // The intro's step (16) and the request sent (18) are done.
+            Assert.Matches(@"\[tutorial\] [0-9]+ done \[[0-9,]*,16,18\]", server.Log);
+            Assert.DoesNotContain("[Exception]", host.Output);
+        }
     }
 }

@@ -96,6 +96,8 @@ namespace settings
 		// challenge's IntroTutorialSequences entry of the sector's index), shown back at the base.
 		public static void win(int sectorId, int targetUserId, world.Player attacker)
 		{
+			// A sector won is the tutorial's completed attack.
+			attacker.TutorialData.complete((int)Tutorial.eStep.CompleteAttack, true);
 			Challenge c = activeChallenge(sectorId);
 			if (c == null || c.IntroTutorialSequences == null)
 			{

@@ -75,9 +75,15 @@ namespace settings
 			return s_targets.IndexOf(target);
 		}
 
-		// Index of the current initial target: the number beaten, at most the number of targets.
+		// Index of the current initial target: the number beaten, at most the number of targets;
+		// -1 once the command rank step that the last one opens is done (the training is over).
 		public static int currentIndex(int initialTargets)
 		{
+			world.Player player = world.Player.getPlayer(world.UserSerialization.ELocation.Home);
+			if (player != null && player.TutorialData.isDone((int)EStep.CommandRankIncrease))
+			{
+				return -1;
+			}
 			return System.Math.Min(System.Math.Max(initialTargets, 0), s_targets.Count);
 		}
 
@@ -150,8 +156,8 @@ namespace settings
 			return sequence != null && TutorialSequences.SequenceTemplates != null && TutorialSequences.getSequence(sequence) != null;
 		}
 
-		// A battle won against a scripted base that is an initial target; beating the last one
-		// opens the command rank step.
+		// A battle won against a scripted base that is an initial target: beating the first one
+		// opens the first victory's pop-up, beating the last one the command rank step.
 		public static void win(int targetUserId, bool bot, InitialTarget target)
 		{
 			if (!bot || target == null || target.TargetUserId != targetUserId)
@@ -160,6 +166,10 @@ namespace settings
 			}
 			world.Player player = world.Player.getPlayer(world.UserSerialization.ELocation.Home);
 			player.InitialTargets = System.Math.Max(player.InitialTargets, targetIndex(target) + 1);
+			if (targetIndex(target) == 0)
+			{
+				player.TutorialData.addPending((int)EStep.FirstWinCongratsPop, true);
+			}
 			if (targetIndex(target) == s_targets.Count - 1)
 			{
 				player.TutorialData.addPending((int)EStep.CommandRankIncrease, true);

@@ -34,7 +34,8 @@ namespace tutorial
 			if (m_running && Template.update(Time.deltaTime))
 			{
 				// done: the step is complete (a sequence flagged BuildMenuUnlocked unlocks the build
-				// menu: the buttons that WorldInstance hid until then show), and dispose destroys this object
+				// menu: the buttons that WorldInstance hid until then show; a FirstVictoryWon one, the
+				// mech bay's button), and dispose destroys this object
 				m_running = false;
 				Debug.Log("[tutorial] " + Template.Id + " done");
 				bool current = Tutorial.CurrentTutorialExecuter == this;
@@ -44,6 +45,10 @@ namespace tutorial
 					world.Player.getPlayer(world.UserSerialization.ELocation.Home).TutorialData.complete((int)Tutorial.EStep.BuildmenuUnlocked, true);
 					utils.NGUIUtils.setEnabled(utils.NGUIUtils.HUD, "Button Shop", true);
 					utils.NGUIUtils.setEnabled(utils.NGUIUtils.HUD, "0 Main", true);
+				}
+				if (Template.FirstVictoryWon)
+				{
+					utils.NGUIUtils.setEnabled(utils.NGUIUtils.HUD, "Button Rigs", true);
 				}
 				Template.dispose();
 				// the tutorial that held the base is over: the base picks what runs next

@@ -10,6 +10,12 @@ namespace world
         {
             base.init();
             Debug.Log("[world] idle");
+            // Home at rest after the tutorial's completed attack: the home intro is done.
+            Player player = Player.getPlayer(UserSerialization.ELocation.Home);
+            if (player.TutorialData.isDone((int)settings.Tutorial.eStep.CompleteAttack))
+            {
+                player.TutorialData.complete((int)settings.Tutorial.eStep.HomeIntro, true);
+            }
             WorldInput.instance.OnStart += onWorldInputStart;
         }
 

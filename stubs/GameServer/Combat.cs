@@ -67,6 +67,10 @@ namespace GameServer
                 // A sector won is held, and opens the next.
                 sectors[index]["owned"] = true;
                 if (index + 1 < sectors.Count) sectors[index + 1]["unlocked"] = true;
+                // A rig challenge's sector (challenge id << 16 | index) won: its intro, the tutorial's
+                // hangar upgrade, opens, and the server records that step (22) done.
+                JsonArray done = player["tutorial"]["done"].AsArray();
+                if (sector >> 16 > 0 && !done.Any(n => Json.Long(n) == 22)) done.Add(22);
             }
             Console.WriteLine("[combat] " + UserId + (win ? " won" : " lost") + " against " + target + ": resources " + Json.Text(Resources) + ", xp " + player["tier"]["points"] + ", rating " + player["rating"]);
             return new JsonObject { ["battle_id"] = ++m_battles, ["r"] = Resources.DeepClone() };

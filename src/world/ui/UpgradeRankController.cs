@@ -62,6 +62,7 @@ namespace world.ui
 			m_busy = true;
 			NGUIUtils.setButtonEnable(gameObject, "Button Upgrade", false);
 			net.ResponsePromise promise = rpc.Player.upgrade_rank(player.CommandRank, player.resources());
+			player.TutorialData.complete(Constants.eTutorial.CommRankUpgradeRequestSent, true);
 			promise.onSuccess = onUpgraded;
 			promise.onFailure = onFailed;
 		}
