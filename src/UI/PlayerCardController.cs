@@ -73,10 +73,7 @@ namespace UI
 			CombatState.TargetUserId = playerId;
 			CombatState.TargetUserName = playerId.ToString();
 			CombatState.TargetCommandRank = 0;
-			if (WorldDispatcher.instance != null && WorldDispatcher.instance.OnLeaveWorld != null)
-			{
-				WorldDispatcher.instance.OnLeaveWorld();
-			}
+			WorldDispatcher.leaveWorld();
 			LoadSceneInstance.LoadScene(LoadSceneInstance.ESceneType.Visit);
 		}
 
