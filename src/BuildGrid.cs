@@ -99,6 +99,7 @@ public class BuildGrid : MonoBehaviour
                     StoredDataModule module = ent.obj.GetComponent<StoredDataModule>();
                     ObjectTemplate template = ObjectTemplate.Templates[module.Template];
                     LOS_ACTIVE = template.NeedsLOS;
+                    Position = pos;
                     SetWeapon(Weapon, ent.obj);
                 }
                 else
