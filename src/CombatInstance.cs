@@ -292,9 +292,12 @@ public class CombatInstance : MonoBehaviour
         ObjectManager.instance.deinit();
         
         // m_layerManager is created only in onMapCreationComplete, so destroying the scene before
-        // the map finishes loading would throw here.
-        m_layerManager.dispose();
-        m_layerManager = null;
+        // the map finishes loading leaves it null here.
+        if (m_layerManager != null)
+        {
+            m_layerManager.dispose();
+            m_layerManager = null;
+        }
 
         m_aiProcess.deinit();
         m_aiProcess = null;
