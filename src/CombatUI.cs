@@ -337,9 +337,9 @@ public class CombatUI : MonoBehaviour {
         }
         else {
           button.setIsDisabled(disabled);
-          // Countdown or disabled buttons are treated as interactable; the flags are passed to
-          // setInteractable as they are.
-          button.setInteractable(countdown || disabled, active);
+          // Countdown or disabled buttons are not interactable; the negated flags are passed to
+          // setInteractable.
+          button.setInteractable(!(countdown || disabled), active);
         }
       }
     }

@@ -32,10 +32,15 @@ namespace combat
 			NGUIUtils.setEnabled(gameObject, "Sprite Active", false);
 		}
 
-		// A button counting down or disabled shows it; an active one shows its ability running.
-		public void setInteractable(bool waiting, bool active)
+		// A button counting down, disabled or dead takes no taps; an active one shows its ability
+		// running.
+		public void setInteractable(bool interactable, bool active)
 		{
-			NGUIUtils.setEnabled(gameObject, "Sprite Countdown", waiting);
+			UIButton button = GetComponent<UIButton>();
+			if (button != null)
+			{
+				button.isEnabled = interactable;
+			}
 			if (active != m_active)
 			{
 				Debug.Log("[combat] " + name + (active ? ": active" : ": ready"));
