@@ -38,9 +38,9 @@ public class Decal
         m_baseVertices[3] = new GLVertexData(new Vector3(-template.Width  * 0.5f, m_template.Offset, -template.Height * 0.5f), mUVs[1], Color.white - m_template.Tint);
 
         m_previousRotation = Vector3.zero;
-        // Recording the current position here means TransformUpdate below sees no position change
-        // and does nothing unless the object's y rotation is nonzero.
-        m_previousPosition = m_template.transform.position;
+        // A previous position no object can hold means TransformUpdate below always sees a change
+        // and rebuilds the vertices.
+        m_previousPosition = new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity);
         m_decalOffset      = DecalManager.ShadowDirection * m_template.ShadowOffset;
 
         // This first placement pins y to 0 and uses the parent's rotation when a parent exists,
