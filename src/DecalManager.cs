@@ -82,9 +82,15 @@ public static class DecalManager
 
             GameObject fillA = GameObject.Find("DirectionalLightFillA");
 
-            DecalManager.ShadowDirection = new Vector3(m_shadowCaster.transform.forward.x, 0.0f, m_shadowCaster.transform.forward.z);
-            m_fillLight = fillA.GetComponent<Light>();
-            DecalManager.ShadowColor = m_fillLight.color;
+            if (m_shadowCaster != null && fillA != null)
+            {
+                DecalManager.ShadowDirection = new Vector3(m_shadowCaster.transform.forward.x, 0.0f, m_shadowCaster.transform.forward.z);
+                m_fillLight = fillA.GetComponent<Light>();
+                if (m_fillLight != null)
+                {
+                    DecalManager.ShadowColor = m_fillLight.color;
+                }
+            }
         }
 
         Mesh mesh = new Mesh();
