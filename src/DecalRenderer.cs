@@ -58,6 +58,10 @@ public class DecalRenderer : MonoBehaviour
 
     void OnDestroy()
     {
+        foreach (Mesh cachedMesh in m_meshCache.Values)
+        {
+            Destroy(cachedMesh);
+        }
         m_meshCache.Clear();
         m_meshCache = null;
     }
@@ -130,6 +134,7 @@ public class DecalRenderer : MonoBehaviour
         // get a new cached mesh.
         if (!m_meshCache.ContainsKey(template))
         {
+            PruneMeshCache();
             m_meshCache.Add(template, new Mesh());
         }
         Mesh mesh = m_meshCache[template];
@@ -143,5 +148,22 @@ public class DecalRenderer : MonoBehaviour
         mesh.colors = vertexFormat.Colors;
 
         return mesh;
+    }
+
+    private void PruneMeshCache()
+    {
+        List<DecalTemplate> stale = new List<DecalTemplate>(m_meshCache.Keys);
+        foreach (List<Decal> list in DecalManager.ActiveDecals.Values)
+        {
+            if (list.Count > 0)
+            {
+                stale.Remove(list[0].Template);
+            }
+        }
+        foreach (DecalTemplate key in stale)
+        {
+            Destroy(m_meshCache[key]);
+            m_meshCache.Remove(key);
+        }
     }
 }
