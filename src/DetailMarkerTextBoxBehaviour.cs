@@ -37,8 +37,8 @@ public class DetailMarkerTextBoxBehaviour : DetailMarkerBehaviour
 
 	protected override void UpdateLabels()
 	{
-		// Body text and both label positions are updated only when a feed transform is set, with
-		// no throttle; the base header logic is not run.
+		// Body text comes from the feed transform when one is set; both label positions are updated
+		// on every call, with no throttle; the base header logic is not run.
 		if (TransformFeed)
 		{
 			switch (LabelType)
@@ -60,9 +60,14 @@ public class DetailMarkerTextBoxBehaviour : DetailMarkerBehaviour
 					break;
 			}
 
-			UpdateLabel(m_labelHeader, m_labelHeaderAnchor);
-			UpdateLabel(m_labelBody, m_labelBodyAnchor);
 		}
+		else
+		{
+			m_labelBody.text = BodyText;
+		}
+
+		UpdateLabel(m_labelHeader, m_labelHeaderAnchor);
+		UpdateLabel(m_labelBody, m_labelBodyAnchor);
 	}
 
 	public override void OnDestroy()
