@@ -44,9 +44,8 @@ public class FadeBehaviour : MonoBehaviour
 				}
 			}
 		}
-        // Starts logically faded out yet drawn at full strength, so a FadeIn has nothing to
-        // animate until SetValue or FadeOut changes it.
-        m_fadeTarget = m_fade = 0f;
+        // Starts fully visible, matching the material drawn at full strength.
+        m_fadeTarget = m_fade = 1f;
         SetMaterial(1f);
     }
     
