@@ -383,4 +383,10 @@ public class GPUParticleSystem : MonoBehaviour
         m_isDirty = false;
     }
 
+    void OnDestroy()
+    {
+        if(m_particleMesh != null) Object.Destroy(m_particleMesh);
+        if(m_renderMaterial != null) Object.Destroy(m_renderMaterial);
+    }
+
 }
