@@ -22,7 +22,7 @@ public class GPUSkin : MonoBehaviour
 		get { return m_renderBounds; }
 		set { m_renderBounds = value; }
 	}
-	private Matrix4x4 m_worldMatrix;
+	private Matrix4x4 m_worldMatrix = Matrix4x4.identity;
 	private Vector3 m_previousWorldPos;
 	
 	private string m_name = string.Empty;
