@@ -10,7 +10,7 @@ public class IntroUIController : MonoBehaviour
     private List<string> m_stringList;
     private UILabel m_uiLabel;
     private TweenAlpha m_labelTween;
-    private bool m_isVisible = true;
+    private bool m_isVisible = false;
     private float m_timeOut;
 
     private int m_currentStringIndex;
@@ -18,7 +18,7 @@ public class IntroUIController : MonoBehaviour
     void Start()
     {
         m_stringList = new List<string>();
-        m_timeOut = VISIBLE_TIME;
+        m_timeOut = 0.0f;
         m_uiLabel = utils.UnityUtils.getTransform(this.gameObject, "Label").GetComponent<UILabel>();
         utils.NGUIUtils.setLabel(gameObject, "SkipLabel", Localizer.lookup("intro", "skip"));
         m_labelTween = m_uiLabel.gameObject.AddComponent<TweenAlpha>();

@@ -758,13 +758,15 @@ public class ScreenTests : ComponentTest
         Assert.Equal(16f, TitleInstance.CinematicTimeout);
         Assert.Equal(10f, TitleInstance.RemainUnSkipCinematicTime);
 
-        Frames(240);
+        Frames(120);
         Assert.Equal("Year 2207.", caption.text);
         Assert.Equal(1f, caption.alpha);
-        Frames(61);
+        Frames(181);
         Assert.True(skip.activeSelf);
-        Frames(180);
+        // The last caption is shown in full before the title's 16 s run out.
+        Frames(120);
         Assert.Equal("The colonies fell.", caption.text);
+        Assert.Equal(1f, caption.alpha);
         Localizer.destroy();
     }
 
