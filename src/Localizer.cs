@@ -139,7 +139,7 @@ public class Localizer
 
         // Anything that is not a JSON object, or that leaves the table empty, is handled as a
         // download failure.
-        if (m_data == null)
+        if (!(parsed is Dictionary<string, object>) || m_data == null)
         {
             Logger.Crash("[Localizer] failed to parse " + m_filename);
             onDownloadFailure(null, null);
