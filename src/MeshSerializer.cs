@@ -25,7 +25,7 @@ public class MeshSerializer
 	public MeshSerializer(MeshFilter meshFilter)
 	{
 		// Vertices are baked into world space, so the stored mesh no longer depends on the
-		// object's transform; normals are not transformed.
+		// object's transform; normals are transformed into world space as well.
 		Vector3[] vertices = new Vector3[meshFilter.mesh.vertexCount];
 		Matrix4x4 localToWorld = meshFilter.gameObject.transform.localToWorldMatrix;
 		for (int i = 0; i < vertices.Length; ++i) {
@@ -35,7 +35,12 @@ public class MeshSerializer
 		}
 		
 		m_vertices = MeshUtils.Vector3ToFloat(vertices);
-		m_normals = MeshUtils.Vector3ToFloat(meshFilter.mesh.normals);
+		Vector3[] normals = meshFilter.mesh.normals;
+		Matrix4x4 normalMatrix = localToWorld.inverse.transpose;
+		for (int i = 0; i < normals.Length; ++i) {
+			normals[i] = normalMatrix.MultiplyVector(normals[i]).normalized;
+		}
+		m_normals = MeshUtils.Vector3ToFloat(normals);
 		m_uv1 = MeshUtils.Vector2ToFloat(meshFilter.mesh.uv);
 		m_uv2 = MeshUtils.Vector2ToFloat(meshFilter.mesh.uv1);
 		m_color = MeshUtils.ColorToFloat(meshFilter.mesh.colors);

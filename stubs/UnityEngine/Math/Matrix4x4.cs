@@ -93,6 +93,17 @@ namespace UnityEngine
 
         public Matrix4x4 inverse => Inverse(this);
 
+        public Matrix4x4 transpose
+        {
+            get
+            {
+                Matrix4x4 t = new Matrix4x4();
+                for (int r = 0; r < 4; r++)
+                    for (int c = 0; c < 4; c++) t[r, c] = this[c, r];
+                return t;
+            }
+        }
+
         // General inverse by cofactors; a singular matrix gives all zeros, as Unity does.
         public static Matrix4x4 Inverse(Matrix4x4 m)
         {
