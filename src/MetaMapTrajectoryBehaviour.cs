@@ -301,8 +301,11 @@ public class MetaMapTrajectoryBehaviour : MonoBehaviour
         normalizedTime = Mathf.Clamp01(normalizedTime);
         Vector3 position = GameUtils.CalculateSplinePosition(m_trajectoryPositions, normalizedTime);
         m_indicator.transform.position = position;
-        m_model.transform.position = position;
-        m_model.transform.rotation = GameUtils.CalculateSplineRotation(m_trajectoryRotations, normalizedTime);
+        if (m_model != null)
+        {
+            m_model.transform.position = position;
+            m_model.transform.rotation = GameUtils.CalculateSplineRotation(m_trajectoryRotations, normalizedTime);
+        }
 
         UpdateMarkers(normalizedTime);
     }
