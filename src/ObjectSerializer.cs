@@ -7,6 +7,7 @@ using UnityEngine;
 [System.Serializable]
 public class ObjectSerializer : ISerializer
 {
+	[SerializeField]
 	private string m_key;
 	
 	public ObjectSerializer()
@@ -95,13 +96,14 @@ public class ObjectSerializer : ISerializer
 		if (m_mesh != null) {
 			m_mesh.Deserialize(ref goOut);
 			MeshRenderer mr = goOut.AddComponent<MeshRenderer>();
-			// Assumes a material was saved whenever a mesh was, which holds for objects with both
-			// MeshFilter and MeshRenderer.
-			mr.material = m_material.Deserialize();
-			if (mr.material.shader.name == "Custom/Multiply") {
-				// Multiply materials are drawn at queue 2090, just before the default geometry
-				// queue 2000 finishes at 2500.
-				mr.material.renderQueue = 2090;
+			// A material is only saved for objects that had a MeshRenderer.
+			if (m_material != null) {
+				mr.material = m_material.Deserialize();
+				if (mr.material.shader.name == "Custom/Multiply") {
+					// Multiply materials are drawn at queue 2090, just before the default geometry
+					// queue 2000 finishes at 2500.
+					mr.material.renderQueue = 2090;
+				}
 			}
 		}
 		
