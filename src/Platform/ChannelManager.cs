@@ -84,7 +84,7 @@ namespace Platform
             m_isUserStart = false;
 
             s_onInitComplete = onInitComplete;
-            s_onInitComplete = onInitComplete;
+            s_onInitFailed = onInitFailed;
 		}
 
 		public static void setAccountInfo(SDKAccountInfo myaccount)
