@@ -82,17 +82,19 @@ public class ScreenShot : MonoBehaviour {
 	byte[] bytes = shareTex2D.EncodeToPNG();
             File.WriteAllBytes(m_savePath, bytes);
 
-            if (s_renderComplete != null)
-            {
-                s_renderComplete();
-                // Cleared after the call, so each callback runs only once.
-                s_renderComplete = null;
-            }
+            Callback renderComplete = s_renderComplete;
+            // Cleared before the call, so each callback runs only once.
+            s_renderComplete = null;
 
             resultsPanel.SetActive(false);
             renderCamera.targetTexture = null;
             // Deactivating stops further captures until the next request.
             gameObject.SetActive(false);
+
+            if (renderComplete != null)
+            {
+                renderComplete();
+            }
         }
 
         void Start() {}
