@@ -95,6 +95,9 @@ public class SelectionRenderer : MonoBehaviour
 	public void Reset()
 	{
 		m_renderers = new List<Renderer>();
+		if (m_isGhost && m_ghostObject != null) {
+			m_ghostObject.SetActive(false);
+		}
 		m_isGhost = false;
 		
 		if (AllowGhost) {
@@ -360,7 +363,11 @@ public class SelectionRenderer : MonoBehaviour
 		if ((InitQualitySettings.UseHighDetailSelection) && (!m_isGhost)) {
 			for (int i = 0; i < m_renderers.Count; ++i) {
 				if (m_renderers[i] != null) {
-					m_renderers[i].material.shader = GetShader(m_renderers[i].material.shader.name, isSelected);
+					string shaderName = m_renderers[i].material.shader.name;
+					if (!isSelected && shaderName.EndsWith("Selected")) {
+						shaderName = shaderName.Substring(0, shaderName.Length - "Selected".Length);
+					}
+					m_renderers[i].material.shader = GetShader(shaderName, isSelected);
 				}
 			}
 		}
