@@ -110,10 +110,10 @@ public static class TerrainAtlasManager
 				AtlasCellInfo c = GetAtlasCellInfo(x, y);
 				int invertedX = m_width - x;
 
-				Vector2 bl = new Vector2((float)invertedX / (float)template.AtlasValues.width, (float)(invertedY + 1f) / (float)template.AtlasValues.height);
-				Vector2 br = new Vector2((float)(invertedX + 1) / (float)template.AtlasValues.width, (float)(invertedY + 1f) / (float)template.AtlasValues.height);
-				Vector2 tr = new Vector2((float)(invertedX + 1) / (float)template.AtlasValues.width, (float)invertedY / (float)template.AtlasValues.height);
-				Vector2 tl = new Vector2((float)invertedX / (float)template.AtlasValues.width, (float)invertedY / (float)template.AtlasValues.height);
+				Vector2 bl = new Vector2((float)(x + 1) / (float)template.AtlasValues.width, (float)y / (float)template.AtlasValues.height);
+				Vector2 br = new Vector2((float)x / (float)template.AtlasValues.width, (float)y / (float)template.AtlasValues.height);
+				Vector2 tr = new Vector2((float)x / (float)template.AtlasValues.width, (float)(y + 1) / (float)template.AtlasValues.height);
+				Vector2 tl = new Vector2((float)(x + 1) / (float)template.AtlasValues.width, (float)(y + 1) / (float)template.AtlasValues.height);
 				
 				// Heights come from the green channel, sampled bilinearly at the quad corners, so
 				// neighbouring quads share edge heights.
