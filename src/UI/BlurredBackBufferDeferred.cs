@@ -27,6 +27,7 @@ namespace UI {
     private List<GameObject> m_disabledList;
     private static int m_numActiveBuffers = 0;
     private static bool m_useActiveBuffer = false;
+    private bool m_copyShared;
 
     private bool m_rendered;
     private bool m_initialized;
@@ -84,6 +85,7 @@ namespace UI {
 
       GameObject obj = new GameObject("BlurredBackBufferDeferred");
       BlurredBackBufferDeferred bbuffer = obj.AddComponent<BlurredBackBufferDeferred>();
+      bbuffer.m_copyShared = m_useActiveBuffer;
       bbuffer.Target = objToHide;
       bbuffer.FadeTime = fadeTime;
       bbuffer.Saturation = saturation;
@@ -313,7 +315,7 @@ namespace UI {
     private void RenderBlur() {
       // Shared path: copy the first buffer's blur and keep alpha at 1 instead of fading, because a
       // blurred image is already on screen.
-      if (UseShared && m_useActiveBuffer) {
+      if (UseShared && m_copyShared) {
         CopyTexture(ref SharedTexture, ref m_textureBuffer);
         m_tween.from = 1;
         m_tween.to = 1;
@@ -455,7 +457,9 @@ namespace UI {
         }
 
         enabledRendering(true);
-        BuildGrid.DISABLED = false;
+        if (m_numActiveBuffers <= 1) {
+          BuildGrid.DISABLED = false;
+        }
 
       }
       if (m_textureBuffer != null) {
