@@ -564,6 +564,7 @@ namespace UI
 				world.alliance.Alliance.onAllianceChanged -= onAllianceChanged;
 			if (UIDispatcher.Instance.OnPlayerCardReply != null)
 				UIDispatcher.Instance.OnPlayerCardReply -= onPlayerCardReply;
+			ChatController.Instance.onChatBanned -= setInputLabelDefaultText;
 			if (m_inputLabel != null && m_inputLabel.Select != null)
 				m_inputLabel.Select -= onInputFocusLost;
 
