@@ -71,8 +71,9 @@ namespace UI.RewardScreen
 
             m_xpAdd += amount;
 
-            // Keeps start + add at or below the cap so the bar never passes full.
-            m_xpAdd = Mathf.Min(m_xpCap - m_xpStart, m_xpAdd);
+            // Keeps start + add at or below the end value, which never exceeds the cap, so the
+            // bar never passes full.
+            m_xpAdd = Mathf.Min(m_xpEnd - m_xpStart, m_xpAdd);
         }
 
         public override void OnSkip()
