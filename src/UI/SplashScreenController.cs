@@ -33,6 +33,9 @@ namespace UI {
 
         public void init() {
             s_progress = 0.0f;
+            if (s_text == null) {
+                s_text = string.Empty;
+            }
         }
 
         public float progress {
