@@ -1190,8 +1190,9 @@ public class WorldInstance : MonoBehaviour
 
 		// Shares the rule Update applies each frame, so the button is right as soon as the rank
 		// layer returns.
-		camBtn.SetActive(false == world.Player.getPlayer(world.UserSerialization.ELocation.Home).BlinkRigUnlocked 
-					  && UI.PromoData.blinkRig.Available());
+		if (UI.PromoData.blinkRig != null)
+			camBtn.SetActive(false == world.Player.getPlayer(world.UserSerialization.ELocation.Home).BlinkRigUnlocked 
+						  && UI.PromoData.blinkRig.Available());
 	}
 	
 	// Resources granted from the inbox: the player gets them up to the storage caps (the claim's
