@@ -68,8 +68,8 @@ public class ZoneWarSandboxEnemy : MonoBehaviour
         m_collider = gameObject.AddComponent<SphereCollider>();
         m_collider.radius = 0.1f;
         
-        // These handlers are never removed, so the dispatcher keeps references to this enemy after
-        // it is destroyed.
+        // These handlers are removed in OnDestroy so the dispatcher drops this enemy once it is
+        // destroyed.
         ZoneWarSandboxDispatcher.Instance.OnCameraZoomInStart += OnCameraZoomInStart;
         ZoneWarSandboxDispatcher.Instance.OnCameraZoomOutEnd += OnCameraZoomOutEnd;
     }
@@ -82,6 +82,12 @@ public class ZoneWarSandboxEnemy : MonoBehaviour
     private void OnCameraZoomOutEnd()
     {
         m_obj.SetActive(true);
+    }
+
+    private void OnDestroy()
+    {
+        ZoneWarSandboxDispatcher.Instance.OnCameraZoomInStart -= OnCameraZoomInStart;
+        ZoneWarSandboxDispatcher.Instance.OnCameraZoomOutEnd -= OnCameraZoomOutEnd;
     }
 
     /// <summary>
