@@ -27,6 +27,13 @@ public class ZoneWarSandboxEnemyList : MonoBehaviour
         m_table = GetComponentInChildren<UITable>();
     }
 
+    void OnDestroy()
+    {
+        ZoneWarSandboxDispatcher.Instance.OnCameraZoomInStart -= OnCameraZoomInStart;
+        ZoneWarSandboxDispatcher.Instance.OnCameraZoomOutStart -= OnCameraZoomOutStart;
+        ZoneWarSandboxDispatcher.Instance.OnSectorLongSelected -= OnSectorLongSelected;
+    }
+
     private void OnSectorLongSelected(int sectorID)
     {
         // int.MinValue means the zoom is being reset, so the current list is kept for the
