@@ -110,8 +110,8 @@ public class ZoneWarSandboxSector : MonoBehaviour {
 
     public Vector3 GetNextEnemyPosition()
     {
-        // Index is never bounded; a sixth enemy overruns the position table.
-        int index = m_currentEnemyPositionIndex++;
+        // Index wraps around the position table once all entries are used.
+        int index = m_currentEnemyPositionIndex++ % ENEMY_POSITIONS.Length;
 
         return m_enemyPositionMatrix.MultiplyPoint(ENEMY_POSITIONS[index]);
     }
