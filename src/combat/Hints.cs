@@ -178,12 +178,18 @@ namespace combat {
       GameObject button;
       int childCount = m_table.transform.childCount;
       
-      // Button slots are cloned from the first table child as needed. The newest hint always takes
-      // the last child.
+      // Button slots are cloned from the first table child as needed. The newest hint takes the
+      // last child not owned by another hint.
       if (m_hints.Count + 1 > childCount) {
         UnityUtils.copy(m_table.transform.GetChild(0).gameObject);
       }
-      button = m_table.transform.GetChild(m_table.transform.childCount - 1).gameObject;
+      button = null;
+      for (int i = m_table.transform.childCount - 1; i >= 0 && button == null; i--) {
+        GameObject child = m_table.transform.GetChild(i).gameObject;
+        if (!m_hints.Exists(h => h.Button == child)) {
+          button = child;
+        }
+      }
       button.SetActive(!template.AutoShow);
       Hint hint = new Hint(offset);
       hint.Template = template;
