@@ -74,6 +74,11 @@ public class HttpClientTests : EngineTest
 
         Application.offline = true;
         Assert.Equal(net.HttpClient.ERROR_NO_INTERNET_ACCESS, Fetch("http://127.0.0.1:1/").error);
+        // Told once: the client is gone before its timeout could tell it again.
+        int failures = 0;
+        net.HttpClient.create("http://127.0.0.1:1/").OnFailure = (message, headers) => failures++;
+        EngineLoop.RunUntil(() => failures > 1, 1f, 0.5f);
+        Assert.Equal(1, failures);
     }
 }
 

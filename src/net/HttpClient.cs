@@ -77,6 +77,7 @@ namespace net
             if (Application.internetReachability == NetworkReachability.NotReachable)
             {
                 Debug.Log(ERROR_NO_INTERNET_ACCESS);
+                Object.Destroy(this.gameObject);
                 OnFailure(ERROR_NO_INTERNET_ACCESS, null);
                 return;
             }
