@@ -120,10 +120,13 @@ namespace rendering
 
         void OnGUI()
         {
+            // OnGUI can run before Start, when m_rects is still null.
+            if (m_rects == null) {
+                return;
+            }
             Color col = GUI.color;
             GUI.color = Color.black;
             GUI.depth = 0;
-            // OnGUI can run before Start, when m_rects is still null.
             foreach(var rect in m_rects) {
                 GUI.DrawTexture(rect, utils.TextureCache.getTexture("UI/white"));
             }
