@@ -44,12 +44,15 @@ namespace rendering
 
         public static void DestroyAllFades()
         {
-            // Find returns just one object, so only one of several concurrent fades is destroyed.
-            GameObject fade = GameObject.Find(NAME);
+            // Every fade object is destroyed, including several concurrent fades.
+            FullScreenFade[] fades = FindObjectsOfType<FullScreenFade>();
 
-            if (fade != null)
+            foreach (FullScreenFade fade in fades)
             {
-                GameObject.Destroy(fade);
+                if (fade != null && fade.gameObject.name == NAME)
+                {
+                    GameObject.Destroy(fade.gameObject);
+                }
             }
         }
 
