@@ -54,6 +54,8 @@ namespace units
             // Tells every chained beam its signal is invalid before the weapons are torn down.
             clearChain();
             dispose();
+            CombatDispatcher.instance.OnCombatStart -= onCombatStart;
+            CancelInvoke("updateChain");
             base.Killed();
         }
 
