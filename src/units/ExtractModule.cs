@@ -77,7 +77,9 @@ public class ExtractModule : MonoBehaviour {
 			m_animation[ANIM].enabled = true;
 			m_animation[ANIM].time = m_animation[ANIM].length * percent;
 			m_animation[ANIM].speed = 0.0f;
-			m_lastValue = percent;
+			if (m_timeout <= 0.0f) {
+				m_lastValue = percent;
+			}
 		}
 	}
 }
