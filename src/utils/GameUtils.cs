@@ -267,7 +267,7 @@ namespace utils
 
             Vector3 pos = Vector3.Lerp(currentSplinePoint, nextSplinePoint, t / inc);
 
-            dist += Vector3.Distance(spline[currSegment], pos);
+            dist -= Vector3.Distance(spline[currSegment], pos);
 
             return dist;
         }
@@ -339,7 +339,8 @@ namespace utils
                 int count = countLimits(template, isDev);
 
                 // Child 0 already exists, so copying starts at 1.
-                for (i = 1; i < count; i++)
+                int copies = 1;
+                for (i = 0; i < template.LimitUse.Length && copies < count; i++)
                 {
                     MechTemplate mt = MechTemplate.Templates[template.LimitUse[i]];
 
@@ -347,6 +348,7 @@ namespace utils
                     if (isDev || !mt.DevOnly)
                     {
                         UnityUtils.copy(table.GetChild(0).gameObject);
+                        copies++;
                     }
                 }
 
