@@ -140,11 +140,15 @@ namespace utils
         }
 
         /// <summary>
-        /// Null arrays are skipped, and the sum may wrap. This does not set HashKey: while it is -1
-        /// the result is always 0, because x % -1 is 0.
+        /// Null arrays are skipped, and the sum may wrap. Like Encrypt, this sets HashKey if it is
+        /// not yet set.
         /// </summary>
         public static int UnChangeIntArrayEncrypt(List<int[]> value)
         {
+            if (HashKey < 0)
+            {
+                HashKey = UnityEngine.Random.Range(23, 2333);
+            }
             int hashCode = 0;
             foreach (int[] catagory in value)
             {
