@@ -35,7 +35,7 @@ namespace utils
             if (cornerPos > 0)
             {
                 Vector3 pos = gameObject.transform.localPosition;
-                pos.x = -cornerPos;
+                pos.x -= cornerPos;
                 gameObject.transform.localPosition = pos;
             }
 
@@ -43,7 +43,7 @@ namespace utils
             if (cornerPos < 0)
             {
                 Vector3 pos = gameObject.transform.localPosition;
-                pos.x = -cornerPos;
+                pos.x -= cornerPos;
                 gameObject.transform.localPosition = pos;
             }
 
@@ -51,7 +51,7 @@ namespace utils
             if (cornerPos < 0)
             {
                 Vector3 pos = gameObject.transform.localPosition;
-                pos.y = -cornerPos;
+                pos.y -= cornerPos;
                 gameObject.transform.localPosition = pos;
             }
 
@@ -59,7 +59,7 @@ namespace utils
             if (cornerPos > 0)
             {
                 Vector3 pos = gameObject.transform.localPosition;
-                pos.y = -cornerPos;
+                pos.y -= cornerPos;
                 gameObject.transform.localPosition = pos;
             }
         }
