@@ -95,7 +95,8 @@ namespace utils
 				}
 			}
 
-			OnSystemAnnounceReady();
+			if (OnSystemAnnounceReady != null)
+				OnSystemAnnounceReady();
 
 		}
 
