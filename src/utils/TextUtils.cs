@@ -30,7 +30,7 @@ namespace utils
 		public static string DecimalPlaces(float displayValue, int num, bool trim = true)
 		{
 			string value = Localizer.formatNumber(displayValue, "F"+num);
-			if (trim)
+			if (trim && num > 0)
 			{
 				value = value.TrimEnd(new Char[] { '0' });
 				value	= value.TrimEnd(new Char[] {'.'});
