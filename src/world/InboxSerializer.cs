@@ -108,8 +108,8 @@ namespace world
                 List<System.Object> dataList = (List<System.Object>)m_inboxData;
                 if (dataList.Count > 0)
                 {                                                            // Blank rows break startup.
-                    // The comparer casts every element to a dictionary, so one entry of another
-                    // type throws during the sort even though the loop below skips such entries.
+                    // Entries of another type sort ahead of dictionaries, and the loop below
+                    // skips such entries.
                     // Entries without a readable stamp fall back to whatever getPossibleInt
                     // returns.
                     dataList.Sort(sortOldestTransactionFirst);               // Doesn't actually matter which order you get inbox invasions.  
@@ -275,8 +275,12 @@ namespace world
 
         int sortOldestTransactionFirst(System.Object itemA, System.Object itemB)
         {
-            Dictionary<string, System.Object> dictItemA = (Dictionary<string, System.Object>)itemA;
-            Dictionary<string, System.Object> dictItemB = (Dictionary<string, System.Object>)itemB;
+            Dictionary<string, System.Object> dictItemA = itemA as Dictionary<string, System.Object>;
+            Dictionary<string, System.Object> dictItemB = itemB as Dictionary<string, System.Object>;
+            if (dictItemA == null || dictItemB == null)
+            {
+                return (dictItemA == null ? 0 : 1) - (dictItemB == null ? 0 : 1);
+            }
             int timeStampA = SettingsReader.getPossibleInt(dictItemA, "stamp");
             int timeStampB = SettingsReader.getPossibleInt(dictItemB, "stamp");
             // Subtracting the stamps overflows when they are far apart, for example int.MaxValue
