@@ -366,6 +366,7 @@ namespace world
             }
             
             rpc.Player.skip_powers(ids.ToArray(), Player.getPlayer(UserSerialization.ELocation.Home).resources());
+            startNext(utils.TimeUtils.getServerTime());
         }
 
         public long getRemainingTime(int id)
