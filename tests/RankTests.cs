@@ -195,7 +195,7 @@ public class RankRuleTests : EngineTest, IDisposable
         settings.BalanceSettings.LoadoutSlot weapon = settings.BalanceSettings.getLoadoutSlot("Weapon");
         int xp = m_player.Tier.Points;
         Assert.True(new world.ResearchData().startUnlock(weapon, "1"));
-        Assert.True(Served("[research] Weapon.1.1 started, 3600 s, resources [" + string.Join(",", m_player.resources()) + "], xp " + (xp - weapon.RequiredXP)));
+        Assert.True(Served("[research] Weapon.1.-1 started, 600 s, resources [" + string.Join(",", m_player.resources()) + "], xp " + (xp - weapon.RequiredXP)));
         Assert.Equal(xp - weapon.RequiredXP, m_player.Tier.Points);
         m_player.Tier.Points = weapon.RequiredXP - 1;
         Assert.False(new world.ResearchData().startUnlock(weapon, "2"));

@@ -271,12 +271,12 @@ public class NewsTests : EngineTest
             settings.BalanceSettings.LoadoutSlot weapon = settings.BalanceSettings.getLoadoutSlot("Weapon");
             world.ResearchData research = new world.ResearchData();
             Assert.True(research.startUnlock(weapon, "1"));
-            research.load(new System.Collections.Generic.Dictionary<string, object> { { "Weapon.1.1", utils.TimeUtils.getServerTime() } });
-            Assert.True(research.completeUpgrade(weapon, "1", 1, true, false));
+            research.load(new System.Collections.Generic.Dictionary<string, object> { { "Weapon.1.-1", utils.TimeUtils.getServerTime() } });
+            Assert.True(research.completeUpgrade(weapon, "1", -1, true, false));
             Assert.True(RunUntil(() => server.Log.Contains("[rpc] player/set_player_news")), server.Log);
             RunBatch(new InitUser());
             world.Player.clearPlayer(world.UserSerialization.ELocation.Home);
-            Assert.Contains("\"1:Weapon:1\"", MiniJSON.Json.Serialize(world.Player.getPlayer().save()));
+            Assert.Contains("\"1:Weapon:-1\"", MiniJSON.Json.Serialize(world.Player.getPlayer().save()));
             world.WorldDispatcher.Dispose();
             net.CYTATEC.reset();
         }

@@ -126,8 +126,8 @@ namespace world
             if (player.Tier.Points >= slot.RequiredXP)
             {
                 player.Tier.Points -= slot.RequiredXP;
-                // Slot unlocks start at level 1, certificates at level 0.
-                string typeId = componentSlotId(slot.Name, mechId, 1); // start at level 1
+                // Slot unlocks start at level -1, certificates at level 0.
+                string typeId = componentSlotId(slot.Name, mechId, -1); // initial unlock
                 rpc.Research.start(typeId, 1, player.resources(), player.Tier.Points, utils.TimeUtils.getServerTime());
                 return true;
             }
