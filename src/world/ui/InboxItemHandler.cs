@@ -129,7 +129,7 @@ namespace world.ui
 				m_rungMessage.gameObject.SetActive(false);
 				m_rungReward.gameObject.SetActive(false);
 				m_rungAlliance.gameObject.SetActive(false);
-				m_rungSysReward.gameObject.SetActive(false);
+				if (m_rungSysReward != null) m_rungSysReward.gameObject.SetActive(false);
 				break;
 			case InboxTopic.Message:
 				m_rungMessage.gameObject.SetActive(true);
@@ -137,7 +137,7 @@ namespace world.ui
 				m_rungLog.gameObject.SetActive(false);
 				m_rungReward.gameObject.SetActive(false);
 				m_rungAlliance.gameObject.SetActive(false);
-				m_rungSysReward.gameObject.SetActive(false);
+				if (m_rungSysReward != null) m_rungSysReward.gameObject.SetActive(false);
 				break;
 			case InboxTopic.Reward:
 				m_rungReward.gameObject.SetActive(true);
@@ -145,7 +145,7 @@ namespace world.ui
 				m_rungLog.gameObject.SetActive(false);
 				m_rungMessage.gameObject.SetActive(false);
 				m_rungAlliance.gameObject.SetActive(false);
-				m_rungSysReward.gameObject.SetActive(false);
+				if (m_rungSysReward != null) m_rungSysReward.gameObject.SetActive(false);
 				break;
 			case InboxTopic.Alliance:
 				m_rungAlliance.gameObject.SetActive(true);
@@ -153,7 +153,7 @@ namespace world.ui
 				m_rungLog.gameObject.SetActive(false);
 				m_rungMessage.gameObject.SetActive(false);
 				m_rungReward.gameObject.SetActive(false);
-				m_rungSysReward.gameObject.SetActive(false);
+				if (m_rungSysReward != null) m_rungSysReward.gameObject.SetActive(false);
 				break;
 			case InboxTopic.SysReward:
 				m_rungSysReward.gameObject.SetActive(true);
