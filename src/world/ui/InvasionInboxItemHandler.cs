@@ -257,13 +257,10 @@ namespace world.ui
 					{
 						//calculate time
 						TimeSpan t = new TimeSpan(0, 0, cd);
-						// The cooldown passes through TimeSpan text into DateTime only to read
-						// hours and minutes, so whole days are dropped. Example: 3700 s gives 1 h
-						// 1 min.
-						DateTime dt = System.Convert.ToDateTime(t.ToString());
-
-						int h = dt.Hour; //Hour is hours
-						int m = dt.Minute;
+						// The cooldown is read as total hours and remaining minutes, so whole
+						// days count as hours. Example: 3700 s gives 1 h 1 min.
+						int h = (int)t.TotalHours; //Hour is hours
+						int m = t.Minutes;
 						// A cooldown under a minute still shows as one minute, never as 0 h 0 min.
 						if (h == 0 && m == 0)
 							m = 1;
