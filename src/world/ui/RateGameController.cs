@@ -116,6 +116,7 @@
     protected Transform m_ratePromt;
 
     private ProcessManager.Callback m_onBackFurther;
+    private bool m_answered;
 
     public virtual void Init(GameObject popupGameObject)
     {
@@ -161,6 +162,9 @@
 
     protected void onButton(RateGameController.RatingResult result)
     {
+      if (m_answered)
+        return;
+      m_answered = true;
       // Restored before the listener runs, because the listener closes the popup.
       ProcessManager.onBack = m_onBackFurther;
       m_onBackFurther = null;
