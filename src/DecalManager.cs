@@ -47,7 +47,10 @@ public static class DecalManager
             // The Y component is dropped so that shadows only ever shift across the ground plane.
             DecalManager.ShadowDirection = new Vector3(m_shadowCaster.transform.forward.x, 0.0f, m_shadowCaster.transform.forward.z);
             m_fillLight = fillA.GetComponent<Light>();
-            DecalManager.ShadowColor = m_fillLight.color;
+            if (m_fillLight != null)
+            {
+                DecalManager.ShadowColor = m_fillLight.color;
+            }
         }
 
         // Stores the decal particles for reuse when they expire.
