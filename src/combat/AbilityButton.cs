@@ -19,13 +19,9 @@ namespace combat
 		private bool m_selected = false;
 		private bool m_active = false;
 
+		// CombatUI follows this with setInteractable(false, false), which refuses further taps.
 		public void setDead()
 		{
-			UIButton button = GetComponent<UIButton>();
-			if (button != null)
-			{
-				button.isEnabled = false;
-			}
 			Debug.Log("[combat] " + name + ": dead");
 			NGUIUtils.setEnabled(gameObject, "Sprite Dead", true);
 			NGUIUtils.setEnabled(gameObject, "Sprite Disabled", false);

@@ -49,7 +49,7 @@ namespace rendering
 
             foreach (FullScreenFade fade in fades)
             {
-                if (fade != null && fade.gameObject.name == NAME)
+                if (fade.gameObject.name == NAME)
                 {
                     GameObject.Destroy(fade.gameObject);
                 }
