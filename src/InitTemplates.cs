@@ -120,6 +120,10 @@ public class InitTemplates : BatchJob
 		catch( Exception e )
 		{
 			Logger.Exception(e);
+
+			StatsManager.init_failed(GetType().Name);
+
+			UI.Fatals.ClientDisabled();
 		}
 	}
 

@@ -16,7 +16,8 @@ public abstract class EngineTest : IDisposable
         Application.Home = Home;
         Application.offline = false;
         utils.StringCache.CACHE_PATH = Application.temporaryCachePath + "/";
-        // A new process holds no user record and no player yet.
+        // A new process shows no fatal screen, and holds no user record and no player yet.
+        typeof(fatal.FatalInstance).GetField("m_active", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
         foreach (world.UserSerialization.ELocation location in Enum.GetValues(typeof(world.UserSerialization.ELocation)))
         {
             world.UserSerialization.load(null, location);

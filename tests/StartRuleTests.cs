@@ -134,7 +134,7 @@ public class StartRuleTests : EngineTest
     }
 
     [Fact]
-    public void TheTemplatesReadTheConfigurationThatShipsWithTheGame()
+    public void TheTemplatesReadTheConfigurationThatShipsWithTheGameAndABrokenOneIsFatal()
     {
         byte[] config = System.IO.File.ReadAllBytes(System.IO.Path.Combine(GameServer.Root, "data", "configuration", "config.964.json"));
         using (Serve(ctx =>
@@ -148,6 +148,14 @@ public class StartRuleTests : EngineTest
             RunBatch(new InitConfig(), new InitTemplates());
             Assert.NotEmpty(settings.ObjectTemplate.Templates);
             Assert.NotEmpty(settings.MechTemplate.Templates);
+
+            // a configuration that the templates can't read (kept as the cached copy)
+            utils.StringCache.Set("config." + utils.ManifestManager.revision + ".json.gz", "{}");
+            utils.Batch batch = new utils.Batch("test");
+            batch.AddJob(new InitConfig());
+            batch.AddJob(new InitTemplates());
+            batch.Start();
+            Assert.True(RunUntil(() => Application.loadedLevelName == "Fatal"));
         }
     }
 }
