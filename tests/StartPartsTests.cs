@@ -82,6 +82,35 @@ public class HttpClientTests : EngineTest
     }
 }
 
+// The analytics queue: one request at a time; what is tracked meanwhile goes out after it.
+public class FlareTrackingTests : EngineTest
+{
+    [Fact]
+    public void EventsTrackedWhileARequestRunsWaitForIt()
+    {
+        int requests = 0, inFlight = 0, most = 0;
+        using (HttpClientTests.Listen(out string url, ctx => Task.Run(async () =>
+        {
+            lock (this) { requests++; most = Math.Max(most, ++inFlight); }
+            await Task.Delay(100);
+            lock (this) inFlight--;
+            ctx.Response.Close();
+        })))
+        {
+            Platform.FlareTracking.destroy();
+            Platform.FlareTracking.init("1", "session", url, null);
+            Platform.FlareTracking.track_event("first");
+            Platform.FlareTracking.track_event("second");
+            Assert.True(RunUntil(() => requests == 2));
+            Platform.FlareTracking.track_event("third");
+            Assert.True(RunUntil(() => requests == 3));
+            RunUntil(() => false, 1f);
+            Assert.Equal(1, most);
+            Platform.FlareTracking.destroy();
+        }
+    }
+}
+
 public class OptionsTests : EngineTest
 {
     [Fact]

@@ -304,24 +304,23 @@ namespace Platform
 
 			m_http.OnSuccess += (data, headers) =>
 			{
+				// Reset before the callback, so a mlog started inside onSuccess keeps its new client.
+				m_http = null;
+
 				if (onSuccess != null)
 				{
 					onSuccess(data);
 				}
-
-				// Reset after the callback, so a mlog started inside onSuccess has its new client
-				// overwritten with null here.
-				m_http = null;
 			};
 
 			m_http.OnFailure += (data, headers) => 
 			{
+				m_http = null;
+
 				if (onFailure != null)
 				{
 					onFailure(data);
 				}
-
-				m_http = null;
 			};
 		}
   }
