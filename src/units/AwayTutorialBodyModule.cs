@@ -38,8 +38,8 @@ namespace units
             if (ratioStealable > 0 && ratioStealable < 1)
             {
                 // Scales the old ratio onto the new health. A ratio of 0.7 with health 50 gives
-                // 35.
-                SyncDamage = ratioStealable * health;
+                // damage 15, leaving 35.
+                SyncDamage = (1 - ratioStealable) * health;
             }
         }
     }
