@@ -276,8 +276,7 @@ namespace tutorial
 				Objectives.Init();
 			}
 			bool active = SettingsReader.getPossibleBool( m_data, "Active" );
-			// The key is "NoCloseOnDispose", but the value is passed as closeOnDispose unchanged.
-			bool closeOnDispose = SettingsReader.getPossibleBool( m_data, "NoCloseOnDispose" );
+			bool closeOnDispose = !SettingsReader.getPossibleBool( m_data, "NoCloseOnDispose" );
 			string locale = SettingsReader.getPossibleString( m_data, "Locale" );
 			float offset = SettingsReader.getPossibleFloat( m_data, "Offset" );
 			if (active)
