@@ -35,9 +35,9 @@ public class ProjectileRenderer : MonoBehaviour
         template.Material.SetFloat("_LUTIndex", firstProjectile.LUTIndex());
 		for ( int pass = 0; pass < template.Material.passCount; ++pass )
         {
-			// Each pass redraws the whole bucket with the pass set inside Begin.
-			GL.Begin( GL.QUADS );
+			// Each pass redraws the whole bucket with the pass set before Begin.
 			template.Material.SetPass( pass );
+			GL.Begin( GL.QUADS );
 
             foreach(Projectile projectile in projectileBucket)
             {
